@@ -1,0 +1,9 @@
+using UnityEngine;
+using ServiceMessages;
+
+/// <summary>
+/// Empty component.
+/// </summary>
+public class ChangeTeamButton : MonoBehaviour 
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+using ServiceMessages;
+
+/// <summary>
+/// Empty component.
+/// </summary>
+public class HeroCardController : UIDragDropItem {           
+}

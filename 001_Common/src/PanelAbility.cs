@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// An empty component. It only serves as a marker or attach point.
+/// </summary>
+public class PanelAbility : MonoBehaviour {
+
+}

@@ -1,0 +1,38 @@
+using UnityEngine;
+
+public class RankVisual : MonoBehaviour
+{
+	public UISprite rank_sprite;
+	public UILabel rank_value;
+	public UILabel elo_value;
+
+	public void init(int rank, bool showScore = false, string scoreValue = "0", bool ShowScoreOnlyElite = false)
+	{
+
+		// Rank is clamped to 1..15, so the zero check below never yields the empty string and the
+		// rank > 0 branch always runs; with ShowScoreOnlyElite true the score is therefore always
+		// hidden.
+		rank = Mathf.Clamp(rank, 1, 15);
+		rank_value.text = rank == 0 ? string.Empty : Model.Rank.ConvertRankToRomanNumbers(rank);
+		if (elo_value)
+		{
+			// The score text is set even when hidden, so toggling the label later shows the latest
+			// value.
+			elo_value.text = scoreValue.ToString();
+		}
+
+		if (elo_value)
+		elo_value.gameObject.SetActive(showScore);
+		
+		if (rank > 0)
+		{
+			if (ShowScoreOnlyElite && elo_value)
+			{
+				elo_value.gameObject.SetActive(false);
+			}
+		}
+
+		rank_sprite.spriteName = Model.Rank.GetSprite(rank);
+		rank_sprite.gameObject.SetActive(true);
+	}
+}
