@@ -1,0 +1,13 @@
+namespace InGame.Utils
+{
+	public static partial class LinqEx
+	{
+		/// <summary>
+		/// The upcast that Cast selects each element through.
+		/// </summary>
+		private static TReturn bum<TSource, TReturn>(TSource source) where TSource : TReturn
+		{
+			return source;
+		}
+	}
+}

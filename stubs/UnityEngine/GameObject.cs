@@ -1,0 +1,206 @@
+// Stand-in for UnityEngine.GameObject (Unity engine): name, active state, tag, layer and components; no rendering.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
+
+    public sealed class GameObject : Object
+    {
+        internal List<Component> components = new List<Component>();
+        internal bool dontDestroyOnLoad;
+        internal string sceneName;
+        private bool active = true;
+        private Transform cachedTransform;
+
+        public string tag = "Untagged";
+        public int layer;
+        public bool isStatic;
+
+        public GameObject() : this("New Game Object") { }
+
+        public GameObject(string name, params Type[] components)
+        {
+            this.name = name;
+            sceneName = SceneManagement.SceneManager.GetActiveScene().name;
+            cachedTransform = (Transform)AddComponent(typeof(Transform));
+            EngineLoop.Register(this);
+            foreach (Type t in components) AddComponent(t);
+        }
+
+        public Transform transform { get { return cachedTransform; } }
+        public GameObject gameObject { get { return this; } }
+        public SceneManagement.Scene scene { get { return new SceneManagement.Scene(sceneName); } }
+        public bool activeSelf { get { return active; } }
+
+        public bool activeInHierarchy
+        {
+            get { return !destroyed && active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
+        }
+
+        public void SetActive(bool value)
+        {
+            if (active == value) return;
+            bool was = activeInHierarchy;
+            active = value;
+            bool now = activeInHierarchy;
+            if (was != now) EngineLoop.ActiveChanged(this, now);
+        }
+
+        public bool CompareTag(string other) { return tag == other; }
+
+        public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+
+        public Component AddComponent(Type type)
+        {
+            if (type == typeof(Transform) && cachedTransform != null) return cachedTransform;
+            var c = (Component)Activator.CreateInstance(type, true);
+            c.Attach(this);
+            components.Add(c);
+            EngineLoop.ComponentAdded(c);
+            return c;
+        }
+
+        public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
+        public Component GetComponent(Type type) { return components.FirstOrDefault(c => c && type.IsInstanceOfType(c)); }
+        public Component GetComponent(string type) { return components.FirstOrDefault(c => c && c.GetType().Name == type); }
+        public T[] GetComponents<T>() { return components.Where(c => c && c is T).Cast<T>().ToArray(); }
+        public Component[] GetComponents(Type type) { return components.Where(c => c && type.IsInstanceOfType(c)).ToArray(); }
+        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
+
+        public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
+        public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
+        public Component GetComponentInChildren(Type type) { return GetComponentsInChildren(type, false).FirstOrDefault(); }
+        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive) { return SelfAndDescendants(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray(); }
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return SelfAndDescendants(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray(); }
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
+        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
+
+        public T GetComponentInParent<T>() { return GetComponentsInParent<T>().FirstOrDefault(); }
+        public Component GetComponentInParent(Type type) { return SelfAndAncestors().Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null); }
+        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return SelfAndAncestors().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).ToArray(); }
+
+        internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
+        {
+            if (!includeInactive && !activeInHierarchy) yield break;
+            yield return this;
+            foreach (Transform child in transform.children.ToArray())
+                foreach (GameObject g in child.gameObject.SelfAndDescendants(includeInactive))
+                    yield return g;
+        }
+
+        private IEnumerable<GameObject> SelfAndAncestors()
+        {
+            for (Transform t = transform; t != null; t = t.parent) yield return t.gameObject;
+        }
+
+        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
+        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
+
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            bool received = false;
+            foreach (Component c in components.ToArray())
+                if (c is MonoBehaviour mb && c) received |= EngineLoop.CallMessage(mb, methodName, value);
+            if (!received && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
+
+        public void SendMessageUpwards(string methodName, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            foreach (GameObject g in SelfAndAncestors().ToArray()) g.SendMessage(methodName, null, SendMessageOptions.DontRequireReceiver);
+        }
+
+        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+        public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
+        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
+
+        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
+        {
+            foreach (GameObject g in SelfAndDescendants(false).ToArray()) g.SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
+        }
+
+        public static GameObject Find(string name)
+        {
+            if (name.Contains("/"))
+            {
+                string[] parts = name.Trim('/').Split(new[] { '/' }, 2);
+                foreach (GameObject root in EngineLoop.Objects.Where(g => g.transform.parent == null && g.name == parts[0] && g.activeInHierarchy))
+                {
+                    Transform t = parts.Length > 1 ? root.transform.Find(parts[1]) : root.transform;
+                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+                }
+                return null;
+            }
+            return EngineLoop.Objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+        }
+
+        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
+        public static GameObject FindGameObjectWithTag(string tag) { return EngineLoop.Objects.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
+        public static GameObject[] FindGameObjectsWithTag(string tag) { return EngineLoop.Objects.Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
+
+        public static GameObject CreatePrimitive(PrimitiveType type) { return new GameObject(type.ToString()); }
+
+        // Copies the object, its children and their components. A component's fields that point into the
+        // copied hierarchy point to the copy; other references are shared, as Unity's Instantiate does.
+        internal static GameObject CloneHierarchy(GameObject original, Transform parent, bool worldPositionStays)
+        {
+            var map = new Dictionary<Object, Object>();
+            GameObject copy = CloneObjects(original, map);
+            copy.name = original.name + "(Clone)";
+            foreach (var pair in map.ToArray())
+                if (pair.Value is Component c) RemapFields(c, map);
+            copy.transform.parent = null;
+            if (parent != null) copy.transform.SetParent(parent, worldPositionStays);
+            foreach (var pair in map)
+                if (pair.Value is GameObject g) EngineLoop.Register(g);
+            foreach (var pair in map)
+                if (pair.Value is Component c) EngineLoop.ComponentAdded(c);
+            return copy;
+        }
+
+        private static GameObject CloneObjects(GameObject original, Dictionary<Object, Object> map)
+        {
+            var copy = (GameObject)original.MemberwiseCloneObject();
+            copy.components = new List<Component>();
+            copy.dontDestroyOnLoad = false;
+            copy.sceneName = SceneManagement.SceneManager.GetActiveScene().name;
+            map[original] = copy;
+            foreach (Component c in original.components)
+            {
+                var cc = (Component)c.MemberwiseCloneObject();
+                cc.Attach(copy);
+                copy.components.Add(cc);
+                map[c] = cc;
+                if (cc is Transform t) { copy.cachedTransform = t; t.children = new List<Transform>(); }
+            }
+            foreach (Transform child in original.transform.children)
+            {
+                GameObject childCopy = CloneObjects(child.gameObject, map);
+                childCopy.transform.parentTransform = copy.transform;
+                copy.transform.children.Add(childCopy.transform);
+            }
+            return copy;
+        }
+
+        private static void RemapFields(Component c, Dictionary<Object, Object> map)
+        {
+            for (Type t = c.GetType(); t != null && t != typeof(Component); t = t.BaseType)
+            {
+                if (t.Assembly == typeof(GameObject).Assembly && t != c.GetType()) break;
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (typeof(Object).IsAssignableFrom(f.FieldType) && f.GetValue(c) is Object o && map.TryGetValue(o, out Object mapped))
+                        f.SetValue(c, mapped);
+                }
+            }
+        }
+    }
+
+    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+}
