@@ -1,14 +1,15 @@
 using System;
 using System.Linq;
+using Lobby;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
 namespace Player
 {
     /// <summary>
-    /// Starts the game as the Unity host does: registers the scenes, loads the first one (Splash)
-    /// and runs frames on the clock until the flow reaches a scene with nothing registered yet or
-    /// the frame limit.
+    /// Starts the game as the Unity host does: starts the lobby stand-in on this machine, registers
+    /// the scenes, loads the first one (Splash) and runs frames on the clock until the flow reaches a
+    /// scene with nothing registered yet or the frame limit.
     /// </summary>
     public static class Program
     {
@@ -16,18 +17,23 @@ namespace Player
 
         public static int Main(string[] args)
         {
-            EngineLoop.RealTime = true;
-            Scenes.Register();
-            SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("== scene " + scene.name + " loaded at " + Time.time.ToString("F2") + " s");
+            using (var lobby = new LobbyServer(LobbyServer.FindContentFolder()))
+            {
+                lobby.Start();
+                Console.WriteLine("== lobby stand-in on 127.0.0.1:" + lobby.Port);
+                EngineLoop.RealTime = true;
+                Scenes.Register(lobby.Port);
+                SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("== scene " + scene.name + " loaded at " + Time.time.ToString("F2") + " s");
 
-            SceneManager.LoadScene("Splash");
-            EngineLoop.RunUntil(() => EngineLoop.LoadedScenes.Any(s => !EngineLoop.IsSceneRegistered(s)), MaxFrames);
+                SceneManager.LoadScene("Splash");
+                EngineLoop.RunUntil(() => EngineLoop.LoadedScenes.Any(s => !EngineLoop.IsSceneRegistered(s)), MaxFrames);
 
-            string last = EngineLoop.LoadedScenes.LastOrDefault();
-            if (last != null && !EngineLoop.IsSceneRegistered(last))
-                Console.WriteLine("== the scene " + last + " has nothing registered yet: the start stops here.");
-            else
-                Console.WriteLine("== stopped after " + MaxFrames + " frames in " + last);
+                string last = EngineLoop.LoadedScenes.LastOrDefault();
+                if (last != null && !EngineLoop.IsSceneRegistered(last))
+                    Console.WriteLine("== the scene " + last + " has nothing registered yet: the start stops here.");
+                else
+                    Console.WriteLine("== stopped after " + MaxFrames + " frames in " + last);
+            }
             return 0;
         }
     }

@@ -1,3 +1,4 @@
+using Lanes;
 using UnityEngine;
 
 namespace Player
@@ -11,12 +12,34 @@ namespace Player
         /// <summary>Seconds the splash screen holds before GameFlow is activated.</summary>
         public const float SplashDelay = 1.5f;
 
-        public static void Register()
+        /// <summary>Registers the scenes; the session is pointed at the lobby on this machine's port.</summary>
+        public static void Register(int lobbyPort)
         {
             EngineLoop.RegisterScene("Splash", () =>
             {
                 var splash = new GameObject("Splash").AddComponent<Splash>();
                 splash.delay = SplashDelay;
+            });
+
+            EngineLoop.RegisterScene("GameFlow", () =>
+            {
+                // The session, the profile, the tutorial and the tracking live across scenes; the
+                // code keeps the first of each and the scene's copy steps aside.
+                if (ClientSession.instance == null)
+                {
+                    var session = new GameObject("ClientSession");
+                    session.SetActive(false);
+                    var client = session.AddComponent<ClientSession>();
+                    client.localhost = true;
+                    client.tcpPort = lobbyPort;
+                    Object.DontDestroyOnLoad(session);
+                    session.AddComponent<PlayerProfile>();
+                    session.AddComponent<TrackingClient>();
+                    session.SetActive(true);
+                }
+                if (Tutorial.Instance == null)
+                    new GameObject("Tutorial").AddComponent<Tutorial>();
+                new GameObject("GameFlow").AddComponent<GameFlow>();
             });
         }
     }

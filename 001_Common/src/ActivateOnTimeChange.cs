@@ -1,6 +1,7 @@
 using UnityEngine;
 
 using Common;
+using GameObject = UnityEngine.GameObject;
 
 /// <summary>
 /// Shows activate once the match clock crosses secondsToActivate, then disables itself.

@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using Lanes;
-using Lanes.Users;
 
 public class AddFriend : MonoBehaviour
 {

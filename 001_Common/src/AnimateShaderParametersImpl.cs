@@ -317,7 +317,7 @@ public class AnimateShaderParametersImpl : MonoBehaviour
                 numbers.Cast<Property>(),
                 texOffset.Cast<Property>(),
                 texScale.Cast<Property>()
-            }).Concat();
+            }).SelectMany(s => s);
         }
     }
 }

@@ -1,3 +1,4 @@
+using Gacha = ServiceMessages.Gacha;
 using UnityEngine;
 using System.Linq;
 using ServiceMessages;

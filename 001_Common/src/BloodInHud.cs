@@ -1,5 +1,6 @@
 using UnityEngine;
 using Common;
+using GameObject = UnityEngine.GameObject;
 
 public class BloodInHud : MonoBehaviour
 {

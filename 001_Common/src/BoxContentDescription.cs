@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using Lanes;
-using Lanes.Utilities;
 
 
 

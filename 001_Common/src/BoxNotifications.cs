@@ -59,7 +59,7 @@ public class BoxNotifications : MonoBehaviour
         freeGachas = 0;
         foreach (var p in Content.Shop)
         {
-            if(p.Value.isActive && p.Value.type == Lanes.ShopItemType.FreeGacha)
+            if(p.Value.isActive && p.Value.type == Lanes.ShopItem.Type.free)
             {
                 // Remaining time is the timer minus the seconds since last_free_gacha, e.g. 14400
                 // - 14500 = -100, which counts as ready. Every free gacha shares this one

@@ -71,7 +71,7 @@ public class ButtonStandardClanHUD : MonoBehaviour {
 			// The plural text with a count is used when two or more battles remain; otherwise the
 			// single-battle text is used. For example, with a threshold of 5 and 3 battles played,
 			// the count shown is 2.
-			this.tooltiptext.text = this.minBattles - battles > 1 ? LocUtils.Localize ("TID_TUTORIAL_TOOLTIP_LOCKED", "" + (this.minBattles - battles)) : LocUtils.Localize ("TID_CLAN_TOOLTIP_LOCKED_ONE");
+			this.tooltiptext.text = this.minBattles - battles > 1 ? InGame.Utils.LocUtils.Localize ("TID_TUTORIAL_TOOLTIP_LOCKED", "" + (this.minBattles - battles)) : InGame.Utils.LocUtils.Localize ("TID_CLAN_TOOLTIP_LOCKED_ONE");
 			PlayTweens.ResetAndPlay (tooltipClanBlocked, 90);
 		}
 	}

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using Common;
+using GameObject = UnityEngine.GameObject;
 using Lanes;
 using InGame.Utils;
 using CoreGame;
@@ -1102,7 +1103,7 @@ public class CameraController : MonoBehaviour {
                     0f;
                 // Units not on the player's team use the right-side shifts, the player's own units
                 // the left-side ones.
-                viewportPosCharacter -= objToFollowModelConnection.model.team != GameUtils.GetPlayerTeam() ?
+                viewportPosCharacter -= objToFollowModelConnection.model.team != CoreGame.GameUtils.GetPlayerTeam() ?
                     new Vector3(followRightHorizontalShift + followHorizontalShift, followRightVerticalShift + followCenterWeight * verticalShift, 0) :
                     new Vector3(followLeftHorizontalShift + followHorizontalShift, followLeftVerticalShift + followCenterWeight * verticalShift, 0);
             }

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System;
 using System.Linq;
+using InGame.Utils;
 
 public class CampaignContainerPVE : MonoBehaviour {
 

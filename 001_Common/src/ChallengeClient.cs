@@ -323,7 +323,7 @@ public class ChallengeClient : MonoBehaviour
 				ChallengeAcceptedId == friendId)
 			{
 				// A status message with no second value counts as active.
-				bool isActive = (m.Count() > 1) ? m.GetBoolean(1) : true;
+				bool isActive = (m.Count > 1) ? m.GetBoolean(1) : true;
 				if (!isActive)
 				{
 					CancelChallengeFriends();

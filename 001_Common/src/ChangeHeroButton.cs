@@ -1,6 +1,5 @@
 using UnityEngine;
 using InGame.Utils;
-using InGame.Profiler;
 using System.Linq;
 
 /// <summary>
@@ -59,7 +58,7 @@ public class ChangeHeroButton : MonoBehaviour {
 
 		// If the current hero is not in the list, IndexOf gives -1. Adding an offset of 1 then
 		// lands on index 0, the first card.
-		var index = names.IndexOf(CurrentHero.id) + offset;
+		var index = names.IndexOf(n => n == CurrentHero.id) + offset;
 		return names.ElementAtChecked(index);
 	}
 

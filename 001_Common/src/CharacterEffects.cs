@@ -4,10 +4,7 @@ using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
 using InGame.Utils;
-using Common.Utils;
-using CoreGame.Definition;
 
-using Messages = Common.Messages;
 
 public class CharacterEffects : UseViewEffectsData, Common.ViewInterface
 {
@@ -418,7 +415,7 @@ public class CharacterEffects : UseViewEffectsData, Common.ViewInterface
     private void StopFX()
     {
         StopParticles();
-        var powers = new Common.PowerType[] { Common.PowerType.Active, Common.PowerType.Automatic, Common.PowerType.None }.Sequence();
+        var powers = LinqEx.Sequence(new Common.PowerType[] { Common.PowerType.Active, Common.PowerType.Automatic, Common.PowerType.None });
         foreach (var power in powers)
         {
             AttackData attackData;
@@ -604,7 +601,7 @@ public class CharacterEffects : UseViewEffectsData, Common.ViewInterface
 
         // Effects are killed and particles stopped before the death effect is set, so the death
         // effect is not cut off as well.
-        viewEffect.KillFx();
+        viewEffect.KillFx(0);
         ParticleSystem[] particles = GetComponentsInChildren<ParticleSystem>(true);
         foreach (ParticleSystem particle in particles)
         {

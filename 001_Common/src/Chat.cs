@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Common;
+using GameObject = UnityEngine.GameObject;
 using InGame.Utils;
 using Lanes;
 using ServiceMessages;

@@ -6,8 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using InGame.Utils;
 using Common;
-using iphelper;
-using Services;
+using GameObject = UnityEngine.GameObject;
 
 /// <summary>
 /// Clan chat panel: keeps one ChatMessageController row per inbox message under the table, sorted

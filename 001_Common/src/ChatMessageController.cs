@@ -1,9 +1,9 @@
 using System;
 using UnityEngine;
 using Lanes;
-using iphelper;
 using InGame.Utils;
 using Common;
+using GameObject = UnityEngine.GameObject;
 using System.Linq;
 using ServiceMessages;
 

@@ -2,6 +2,7 @@ using UnityEngine;
 using ServiceMessages;
 using System.Collections.Generic;
 using Common;
+using GameObject = UnityEngine.GameObject;
 using Lanes;
 using Model;
 

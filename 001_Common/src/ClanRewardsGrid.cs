@@ -4,6 +4,7 @@ using System.Linq;
 using ServiceMessages;
 using UnityEngine;
 using Model;
+using ClanShop = Model.ClanShop;
 
 /// <summary>
 /// Shows the clan coins won in a reward, then flies each one into the matching slot of the balance

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ClientDataSnapshot;
 using Lanes;
 using ServiceMessages;
 

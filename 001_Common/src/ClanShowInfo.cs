@@ -1,6 +1,5 @@
 using UnityEngine;
 using Lanes;
-using ClientDataSnapshot;
 using ServiceMessages;
 
 /// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using ServiceMessages;
 using Lanes;
 using System;
-using ClientDataSnapshot;
 
 /// <summary>
 /// Asks the server for clans suggested for the player's country as soon as the panel opens.

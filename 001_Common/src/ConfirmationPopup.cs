@@ -1,4 +1,3 @@
-using Lanes.Utils;
 using ServiceMessages;
 using UnityEngine;
 

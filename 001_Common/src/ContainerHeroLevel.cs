@@ -2,6 +2,7 @@ using Model;
 using ServiceMessages;
 using UnityEngine;
 using Common;
+using GameObject = UnityEngine.GameObject;
 using InGame.Utils;
 using System;
 

@@ -3,6 +3,7 @@ using Model;
 using ServiceMessages;
 using UnityEngine;
 using Common;
+using GameObject = UnityEngine.GameObject;
 using System.Linq;
 
 public class ContainerHeroPowerup : MonoBehaviour

@@ -1,3 +1,4 @@
+using GameObject = UnityEngine.GameObject;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -129,7 +129,7 @@ public class CoopManager : MonoBehaviour
     IEnumerator SendTeam()
     {
         yield return new WaitForEndOfFrame();
-        PlayerIOClient.Message msg = PlayerIOClient.Message.Create("TeamLobbyTeamSelected");
+        Message msg = Message.Create("TeamLobbyTeamSelected");
         List<string> army = PlayerProfile.Instance.data.armies[PlayerProfile.Instance.data.currentArmy].heroes;
         foreach (string hero in army)
             msg.Add(hero);

@@ -1,4 +1,5 @@
 using Common;
+using GameObject = UnityEngine.GameObject;
 using Lanes;
 using ServiceMessages;
 using UnityEngine;

@@ -2,6 +2,8 @@ using Common;
 using Messages;
 using Model;
 using ServiceMessages;
+using Tournament = Model.Tournament;
+using SkullBox = Model.SkullBox;
 using System;
 using System.Collections;
 using System.Linq;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Linq;
 using Common;
+using GameObject = UnityEngine.GameObject;
 
 public class DragDropUnit : UIDragDropItem {
 	

@@ -1,6 +1,5 @@
 using Messages;
 using UnityEngine;
-using InGame.Utils.UnityUtils;
 
 public class EliteCurrentELO : MonoBehaviour 
 {

@@ -1,6 +1,5 @@
 using Messages;
 using UnityEngine;
-using InGame.Utils.UnityUtils;
 using ServiceMessages;
 
 public class EliteDifferenceELO : MonoBehaviour 

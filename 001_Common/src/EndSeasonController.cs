@@ -3,7 +3,6 @@ using Lanes;
 using Model;
 using System.Collections;
 using ServiceMessages;
-using ArabicSupport;
 using InGame.Utils;
 
 public class EndSeasonController : MonoBehaviour {

@@ -60,7 +60,7 @@ public class EndSeasonReward : MonoBehaviour
         {
             SetReward(bundle);
 
-            Tracking.TrackingClient.trackReward(
+            TrackingClient.trackReward(
                 bundle,
                 "season_end",
                 rank);
@@ -72,7 +72,7 @@ public class EndSeasonReward : MonoBehaviour
                     "seasonID", PlayerProfile.Instance.data.pub.season,
                     "seasonRank", PlayerProfile.Instance.data.last_season_rank
                 };
-            Tracking.TrackingClient.trackEvent("seasonReward", Tracking.Params(keyValues), true);
+            TrackingClient.trackEvent("seasonReward", Tracking.Params(keyValues), true);
         }
         else
         {

@@ -1,7 +1,5 @@
 using Common;
-using InGame.CleftFX;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Holds a simulation object slot, created empty with a null argument.

@@ -149,7 +149,7 @@ public class FeedsDownloader : MonoBehaviour
     void ParseFeeds(Dictionary<string, object> dict)
     {
         // Language is read once at parse time, so texts don't follow later language changes.
-        string lang = LocUtils.GetLanguage();
+        string lang = InGame.Utils.LocUtils.GetLanguage();
 
         List<object> table = (List<object>)dict["Feeds"];
         foreach (List<object> row in table)

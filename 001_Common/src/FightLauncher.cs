@@ -6,9 +6,8 @@ using ServiceMessages;
 using InGame.Utils;
 using System;
 using System.Collections.Generic;
-using Tracking;
+using GameObject = UnityEngine.GameObject;
 using UnityEngine.SceneManagement;
-using UnityExtension;
 
 /// <summary>
 /// Starts fights. Each path first flushes the profile and only launches after the server

@@ -1,3 +1,4 @@
+using GameObject = UnityEngine.GameObject;
 using Common;
 using InGame.Utils;
 using ServiceMessages;

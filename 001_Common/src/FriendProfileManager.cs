@@ -106,7 +106,7 @@ public class FriendProfileManager : MonoBehaviour
 		base.gameObject.GetComponent<ListUnlockedHeroes>().init (profile.unlocked_heroes);
 
         int collectiblesTotalAmount = 0;
-        foreach (Collectible item in profile.collectibles)
+        foreach (ServiceMessages.Collectible item in profile.collectibles)
         {
             collectiblesTotalAmount += item.amount;
         }

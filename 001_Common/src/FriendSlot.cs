@@ -308,7 +308,7 @@ public class FriendSlot : MonoBehaviour
 
         if (LabelTokensOwned)
         {
-            Token token = playerProfile.data.tokens.FirstOrDefault(t => t.id == giftStatus.gift_request);
+            ServiceMessages.Token token = playerProfile.data.tokens.FirstOrDefault(t => t.id == giftStatus.gift_request);
 
             // The icon turns grey when the request is filled or the player owns none of the token.
             if (hasRequestedGift && token != null && token.quantity > 0)
@@ -368,7 +368,7 @@ public class FriendSlot : MonoBehaviour
 
     public void OnButtonSendGiftClick()
     {
-        Token token = PlayerProfile.Instance.data.tokens.FirstOrDefault(t => t.id == giftStatus.gift_request);
+        ServiceMessages.Token token = PlayerProfile.Instance.data.tokens.FirstOrDefault(t => t.id == giftStatus.gift_request);
 
         // A running timer means a batch is open; each tap adds one token and restarts the 3 second
         // wait.

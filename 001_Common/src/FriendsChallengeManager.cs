@@ -54,12 +54,12 @@ public class FriendsChallengeManager : MonoBehaviour
         {
             AvatarManager.Instance.Show(
                 yourAvatarMask,
-                InGame.Utils.PlayerProfile.Instance.data.pub.avatar,
+                PlayerProfile.Instance.data.pub.avatar,
                 AvatarManager.Type.sprite);
         }
         
         if (yourName != null)
-            yourName.text = InGame.Utils.PlayerProfile.Instance.data.pub.username.ToUpper();
+            yourName.text = PlayerProfile.Instance.data.pub.username.ToUpper();
         
         if (ChallengeClient.Instance.IsBroadcastChallenge)
         {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using ServiceMessages;
 using Lanes;
-using Lanes.User;
 using Model;
 
 /// <summary>

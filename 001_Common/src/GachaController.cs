@@ -6,7 +6,7 @@ using Lanes;
 using Model;
 using ServiceMessages;
 using UnityEngine;
-using ServiceMessagesExtensions;
+using GameObject = UnityEngine.GameObject;
 using System.Linq;
 
 public class GachaController : MonoBehaviour
@@ -335,7 +335,7 @@ public class GachaController : MonoBehaviour
 
                 var trackData = Tracking.Params("boxType", boxId, "reward", Tracking.RewardFromBundle (boxId, rewards),
                     "unlockCounter", playerData.gacha_unlocker_throws,
-                    "activityBonus", (int) Gacha.GetActivityBonus(playerData, Content.Parser, CurrentServerTime.Instance.now())
+                    "activityBonus", (int) Model.Gacha.GetActivityBonus(playerData, Content.Parser, CurrentServerTime.Instance.now())
                 );
                 if (rewards.heroUnlocks.Count > 0)
                     trackData.Add ("characterID", rewards.heroUnlocks [0]);
@@ -877,7 +877,7 @@ public class GachaController : MonoBehaviour
         }
     }
 
-    private void ChangeBoxAppearance (Gacha box, int i)
+    private void ChangeBoxAppearance (ServiceMessages.Gacha box, int i)
     {
         if (box == null || !boxes [i])
             return;

@@ -7,7 +7,6 @@ using ServiceMessages;
 using Messages;
 using CoreGame;
 using InGame.Utils;
-using Common.ClanBoss;
 using Lanes;
 using View = InGame.View;
 using UnityEngine;
@@ -192,7 +191,7 @@ public class GameManager : MonoBehaviour {
         // If neither GameStartInfo nor GameStateRestore arrives within GAME_START_TIMEOUT seconds
         // (default 5), the timeout fires.
         timeout = gameObject.AddMissingComponent<TimeOut>();
-        timeout.timeoutSeconds = Content.Parser.Globals.GetInt("GAME_START_TIMEOUT", defaultValue: 5);
+        timeout.timeoutSeconds = Content.Parser.Globals.GetInt("GAME_START_TIMEOUT", 5);
         timeout.Begin("game_start_timeout");
     }
 
@@ -1168,7 +1167,7 @@ public class GameManager : MonoBehaviour {
     }
 
     internal void DevelopmentKill(Common.GameObject go) {
-        Common.GameUtils.OnUnitDied( new AttackContext( null, go, simulation, new HitParams() ) );
+        Common.GameUtils.OnUnitDied( new AttackContext( null, go, simulation, new HitParams(), null ) );
 
         ServiceMessages.Message m = ServiceMessages.Message.Create("DevelopmentKill", go.gameObjectId);
         gameClient.Send( m );
@@ -1220,7 +1219,7 @@ public class GameManager : MonoBehaviour {
         int totalDamage, totalHp, totalTitanLevel;
 
         ServiceMessages.PlayerProfileData profile = PlayerProfile.Instance.data;
-        Common.GameUtils.GetTeamStats (profile, content: Lanes.CoreContent.ContentParser, totalDamage: out totalDamage, totalHp: out totalHp, totalTitanLevels: out totalTitanLevel);
+        Common.GameUtils.GetTeamStats (profile, content: Lanes.CoreContent.ContentParser, damage: out totalDamage, hitPoints: out totalHp, levels: out totalTitanLevel);
 
         isPlayingAgainstVictimBot = Bot.ShouldFightAgainstVictimBot(profile, Content.Parser);
         
@@ -1284,7 +1283,7 @@ public class GameManager : MonoBehaviour {
         int totalDamage, totalHp, totalTitanLevel;
         
         ServiceMessages.PlayerProfileData profile = PlayerProfile.Instance.data;
-        Common.GameUtils.GetTeamStats (profile, content: Lanes.CoreContent.ContentParser, totalDamage: out totalDamage, totalHp: out totalHp, totalTitanLevels: out totalTitanLevel);
+        Common.GameUtils.GetTeamStats (profile, content: Lanes.CoreContent.ContentParser, damage: out totalDamage, hitPoints: out totalHp, levels: out totalTitanLevel);
 
         TimeSpan  duration = DateTime.Now - gameStarted;
 
@@ -1369,7 +1368,7 @@ public class GameManager : MonoBehaviour {
                 var key = result.profile.slot_boxes.boxes[i].id.ToString();
                 if (Content.BoxesCycle.ContainsKey(key)) {
                     var box = Content.Boxes[Content.BoxesCycle[key].box_name];
-                    rewards.gachas.Add(new Gacha {type=box.id});
+                    rewards.gachas.Add(new ServiceMessages.Gacha {type=box.id});
                 }
             }
         }
@@ -1402,7 +1401,7 @@ public class GameManager : MonoBehaviour {
         // keys.
         for (int i = 0; i < 5; i++) {
             string unitId = Common.GameUtils.GetTeamUnitAt(profile, i);
-            var unit = profile.AllAvailableUnits(term: false, deck: true).Where(o => o.name == unitId).LastInOrder(u => u.level);
+            var unit = profile.AllAvailableUnits(false, true).Where(o => o.name == unitId).LastInOrder(u => u.level);
             
             if (unit != null) {
                 var gameConfig = GetPlayerConfig();
@@ -1475,7 +1474,7 @@ public class GameManager : MonoBehaviour {
     
     internal float GetRetreatCost()
     {
-        return MoveComponent.GetRetreatCost( simulation );
+        return MoveComponent.GetRetreatCost( simulation, 1f );
     }
 
     internal bool ManyUnitsExist(string name) {

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Linq;
 using UnityEngine;
 
-using IdleGame;
 using CoreGame;
 
 public class GameOverSequence : MonoBehaviour

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Lanes;
 using InGame.Utils;
-using Lanes.Client.NetworkHandlers;
 using Model;
 
 /// <summary>

@@ -1,8 +1,6 @@
 using UnityEngine;
 using InGame.Utils;
 using Lanes;
-using Lanes.Model;
-using PlayerModels;
 using Model;
 
 /// <summary>

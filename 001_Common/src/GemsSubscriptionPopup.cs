@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using InGame.Utils;
-using Lanes.Model;
 using Model;
 
 /// <summary>

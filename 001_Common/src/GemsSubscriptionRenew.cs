@@ -1,6 +1,5 @@
 using UnityEngine;
 using Lanes;
-using Lanes.Model;
 using Model;
 
 /// <summary>

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Linq;
 using ServiceMessages;
 using Lanes;
+using Token = ServiceMessages.Token;
 
 public class GiftTokenCard : MonoBehaviour 
 {

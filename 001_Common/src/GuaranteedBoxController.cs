@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-using Lanes.Client.NetworkHandlers;
 using InGame;
 using ServiceMessages;
 using Lanes;

@@ -1,3 +1,4 @@
+using GameObject = UnityEngine.GameObject;
 using UnityEngine;
 using System;
 using Lanes;

@@ -1,5 +1,6 @@
 using Common;
-using GameLanes.MessageCatalog;
+using GameObject = UnityEngine.GameObject;
+using Token = ServiceMessages.Token;
 using InGame.Utils;
 using Lanes;
 using Model;

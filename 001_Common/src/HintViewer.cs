@@ -638,15 +638,15 @@ public class HintViewer : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// More than one target shows the Selected state, exactly one shows Default. Targets dropped
+	/// More than one target shows the Multiple state, exactly one shows Single. Targets dropped
 	/// since the last frame and dead targets are disabled. Only living targets are remembered, so
 	/// RestoreTargets can clear them later.
 	/// </summary>
 	void UpdateCurrentTargets(IEnumerable<Common.GameObject> targets, Color hintColor) {
 		var state =
 			targets.Count() == 0 ? HintTarget.TargetState.Disabled
-			: targets.Count() == 1 ? HintTarget.TargetState.Default
-			: HintTarget.TargetState.Selected;
+			: targets.Count() == 1 ? HintTarget.TargetState.Single
+			: HintTarget.TargetState.Multiple;
 
 		foreach (var old in curTargets.Except(targets))
 			SetTargetArrowState(old, HintTarget.TargetState.Disabled, hintColor);

@@ -3,7 +3,6 @@ using System.Linq;
 using CoreGame;
 using InGame.Utils;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Singleton set in Start that shows pooled heal, damage, energy and critical popups over world

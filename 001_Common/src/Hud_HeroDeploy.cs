@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Common;
 using Lanes;
-using CoreLanes;
 using Messages;
 using I2.Loc;
 

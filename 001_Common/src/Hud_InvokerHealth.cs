@@ -2,14 +2,10 @@ using System.Collections;
 using System.Collections.Generic;
 using CoreGame;
 using InGame;
-using InGame.ActorComponents;
 using Lanes;
 using UnityEngine;
 using Common;
 using Messages;
-using Common.Fsm;
-using Common.Fsm.Actions;
-using Common.Fsm.Conditionals;
 
 /// <summary>
 /// Binds a health bar and a shield bar to one invoker, the player's or the enemy's as chosen by

@@ -8,6 +8,7 @@ using InGame.Utils;
 using ServiceMessages;
 using System.Runtime.CompilerServices;
 using Common;
+using GameObject = UnityEngine.GameObject;
 
 public class InboxController : MonoBehaviour
 {

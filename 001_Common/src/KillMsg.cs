@@ -101,7 +101,7 @@ public class KillMsg : MonoBehaviour
         if (unitSprite)
         {
             if (unit != null)
-                unitSprite.sprite2D = unit.Stats.name.GetUnitAvatar(avatarType);
+                unitSprite.sprite2D = UnitExtensions.GetUnitAvatar(unit.Stats.name, avatarType);
             else
                 unitSprite.sprite2D = null;
         }

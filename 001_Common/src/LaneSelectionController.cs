@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using CoreGame;
-using DG.Tweening;
 using Lanes;
 using UnityEngine;
 

@@ -356,7 +356,7 @@ public class LocalGameClient : MonoBehaviour, GameClient
             {
                 invoker.StatsComponent.RemoveModifiers("<internal-mana-reload-rate>");
                 if(manaReloadRate >= 0)
-                    invoker.StatsComponent.AddModifiers(new StatModifier[]
+                    invoker.StatsComponent.AddModifiers(LinqEx.Sequence(new StatModifier[]
                     {
                     new StatModifier()
                     {
@@ -372,7 +372,7 @@ public class LocalGameClient : MonoBehaviour, GameClient
                         flags = StatModifierFlags.Stack,
                         sum = manaReloadRate
                     },
-                        }.Sequence());
+                        }));
             }
         }
     }
@@ -392,7 +392,7 @@ public class LocalGameClient : MonoBehaviour, GameClient
             {
                 subheroObjectId.StatsComponent.RemoveModifiers("<internal-dps>");
                 if (value != 0)
-                    subheroObjectId.StatsComponent.AddModifiers(new StatModifier[]
+                    subheroObjectId.StatsComponent.AddModifiers(LinqEx.Sequence(new StatModifier[]
                     {
                     new StatModifier()
                     {
@@ -401,7 +401,7 @@ public class LocalGameClient : MonoBehaviour, GameClient
                         flags = StatModifierFlags.Stack,
                         factor = value
                     }
-                        }.Sequence());
+                        }));
             }
         }
     }

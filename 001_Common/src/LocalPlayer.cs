@@ -23,6 +23,15 @@ public class LocalPlayer : LanePlayer
         return 0;
     }
 
+    public void Dispose()
+    {
+    }
+
+    public string GetName()
+    {
+        return profile.pub.username;
+    }
+
     public string GetUserId()
     {
         return profile.pub.id;

@@ -1,4 +1,3 @@
-using InGame.Cache;
 using InGame.Utils;
 using System;
 using System.Collections;
@@ -374,7 +373,7 @@ public class MainMenuCamera : MonoBehaviour {
 
         // Only these component types survive, so game logic on the prefab never runs in the menu;
         // the FakeModel added above is removed here too.
-        var componentCull = new[] { typeof(Transform), typeof(CapsuleCollider), typeof(Animator), typeof(AnimBridge), typeof(ProfileHeroController), typeof(UseViewEffectsData), typeof(SkinManager) }.Sequence();
+        var componentCull = LinqEx.Sequence(new[] { typeof(Transform), typeof(CapsuleCollider), typeof(Animator), typeof(AnimBridge), typeof(ProfileHeroController), typeof(UseViewEffectsData), typeof(SkinManager) });
 
         foreach (var component in heroCharacterAsset.GetComponents(typeof(Component)).Where(c => !componentCull.Contains(c.GetType())))
         {
@@ -470,30 +469,30 @@ public class MainMenuCamera : MonoBehaviour {
                     viewFxData.SetupMenu("Locked");
                 }
 
-                viewFxData.UpdateEffects();
+                viewFxData.UpdateEffects(0);
             }
             else if (newUnitModel != null && newUnitModel.isNew)
             {
                 viewFxData.SetupMenu("Unlock");
-                viewFxData.UpdateEffects();
+                viewFxData.UpdateEffects(0);
             }
 			break;
 
 		case PrefabLoadContext.GachaUnlock:
             viewFxData.SetupMenu("Altar");
-            viewFxData.UpdateEffects();
+            viewFxData.UpdateEffects(0);
 			break;
 
         case PrefabLoadContext.BattleUnlock:
             viewFxData.SetupMenu("ResultScreen");
-            viewFxData.UpdateEffects();
+            viewFxData.UpdateEffects(0);
             break;
 
         case PrefabLoadContext.Custom:
             if (!string.IsNullOrEmpty(customSetup))
             {
                 viewFxData.SetupMenu("ResultScreen");
-                viewFxData.UpdateEffects();
+                viewFxData.UpdateEffects(0);
             }
             break;
 
@@ -505,7 +504,7 @@ public class MainMenuCamera : MonoBehaviour {
                 profileController = heroCharacterAsset.AddComponent<ProfileHeroController>();
                 profileController.ChangeAnimation(powerupParam);
                 viewFxData.SetupMenu("Unlock");
-                viewFxData.UpdateEffects();
+                viewFxData.UpdateEffects(0);
                 break;
         }
 

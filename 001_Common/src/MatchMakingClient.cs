@@ -52,7 +52,7 @@ internal class MatchMakingClient : PhotonBaseClient {
             case Common.EGameMode.Casual: lobby = "MatchMakingCasual"; break;
             default: lobby = "MatchMaking"; break;
         }
-        CreateJoinRoom(lobby, emptyArmy, customProperties);
+        CreateJoinRoom(lobby, emptyArmy, customProperties, 0);
         
     }
 

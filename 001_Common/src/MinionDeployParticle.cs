@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using InGame.Utils.UnityUtils;
+using static InGame.Utils.UnityUtils;
 using System;
 
 /// <summary>

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Common;
 using CoreGame;
-using Lanes.Content;
+using static Lanes.Content;
 using Messages;
 using UnityEngine;
 using InGame.View;
@@ -473,7 +473,7 @@ public class MinionView : MonoBehaviour, ViewInterface, HintTargetView
         {
             // The attack animation speed is the inverse of the rate factor. Example: a factor of 2
             // plays at 0.5 speed.
-            animator.SetFloat(AnimParameter.AttackSpeed, model != null ? 1f / model.GetAttackRateFactor() : 0f);
+            animator.SetFloat(AnimParameter.AttackSpeed, model != null ? 1f / Common.GameUtils.GetAttackRateFactor(model) : 0f);
         }
 
         if (animHasParams.Idle)

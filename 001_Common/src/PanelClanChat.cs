@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using ServiceMessages;
-using GameProto;
 using Lanes;
 using System.Linq;
 using InGame.Utils;

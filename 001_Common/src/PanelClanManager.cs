@@ -1,5 +1,4 @@
 using UnityEngine;
-using ClientDataSnapshot;
 using ServiceMessages;
 using Model;
 using System;

@@ -1,4 +1,4 @@
-using Lanes.Content;
+using static Lanes.Content;
 using ServiceMessages;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using Lanes;
-using Lanes.Content;
+using static Lanes.Content;
 using ServiceMessages;
 using System;
 using InGame.Utils;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using ServiceMessages;
 using Model;
 using Lanes;
+using Token = ServiceMessages.Token;
 
 public class PanelGiftsRequest : MonoBehaviour
 {

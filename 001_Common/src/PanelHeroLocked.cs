@@ -6,6 +6,7 @@ using Messages;
 
 using Lanes;
 using Common;
+using GameObject = UnityEngine.GameObject;
 using Model;
 using InGame.Utils;
 

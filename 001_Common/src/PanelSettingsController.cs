@@ -142,9 +142,9 @@ public class PanelSettingsController : MonoBehaviour
 
 	private void updateQualityButton()
 	{
-		if (QualityManager.GetQualityLevel() == QualityManager.QualityLevel.Best)
+		if (QualityManager.GetQualityLevel() == QualityManager.QualityLevel.High)
 		{
-			// Only Best and Good have toggles; other levels leave the toggles unchanged.
+			// Only High and Good have toggles; other levels leave the toggles unchanged.
 			qualityLevelSelection[0].GetComponent<UIToggle>().value = true;
 		}
 		if (QualityManager.GetQualityLevel() == QualityManager.QualityLevel.Good)

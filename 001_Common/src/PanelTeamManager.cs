@@ -1,4 +1,3 @@
-using LanguageData;
 using Lanes;
 using Model;
 using ServiceMessages;

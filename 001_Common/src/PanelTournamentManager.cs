@@ -7,6 +7,7 @@ using System;
 using System.Collections;
 using UnityEngine;
 using Common;
+using GameObject = UnityEngine.GameObject;
 using Object = UnityEngine.Object;
 
 public class PanelTournamentManager : MonoBehaviour
@@ -652,7 +653,7 @@ public class PanelTournamentManager : MonoBehaviour
 		string[] rewardIds = new string[3];
 		foreach (KeyValuePair<string, Lanes.Collectible> collectible in Content.Parser.collectibles)
 		{
-			if (collectible.Value.type != Lanes.Collectible.Type.TOURNAMENT_REWARD)
+			if (collectible.Value.type != Lanes.Collectible.Type.TOURNAMENT)
 			{
 				continue;
 			}

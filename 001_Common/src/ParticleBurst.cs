@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using InGame.Utils.UnityUtils;
+using static InGame.Utils.UnityUtils;
 using System;
 
 public class ParticleBurst : MonoBehaviour 

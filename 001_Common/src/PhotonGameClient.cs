@@ -5,7 +5,6 @@ using System.IO;
 using ServiceMessages;
 using Lanes;
 using InGame.Utils;
-using Lanes.Tools;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Common;
@@ -148,7 +147,7 @@ public class PhotonGameClient : PhotonBaseClient
 		options.Add("client_version", Application.version);
 
 		CreateJoinRoom(
-			roomName: RoomId,
+			roomId: RoomId,
 			roomData: tags,
 			joinData: options,
 			maxPlayers: maxPlayers

@@ -7,6 +7,7 @@ using Lanes;
 using Messages;
 using UnityEngine;
 using Math = System.Math;
+using GameUtils = CoreGame.GameUtils;
 
 /// <summary>
 /// Marker placed at a lane position for an upcoming bonus spawn; counts down in fixed steps and
@@ -26,7 +27,7 @@ public class PickupAnticipation : MonoBehaviour
     float time;
     float startTime;
 
-    public void Init(PlayerCommand serverCommand, Globals globals)
+    public void Init(PlayerCommand serverCommand, Common.Globals globals)
     {
         var st = GameManager.Instance.GetSimulation().GetSpawnBonusTask(serverCommand.key);
         // The countdown runs for the shorter of the spawn task's remaining time and the bonus

@@ -1,6 +1,6 @@
 using ServiceMessages;
 using Model;
-using Lanes.Content;
+using static Lanes.Content;
 using InGame.Utils;
 using UnityEngine;
 

@@ -3,6 +3,7 @@ using UnityEngine;
 using InGame.Utils;
 using Lanes;
 using Model;
+using Token = ServiceMessages.Token;
 
 /// <summary>
 /// Lists gacha rewards, each with a scale tween that starts later than the previous one.
@@ -54,7 +55,7 @@ public class PopUpRewards : MonoBehaviour
                 gameObject.transform.FindChild("name_label").gameObject.GetComponent<UILabel>().text = LocUtils.Localize(Content.UnitsData[unit].name);
                 var avatar = gameObject.transform.FindChild("avatar").gameObject;
                 var myUnit = Model.Unit.FindUnit(unit, PlayerProfile.Instance.data, false);
-                avatar.GetComponent<UI2DSprite>().sprite2D = myUnit.GetAvatarS();
+                avatar.GetComponent<UI2DSprite>().sprite2D = myUnit.GetAvatarS(Lanes.Avatar.Button);
 
                 gameObject.GetComponent<TweenScale>().delay = delayBase * count;
                 count++;

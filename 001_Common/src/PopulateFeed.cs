@@ -30,7 +30,7 @@ public class PopulateFeed : MonoBehaviour
 		// Set only by CloseThis, so disabling the row ends the news feature sequence just when it
 		// was closed through that button.
 		if (continueSequence)
-			Messenger<int>.Broadcast(MessengerEventsEnum.END_FEATURE_SEQUENCE, (int)Feature.NEWS_AND_FEEDS);
+			Messenger<int>.Broadcast(MessengerEventsEnum.END_FEATURE_SEQUENCE, (int)FeatureSequence.Feature.NEWS_FEEDS);
 	}
 
 	public void Setup(NewFeed feed)

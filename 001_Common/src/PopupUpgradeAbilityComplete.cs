@@ -1,6 +1,6 @@
 using UnityEngine;
 using Lanes;
-using Lanes.MetaContentParser;
+using static Lanes.MetaContentParser;
 using ServiceMessages;
 using InGame.Utils;
 

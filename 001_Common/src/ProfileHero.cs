@@ -3,6 +3,7 @@ using System.Collections;
 using ServiceMessages;
 using System;
 using Common;
+using GameObject = UnityEngine.GameObject;
 using Lanes;
 
 /// <summary>

@@ -1,5 +1,5 @@
 using UnityEngine;
-using InGame.Utils.UnityUtils;
+using static InGame.Utils.UnityUtils;
 
 [ExecuteInEditMode]
 public class RandomMove : MonoBehaviour 

@@ -1,9 +1,10 @@
 using UnityEngine;
 using System.Collections;
 using Lanes;
-using Lanes.Content;
+using static Lanes.Content;
 using System.Collections.Generic;
 using Common;
+using GameObject = UnityEngine.GameObject;
 using ServiceMessages;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Lanes.Model;
 
 /// <summary>
 /// Singleton that keeps across scene loads and holds the elo and rank last shown, plus the change
@@ -29,8 +28,8 @@ public class RankController : MonoBehaviour
 
     private void Awake()
     {
-        Messenger.AddListener(Common.MessengerEventsEnum.GAME_ON_FINISHED, OnGameFinished);
-        Messenger.AddListener(Common.MessengerEventsEnum.PROFILE_LOADED, OnProfileLoaded);
+        Messenger.AddListener(MessengerEventsEnum.GAME_ON_FINISHED, OnGameFinished);
+        Messenger.AddListener(MessengerEventsEnum.PROFILE_LOADED, OnProfileLoaded);
 
         // Listeners are added before the duplicate check, and a destroyed duplicate removes its
         // own listeners in OnDestroy.
@@ -47,13 +46,13 @@ public class RankController : MonoBehaviour
 
     private void OnDestroy()
     {
-        Messenger.RemoveListener(Common.MessengerEventsEnum.GAME_ON_FINISHED, OnGameFinished);
-        Messenger.RemoveListener(Common.MessengerEventsEnum.PROFILE_LOADED, OnProfileLoaded);
+        Messenger.RemoveListener(MessengerEventsEnum.GAME_ON_FINISHED, OnGameFinished);
+        Messenger.RemoveListener(MessengerEventsEnum.PROFILE_LOADED, OnProfileLoaded);
     }
 
     private IEnumerator Start()
     {
-        while (!Lanes.ClientSession.IsConnected || !PlayerProfile.IsLoaded || !Lanes.Content.Parser.Downloaded)
+        while (!Lanes.ClientSession.IsConnected || !PlayerProfile.IsLoaded || !Lanes.Content.Downloaded)
             yield return null;
 
         if (!Initialized)

@@ -28,8 +28,8 @@ public class RankPrefab : MonoBehaviour
     private void OnEnable()
     {
         initialized = false;
-        Messenger<int>.AddListener(Common.MessengerEventsEnum.FEATURE_SEQUENCE, StartFeature);
-        Messenger.AddListener(Common.MessengerEventsEnum.UPDATE_RANK_ELO_VALUES, InitRankValues);
+        Messenger<int>.AddListener(MessengerEventsEnum.FEATURE_SEQUENCE, StartFeature);
+        Messenger.AddListener(MessengerEventsEnum.UPDATE_RANK_ELO_VALUES, InitRankValues);
         // initialized is reset each time the widget is enabled, so InitAnimation waits until the
         // controller has data again.
         StartCoroutine(InitRank());
@@ -41,14 +41,14 @@ public class RankPrefab : MonoBehaviour
 
     private void OnDisable()
     {
-        Messenger.RemoveListener(Common.MessengerEventsEnum.UPDATE_RANK_ELO_VALUES, InitRankValues);
-        Messenger<int>.RemoveListener(Common.MessengerEventsEnum.FEATURE_SEQUENCE, StartFeature);
+        Messenger.RemoveListener(MessengerEventsEnum.UPDATE_RANK_ELO_VALUES, InitRankValues);
+        Messenger<int>.RemoveListener(MessengerEventsEnum.FEATURE_SEQUENCE, StartFeature);
         StopAllCoroutines();
     }
 
     private IEnumerator InitRank()
     {
-        while (!Lanes.ClientSession.IsConnected || PlayerProfile.Instance == null || PlayerProfile.Instance.data == null || !Lanes.Content.Parser.Downloaded)
+        while (!Lanes.ClientSession.IsConnected || PlayerProfile.Instance == null || PlayerProfile.Instance.data == null || !Lanes.Content.Downloaded)
             yield return null;
 
         while (!RankController.Instance.Initialized)
@@ -209,7 +209,7 @@ public class RankPrefab : MonoBehaviour
     IEnumerator EndAnimation(float delay)
     {
         yield return new WaitForSeconds(delay);
-        Messenger<int>.Broadcast(Common.MessengerEventsEnum.END_FEATURE_SEQUENCE, 2);
+        Messenger<int>.Broadcast(MessengerEventsEnum.END_FEATURE_SEQUENCE, 2);
     }
 
     IEnumerator ShowEndSeasonTooltip()

@@ -1,4 +1,4 @@
-using Lanes.Content;
+using Parser = Lanes.Content;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

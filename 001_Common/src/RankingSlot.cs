@@ -54,7 +54,7 @@ public class RankingSlot : MonoBehaviour
     {
         StartCoroutine(OnUpdateWatchLive());
 
-        Messenger<string>.AddListener(Common.MessengerEventsEnum.SPECTATOR_BATTLE_NOT_FOUND, OnWatchLiveFailed);
+        Messenger<string>.AddListener(MessengerEventsEnum.SPECTATOR_BATTLE_NOT_FOUND, OnWatchLiveFailed);
 
         isEnabled = true;
     }
@@ -66,7 +66,7 @@ public class RankingSlot : MonoBehaviour
     {
         if (isEnabled)
         {
-            Messenger<string>.RemoveListener(Common.MessengerEventsEnum.SPECTATOR_BATTLE_NOT_FOUND, OnWatchLiveFailed);
+            Messenger<string>.RemoveListener(MessengerEventsEnum.SPECTATOR_BATTLE_NOT_FOUND, OnWatchLiveFailed);
         }
 
         isEnabled = false;

@@ -23,6 +23,15 @@ public class ReplayPlayer : LanePlayer
         return connection.id;
     }
 
+    public void Dispose()
+    {
+    }
+
+    public string GetName()
+    {
+        return profile.pub.username;
+    }
+
     public string GetUserId()
     {
         return profile.pub.id;

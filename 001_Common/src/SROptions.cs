@@ -14,7 +14,6 @@ using Model;
 using QuestModel = Model.Quest;
 using RankModel = Model.Rank;
 
-using PlayerIOClient;
 using ServiceMessages;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -1847,7 +1846,7 @@ public sealed class SROptions
     public void NewBox()
     {
         var profile = PlayerProfile.Instance.data;
-        SlotBoxes.AddNewBox(profile, Lanes.Content.Parser);
+        Model.SlotBoxes.AddNewBox(profile, Lanes.Content.Parser);
         SaveProfile();
 
         // The flag is set from whether a free slot remains after the box is added.
@@ -2564,7 +2563,7 @@ public sealed class SROptions
     public Scene SceneEnum
     {
         // Reads the scene option as text. A name that is not in the enum maps to UNKNOWN.
-        get { return (Scene)SceneStr.ParseEnum<Scene>(); }
+        get { return (Scene)TextUtils.ParseEnum<Scene>(SceneStr); }
         set {
             if (value != Scene.UNKNOWN)
                 SceneStr = value.ToString();

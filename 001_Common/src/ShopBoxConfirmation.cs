@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ServiceMessages;
 using InGame.Utils;
-using InGame.Functions;
 
 /// <summary>
 /// Confirmation popup for one shop box: free boxes on a cooldown, premium boxes paid in gems, and

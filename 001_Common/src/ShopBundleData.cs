@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using Spine.Unity;
+using InGame.Utils;
 using ServiceMessages;
 using Lanes;
 using System.Linq;

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using Lanes;
-using InGame;
+using Utils = InGame.Utils;
 using System.Linq;
 using ServiceMessages;
 using Model;

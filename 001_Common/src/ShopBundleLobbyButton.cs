@@ -2,7 +2,7 @@ using System.Collections;
 using UnityEngine;
 using Lanes;
 using ServiceMessages;
-using InGame;
+using Utils = InGame.Utils;
 using Model;
 
 public class ShopBundleLobbyButton : MonoBehaviour

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Linq;
 using Lanes;
-using InGame;
+using Utils = InGame.Utils;
 using Model;
 using ServiceMessages;
 using UnityEngine;

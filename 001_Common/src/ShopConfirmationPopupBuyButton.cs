@@ -38,7 +38,7 @@ public class ShopConfirmationPopupBuyButton : MonoBehaviour
             {
                 // The gem purchase is applied locally first, then sent to the server, then
                 // PROFILE_LOADED is broadcast so listeners redraw.
-                ShopOffers.BuyByGems(PlayerProfile.Instance.data, Content.Parser, offer_id);
+                Model.ShopOffers.BuyByGems(PlayerProfile.Instance.data, Content.Parser, offer_id);
                 ClientSession.instance.Send("BuyByGems", offer_id);
                 Messenger.Broadcast(MessengerEventsEnum.PROFILE_LOADED);
             }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Engine;
 using InGame.Utils;
 using System.Collections;
 using System.Linq;

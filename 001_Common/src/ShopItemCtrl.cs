@@ -110,7 +110,7 @@ public class ShopItemCtrl : MonoBehaviour
 			PreparaBox ();
 		}
 
-		if (shop_item.type == ShopItem.Type.basic) {
+		if (shop_item.type == ShopItem.Type.free) {
 			// A ready free box is collected straight away without showing the popup, and the
 			// return skips the popup activation at the end.
 			if (caller.isFreeBoxReady) {
@@ -198,7 +198,7 @@ public class ShopItemCtrl : MonoBehaviour
 
 	private void createPopupButtons(ShopItem shop_item)
 	{
-		if(shop_item.type == ShopItem.Type.basic)
+		if(shop_item.type == ShopItem.Type.free)
 		{
 			showButton(freeButton, true, false);
 			showButton(buyButton, false, true);
@@ -310,7 +310,7 @@ public class ShopItemCtrl : MonoBehaviour
 			tween.enabled = true;
 		}
 
-		if(shop_item.type == ShopItem.Type.basic)
+		if(shop_item.type == ShopItem.Type.free)
 		{
 			caller.box_icon.gameObject.SetActive (true);
 		}
@@ -319,7 +319,7 @@ public class ShopItemCtrl : MonoBehaviour
 
 	void Update()
 	{
-		if (shop_item.type == ShopItem.Type.basic) 
+		if (shop_item.type == ShopItem.Type.free) 
 		{
 			if (!caller.isFreeBoxReady) 
 			{
@@ -385,7 +385,7 @@ public class ShopItemCtrl : MonoBehaviour
 			gameObject.SetActive(false);
 			DynamicPanelsController.Instance.showPanelNoGems();
 		}
-		else if(shop_item.type == ShopItem.Type.basic)
+		else if(shop_item.type == ShopItem.Type.free)
 		{
 			collectFreeBox();
 			buyButton.GetComponent<UIPlaySound>().Play();

@@ -1,7 +1,7 @@
 using UnityEngine;
+using GameObject = UnityEngine.GameObject;
 using System.Collections;
 using System;
-using Game.Data;
 using System.Collections.Generic;
 using Common;
 using InGame.Utils;

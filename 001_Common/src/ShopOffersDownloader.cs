@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using SimpleJson;
 using ServiceMessages;
 
 

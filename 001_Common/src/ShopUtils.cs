@@ -3,7 +3,6 @@ using System.Linq;
 
 using UnityEngine;
 
-using ArabicSupport;
 
 using ServiceMessages;
 

@@ -2,9 +2,10 @@ using System;
 using System.Linq;
 using B83.ExpressionParser;
 using Common;
+using GameObject = UnityEngine.GameObject;
 using InGame.Utils;
 using Lanes;
-using Lanes.MetaContentParser;
+using static Lanes.MetaContentParser;
 using ServiceMessages;
 using UnityEngine;
 

@@ -7,6 +7,7 @@ using Lanes;
 using Messages;
 using ServiceMessages;
 using Common;
+using GameObject = UnityEngine.GameObject;
 
 /// <summary>
 /// Fills a UIGrid with one stat row per known parameter, showing the current value and the gain

@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections;
 using System.Linq;
 using Lanes;
-using Lanes.Content;
 using PlayerTeam = Common.PlayerTeam;
 using EGameMode = Common.EGameMode;
 using EGameModeUtils = Common.EGameModeUtils;
@@ -82,7 +81,7 @@ public class SimulationEventMsgManager : MonoBehaviour
 					// Do not activate streaks after the game has ended. This enables
 					// client side effects which are undesired at best.
 					// Issue discovered by a last minute playtest on the proto presentation (May 2014)
-					if(Globals.GetString("KILL_STREAK_MESSAGES") == "1" && !lost)
+					if(Content.Globals.GetString("KILL_STREAK_MESSAGES") == "1" && !lost)
 					{
 						if(isReplay || e.target.team != playerTeam)
 						{
@@ -144,7 +143,7 @@ public class SimulationEventMsgManager : MonoBehaviour
 							}
 						}
 					}
-					if(endKillPoints > 0 && !playerDied && Globals.GetString("SKULLS_FROM_UNITS") != "1")
+					if(endKillPoints > 0 && !playerDied && Content.Globals.GetString("SKULLS_FROM_UNITS") != "1")
 						if(defaultSkullAnchor)
 						{
 							// This uses the particle whose enemy flag differs from whether the
@@ -170,13 +169,13 @@ public class SimulationEventMsgManager : MonoBehaviour
 			case "UnitSpawned":
 				// Slot 3 is the unit this warning treats as the titan. It only triggers for spawns
 				// by another player.
-				if(e.serverCommand.buttonId == Common.GameButton.SpawnUnit && e.serverCommand.key == 3 && e.serverCommand.playerId != GameManager.Instance.GetPlayerConfig().connection.id && Globals.GetString("SHOW_ENEMY_TITAN_WARNING") == "1")
+				if(e.serverCommand.buttonId == Common.GameButton.SpawnUnit && e.serverCommand.key == 3 && e.serverCommand.playerId != GameManager.Instance.GetPlayerConfig().connection.id && Content.Globals.GetString("SHOW_ENEMY_TITAN_WARNING") == "1")
 				{
 					enemyTitanMsg.SetActive(true);
 					if(enemyTitanSprite)
 					{
 						var unitName = GameManager.Instance.GetEnemyConfig().units[3].name;
-						enemyTitanSprite.sprite2D = unitName.GetUnitAvatar(enemyTitanAvatarType);
+						enemyTitanSprite.sprite2D = UnitExtensions.GetUnitAvatar(unitName, enemyTitanAvatarType);
 					}
 					PlayTweens.ResetAndPlay(enemyTitanMsg);
 				}

@@ -3,6 +3,7 @@ using InGame.Utils;
 using Lanes;
 using ServiceMessages;
 using UnityEngine;
+using GameObject = UnityEngine.GameObject;
 
 public class SlotBattleLog : MonoBehaviour
 {

@@ -6,6 +6,7 @@ using UnityEngine;
 using Lanes;
 using ServiceMessages;
 using Model;
+using SlotBoxes = Model.SlotBoxes;
 
 /// <summary>
 /// One chest slot. Its status is worked out from the box data on every Init, and Update refreshes

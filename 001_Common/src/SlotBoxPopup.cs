@@ -1,9 +1,9 @@
 using System;
 using System.Collections;
 using Common;
-using DG.Tweening;
 using ServiceMessages;
 using UnityEngine;
+using GameObject = UnityEngine.GameObject;
 
 /// <summary>
 /// Popup for one slot box; it is filled through the SLOT_BOXES_POPUP message rather than direct

@@ -31,7 +31,7 @@ public class SlotClan : MonoBehaviour
 		bool capacityLeft = clanInfo.currentCapacity < clanInfo.maxCapacity;
 		bool myClan = Model.Clans.isMyClan(clanInfo.id, PlayerProfile.Instance.data.pub);
 
-		join.gameObject.SetActive(clanInfo.access == Model.Clans.Access.OPEN && capacityLeft && !myClan);
+		join.gameObject.SetActive(clanInfo.access == Model.Clans.Access.PUBLIC && capacityLeft && !myClan);
 		request.gameObject.SetActive(clanInfo.access == Model.Clans.Access.PRIVATE && capacityLeft && !myClan);
 		// A request for this clan sent recently keeps the button greyed even after the slot is
 		// rebuilt, since the check is keyed by clan id.
@@ -44,7 +44,7 @@ public class SlotClan : MonoBehaviour
 		// directly when they have no clan.
 		if (ClanManager.Instance.clan != null)
 		{
-			DynamicPanelsController.Instance.showConfirmationPopup(MessengerEventsEnum.CLAN_JOIN, clanInfo: clanInfo);
+			DynamicPanelsController.Instance.showConfirmationPopup(MessengerEventsEnum.CLAN_JOIN, claninfo: clanInfo);
 		}
 		else 
 		{
@@ -65,7 +65,7 @@ public class SlotClan : MonoBehaviour
 		{
 			if (ClanManager.Instance.clan != null)
 			{
-				DynamicPanelsController.Instance.showConfirmationPopup(MessengerEventsEnum.CLAN_JOIN_REQUEST, clanInfo:clanInfo);
+				DynamicPanelsController.Instance.showConfirmationPopup(MessengerEventsEnum.CLAN_JOIN_REQUEST, claninfo:clanInfo);
 			}
 			else
 			{			

@@ -142,7 +142,7 @@ public class SlotClanBox : MonoBehaviour
 			else 
 			{
 				int minSkulls = 0, maxSkulls = 0;
-				int boxIndex = Model.Clans.FindCurrentBoxIndex(content, clanBox.skulls, out minSkulls, out maxSkulls);
+				int boxIndex = Model.Clans.FindCurrentBoxIndex(content, clanBox.skulls, ref minSkulls, ref maxSkulls);
 				SetBarSkulls(clanBox.skulls, minSkulls, maxSkulls);
                 setBoxCounter(boxIndex, false);
 				SetNextBox (boxIndex);
@@ -153,7 +153,7 @@ public class SlotClanBox : MonoBehaviour
 		ClanBox prevClanBox = null;
 		// The previous box sprite is set only when a claim is pending for a box with a known
 		// result.
-		if (clan != null && Model.Clans.CanClaimClanBox(clan, PlayerProfile.Instance.data, CurrentServerTime.Instance.now(), Lanes.Content.Parser, out prevClanBox) && prevClanBox != null) 
+		if (clan != null && Model.Clans.CanClaimClanBox(clan, PlayerProfile.Instance.data, CurrentServerTime.Instance.now(), Lanes.Content.Parser, ref prevClanBox) && prevClanBox != null) 
 		{
 			int boxRewardIndex = Model.Clans.FindClanBoxRewardIndex(Lanes.Content.Parser, prevClanBox.skulls);
 			Bundle reward = Model.Clans.GetClanBoxReward (Lanes.Content.Parser, boxRewardIndex);
@@ -192,7 +192,7 @@ public class SlotClanBox : MonoBehaviour
 
 		int fromMaxSkulls = 0;
 		int minSkulls = 0;
-		int fromBoxIndex = Model.Clans.FindCurrentBoxIndex(content, fromSkulls, out minSkulls, out fromMaxSkulls);
+		int fromBoxIndex = Model.Clans.FindCurrentBoxIndex(content, fromSkulls, ref minSkulls, ref fromMaxSkulls);
 
 		int curSkulls = clan.clanBox.skulls;
 		int curBoxIndex = Model.Clans.FindCurrentBoxIndex(content, curSkulls);
@@ -462,7 +462,7 @@ public class SlotClanBox : MonoBehaviour
 		}
 
 		ClanBox prevBox = null;
-		canClaimBox = Model.Clans.CanClaimClanBox(clan, profile, now, Lanes.Content.Parser, out prevBox);
+		canClaimBox = Model.Clans.CanClaimClanBox(clan, profile, now, Lanes.Content.Parser, ref prevBox);
 		bool boxFull = Model.Clans.IsClanBoxFull(clan.clanBox, now, Lanes.Content.Parser);
 		// A full box the player cannot claim means the claim was already made or does not apply.
 		bool joined  = (!canClaimBox) && boxFull;
@@ -577,8 +577,8 @@ public class SlotClanBox : MonoBehaviour
 			Clan clan = ClanManager.Instance.clan;
 			PlayerProfileData profile = PlayerProfile.Instance.data;
 
-			ClanBox prevBox;
-			if (Model.Clans.CanClaimClanBox(clan, profile, CurrentServerTime.Instance.now(), Lanes.Content.Parser, out prevBox))
+			ClanBox prevBox = null;
+			if (Model.Clans.CanClaimClanBox(clan, profile, CurrentServerTime.Instance.now(), Lanes.Content.Parser, ref prevBox))
 			{
 				// Stored before sending so a repeated click within the same frame cannot pass the
 				// claim check again.

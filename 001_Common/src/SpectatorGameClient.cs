@@ -39,7 +39,7 @@ public class SpectatorGameClient : MonoBehaviour, GameClient
         {
             ClientSession.instance.OnMessage -= StaticOnMessage;
 
-            GameManager.NextGameMode = EGameMode.Spectator;
+            GameManager.NextGameMode = Common.EGameMode.Spectator;
 
             var bc = BattleConfigurator.CreateConfig(PlayerProfile.Instance.data.AsSingleElement(), Content.Parser);
             // An empty scene id in the answer means the user is not in a battle.

@@ -7,7 +7,6 @@ using Model;
 using Lanes;
 using ServiceMessages;
 using InGame.Utils;
-using Lanes.LCS;
 
 public class SponsoredPopUp : MonoBehaviour
 {
@@ -101,7 +100,7 @@ public class SponsoredPopUp : MonoBehaviour
 	// popup responsible for showing data
 	private void ShowPopUp(string heroName){
 		this.heroName = heroName;
-		Unit unit = playerProfile.data.units.Find(o => o.name == heroName);
+		ServiceMessages.Unit unit = playerProfile.data.units.Find(o => o.name == heroName);
 		sprite_avatar.sprite2D = unit.GetAvatarS( Lanes.Avatar.Button );
 		int heroLvl = Sponsored.GetLevel( playerProfile.data, heroName );
 		levelValue.text = LocUtils.Localize("TID_LEVEL_CHAR") + " " + heroLvl.ToString();

@@ -1,4 +1,5 @@
 using Common;
+using GameObject = UnityEngine.GameObject;
 using UnityEngine;
 
 public class TapManager : MonoBehaviour

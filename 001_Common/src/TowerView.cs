@@ -1,7 +1,7 @@
 using UnityEngine;
 using Common;
 using CoreGame;
-using Lanes.Content;
+using static Lanes.Content;
 using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
@@ -151,7 +151,7 @@ public class TowerView : MonoBehaviour, ViewInterface, HintTargetView
 
             if (target != null)
             {
-                var unityTarget = GameUtils.FindUnityGameObject(target.gameObjectId);
+                var unityTarget = CoreGame.GameUtils.FindUnityGameObject(target.gameObjectId);
                 if (unityTarget != null)
                 {
                     restore = false;
@@ -217,7 +217,7 @@ public class TowerView : MonoBehaviour, ViewInterface, HintTargetView
 
         // Material 0 is for the local player's team and 1 for the other team; the swap is skipped
         // when materials has too few entries.
-        var materialId = model.team == GameUtils.GetPlayerTeam() ? 0 : 1;
+        var materialId = model.team == CoreGame.GameUtils.GetPlayerTeam() ? 0 : 1;
   
         foreach (var smr in gameObject.GetComponentsInChildren<SkinnedMeshRenderer>())
         {
@@ -233,8 +233,8 @@ public class TowerView : MonoBehaviour, ViewInterface, HintTargetView
 
         // The front faces right for the local player's towers and left for the opponent's,
         // whichever team the local player is on.
-        lookAtDir = GameUtils.GetPlayerTeam() != PlayerTeam.Blue
-            ? model.team != GameUtils.GetPlayerTeam() ? Vector3.left : Vector3.right
+        lookAtDir = CoreGame.GameUtils.GetPlayerTeam() != PlayerTeam.Blue
+            ? model.team != CoreGame.GameUtils.GetPlayerTeam() ? Vector3.left : Vector3.right
             : (model.team != PlayerTeam.Blue ? Vector3.left : Vector3.right);
 
         var buffEffects = GetComponent<CharacterEffects>();

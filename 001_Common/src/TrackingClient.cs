@@ -6,6 +6,7 @@ using Lanes;
 using Model;
 using ServiceMessages;
 using System.Linq;
+using Token = ServiceMessages.Token;
 
 public class TrackingClient : MonoBehaviour
 {

@@ -2,6 +2,7 @@ using UnityEngine;
 using InGame.Utils;
 using CoreGame;
 using Common;
+using GameUtils = CoreGame.GameUtils;
 
 /// <summary>
 /// Turret variant of the tower that is placed with a random sideways offset across the lane when

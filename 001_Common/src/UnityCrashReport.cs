@@ -1,5 +1,4 @@
 using UnityEngine;
-using InGame.Networking.Client.Matchmaking;
 using UnityEngine.CrashLog;
 
 public class UnityCrashReport : MonoBehaviour {

@@ -6,7 +6,7 @@ using UnityEngine;
 
 using InGame.Utils;
 
-using Lanes.CoreContent;
+using static Lanes.CoreContent;
 
 
 [ExecuteInEditMode]

@@ -10,6 +10,7 @@ using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 using GameObject = UnityEngine.GameObject;
+using Component = UnityEngine.Component;
 
 [DebuggerDisplay("{user.name}(ViewEffect)")]
 public class ViewEffect

@@ -1,6 +1,5 @@
 using CoreGame;
 using UnityEngine;
-using ViewEffects;
 using System.Linq;
 using InGame.Utils;
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Lanes;
 
 public class WarLobbySlotController : MonoBehaviour {
     public UI2DSprite heroIcon;

@@ -54,6 +54,13 @@ namespace UnityEngine
 
         public static bool IsSceneRegistered(string name) { return scenes.ContainsKey(name); }
 
+        /// <summary>Registers the components the placeholder of a Resources prefab path carries (the art is missing).</summary>
+        public static void RegisterPrefab(string path, params Type[] components) { prefabs[path] = components; }
+
+        internal static Type[] PrefabComponents(string path) { Type[] c; return prefabs.TryGetValue(path, out c) ? c : Type.EmptyTypes; }
+
+        private static readonly Dictionary<string, Type[]> prefabs = new Dictionary<string, Type[]>();
+
         /// <summary>Destroys every object and forgets the scenes, the time and the registry: a new player.</summary>
         public static void Reset()
         {
@@ -65,6 +72,7 @@ namespace UnityEngine
             destroyQueue.Clear();
             asyncOperations.Clear();
             scenes.Clear();
+            prefabs.Clear();
             loadedScenes.Clear();
             pendingScene = null;
             SceneManagement.SceneManager.activeScene = new SceneManagement.Scene("");
@@ -383,6 +391,11 @@ namespace UnityEngine
         // ---- scenes ----
 
         internal static void RequestSceneLoad(string name) { pendingScene = name; }
+
+        internal static void AddAsyncOperation(AsyncOperation op)
+        {
+            asyncOperations.Add(op);
+        }
 
         internal static AsyncOperation LoadSceneAsync(string name)
         {

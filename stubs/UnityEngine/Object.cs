@@ -41,7 +41,7 @@ namespace UnityEngine
 
         public static bool operator !=(Object a, Object b) { return !(a == b); }
 
-        internal Object MemberwiseCloneObject()
+        internal virtual Object MemberwiseCloneObject()
         {
             var o = (Object)MemberwiseClone();
             o.instanceId = nextInstanceId++;

@@ -123,6 +123,11 @@ namespace UnityEngine
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
         public Vector3 TransformVector(Vector3 v) { return rotation * Vector3.Scale(lossyScale, v); }
+        public Vector3 InverseTransformVector(Vector3 v)
+        {
+            Vector3 scale = lossyScale, d = Quaternion.Inverse(rotation) * v;
+            return new Vector3(scale.x != 0f ? d.x / scale.x : 0f, scale.y != 0f ? d.y / scale.y : 0f, scale.z != 0f ? d.z / scale.z : 0f);
+        }
 
         public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
         public void Translate(Vector3 translation, Space relativeTo) { position += relativeTo == Space.World ? translation : TransformDirection(translation); }

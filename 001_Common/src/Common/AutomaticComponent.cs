@@ -4,7 +4,6 @@ using UnityEngine;
 using System.Linq;
 using InGame.Utils;
 using System.Globalization;
-using Scripting;
 
 namespace Common
 {

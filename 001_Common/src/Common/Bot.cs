@@ -115,6 +115,11 @@ namespace Common{
 			return userId;
 		}
 
+		public string GetName()
+		{
+			return profile.pub.username;
+		}
+
 		/// <summary>
 		/// An AI exception is logged and turned into a null command, so one bad evaluation does not
 		/// stop the bot's turn loop.

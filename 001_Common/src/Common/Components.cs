@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common;
-using Common.Utils;
 using Messages;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
@@ -26,7 +25,7 @@ namespace Common
 		public float lifeTime = -1;     // Time of invoker magnet action (time left)
 		public int hpRegenFrameStart;	// Used to count HP regen frequency
 
-		public LivingComponent(GameObject gameObject, Simulation simulation, float health = 0, float lifeTime = -1, Messages.UnitType unitType = Messages.UnitType.None)
+		public LivingComponent(GameObject gameObject, Simulation simulation, float health = 0, float lifeTime = -1, UnitType unitType = UnitType.None)
 		{
 			this.health = health;
 			this.unitType = unitType;
@@ -77,7 +76,7 @@ namespace Common
 				if ((lifeTime -= deltaTime) <= 0)
 				{
 					lifeTime = 0;
-					GameUtils.OnUnitDied(new AttackContext(null, gameObject, simulation, hitDeadByLifetime));
+					GameUtils.OnUnitDied(new AttackContext(null, gameObject, simulation, hitDeadByLifetime, null));
 				};
 			}
 			if (evasionTime > 0)
@@ -117,7 +116,7 @@ namespace Common
 					hit.shield_piercing = false;
 					hit.damage = -regenDelta;
 				}
-				GameUtils.AttackUnit(new AttackContext(null, gameObject, simulation, hit), true);
+				GameUtils.AttackUnit(new AttackContext(null, gameObject, simulation, hit, null), true);
 				// Dispatch received or burned HP to view every 0.5 sec (every 12 frames)
 				if ((simulation.GetFrame () - hpRegenFrameStart + 1) % (int)(HP_REGEN_MESSAGE_FREQUENCY / dt) == 0) {
 					float shield = (gameObject.ShieldComponent != null) ? gameObject.ShieldComponent.shield : 0;
@@ -384,7 +383,7 @@ namespace Common
 					int dead = 0;
 					foreach (var invoker in simulation.GetObjects().Where(o => o.unitType == UnitType.Invoker && o.team == gameObject.team && o.SummonerComponent != null).Select(i => i.SummonerComponent))
 					{
-						foreach (UnitType type in Enum.GetValues(typeof(Messages.UnitType)))
+						foreach (UnitType type in Enum.GetValues(typeof(UnitType)))
 						{
 							if (invoker.HasCooldown(type))
 							{
@@ -702,7 +701,7 @@ namespace Common
 						state = State.Walking;
 						if (prevState != State.Walking)
 						{
-							gameObject.DispatchEvent("OnViewWalk");
+							gameObject.DispatchEvent("OnViewWalk", gameObject);
 						}
 					}
 				}
@@ -837,7 +836,7 @@ namespace Common
 				if (state == State.Idle)
 				{
 					state = State.Walking;
-					gameObject.DispatchEvent("OnViewWalk");
+					gameObject.DispatchEvent("OnViewWalk", gameObject);
 				}
 			}
 		}
@@ -850,7 +849,7 @@ namespace Common
 				if (state == State.Walking)
 				{
 					state = State.Idle;
-					gameObject.DispatchEvent("OnViewIdle");
+					gameObject.DispatchEvent("OnViewIdle", gameObject);
 				}
 			}
 		}

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System;
 using Lanes;
 using Messages;
-using UnityEngine.UI;
 using ServiceMessages;
 using InGame.Utils;
 using System.Runtime.CompilerServices;

@@ -212,7 +212,7 @@ namespace Common
                     float unstoppableTime = Parameter.ParseFloat(modifiers, "unstoppable", 0);
                     if (unstoppableTime > 0)
                     {
-                        gameObject.LivingComponent.Unstoppable(unstoppableTime);
+                        gameObject.LivingComponent.Unstoppable(unstoppableTime, null);
                     }
                 }
             }

@@ -319,7 +319,7 @@ namespace Common
         private void Die()
         {
             var hitParams = new Messages.HitParams();
-            var attackContext = new AttackContext(null, gameObject, simulation, hitParams);
+            var attackContext = new AttackContext(null, gameObject, simulation, hitParams, null);
             
             // The state is reset before the death is broadcast, so death handlers see an idle
             // unit.

@@ -8,9 +8,7 @@ using UnityEngine;
 
 namespace Common
 {
-    using GameProto;
     using InGame.Utils;
-    using MessageType = Messages.MessageType;
 
     public struct ProjectileConfig
     {
@@ -109,7 +107,7 @@ namespace Common
                     // Skipping this call leaves the thrower's powerup waiting forever for the
                     // shove to end.
                     gameObject.PowerupComponent.OnShoveFinished(); // mark the shove as done (otherwise the powerup component will be stuck and never deploy)
-                    gameObject.DispatchEvent(ViewEventArgs.VIEW_PROJECTILE_ABORTED);
+                    gameObject.DispatchEvent(ViewEventArgs.VIEW_PROJECTILE_ABORTED, gameObject);
                 }
                 return;
             }

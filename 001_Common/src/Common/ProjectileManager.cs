@@ -159,7 +159,7 @@ namespace Common
                 p.shouldDestroy = true;
 
                 if(p.gameObject != null)
-                    p.gameObject.DispatchEvent(ViewEventArgs.VIEW_PROJECTILE_ABORTED);
+                    p.gameObject.DispatchEvent(ViewEventArgs.VIEW_PROJECTILE_ABORTED, p.gameObject);
             }
         }
 

@@ -82,7 +82,7 @@ namespace Common
       }
       // Riding happens only if a projectile really fired; otherwise the power moves on to
       // recovery.
-      return didShoot && projectileParams.ride ? PowerupComponent.State.Riding : PowerupComponent.State.Recovering;
+      return didShoot && projectileParams.ride ? PowerupComponent.State.Deploying : PowerupComponent.State.Recovering;
     }
   }
 }

@@ -4,6 +4,7 @@ using ServiceMessages;
 using Lanes;
 using InGame.Utils;
 using Model;
+using Unit = ServiceMessages.Unit;
 using UnityEngine;
 
 namespace Common {

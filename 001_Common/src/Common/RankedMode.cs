@@ -9,6 +9,7 @@ using Messages;
 namespace Common
 {
 	using System.Text;
+	using LevelData = Messages.LevelData;
 
 	/// <summary>
 	/// Match rules for ranked play: sets up leaders and towers, decides end and winner, builds bots
@@ -35,7 +36,7 @@ namespace Common
 		    {                
                 GameObjectFactory factory = new GameObjectFactory(simulation, c, ref objectIdCounter);
                 
-                GameObject leader = factory.Create(c.leader);
+                GameObject leader = factory.Create(c.leader, 0);
                 leader.commonZone = true;
                 // The leader's object id is set to the connection id, so each player's leader can
                 // be found by its player id.

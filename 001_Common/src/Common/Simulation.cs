@@ -4,7 +4,6 @@ using System.Linq;
 using InGame.Utils;
 using Messages;
 
-using Common.Behaviors;
 using Game.Utils;
 using UnityEngine;
 using Random = Game.Utils.MersenneTwister;
@@ -57,7 +56,7 @@ namespace Common
 
         private bool                   authority;
 
-        public event EventHandler OnEvent;
+        public event EventHandler<SimulationEvent> OnEvent;
 
         public Simulation (GameStartInfo info, GameMode gameMode)
         {

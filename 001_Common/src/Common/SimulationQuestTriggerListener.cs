@@ -4,6 +4,7 @@ using ServiceMessages;
 using Lanes;
 using InGame.Utils;
 using Model;
+using Unit = ServiceMessages.Unit;
 
 namespace Common
 {
@@ -35,7 +36,7 @@ public class SimulationQuestTriggerListener
     {
         switch (e.type)
         {
-            case SimulationEvent.Type.UnitDestroyed:
+            case SimulationEvent.UNIT_DESTROYED:
                 {
                     // Destructions without a target are neither triggered nor buffered, so the
                     // end-of-battle filters can read e.target without a null check.
@@ -61,11 +62,11 @@ public class SimulationQuestTriggerListener
                 }
                 break;
 
-            case SimulationEvent.Type.Terminated:
+            case SimulationEvent.TERMINATED:
                 OnFinishBattle();
                 break;
 
-            case SimulationEvent.Type.PowerupsLaunched:
+            case SimulationEvent.POWERUP_LAUNCHED:
                 events.Add(e);
                 break;
         }
@@ -80,10 +81,10 @@ public class SimulationQuestTriggerListener
             // Profiles without a device id get no end-of-battle progress.
             foreach(var profile in profiles.Where(n => !string.IsNullOrEmpty(n.device_id)))
             {
-                var unitsKilled = events.Where(e => e.type == SimulationEvent.Type.UnitDestroyed && e.target.owner != profile.pub.id);
+                var unitsKilled = events.Where(e => e.type == SimulationEvent.UNIT_DESTROYED && e.target.owner != profile.pub.id);
                 // Assumes every PowerupsLaunched event has a non-null attacker; a null one throws
                 // and aborts the whole loop via the catch below.
-                var unitsCast = events.Where(e => e.type == SimulationEvent.Type.PowerupsLaunched && e.attacker.owner == profile.pub.id);
+                var unitsCast = events.Where(e => e.type == SimulationEvent.POWERUP_LAUNCHED && e.attacker.owner == profile.pub.id);
 
                 bool alive;
                 var invoker = QuestTrigger.GetInvoker(profile, simulation, out alive);
@@ -94,7 +95,7 @@ public class SimulationQuestTriggerListener
                 Trigger("battle_powerups", profile, unitsCast, conditions);
 
                 var kills = unitsKilled.Where(e => e.target.type == GameObjectType.Unit).Count();
-                var casualties = events.Where(e => e.type == SimulationEvent.Type.UnitDestroyed && e.target.owner == profile.pub.id && e.target.type == GameObjectType.Unit).Count();
+                var casualties = events.Where(e => e.type == SimulationEvent.UNIT_DESTROYED && e.target.owner == profile.pub.id && e.target.type == GameObjectType.Unit).Count();
 
                 int score = invoker == null || invoker.ScoreComponent == null ? 0 : invoker.ScoreComponent.GetScore();
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using GameProto;
 using InGame.Utils;
 using Messages;
 

@@ -164,7 +164,7 @@ namespace Common
             // exist in metacontent.scenes.
             if (battleConfig.sceneId == "<und>" || battleConfig.sceneId == "Tutorial")
                 sceneId = "Tutorial";
-            startInfo.levelData = (LevelData)metacontent.scenes[sceneId];
+            startInfo.levelData = (Messages.LevelData)metacontent.scenes[sceneId];
 
             foreach (var player in lanePlayers)
             {
@@ -232,7 +232,7 @@ namespace Common
             }
 
             // The level data is assigned again from the same scene after the players are built.
-            startInfo.levelData = (LevelData)metacontent.scenes[sceneId];
+            startInfo.levelData = (Messages.LevelData)metacontent.scenes[sceneId];
             startInfo.globalParams = new List<string>(content.globals.Keys);
             startInfo.globalValues = new List<float>(content.globals.Values);
 

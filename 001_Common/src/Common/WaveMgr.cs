@@ -4,7 +4,6 @@ using System.Linq;
 
 namespace Common
 {
-    using GameProto;
     using Messages;
 
     class WaveConfig

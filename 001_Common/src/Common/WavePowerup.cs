@@ -5,7 +5,6 @@ using UnityEngine;
 
 namespace Common
 {
-    using GameProto;
     using InGame.Utils;
 
     public static class WavePowerup
@@ -70,7 +69,7 @@ namespace Common
             }
             if ((parameters.lanes & WavePowerup.Parameters.Lanes.Other) != 0)
             {
-                DeployWave(simulation, gameObject, powerup, powerType, depth, parameters, gameObject.lane.OtherLane(), hitParam, opposingMin, opposingMax, waveId++);
+                DeployWave(simulation, gameObject, powerup, powerType, depth, parameters, GameUtils.OtherLane(gameObject.lane), hitParam, opposingMin, opposingMax, waveId++);
             }
             return PowerupComponent.State.Recovering;
         }

@@ -10,6 +10,8 @@ using IAPUtils;
 
 using Newtonsoft.Json;
 using Model;
+using ShopOffers = Model.ShopOffers;
+using Unit = Model.Unit;
 using InGame.Utils;
 
 #region Utils Class

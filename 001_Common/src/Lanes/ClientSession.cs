@@ -6,11 +6,7 @@ using System.Diagnostics;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
-using UnityEngine.EventSystems;
-using UnityEngine.Networking;
-using UnityEngine.UI;
 
 using LanesNetwork;
 using ServiceMessages;
@@ -18,7 +14,6 @@ using ServiceMessages;
 using game;
 
 using Common;
-using LanUtils;
 using InGame.Utils;
 using Lanes.MiniJSON;
 
@@ -181,6 +176,7 @@ namespace Lanes
                 Debug.LogError("ClientSession.Start : ERROR accessing serverURL: " + serverURL + " : " + www.error);
             }
 
+            if (localhost) serverIP = "127.0.0.1"; else if (useCustomIP) serverIP = customIP;
             Debug.Log("ClientSession.Start : serverIP=" + serverIP + ", tcpPort=" + tcpPort);
 
             Connect(deviceId);

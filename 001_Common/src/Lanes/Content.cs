@@ -1,6 +1,5 @@
 using Common;
 using ServiceMessages;
-using Stores;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -35,7 +35,7 @@ namespace Lanes
         /// Returns null when the name is not in UnitsData or no sprite matches. Before content is
         /// loaded, the UnitsData lookup throws.
         /// </summary>
-        public static Sprite GetUnitAvatar (string name, Avatar avatarType)
+        public static Sprite GetUnitAvatar (this string name, Avatar avatarType)
         {
             // "Vee" is handled before the content lookup, so it resolves even when it is absent
             // from UnitsData.

@@ -6,7 +6,6 @@ using Common;
 using InGame;
 using InGame.Utils;
 using Persistence;
-using GameProto;
 using System.Globalization;
 
 namespace Messages {

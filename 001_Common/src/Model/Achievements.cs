@@ -4,7 +4,6 @@ using System.Linq;
 
 using InGame;
 
-using Common = InGame.Common;
 
 using Lanes;
 

@@ -127,7 +127,7 @@ namespace Model
             var units = profile.units.Where(u => u.level > 0);
             for (int i = 0; i < heroes.Count; i++)
             {
-                var tier = i == 0 ? Unit.Tier.fighter : (i == 4 ? Unit.Tier.special : Unit.Tier.tank);
+                var tier = i == 0 ? Unit.Tier.Totem : (i == 4 ? Unit.Tier.Titan : Unit.Tier.Champion);
                 var unitName = heroes[i];
                 if (unitName == null || (!units.Any(u => u.name == unitName) && !profile.sponsored.units.Any(s => s.canEquip && s.name == unitName)
                     || Unit.GetTier(profile.units.Find(o => o.name == unitName).name, metacontent) != tier))

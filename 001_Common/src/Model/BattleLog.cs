@@ -1,5 +1,4 @@
 using ServiceMessages;
-using InGame.Services;
 
 namespace Model
 {

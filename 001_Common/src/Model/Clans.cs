@@ -1,4 +1,3 @@
-using OfflineModel;
 using ServiceMessages;
 using UnityEngine;
 using System;
@@ -6,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
 using InGame.Utils;
-using Model.BattleOutcomeProcessor;
 using Lanes;
 
 namespace Model

@@ -1,4 +1,4 @@
-using Clans;
+using static Model.Clans;
 
 namespace Model 
 {

@@ -1,4 +1,4 @@
-using Clans;
+using static Model.Clans;
 using System.Collections.Generic;
 
 namespace Model

@@ -1,6 +1,5 @@
 using Common;
 using Messages;
-using PlayerIOClient;
 using ServiceMessages;
 
 namespace Model

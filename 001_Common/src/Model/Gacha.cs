@@ -5,10 +5,9 @@ using UnityEngine;
 using Lanes;
 using Common;
 using InGame.Utils;
-using InGame.Animation;
 using ServiceMessages;
+using Token = ServiceMessages.Token;
 using Model;
-using MP;
 
 
 namespace Model
@@ -372,7 +371,7 @@ namespace Model
 		{
 			Bundle bundle = new Bundle();
 
-			IEnumerable<Unit> unlockedUnits = profile.units.Where(u => u.level > 0);
+			IEnumerable<ServiceMessages.Unit> unlockedUnits = profile.units.Where(u => u.level > 0);
 
 			// When there are more exclusions than unlocked heroes, candidates widen to every unit
 			// in the profile, including locked ones.

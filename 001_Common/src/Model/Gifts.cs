@@ -4,6 +4,7 @@ using Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Token = ServiceMessages.Token;
 
 namespace Model
 {
@@ -95,7 +96,7 @@ namespace Model
         public static List<Token> TokensAllowedToRequest(MetaContentParser content, PlayerProfileData profile)
         {
             // Only units at level above 0 count as unlocked and can be requested.
-            IEnumerable<Unit> unlockedUnits = profile.units.Where(u => u.level > 0).Select(u => u);
+            IEnumerable<ServiceMessages.Unit> unlockedUnits = profile.units.Where(u => u.level > 0).Select(u => u);
             IEnumerable<string> validUnits = content.unitsData.Values.Where(u => unlockedUnits.Select(inner => inner.name).Contains(u.id)).Select(u => (u.id)).Distinct().Where(t => { return !string.IsNullOrEmpty(t); });
             List<Token> result = new List<Token>();
 

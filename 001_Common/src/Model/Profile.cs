@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using ServiceMessages;
-using Metrics;
 using InGame.Utils;
 using Token = ServiceMessages.Token;
 

@@ -449,7 +449,7 @@ namespace Model {
 			// first one that fails takeWhile; for results [2,0,3,4] and eval_last 3, the default
 			// gives 4+3 = 7.
 			return eval_last != 0 ?
-				p.results.Reverse().Take(Math.Min(eval_last, p.results.Count)).TakeWhile(takeWhile).Sum() :
+				Enumerable.Reverse(p.results).Take(Math.Min(eval_last, p.results.Count)).TakeWhile(takeWhile).Sum() :
 				p.value;
 		}
 
@@ -607,7 +607,7 @@ namespace Model {
 			// exception thrown in between leaves the swap in place.
 			profile.quests = new List<QuestProgress>() { questProgress.Copy() };
 			var achievements = profile.achievements;
-			profile.achievements = new List<Achievement>();
+			profile.achievements = new List<ServiceMessages.Achievement>();
 			EvaluateCurrentState(profile, metacontent);
 			// Completable means every stage of the candidate is already met by the player's
 			// current units, so picking it would give an instant reward.

@@ -1,8 +1,8 @@
 using System;
 using ServiceMessages;
+using Token = ServiceMessages.Token;
 using Common;
 using Lanes;
-using Utils;
 
 namespace Model
 {

@@ -5,6 +5,7 @@ using Lanes;
 
 namespace Model
 {
+	using SlotBox = ServiceMessages.SlotBox;
 	/// <summary>
 	/// Each slot's id is its position in the box cycle, or EMPTY (-1) when the slot is free.
 	/// </summary>

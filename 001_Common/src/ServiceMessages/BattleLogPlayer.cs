@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Persistence;
-using GameProto;
-using Model.Season;
+using static Model.Season;
 
 namespace ServiceMessages
 {

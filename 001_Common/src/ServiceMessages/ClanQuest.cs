@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 
 using Persistence;
-using ServerClientCommon;
+using ProtoSerializerStructure = ServiceMessages;
 
 namespace ServiceMessages
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Persistence;
-using GameProto;
 using Common;
 
 namespace ServiceMessages

@@ -3,7 +3,6 @@ namespace ServiceMessages {
 	using System.Collections.Generic;
 	using System.Diagnostics;
 	using System.Linq;
-	using Common.Network;
     using Common;
     
 	/// <summary>

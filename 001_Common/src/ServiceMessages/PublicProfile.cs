@@ -235,7 +235,7 @@ namespace ServiceMessages
             _dict.Add(_prefix + "wish", wish);
             // Each win is written as one character, for example [true, false, true] becomes "101".
             // The reader depends on this one-char-per-entry form.
-            _dict.Add(_prefix + "last_wins", InGame.Utils.TextUtils.FormatConvert(last_wins, (b)=>(b ? "1" : "0")));
+            _dict.Add(_prefix + "last_wins", InGame.Utils.TextUtils.FormatConvert(last_wins, (b)=>(b ? "1" : "0"), string.Empty, string.Empty, string.Empty));
             _dict.Add(_prefix + "is_online", is_online ? "1" : "0");
             _dict.Add(_prefix + "xp", xp.ToString());
             _dict.Add(_prefix + "elo", elo.ToString());

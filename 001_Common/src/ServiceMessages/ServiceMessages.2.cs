@@ -1,7 +1,4 @@
 using System;
-using ExtensionMethods;
-using Session;
-using RPCFramework;
 using Common;
 using Model;
 using System.Collections.Generic;

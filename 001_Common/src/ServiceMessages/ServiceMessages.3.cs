@@ -3,9 +3,6 @@ using System.Text;
 using System.Collections.Generic;
 using System.Linq;
 
-using GameProtoSerializer;
-using ServerDeserializers;
-using JsonData;
 
 namespace ServiceMessages
 {

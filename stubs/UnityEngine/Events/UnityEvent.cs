@@ -14,5 +14,7 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction call) { listeners.Remove(call); }
         public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke() { foreach (UnityAction l in listeners.ToArray()) l(); }
+        /// <summary>Listeners wired in the editor's inspector: a scene here has none, only those added by AddListener.</summary>
+        public int GetPersistentEventCount() { return 0; }
     }
 }

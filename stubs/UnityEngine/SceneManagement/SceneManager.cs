@@ -12,6 +12,8 @@ namespace UnityEngine.SceneManagement
         public string name { get { return sceneName ?? ""; } }
         public bool isLoaded { get { return SceneManager.GetActiveScene().name == name; } }
         public bool IsValid() { return !string.IsNullOrEmpty(sceneName); }
+        // The scene's top objects (those kept with DontDestroyOnLoad live apart from it, as in Unity).
+        public GameObject[] GetRootGameObjects() { if (!isLoaded) return new GameObject[0]; return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(EngineLoop.Objects, o => o.transform.parent == null && !o.dontDestroyOnLoad)); }
         public static bool operator ==(Scene a, Scene b) { return a.name == b.name; }
         public static bool operator !=(Scene a, Scene b) { return a.name != b.name; }
         public override bool Equals(object other) { return other is Scene s && s == this; }
@@ -25,6 +27,9 @@ namespace UnityEngine.SceneManagement
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
         public static Scene GetActiveScene() { return activeScene; }
+        // Scenes load one at a time here, so the loaded scene is the active one.
+        public static int sceneCount { get { return 1; } }
+        public static Scene GetSceneAt(int index) { if (index != 0) throw new System.ArgumentException("Invalid scene index " + index); return activeScene; }
         public static void LoadScene(string sceneName) { EngineLoop.RequestSceneLoad(sceneName); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { EngineLoop.RequestSceneLoad(sceneName); }
         public static AsyncOperation LoadSceneAsync(string sceneName) { return EngineLoop.LoadSceneAsync(sceneName); }

@@ -11,7 +11,7 @@ namespace InGame.Utils {
         }
     }
 
-    public static class MathUtils
+    public static partial class MathUtils
     {
         public static float Sqr(float a) {
             return a * a;

@@ -58,7 +58,7 @@ public class TicketSystem {
 			
 			// Overlap is tested on squared distances, e.g. radii 1 and 2 collide below a squared
 			// distance of 9.
-			var collisions = reservations.Where(r => (r.team == Common.PlayerTeam.Neutral || r.team != team) && (target - r.position).sqrMagnitude < (radius + r.radius).Sqr()); 
+			var collisions = reservations.Where(r => (r.team == Common.PlayerTeam.Neutral || r.team != team) && (target - r.position).sqrMagnitude < MathUtils.Sqr(radius + r.radius)); 
 
 			switch (collisions.Count())
 			{

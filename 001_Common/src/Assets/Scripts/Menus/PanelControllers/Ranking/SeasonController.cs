@@ -1,4 +1,3 @@
-using Assets.Scripts.Common.Utils;
 using ServiceMessages;
 using System;
 using System.Globalization;

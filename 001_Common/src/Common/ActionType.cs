@@ -1,0 +1,14 @@
+namespace Common
+{
+	public enum ActionType
+	{
+		Nothing,
+		GenericPowerup,
+		ModifyStats,
+		Projectile,
+		Spawn,
+		Teleport,
+		PlaceTrap,
+		Wave,
+	}
+}

@@ -1,0 +1,9 @@
+namespace Common
+{
+	public enum Element
+	{
+		Fire,
+		Nature,
+		Water,
+	}
+}

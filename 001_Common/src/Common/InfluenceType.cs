@@ -1,0 +1,9 @@
+namespace Common
+{
+	public enum InfluenceType
+	{
+		Area,
+		PotentialTarget,
+		BothLanesArea,
+	}
+}

@@ -1,0 +1,191 @@
+// Stand-in for the game's lobby server (not rebuilt, a plain stand-in): TCP on 127.0.0.1, each message
+// framed by a 4-byte big-endian length, requests as game.GameRequest and answers as game.GameReply.
+// It answers "LoginExtended" with a "LoginResponse" JSON that gives the content files' MD5 checksums and
+// file:// URLs, "ProfileRequest" with "ProfileLoaded" (a new profile for the device at first, later the
+// last one "ProfileSave" sent), and every other request with "Received". Nothing else.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Threading;
+using game;
+using Lanes.MiniJSON;
+using ServiceMessages;
+
+namespace Lobby
+{
+    public class LobbyServer : IDisposable
+    {
+        /// <summary>The content files the login reply names, as the client's Downloader asks for them.</summary>
+        public static readonly string[] ContentFiles = { "content.tsv.gz", "metagamecontent.tsv.gz", "localization.tsv.gz" };
+
+        private readonly string contentFolder;
+        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly Dictionary<string, PlayerProfileData> profiles = new Dictionary<string, PlayerProfileData>();
+        private readonly List<Message> received = new List<Message>();
+        private volatile bool stopped;
+
+        public LobbyServer(string contentFolder)
+        {
+            this.contentFolder = Path.GetFullPath(contentFolder);
+        }
+
+        public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
+
+        /// <summary>Every request received so far, in order.</summary>
+        public List<Message> Received { get { lock (received) return received.ToList(); } }
+
+        /// <summary>The profile kept for a device, or null.</summary>
+        public PlayerProfileData Profile(string deviceId)
+        {
+            lock (profiles) return profiles.TryGetValue(deviceId, out var p) ? p : null;
+        }
+
+        public void Start()
+        {
+            listener.Start();
+            new Thread(AcceptLoop) { IsBackground = true, Name = "Lobby" }.Start();
+        }
+
+        public void Dispose()
+        {
+            stopped = true;
+            listener.Stop();
+        }
+
+        /// <summary>Finds Content/ walking up from the program's folder, as the content parsers do.</summary>
+        public static string FindContentFolder()
+        {
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+                if (File.Exists(Path.Combine(dir.FullName, "Content", "content.tsv")))
+                    return Path.Combine(dir.FullName, "Content");
+            throw new DirectoryNotFoundException("No Content folder above " + AppContext.BaseDirectory);
+        }
+
+        private void AcceptLoop()
+        {
+            while (!stopped)
+            {
+                TcpClient client;
+                try { client = listener.AcceptTcpClient(); }
+                catch (Exception) { return; }
+                new Thread(() => Serve(client)) { IsBackground = true, Name = "Lobby client" }.Start();
+            }
+        }
+
+        private void Serve(TcpClient client)
+        {
+            string deviceId = null;
+            using (client)
+            {
+                var stream = client.GetStream();
+                while (!stopped)
+                {
+                    byte[] payload = ReadFrame(stream);
+                    if (payload == null) return;
+                    var request = (GameRequest)new GameProtoSerializer().Deserialize(new MemoryStream(payload), null, typeof(GameRequest));
+                    var message = new Message(new GameReply { type = request.type, values = request.values });
+                    lock (received) received.Add(message);
+                    Message answer = Answer(message, ref deviceId);
+                    var bytes = new MemoryStream();
+                    new GameProtoSerializer().Serialize(bytes, ToReply(answer));
+                    WriteFrame(stream, bytes.ToArray());
+                }
+            }
+        }
+
+        private Message Answer(Message message, ref string deviceId)
+        {
+            switch (message.Type)
+            {
+                case "LoginExtended":
+                    var login = Json.Deserialize(message.GetString(0)) as Dictionary<string, object>;
+                    deviceId = login["deviceId"].ToString();
+                    return Message.Create("LoginResponse", Json.Serialize(LoginResponse()));
+                case "ProfileRequest":
+                    var reply = Message.Create("ProfileLoaded");
+                    ProfileFor(deviceId).Serialize(reply);
+                    return reply;
+                case "ProfileSave":
+                    var saved = new PlayerProfileData();
+                    saved.ParseFromMessage(message);
+                    lock (profiles) profiles[deviceId] = saved;
+                    return Message.Create("Received", message.Type);
+                default:
+                    return Message.Create("Received", message.Type);
+            }
+        }
+
+        private Dictionary<string, object> LoginResponse()
+        {
+            var chk = new Dictionary<string, object>();
+            var urls = new Dictionary<string, object>();
+            foreach (string file in ContentFiles)
+            {
+                string path = Path.Combine(contentFolder, file.Substring(0, file.Length - ".gz".Length));
+                using (var md5 = MD5.Create())
+                    chk[file] = BitConverter.ToString(md5.ComputeHash(File.ReadAllBytes(path))).Replace("-", "").ToLowerInvariant();
+                urls[file] = new Uri(path).AbsoluteUri;
+            }
+            return new Dictionary<string, object> { { "chk", chk }, { "contentURLs", urls } };
+        }
+
+        private PlayerProfileData ProfileFor(string deviceId)
+        {
+            lock (profiles)
+            {
+                if (!profiles.TryGetValue(deviceId ?? "", out var profile))
+                {
+                    profile = new PlayerProfileData { device_id = deviceId ?? "" };
+                    profiles[profile.device_id] = profile;
+                }
+                return profile;
+            }
+        }
+
+        private static GameReply ToReply(Message message)
+        {
+            var request = message.ToGameRequest();
+            return new GameReply { type = request.type, values = request.values };
+        }
+
+        private static byte[] ReadFrame(Stream stream)
+        {
+            byte[] header = ReadExactly(stream, 4);
+            if (header == null) return null;
+            int length = (header[0] << 24) | (header[1] << 16) | (header[2] << 8) | header[3];
+            return ReadExactly(stream, length);
+        }
+
+        private static byte[] ReadExactly(Stream stream, int count)
+        {
+            var buffer = new byte[count];
+            int read = 0;
+            try
+            {
+                while (read < count)
+                {
+                    int n = stream.Read(buffer, read, count - read);
+                    if (n <= 0) return null;
+                    read += n;
+                }
+            }
+            catch (IOException) { return null; }
+            return buffer;
+        }
+
+        private static void WriteFrame(Stream stream, byte[] payload)
+        {
+            var frame = new byte[4 + payload.Length];
+            frame[0] = (byte)(payload.Length >> 24);
+            frame[1] = (byte)(payload.Length >> 16);
+            frame[2] = (byte)(payload.Length >> 8);
+            frame[3] = (byte)payload.Length;
+            Buffer.BlockCopy(payload, 0, frame, 4, payload.Length);
+            stream.Write(frame, 0, frame.Length);
+        }
+    }
+}

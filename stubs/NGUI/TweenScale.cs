@@ -1,0 +1,37 @@
+// Stand-in for TweenScale (NGUI, Tasharen): tweens the local scale of its object; sets its end value at once.
+using UnityEngine;
+
+public class TweenScale : UITweener
+{
+	public Vector3 from = Vector3.one;
+	public Vector3 to = Vector3.one;
+
+	public Vector3 value
+	{
+		get { return transform.localScale; }
+		set { transform.localScale = value; }
+	}
+
+	public override void SetStartToCurrentValue() { from = value; }
+
+	public override void SetEndToCurrentValue() { to = value; }
+
+	protected override void OnUpdate(float factor, bool isFinished)
+	{
+		value = from * (1f - factor) + to * factor;
+	}
+
+	/// <summary>Scales the object from its current scale to scale: it has that scale after the tween's first frame, or at once when duration is 0.</summary>
+	public static TweenScale Begin(GameObject go, float duration, Vector3 scale)
+	{
+		TweenScale comp = UITweener.Begin<TweenScale>(go, duration);
+		comp.from = comp.value;
+		comp.to = scale;
+		if (duration <= 0f)
+		{
+			comp.Sample(1f, true);
+			comp.enabled = false;
+		}
+		return comp;
+	}
+}
