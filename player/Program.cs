@@ -13,7 +13,7 @@ namespace Player
     /// </summary>
     public static class Program
     {
-        public const int MaxFrames = 60 * 60;
+        public const int MaxFrames = 60 * 60 * 5;
 
         public static int Main(string[] args)
         {
@@ -22,11 +22,13 @@ namespace Player
                 lobby.Start();
                 Console.WriteLine("== lobby stand-in on 127.0.0.1:" + lobby.Port);
                 EngineLoop.RealTime = true;
-                Scenes.Register(lobby.Port);
+                Scenes.Register(lobby);
                 SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("== scene " + scene.name + " loaded at " + Time.time.ToString("F2") + " s");
 
                 SceneManager.LoadScene("Splash");
-                EngineLoop.RunUntil(() => EngineLoop.LoadedScenes.Any(s => !EngineLoop.IsSceneRegistered(s)), MaxFrames);
+                EngineLoop.RunUntil(() => { BattleScene.Act(); return EngineLoop.LoadedScenes.Any(s => !EngineLoop.IsSceneRegistered(s)); }, MaxFrames);
+                if (BattleScene.Winner != null)
+                    Console.WriteLine("== battle won by " + BattleScene.Winner + "; tutorial step reached: " + (Tutorial.Instance ? Tutorial.Instance.tutorialId : "none"));
 
                 string last = EngineLoop.LoadedScenes.LastOrDefault();
                 if (last != null && !EngineLoop.IsSceneRegistered(last))

@@ -12,9 +12,17 @@ namespace Player
         /// <summary>Seconds the splash screen holds before GameFlow is activated.</summary>
         public const float SplashDelay = 1.5f;
 
-        /// <summary>Registers the scenes; the session is pointed at the lobby on this machine's port.</summary>
-        public static void Register(int lobbyPort)
+        /// <summary>
+        /// Registers the scenes and points the lobby's host name at the lobby stand-in on this
+        /// machine: the session's address look-up then gives the lobby's TCP address. The country
+        /// look-up's host is pointed at it too, where it finds nothing, so no request leaves the
+        /// machine.
+        /// </summary>
+        public static void Register(Lobby.LobbyServer lobby)
         {
+            WWW.HostOverrides["lobby.example"] = "127.0.0.1:" + lobby.AddressPort;
+            WWW.HostOverrides["geoip.nekudo.com"] = "127.0.0.1:" + lobby.AddressPort;
+
             EngineLoop.RegisterScene("Splash", () =>
             {
                 var splash = new GameObject("Splash").AddComponent<Splash>();
@@ -29,9 +37,7 @@ namespace Player
                 {
                     var session = new GameObject("ClientSession");
                     session.SetActive(false);
-                    var client = session.AddComponent<ClientSession>();
-                    client.localhost = true;
-                    client.tcpPort = lobbyPort;
+                    session.AddComponent<ClientSession>();
                     Object.DontDestroyOnLoad(session);
                     session.AddComponent<PlayerProfile>();
                     session.AddComponent<TrackingClient>();
@@ -41,6 +47,7 @@ namespace Player
                     new GameObject("Tutorial").AddComponent<Tutorial>();
                 new GameObject("GameFlow").AddComponent<GameFlow>();
             });
+            BattleScene.Register();
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
 using Lanes;
@@ -63,7 +64,9 @@ public static class Downloader
 
 	/// <summary>
 	/// Loads every content file from the login reply: chk maps a file name to its checksum and urls
-	/// maps it to where it is fetched from. A failed fetch leaves that content not downloaded.
+	/// maps it to where it is fetched from. The checksum is the MD5 of the fetched bytes in
+	/// lower-case hex: a failed fetch, or fetched bytes that do not match their checksum, leave that
+	/// content not downloaded and nothing is kept.
 	/// </summary>
 	public static IEnumerator DownloadFromURLs(Dictionary<string, object> chk, Dictionary<string, object> urls)
 	{
@@ -103,6 +106,12 @@ public static class Downloader
 			}
 
 			byte[] data = www.bytes;
+			if (checksum != null && checksum != MD5Hex(data))
+			{
+				Debug.LogError("Downloader : checksum mismatch for " + url + " : expected " + checksum + ", got " + MD5Hex(data));
+				ConnectionError.lastError = ConnectionError.ERROR_CONTENT_DOWNLOAD;
+				continue;
+			}
 			File.WriteAllBytes(KeptPath(file), data);
 			if (checksum != null)
 			{
@@ -197,6 +206,14 @@ public static class Downloader
 		using (var reader = new StreamReader(new MemoryStream(data), Encoding.UTF8))
 		{
 			return reader.ReadToEnd();
+		}
+	}
+
+	static string MD5Hex(byte[] data)
+	{
+		using (var md5 = MD5.Create())
+		{
+			return BitConverter.ToString(md5.ComputeHash(data)).Replace("-", "").ToLowerInvariant();
 		}
 	}
 

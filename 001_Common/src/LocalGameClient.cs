@@ -37,7 +37,7 @@ public class LocalGameClient : MonoBehaviour, GameClient
 			yield return new WaitForEndOfFrame();
 
 		Messenger.Broadcast(MessengerEventsEnum.GAME_ROOM_JOINED);
-		lanePlayers.Add(new LocalPlayer(PlayerProfile.Instance.data.Copy()));
+		lanePlayers.Add(new LocalPlayer(PlayerProfile.Instance.data));
         gameMode = GameModeFactory.Create(GameManager.NextGameMode);
 		// A config handed over by PhotonGameClient wins; otherwise a random level from the
 		// "Battle" group whose scene is the active scene is used.

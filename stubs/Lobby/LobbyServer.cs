@@ -2,7 +2,9 @@
 // framed by a 4-byte big-endian length, requests as game.GameRequest and answers as game.GameReply.
 // It answers "LoginExtended" with a "LoginResponse" JSON that gives the content files' MD5 checksums and
 // file:// URLs, "ProfileRequest" with "ProfileLoaded" (a new profile for the device at first, later the
-// last one "ProfileSave" sent), and every other request with "Received". Nothing else.
+// last one "ProfileSave" sent; a new account gets its starting heroes and team by the game's Model rules), and every other request with "Received". Nothing else. Beside it, a loopback
+// HTTP port answers the client's address look-up (GET /<platform>/<version>) with "127.0.0.1:<tcp port>".
+// Stop closes the open connections as a server going down does; Start again listens on the same ports.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,7 +25,9 @@ namespace Lobby
         public static readonly string[] ContentFiles = { "content.tsv.gz", "metagamecontent.tsv.gz", "localization.tsv.gz" };
 
         private readonly string contentFolder;
-        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        private TcpListener listener;
+        private TcpListener addressListener;
+        private readonly List<TcpClient> connections = new List<TcpClient>();
         private readonly Dictionary<string, PlayerProfileData> profiles = new Dictionary<string, PlayerProfileData>();
         private readonly List<Message> received = new List<Message>();
         private volatile bool stopped;
@@ -33,7 +37,11 @@ namespace Lobby
             this.contentFolder = Path.GetFullPath(contentFolder);
         }
 
-        public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
+        /// <summary>The lobby's TCP port, chosen at the first Start.</summary>
+        public int Port { get; private set; }
+
+        /// <summary>The HTTP port that answers the address look-up, chosen at the first Start.</summary>
+        public int AddressPort { get; private set; }
 
         /// <summary>Every request received so far, in order.</summary>
         public List<Message> Received { get { lock (received) return received.ToList(); } }
@@ -46,14 +54,34 @@ namespace Lobby
 
         public void Start()
         {
+            stopped = false;
+            listener = new TcpListener(IPAddress.Loopback, Port);
+            addressListener = new TcpListener(IPAddress.Loopback, AddressPort);
             listener.Start();
-            new Thread(AcceptLoop) { IsBackground = true, Name = "Lobby" }.Start();
+            addressListener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            AddressPort = ((IPEndPoint)addressListener.LocalEndpoint).Port;
+            new Thread(() => AcceptLoop(listener, Serve)) { IsBackground = true, Name = "Lobby" }.Start();
+            new Thread(() => AcceptLoop(addressListener, ServeAddress)) { IsBackground = true, Name = "Lobby address" }.Start();
+        }
+
+        /// <summary>Stops listening and closes every open connection.</summary>
+        public void Stop()
+        {
+            stopped = true;
+            if (listener == null) return;
+            listener.Stop();
+            addressListener.Stop();
+            lock (connections)
+            {
+                foreach (var connection in connections) connection.Close();
+                connections.Clear();
+            }
         }
 
         public void Dispose()
         {
-            stopped = true;
-            listener.Stop();
+            Stop();
         }
 
         /// <summary>Finds Content/ walking up from the program's folder, as the content parsers do.</summary>
@@ -65,49 +93,69 @@ namespace Lobby
             throw new DirectoryNotFoundException("No Content folder above " + AppContext.BaseDirectory);
         }
 
-        private void AcceptLoop()
+        private void AcceptLoop(TcpListener from, Action<TcpClient> serve)
         {
             while (!stopped)
             {
                 TcpClient client;
-                try { client = listener.AcceptTcpClient(); }
+                try { client = from.AcceptTcpClient(); }
                 catch (Exception) { return; }
-                new Thread(() => Serve(client)) { IsBackground = true, Name = "Lobby client" }.Start();
+                lock (connections) connections.Add(client);
+                new Thread(() =>
+                {
+                    try { serve(client); }
+                    catch (Exception) { } // the connection was closed
+                    finally { lock (connections) connections.Remove(client); client.Close(); }
+                }) { IsBackground = true, Name = "Lobby client" }.Start();
             }
+        }
+
+        // The address look-up: GET /<platform>/<version> is answered with this lobby's TCP address.
+        private void ServeAddress(TcpClient client)
+        {
+            var stream = client.GetStream();
+            var reader = new StreamReader(stream);
+            string[] requestLine = (reader.ReadLine() ?? "").Split(' ');
+            while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+            string[] path = requestLine.Length > 1 ? requestLine[1].Trim('/').Split('/') : new string[0];
+            bool found = requestLine[0] == "GET" && path.Length == 2;
+            string body = found ? "127.0.0.1:" + Port : "Not Found";
+            byte[] reply = System.Text.Encoding.ASCII.GetBytes(string.Format(
+                "HTTP/1.1 {0}\r\nContent-Type: text/plain\r\nContent-Length: {1}\r\nConnection: close\r\n\r\n{2}",
+                found ? "200 OK" : "404 Not Found", body.Length, body));
+            stream.Write(reply, 0, reply.Length);
         }
 
         private void Serve(TcpClient client)
         {
-            string deviceId = null;
-            using (client)
+            string deviceId = null, username = null;
+            var stream = client.GetStream();
+            while (!stopped)
             {
-                var stream = client.GetStream();
-                while (!stopped)
-                {
-                    byte[] payload = ReadFrame(stream);
-                    if (payload == null) return;
-                    var request = (GameRequest)new GameProtoSerializer().Deserialize(new MemoryStream(payload), null, typeof(GameRequest));
-                    var message = new Message(new GameReply { type = request.type, values = request.values });
-                    lock (received) received.Add(message);
-                    Message answer = Answer(message, ref deviceId);
-                    var bytes = new MemoryStream();
-                    new GameProtoSerializer().Serialize(bytes, ToReply(answer));
-                    WriteFrame(stream, bytes.ToArray());
-                }
+                byte[] payload = ReadFrame(stream);
+                if (payload == null) return;
+                var request = (GameRequest)new GameProtoSerializer().Deserialize(new MemoryStream(payload), null, typeof(GameRequest));
+                var message = new Message(new GameReply { type = request.type, values = request.values });
+                lock (received) received.Add(message);
+                Message answer = Answer(message, ref deviceId, ref username);
+                var bytes = new MemoryStream();
+                new GameProtoSerializer().Serialize(bytes, ToReply(answer));
+                WriteFrame(stream, bytes.ToArray());
             }
         }
 
-        private Message Answer(Message message, ref string deviceId)
+        private Message Answer(Message message, ref string deviceId, ref string username)
         {
             switch (message.Type)
             {
                 case "LoginExtended":
                     var login = Json.Deserialize(message.GetString(0)) as Dictionary<string, object>;
                     deviceId = login["deviceId"].ToString();
+                    username = login.TryGetValue("username", out var name) ? name?.ToString() : null;
                     return Message.Create("LoginResponse", Json.Serialize(LoginResponse()));
                 case "ProfileRequest":
                     var reply = Message.Create("ProfileLoaded");
-                    ProfileFor(deviceId).Serialize(reply);
+                    ProfileFor(deviceId, username).Serialize(reply);
                     return reply;
                 case "ProfileSave":
                     var saved = new PlayerProfileData();
@@ -133,13 +181,18 @@ namespace Lobby
             return new Dictionary<string, object> { { "chk", chk }, { "contentURLs", urls } };
         }
 
-        private PlayerProfileData ProfileFor(string deviceId)
+        // A new player's profile: the device, and a public profile under the device's id and the login's name, at the first (lowest) rank.
+        private PlayerProfileData ProfileFor(string deviceId, string username)
         {
             lock (profiles)
             {
                 if (!profiles.TryGetValue(deviceId ?? "", out var profile))
                 {
                     profile = new PlayerProfileData { device_id = deviceId ?? "" };
+                    profile.pub = new PublicProfile { id = profile.device_id, username = username ?? "", rank = Model.Rank.MAX_RANK };
+                    var content = Lanes.MetaContentParser.Create();
+                    Model.Unit.ValidateProfileUnits(profile, content);
+                    Model.Army.CreateNew(profile, content);
                     profiles[profile.device_id] = profile;
                 }
                 return profile;

@@ -35,6 +35,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
         public const byte GameCount = 228;
         public const byte PeerCount = 229;
         public const byte CustomEventContent = 245;
+        public const byte GameProperties = 248;
         public const byte ActorList = 252;
         public const byte ActorNr = 254;
     }

@@ -83,7 +83,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
 
         internal bool OpJoinOrCreateRoom(string roomName, RoomOptions roomOptions)
         {
-            return LocalServer.JoinOrCreate(this, roomName, roomOptions == null ? (byte)0 : roomOptions.MaxPlayers);
+            return LocalServer.JoinOrCreate(this, roomName, roomOptions == null ? (byte)0 : roomOptions.MaxPlayers, roomOptions == null ? null : roomOptions.CustomRoomProperties);
         }
 
         /// <summary>Runs what had arrived when the call began, in order.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for the Photon master and game servers (Photon): rooms in this process, by app, version and name; it relays each raised event to the room's other players and runs no game logic.
+// Stand-in for the Photon master and game servers (Photon): rooms in this process, by app, version and name, with the properties their creator gave; it relays each raised event to the room's other players and runs no game logic.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -15,14 +15,15 @@ namespace ExitGames.Client.Photon.LoadBalancing
             public string Key;
             public byte MaxPlayers;
             public int LastActorNr;
+            public Hashtable Properties;
             public readonly List<LoadBalancingPeer> Players = new List<LoadBalancingPeer>();
         }
 
         /// <summary>
         /// Answers JoinGame: GameFull when the room holds MaxPlayers (0 is no limit), else Ok with
-        /// the new actor number, then a Join event to everyone in the room, the new player too.
+        /// the new actor number and the room's properties (set by its creator), then a Join event to everyone in the room, the new player too.
         /// </summary>
-        internal static bool JoinOrCreate(LoadBalancingPeer peer, string roomName, byte maxPlayers)
+        internal static bool JoinOrCreate(LoadBalancingPeer peer, string roomName, byte maxPlayers, Hashtable properties)
         {
             lock (Sync)
             {
@@ -33,7 +34,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
                 Room room;
                 if (!rooms.TryGetValue(key, out room))
                 {
-                    room = new Room { Key = key, MaxPlayers = maxPlayers };
+                    room = new Room { Key = key, MaxPlayers = maxPlayers, Properties = properties ?? new Hashtable() };
                     rooms.Add(key, room);
                 }
 
@@ -47,7 +48,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
                 peer.ActorNr = ++room.LastActorNr;
                 room.Players.Add(peer);
 
-                peer.Respond(OperationCode.JoinGame, ErrorCode.Ok, new Dictionary<byte, object> { { ParameterCode.ActorNr, peer.ActorNr } });
+                peer.Respond(OperationCode.JoinGame, ErrorCode.Ok, new Dictionary<byte, object> { { ParameterCode.ActorNr, peer.ActorNr }, { ParameterCode.GameProperties, room.Properties } });
                 var actors = room.Players.Select(p => p.ActorNr).ToArray();
                 foreach (var player in room.Players)
                 {

@@ -1,4 +1,4 @@
-// Stand-in for AndroidJavaObject / AndroidJavaClass (Unity engine, Android Java bridge): a player with no Java runtime; fields and calls answer the type's default (null for objects and strings).
+// Stand-in for AndroidJavaObject / AndroidJavaClass (Unity engine, Android Java bridge): a player with no Java runtime; fields and calls answer the type's default (null for strings), and a blank Java object where an object is asked for.
 using System;
 
 namespace UnityEngine
@@ -12,23 +12,28 @@ namespace UnityEngine
 
         public string ClassName { get; private set; }
 
-        public T Get<T>(string fieldName) { return default(T); }
+        public T Get<T>(string fieldName) { return Answer<T>(fieldName); }
 
         public void Set<T>(string fieldName, T val) { }
 
-        public T GetStatic<T>(string fieldName) { return default(T); }
+        public T GetStatic<T>(string fieldName) { return Answer<T>(fieldName); }
 
         public void SetStatic<T>(string fieldName, T val) { }
 
         public void Call(string methodName, params object[] args) { }
 
-        public T Call<T>(string methodName, params object[] args) { return default(T); }
+        public T Call<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
 
         public void CallStatic(string methodName, params object[] args) { }
 
-        public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
+        public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
 
         public void Dispose() { }
+
+        private static T Answer<T>(string name)
+        {
+            return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(name) : default(T);
+        }
     }
 
     public class AndroidJavaClass : AndroidJavaObject

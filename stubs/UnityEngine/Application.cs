@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Application (Unity engine): an Android player whose data folder is a temporary folder.
 using System;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -48,8 +49,12 @@ namespace UnityEngine
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
-            logMessageReceived?.Invoke(condition, stackTrace, type);
-            logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
+            // A handler that throws is reported and the others still run, as in the Unity player.
+            foreach (LogCallback handler in (logMessageReceived?.GetInvocationList() ?? new Delegate[0]).Concat(logMessageReceivedThreaded?.GetInvocationList() ?? new Delegate[0]))
+            {
+                try { handler(condition, stackTrace, type); }
+                catch (Exception e) { lock (Console.Out) Console.WriteLine("Exception in a log handler: " + e); }
+            }
         }
     }
 }

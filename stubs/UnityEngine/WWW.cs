@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.WWW (Unity engine): really reads file:// URLs (and bare paths, relative ones found walking up from the program's folder) and sends an HTTP GET (a POST with a WWWForm); a coroutine waits on it; an unknown host or a failed request gives error.
+// Stand-in for UnityEngine.WWW (Unity engine): really reads file:// URLs (and bare paths, relative ones found walking up from the program's folder) and sends an HTTP GET (a POST with a WWWForm) (to the host:port that HostOverrides maps a host name to, if any); a coroutine waits on it; an unknown host or a failed request gives error.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,6 +11,13 @@ namespace UnityEngine
     public class WWW : CustomYieldInstruction, IDisposable
     {
         private static readonly HttpClient http = new HttpClient();
+
+        /// <summary>
+        /// The start's setting that points a host name the code names at this machine: a request to
+        /// a host in the map goes to the "host:port" it maps to instead (e.g. "lobby.example" to
+        /// "127.0.0.1:5000"). The url the caller sees stays the one it asked for.
+        /// </summary>
+        public static readonly Dictionary<string, string> HostOverrides = new Dictionary<string, string>();
 
         private readonly Task request;
         private byte[] body;
@@ -102,6 +109,15 @@ namespace UnityEngine
                 {
                     body = File.ReadAllBytes(uri.LocalPath);
                     return;
+                }
+                string target;
+                lock (HostOverrides) HostOverrides.TryGetValue(uri.Host, out target);
+                if (target != null)
+                {
+                    string[] hostPort = target.Split(':');
+                    var moved = new UriBuilder(uri) { Host = hostPort[0] };
+                    if (hostPort.Length > 1) moved.Port = int.Parse(hostPort[1]);
+                    uri = moved.Uri;
                 }
                 HttpResponseMessage reply;
                 if (form == null)

@@ -190,7 +190,14 @@ namespace Common
             }
           }
         }
+      }
 
+      float damageDone;
+      float magicDamageDone;
+      DoDamage(context, enemyStats, out damageDone, out magicDamageDone);
+
+      if (enemyLiving != null)
+      {
         // Matches invokers of the team opposite to the one being hit.
         Func<GameObject, bool> TwoDefensesOneOffense = (GameObject o) =>
           o.type == GameObjectType.Invoker &&
@@ -210,10 +217,6 @@ namespace Common
           }
         }
       }
-
-      float damageDone;
-      float magicDamageDone;
-      DoDamage(context, enemyStats, out damageDone, out magicDamageDone);
 
       DoHeal(context, enemyStats);
       DoShieldHeal(context);

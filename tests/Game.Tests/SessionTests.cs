@@ -1,0 +1,111 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using game;
+using Lanes;
+using Lanes.MiniJSON;
+using Lobby;
+using ServiceMessages;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class SessionTests
+    {
+        [Fact]
+        public void GameFlowLogsInLoadsProfileAndContentThenStartsTheFirstTutorialBattle()
+        {
+            using (var session = new LobbySession(tutorial: true))
+            {
+                Assert.Contains(session.Lobby.Received, m => m.Type == "LoginExtended");
+                Assert.Contains(session.Lobby.Received, m => m.Type == "ProfileRequest");
+                Assert.True(Content.UnitsData.ContainsKey("Swordsman"));
+                Assert.True(LobbySession.RunUntil(() => SceneManager.GetActiveScene().name == "Battle_castles", 200));
+                Assert.Equal(Common.EGameMode.Tutorial0, GameManager.NextGameMode);
+            }
+        }
+
+        [Theory]
+        [InlineData("{\"error\":\"banned\"}", MessengerEventsEnum.GAME_ON_ERROR, ConnectionError.ERROR_LOBBY_CONNECT)]
+        [InlineData("{\"clientVersion\":\"9.9\"}", MessengerEventsEnum.GAME_ON_OLD_VERSION, ConnectionError.ERROR_CLIENT_UPDATE)]
+        public void ARefusedLoginBroadcastsItsErrorAndSetsTheErrorCode(string response, MessengerEventsEnum expected, string error)
+        {
+            using (new LobbySession())
+            {
+                string heard = null;
+                System.Action<string> listener = text => heard = text;
+                Messenger<string>.AddListener(expected, listener);
+                try
+                {
+                    Deliver(Message.Create("LoginResponse", response));
+                    Assert.True(LobbySession.RunUntil(() => heard != null, 50));
+                    Assert.Equal(error, ConnectionError.lastError);
+                }
+                finally { Messenger<string>.RemoveListener(expected, listener); }
+            }
+        }
+
+        [Fact]
+        public void ContentWhoseChecksumDoesNotMatchIsNeitherLoadedNorKept()
+        {
+            using (new LobbySession())
+            {
+                const string file = "localization.tsv.gz", wrong = "0123456789abcdef0123456789abcdef";
+                var chk = Downloader.LoadContentChecksum();
+                object kept = chk[file];
+                chk[file] = wrong;
+                var urls = new Dictionary<string, object> { { file, new System.Uri(Path.Combine(LobbyServer.FindContentFolder(), "localization.tsv")).AbsoluteUri } };
+                ConnectionError.lastError = null;
+
+                Deliver(Message.Create("LoginResponse", Json.Serialize(new Dictionary<string, object> { { "chk", chk }, { "contentURLs", urls } })));
+
+                Assert.True(LobbySession.RunUntil(() => ConnectionError.lastError == ConnectionError.ERROR_CONTENT_DOWNLOAD, 200));
+                Assert.False(InGame.Utils.LocUtils.Downloaded);
+                Assert.Equal(kept, Downloader.LoadContentChecksum()[file]);
+            }
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ALostLobbyConnectionReconnectsOrReportsTheFailure(bool lobbyComesBack)
+        {
+            using (var session = new LobbySession())
+            {
+                string error = null;
+                System.Action<string> listener = text => error = text;
+                Messenger<string>.AddListener(MessengerEventsEnum.GAME_ON_ERROR, listener);
+                try
+                {
+                    int profileRequests = session.Lobby.Received.Count(m => m.Type == "ProfileRequest");
+                    session.Lobby.Stop();
+                    if (lobbyComesBack)
+                    {
+                        session.Lobby.Start();
+                        // The session logs in again and, restarted, asks for the profile again.
+                        Assert.True(LobbySession.RunUntil(() => session.Lobby.Received.Count(m => m.Type == "ProfileRequest") > profileRequests && ClientSession.IsConnected));
+                        Assert.Equal(2, session.Lobby.Received.Count(m => m.Type == "LoginExtended"));
+                        Assert.Null(error);
+                    }
+                    else
+                    {
+                        Assert.True(LobbySession.RunUntil(() => error != null));
+                        Assert.False(ClientSession.IsConnected);
+                    }
+                }
+                finally { Messenger<string>.RemoveListener(MessengerEventsEnum.GAME_ON_ERROR, listener); }
+            }
+        }
+
+        /// <summary>Hands a message to the session as a frame from the lobby reaches it: through its receive callback.</summary>
+        static void Deliver(Message message)
+        {
+            GameRequest request = message.ToGameRequest();
+            var bytes = new MemoryStream();
+            new GameProtoSerializer().Serialize(bytes, new GameReply { type = request.type, values = request.values });
+            ClientSession.instance.SendMessage("onReceive", bytes.ToArray());
+        }
+    }
+}

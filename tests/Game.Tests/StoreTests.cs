@@ -1,0 +1,436 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Lanes;
+using ServiceMessages;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The store and the rewards screens (jobs 22, 26–30), run against the lobby stand-in. The
+    /// Main_Menu scene is empty in the host, so each test places the screen's objects as the scene
+    /// would hold them.
+    /// </summary>
+    public class StoreTests : IDisposable
+    {
+        public StoreTests()
+        {
+            EngineLoop.Reset();
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+        }
+
+        // ---- job 28: shop boxes ----
+
+        [Fact]
+        public void BuyingABoxWithEnoughGemsTakesTheGemsQueuesTheBoxAndSendsGachaPurchase()
+        {
+            using (var session = new LobbySession())
+            {
+                session.Profile.gems = 120;
+                int boxes = session.Profile.gachas.Count;
+                var popup = ShopBoxPopup();
+
+                popup.OnBuyOneGatchaBox();
+
+                Assert.Equal(70, session.Profile.gems);
+                Assert.Equal(boxes + 1, session.Profile.gachas.Count);
+                Assert.Equal("basic_box", session.Profile.gachas.Last().type);
+                Assert.Equal("shop_basic", session.Request("GachaPurchase").GetString(0));
+            }
+        }
+
+        [Fact]
+        public void BuyingABoxWithTooFewGemsOpensTheNoGemsPanelAndBuysNothing()
+        {
+            using (var session = new LobbySession())
+            {
+                session.Profile.gems = 49;
+                int boxes = session.Profile.gachas.Count;
+                var panels = Panels();
+                var popup = ShopBoxPopup();
+
+                popup.OnBuyOneGatchaBox();
+                LobbySession.RunUntil(() => false, 20);
+
+                Assert.True(panels.panelNoGems.activeSelf);
+                Assert.Equal(49, session.Profile.gems);
+                Assert.Equal(boxes, session.Profile.gachas.Count);
+                Assert.DoesNotContain(session.Lobby.Received, m => m.Type == "GachaPurchase");
+            }
+        }
+
+        /// <summary>The shop's box popup, opened on the premium box of the content's shop.</summary>
+        static ShopBoxConfirmation ShopBoxPopup()
+        {
+            UICamera.currentCamera = Place<Camera>("UI Camera");
+            Place<GetWorldPosition>("World positions");
+            var popup = Place<ShopBoxConfirmation>("Shop box popup", go =>
+            {
+                var c = go.GetComponent<ShopBoxConfirmation>();
+                c.UI_box3D_prefab = Box3DPrefab();
+                c.box_content.generic_content.currency_info_prefab = Prefab<CurrencyInfo>("currency_info");
+            });
+            popup.init("shop_basic");
+            LobbySession.RunUntil(() => false, 5);
+            return popup;
+        }
+
+        /// <summary>The 3D box the shop shows: a ShowBox3D with the tweens ShopItem3D moves.</summary>
+        static GameObject Box3DPrefab()
+        {
+            var prefab = Prefab<ShowBox3D>("UI_box3D");
+            prefab.AddComponent<TweenPosition>();
+            var container = new GameObject("Container box 3D");
+            container.transform.parent = prefab.transform;
+            container.AddComponent<TweenPosition>();
+            prefab.GetComponent<ShowBox3D>().containerBox3D = container;
+            return prefab;
+        }
+
+        static DynamicPanelsController Panels()
+        {
+            return Place<DynamicPanelsController>("Dynamic panels", go =>
+            {
+                var c = go.GetComponent<DynamicPanelsController>();
+                c.panelNoGems = Prefab<PanelChangeDepth>("Panel no gems");
+            });
+        }
+
+        // ---- job 26: victory chests ----
+
+        [Fact]
+        public void AVictoryChestWhoseTimeIsOverOpensForFreeOnATap()
+        {
+            using (var session = new LobbySession())
+            {
+                session.Profile.gems = 100;
+                int boxes = session.Profile.gachas.Count;
+                var slot = ChestSlot(session, DateTime.UtcNow.AddMinutes(-1));
+
+                slot.OnSlotClick();
+
+                Assert.Equal(100, session.Profile.gems);
+                Assert.Equal(boxes + 1, session.Profile.gachas.Count);
+                Assert.Equal("basic_box", session.Profile.gachas.Last().type);
+                Assert.Equal(0, session.Request("SlotBoxClaim").GetInt(0));
+                Assert.Equal(Model.SlotBoxes.EMPTY, SlotBoxesController.Instance.GetLocalSlotBoxes()[0].id);
+            }
+        }
+
+        /// <summary>
+        /// Before its time is over a tap only opens the chest's popup; paying there opens it at
+        /// one gem plus TIMEBOX_GEMS_PER_MIN (0.1) a second left — if the gems are there.
+        /// </summary>
+        [Theory]
+        [InlineData(100, true)]
+        [InlineData(20, false)]
+        public void AVictoryChestStillCountingDownCostsGemsToOpen(int gems, bool paid)
+        {
+            using (var session = new LobbySession())
+            {
+                session.Profile.gems = gems;
+                int boxes = session.Profile.gachas.Count;
+                var panels = Panels();
+                var popup = Place<SlotBoxPopup>("Slot box popup", go => go.GetComponent<SlotBoxPopup>().UI_box3D_prefab = Box3DPrefab());
+                popup.box_content.generic_content.currency_info_prefab = Prefab<CurrencyInfo>("currency_info");
+                var slot = ChestSlot(session, DateTime.UtcNow.AddSeconds(300));
+
+                slot.OnSlotClick();
+                Assert.True(popup.status_opening.activeSelf);
+                Assert.Equal(boxes, session.Profile.gachas.Count);
+                popup.PayToInstantOpening();
+
+                Assert.InRange(gems - session.Profile.gems, paid ? 30 : 0, paid ? 31 : 0);
+                Assert.Equal(paid ? boxes + 1 : boxes, session.Profile.gachas.Count);
+                Assert.Equal(!paid, panels.panelNoGems.activeSelf);
+                Assert.Equal(paid, session.Request("SlotBoxPayToUnlock") != null);
+                Assert.DoesNotContain(session.Lobby.Received, m => m.Type == "SlotBoxClaim");
+            }
+        }
+
+        /// <summary>
+        /// The chest slot of the main menu, holding the profile's one victory chest (cycle 0, the
+        /// basic box), opening until the given time.
+        /// </summary>
+        static SlotBox ChestSlot(LobbySession session, DateTime countdown)
+        {
+            session.Profile.slot_boxes = new ServiceMessages.SlotBoxes { last_order = 1 };
+            session.Profile.slot_boxes.boxes.Add(new ServiceMessages.SlotBox { id = 0, countdown = countdown });
+            UICamera.currentCamera = Place<Camera>("UI Camera");
+            Place<GetWorldPosition>("World positions");
+            Place<SlotBoxesController>("Slot boxes");
+            Assert.True(LobbySession.RunUntil(() => SlotBoxesController.Instance.Initialized, 50));
+            var slot = Place<SlotBox>("Slot 1", go => Collectable(go.GetComponent<SlotBox>().collectable_item));
+            slot.Init(SlotBoxesController.Instance.GetLocalSlotBoxes()[0]);
+            return slot;
+        }
+
+        // ---- job 30: gem subscription ----
+
+        [Fact]
+        public void ASubscriptionsDailyGemsAreDeliveredOnceADay()
+        {
+            using (var session = new LobbySession())
+            {
+                session.Profile.gems = 10;
+                session.Profile.gems_subscription = new ServiceMessages.GemsSubscription
+                {
+                    gems = 40,
+                    expiration = DateTime.UtcNow.AddDays(20),
+                    next_delivery = DateTime.UtcNow.AddMinutes(-1),
+                };
+                UICamera.currentCamera = Place<Camera>("UI Camera");
+                Place<GetWorldPosition>("World positions");
+                var widget = Place<GemsSubscriptionController>("Gems subscription", go => Collectable(go.GetComponent<GemsSubscriptionController>().collecableItem));
+                Assert.True(LobbySession.RunUntil(() => widget.collectButton.activeSelf, 50));
+
+                widget.Collect();
+                widget.Collect();
+
+                Assert.Equal(50, session.Profile.gems);
+                Assert.NotNull(session.Request("GetDelivery"));
+                Assert.True(session.Profile.gems_subscription.next_delivery > DateTime.UtcNow.AddHours(23));
+            }
+        }
+
+        // ---- job 27: gacha opening ----
+
+        [Fact]
+        public void OpeningABoxSendsGachaThrowAndShowsTheServersAnswerAsRewards()
+        {
+            using (var session = new LobbySession())
+            {
+                session.Profile.gems = 5;
+                session.Profile.gachas.Clear();
+                session.Profile.gachas.Add(new ServiceMessages.Gacha { type = "basic_box" });
+                var gacha = GachaScreen();
+
+                gacha.OpenBox();
+                Assert.Equal(1, session.Request("GachaThrow").GetInt(0));
+                Assert.Empty(session.Profile.gachas);
+
+                var answer = new GachaAnswer();
+                answer.rewards.Add(new Bundle { gems = 25 });
+                var message = Message.Create("GachaAnswer");
+                answer.Serialize(message);
+                ClientSession.instance.OnMessage(message);
+                Assert.True(LobbySession.RunUntil(() => gacha.RewardsReady, 200));
+
+                Assert.Equal(30, session.Profile.gems);
+                Assert.Equal("Gem", gacha.rewardAnchors.SelectMany(a => a.Cast<Transform>()).Single().name);
+                Assert.Equal("25", gacha.GetComponentsInChildren<GachaRewardInfo>(true).Single().amount.text);
+            }
+        }
+
+        /// <summary>The altar's box-opening screen, with its three box sprites and three reward anchors.</summary>
+        static GachaController GachaScreen()
+        {
+            return Place<GachaController>("Gacha", go =>
+            {
+                var c = go.GetComponent<GachaController>();
+                c.boxes = new[] { "box 1", "box 2", "box 3" }.Select(n => Child(n, go.transform)).ToArray();
+                foreach (var box in c.boxes)
+                    box.AddComponent<UISprite>();
+                c.rewardAnchors = new[] { "anchor 1", "anchor 2", "anchor 3" }.Select(n => Child(n, go.transform).transform).ToArray();
+                Child("box", c.gatcha_box.transform);
+                c.widgetPrefabGems = Prefab<GachaRewardInfo>("widget gems");
+                Add<GachaProgressionInfo>(c.widgetPrefabGems);
+            });
+        }
+
+        // ---- job 29: in-app purchases ----
+
+        [Fact]
+        public void AnInAppPurchaseStaysUnpaidAtTheStoreAndGrantsNothing()
+        {
+            using (var session = new LobbySession())
+            {
+                int gems = session.Profile.gems;
+                var iap = Place<IAPManager>("IAP");
+                Assert.True(LobbySession.RunUntil(() => iap.IsInitialized, 50));
+
+                iap.OnPurchaseClicked("sku_gems_1");
+                LobbySession.RunUntil(() => false, 50);
+
+                Assert.Equal(new[] { "sku_gems_1" }, UnityEngine.Purchasing.UnityPurchasing.PendingPurchases);
+                Assert.True(IAPManager.PurchaseInProgress);
+                Assert.Equal(gems, session.Profile.gems);
+                Assert.DoesNotContain(session.Lobby.Received, m => m.Type == "ShopValidateReceipt");
+            }
+        }
+
+        /// <summary>
+        /// Once the store (by the test's own call) reports the purchase with a receipt, the client
+        /// only sends the receipt to the lobby; whatever the lobby answers, the client grants
+        /// nothing itself — a valid receipt only makes it ask for the profile the lobby filled.
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AStorePurchaseIsOnlyValidatedByTheLobbyNeverGrantedByTheClient(bool valid)
+        {
+            using (var session = new LobbySession())
+            {
+                int gems = session.Profile.gems;
+                Place<SocialManager>("Social");
+                var iap = Place<IAPManager>("IAP");
+                Assert.True(LobbySession.RunUntil(() => iap.IsInitialized, 50));
+                iap.OnPurchaseClicked("sku_gems_1");
+
+                UnityEngine.Purchasing.UnityPurchasing.CompletePurchase("sku_gems_1", "receipt-1", "transaction-1");
+                Assert.Equal("receipt-1", session.Request("ShopValidateReceipt").GetString(1));
+                int profileRequests = session.Lobby.Received.Count(m => m.Type == "ProfileRequest");
+                Assert.Equal(gems, session.Profile.gems);
+                ClientSession.instance.OnMessage(Message.Create("ShopValidateReceipt", valid));
+                LobbySession.RunUntil(() => false, 50);
+
+                Assert.Equal(new[] { "sku_gems_1" }, UnityEngine.Purchasing.UnityPurchasing.ConfirmedPurchases);
+                Assert.False(IAPManager.PurchaseInProgress);
+                Assert.Equal(gems, session.Profile.gems);
+                Assert.Equal(valid ? profileRequests + 1 : profileRequests, session.Lobby.Received.Count(m => m.Type == "ProfileRequest"));
+            }
+        }
+
+        [Fact]
+        public void TheOffersDownloaderReadsItsOffersTable()
+        {
+            using (var session = new LobbySession())
+            {
+                // The offers table is served as the host serves content: a file:// URL of Content/.
+                string folder = Path.TrimEndingDirectorySeparator(Path.GetFullPath(Lobby.LobbyServer.FindContentFolder()));
+                Content.Parser.globals["SHOP_OFFERS_CONTENT"] = new Uri(folder + "/").AbsoluteUri;
+                Place<IAPManager>("IAP");
+                var offers = Place<ShopOffersDownloader>("Offers");
+
+                Assert.True(LobbySession.RunUntil(() => offers.offersDownloaded, 400));
+
+                Assert.Equal("offer_1", offers.validOffers.Single().offer_id);
+                Assert.NotNull(session.Request("UpdateOffers"));
+                Assert.Contains(session.Profile.shopOffers.offer, o => o.offer_id == "offer_1" && o.product_id == "offer_gems");
+            }
+        }
+
+        // ---- job 22: sponsored hero ----
+
+        [Fact]
+        public void ASponsoredHeroIsGrantedOnlyAfterAFinishedAd()
+        {
+            using (var session = new LobbySession())
+            {
+                session.Profile.numBattles = 4;
+                session.Profile.sponsored = new SponsoredHeroes();
+                session.Profile.sponsored.units.Add(new SponsoredUnit { name = "Shaman", level = 3 });
+                CurrentHero.id = "Shaman";
+                Place<AdsController>("Ads");
+                var panel = Place<SponsoredController>("Sponsored", go => go.GetComponent<SponsoredController>().buttonViewAd.AddComponent<UIButton>());
+                int profileRequests = session.Lobby.Received.Count(m => m.Type == "ProfileRequest");
+
+                panel.OnWatchVideoButtonClicked();
+                Assert.True(UnityEngine.Advertisements.Advertisement.isShowing);
+                Assert.Equal(session.Profile.pub.id + "_Android_Shaman", UnityEngine.Advertisements.Advertisement.shownOptions.gamerSid);
+                LobbySession.RunUntil(() => false, 100);
+                Assert.Equal(profileRequests, session.Lobby.Received.Count(m => m.Type == "ProfileRequest"));
+
+                UnityEngine.Advertisements.Advertisement.EndShow(UnityEngine.Advertisements.ShowResult.Finished);
+                var before = session.Profile;
+                Assert.True(LobbySession.RunUntil(() => session.Lobby.Received.Count(m => m.Type == "ProfileRequest") > profileRequests, 100));
+                Assert.True(LobbySession.RunUntil(() => session.Profile != before, 100));
+                Assert.False(panel.labelAvailable.activeSelf);
+                // The lobby lends the hero once the ad network tells it of the view; the test hands
+                // the client the profile the lobby then answers with.
+                var lent = session.Profile.Copy();
+                lent.sponsored = new SponsoredHeroes();
+                lent.sponsored.units.Add(new SponsoredUnit { name = "Shaman", level = 3, canEquip = true });
+                var loaded = Message.Create("ProfileLoaded");
+                lent.Serialize(loaded);
+                ClientSession.instance.OnMessage(loaded);
+
+                Assert.True(LobbySession.RunUntil(() => panel.labelAvailable.activeSelf, 600));
+                Assert.True(Model.Sponsored.CanEquip(session.Profile, Content.Parser, "Shaman"));
+            }
+        }
+
+        // ---- placing a scene's objects ----
+
+        /// <summary>
+        /// A new object carrying T, its own object fields filled as a scene fills them (blank
+        /// objects, and the components their types name, three levels deep); setup runs before the
+        /// object wakes.
+        /// </summary>
+        static T Place<T>(string name, Action<GameObject> setup = null) where T : Component
+        {
+            return (T)Place(typeof(T), name, null, 3, setup, true);
+        }
+
+        /// <summary>An inactive object carrying T, for a screen to copy.</summary>
+        static GameObject Prefab<T>(string name) where T : Component
+        {
+            return Place(typeof(T), name, null, 3, null, false).gameObject;
+        }
+
+        static Component Place(Type type, string name, Transform parent, int depth, Action<GameObject> setup = null, bool active = true)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            if (parent != null)
+                go.transform.parent = parent;
+            var component = go.AddComponent(type);
+            Fill(component, depth);
+            if (setup != null)
+                setup(go);
+            go.SetActive(active);
+            return component;
+        }
+
+        /// <summary>
+        /// The item that flies to the altar or the gems counter, hidden until collected: the token
+        /// its sprite holds, the sprite it copies, and its tweens.
+        /// </summary>
+        static void Collectable(CollectableItem item)
+        {
+            item.gameObject.SetActive(false);
+            Child("token", item.item_sprite.transform).AddComponent<UISprite>();
+            item.substituted_item.AddComponent<UISprite>();
+            item.tween.AddComponent<TweenPosition>();
+            Child("Sprite", item.tween.transform).AddComponent<TweenPosition>();
+        }
+
+        /// <summary>T added to an inactive object (a prefab), its fields filled as Place fills them.</summary>
+        static T Add<T>(GameObject prefab) where T : Component
+        {
+            var component = prefab.AddComponent<T>();
+            Fill(component, 2);
+            return component;
+        }
+
+        static void Fill(Component component, int depth)
+        {
+            Type type = component.GetType();
+            if (type.Assembly != typeof(ShopBoxConfirmation).Assembly)
+                return;
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (field.GetValue(component) is UnityEngine.Object o && o)
+                    continue;
+                if (field.FieldType == typeof(GameObject))
+                    field.SetValue(component, Child(field.Name, component.transform));
+                else if (depth > 0 && typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
+                    field.SetValue(component, Place(field.FieldType, field.Name, component.transform, depth - 1));
+            }
+        }
+
+        static GameObject Child(string name, Transform parent)
+        {
+            var go = new GameObject(name);
+            go.transform.parent = parent;
+            return go;
+        }
+    }
+}
