@@ -14,7 +14,8 @@ namespace Player
 
         /// <summary>
         /// Registers the scenes and points the lobby's host name at the lobby stand-in on this
-        /// machine: the session's address look-up then gives the lobby's TCP address. The country
+        /// machine: the session's address look-up then gives the lobby's TCP address, and the tables
+        /// the code fetches by HTTP (content.example) come from it. The country
         /// look-up's host is pointed at it too, where it finds nothing, so no request leaves the
         /// machine.
         /// </summary>
@@ -22,6 +23,7 @@ namespace Player
         {
             WWW.HostOverrides["lobby.example"] = "127.0.0.1:" + lobby.AddressPort;
             WWW.HostOverrides["geoip.nekudo.com"] = "127.0.0.1:" + lobby.AddressPort;
+            WWW.HostOverrides["content.example"] = "127.0.0.1:" + lobby.AddressPort;
 
             EngineLoop.RegisterScene("Splash", () =>
             {

@@ -3,7 +3,8 @@
 // It answers "LoginExtended" with a "LoginResponse" JSON that gives the content files' MD5 checksums and
 // file:// URLs, "ProfileRequest" with "ProfileLoaded" (a new profile for the device at first, later the
 // last one "ProfileSave" sent; a new account gets its starting heroes and team by the game's Model rules), and every other request with "Received". Nothing else. Beside it, a loopback
-// HTTP port answers the client's address look-up (GET /<platform>/<version>) with "127.0.0.1:<tcp port>".
+// HTTP port answers the client's address look-up (GET /<platform>/<version>) with "127.0.0.1:<tcp port>",
+// and serves the files of Content/ that the code fetches by HTTP (GET /<file>: the offers and news tables).
 // Stop closes the open connections as a server going down does; Start again listens on the same ports.
 using System;
 using System.Collections.Generic;
@@ -110,7 +111,8 @@ namespace Lobby
             }
         }
 
-        // The address look-up: GET /<platform>/<version> is answered with this lobby's TCP address.
+        // The address look-up: GET /<platform>/<version> is answered with this lobby's TCP address;
+        // GET /<file> with that file of Content/.
         private void ServeAddress(TcpClient client)
         {
             var stream = client.GetStream();
@@ -118,12 +120,18 @@ namespace Lobby
             string[] requestLine = (reader.ReadLine() ?? "").Split(' ');
             while (!string.IsNullOrEmpty(reader.ReadLine())) { }
             string[] path = requestLine.Length > 1 ? requestLine[1].Trim('/').Split('/') : new string[0];
-            bool found = requestLine[0] == "GET" && path.Length == 2;
-            string body = found ? "127.0.0.1:" + Port : "Not Found";
-            byte[] reply = System.Text.Encoding.ASCII.GetBytes(string.Format(
-                "HTTP/1.1 {0}\r\nContent-Type: text/plain\r\nContent-Length: {1}\r\nConnection: close\r\n\r\n{2}",
-                found ? "200 OK" : "404 Not Found", body.Length, body));
-            stream.Write(reply, 0, reply.Length);
+            bool get = requestLine[0] == "GET";
+            string file = get && path.Length == 1 && path[0].Length > 0 ? Path.Combine(contentFolder, Path.GetFileName(path[0])) : null;
+            byte[] body;
+            bool found = true;
+            if (get && path.Length == 2) body = System.Text.Encoding.ASCII.GetBytes("127.0.0.1:" + Port);
+            else if (file != null && File.Exists(file)) body = File.ReadAllBytes(file);
+            else { body = System.Text.Encoding.ASCII.GetBytes("Not Found"); found = false; }
+            byte[] head = System.Text.Encoding.ASCII.GetBytes(string.Format(
+                "HTTP/1.1 {0}\r\nContent-Type: text/plain\r\nContent-Length: {1}\r\nConnection: close\r\n\r\n",
+                found ? "200 OK" : "404 Not Found", body.Length));
+            stream.Write(head, 0, head.Length);
+            stream.Write(body, 0, body.Length);
         }
 
         private void Serve(TcpClient client)

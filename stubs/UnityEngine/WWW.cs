@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.WWW (Unity engine): really reads file:// URLs (and bare paths, relative ones found walking up from the program's folder) and sends an HTTP GET (a POST with a WWWForm) (to the host:port that HostOverrides maps a host name to, if any); a coroutine waits on it; an unknown host or a failed request gives error.
+// Stand-in for UnityEngine.WWW (Unity engine): really reads file:// URLs and sends an HTTP GET (a POST with a WWWForm) (to the host:port that HostOverrides maps a host name to, if any); a coroutine waits on it; an unknown host or a failed request gives error.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -84,26 +84,10 @@ namespace UnityEngine
 
         public void Dispose() { }
 
-        private static string FindFile(string path)
-        {
-            if (Path.IsPathRooted(path)) return path;
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-                if (File.Exists(Path.Combine(dir.FullName, path)))
-                    return Path.Combine(dir.FullName, path);
-            return path;
-        }
-
         private void Fetch(string url, WWWForm form)
         {
             try
             {
-                if (!url.Contains("://"))
-                {
-                    // A bare path is a file: a relative one is looked for walking up from the
-                    // program's folder, as the content parsers find Content/.
-                    body = File.ReadAllBytes(FindFile(url));
-                    return;
-                }
                 var uri = new Uri(url);
                 if (uri.IsFile)
                 {

@@ -108,7 +108,7 @@ namespace Game.Tests
             ClientSession.instance.OnMessage(Message.Create(type, values));
         }
 
-        /// <summary>Waits for the n-th "ProfileFlush" the lobby gets and answers it as the lobby does.</summary>
+        /// <summary>Waits for the n-th "ProfileFlush" the lobby gets and hands the client the lobby's acknowledgement.</summary>
         private static void AnswerFlush(LobbySession session, int n)
         {
             Assert.True(LobbySession.RunUntil(() => session.Lobby.Received.Count(m => m.Type == "ProfileFlush") >= n));

@@ -186,6 +186,194 @@ namespace Game.Tests
             }
         }
 
+        // Job 23: a won battle, ended as the game mode ends it, completes the mission on the
+        // missions screen; its claim pays the stage's reward and tells the lobby.
+        [Fact]
+        public void AWonBattleCompletesTheMissionWhoseClaimPaysItsRewardAndSendsQuestsClaim()
+        {
+            using (var session = new LobbySession())
+            {
+                var data = session.Profile;
+                var quest = Model.Quests.CreateQuest(Content.Parser, "q_win", data, new System.Random(1));
+                quest.timestamp = Model.Quests.Now();
+                quest.stages[0].conditions[0].value = 1;
+                data.quests.Clear();
+                data.quests.Add(quest);
+                var card = Prefab("Mission", typeof(ContainerMissionController));
+                var mission = card.GetComponent<ContainerMissionController>();
+                mission.buttonClaim.AddComponent<UIButton>();
+                mission.collectable_box = Place("collectable_box", card.transform, 1, null, typeof(GachaBoxCollecting));
+                var panel = Place<PanelMissions>("PanelMissions", go => go.GetComponent<PanelMissions>().mission_prefab = card);
+                Assert.True(LobbySession.RunUntil(() => panel.grid.GetComponentInChildren<ContainerMissionController>() != null, 20));
+                var shown = panel.grid.GetComponentInChildren<ContainerMissionController>(true);
+                Assert.False(shown.buttonClaim.GetComponent<UIButton>().isEnabled);
+
+                var battle = BattleWonByRed();
+                battle.Item1.UpdateWinnerProfile(data, Content.Parser, battle.Item2, Common.PlayerTeam.Red);
+                LobbySession.RunUntil(() => false, 3);
+                Assert.True(quest.stages[0].completed);
+                Assert.True(shown.buttonClaim.GetComponent<UIButton>().isEnabled);
+
+                int gems = data.gems;
+                shown.Claim();
+
+                Assert.Equal(gems + 25, data.gems);
+                Assert.True(quest.locked);
+                Assert.Equal(0, session.Request("QuestsClaim").GetInt(0));
+            }
+        }
+
+        // Job 36: the ranking screen asks the lobby for the player's place and the top page, and
+        // lists the answer's entries in rank order, the player's row marked.
+        [Fact]
+        public void RankingScreenListsTheLobbysAnswerInRankOrder()
+        {
+            using (var session = new LobbySession())
+            {
+                var slot = Place("RankingSlot", Prefab("Prefabs").transform, 4, null, typeof(RankingSlot));
+                var fields = slot.GetComponent<RankingSlot>().profile;
+                fields.copiers = new System.Collections.Generic.List<CopyValuesFromObj>();
+                fields.avatarMask = null;
+                var ranking = Place<TopRanking>("TopRanking", go =>
+                {
+                    go.GetComponent<TopRanking>().slotPrefab = slot;
+                    go.GetComponent<TopRanking>().scroll.gameObject.AddComponent<UIPanel>();
+                });
+                Assert.Equal(session.Profile.pub.id, session.Request("SeasonRankPosition").GetString(0));
+                ClientSession.instance.OnMessage(Message.Create("SeasonRankPosition", 2L));
+                var asked = session.Request("SeasonRanking");
+                Assert.Equal(1L, asked.GetLong(0));
+
+                var answer = new RankingList();
+                var names = new[] { "Ann", session.Profile.pub.username, "Cid" };
+                for (int i = 0; i < names.Length; i++)
+                {
+                    var pub = i == 1 ? session.Profile.pub : new PublicProfile { id = "p" + i, username = names[i] };
+                    answer.entries.Add(new RankingEntry { ranking = i + 1, pub = pub });
+                }
+                ClientSession.instance.OnMessage(Message.Build("SeasonRanking", answer));
+                LobbySession.RunUntil(() => false, 2);
+
+                var rows = ranking.grid.transform.Cast<Transform>().Select(t => t.GetComponent<RankingSlot>()).Where(r => r != null && r.gameObject.activeSelf && !r.Cleared).ToList();
+                Assert.Equal(new[] { "p0", session.Profile.pub.id, "p2" }, rows.Select(r => r.publicProfile.id));
+                Assert.True(rows[1].isPlayer);
+                Assert.False(ranking.loading.activeSelf);
+            }
+        }
+
+        // Job 16: a tournament update whose battles have begun shows the bracket, the player's
+        // first match in its slot, and starts the countdown to it.
+        [Fact]
+        public void TournamentBracketShowsThePlayersNextMatchAndCountsDownToIt()
+        {
+            using (var session = new LobbySession())
+            {
+                PanelTournamentManager.data = null;
+                var screen = Place<PanelTournamentManager>("PanelTournament", go =>
+                {
+                    var manager = go.GetComponent<PanelTournamentManager>();
+                    manager.PrefabBracketSlot = Prefab("BracketSlot", typeof(PanelTournamentBattlePair));
+                    manager.PrefabCountdown = Prefab("Countdown", typeof(TournamentCountdownView));
+                    Place("tween", manager.PrefabCountdown.transform, 0, null, typeof(TweenScale));
+                });
+                Assert.NotNull(session.Request("Tournament.Get"));
+                Assert.True(screen.panelEntry.activeSelf);
+
+                var tournament = Model.Tournament.InitTournament(Content.Parser);
+                tournament.players.Add(Model.Tournament.CreateTournamentPlayer(session.Profile.pub));
+                for (int i = 1; i < Model.Tournament.GetNumPlayers(tournament.num_rounds); i++)
+                    tournament.players.Add(new TournamentPlayer { id = "p" + i, username = "Rival" + i });
+                Model.Tournament.CreateBattles(tournament, Content.Parser);
+                ClientSession.instance.OnMessage(Message.Build("Tournament.Update", tournament));
+                LobbySession.RunUntil(() => false, 2);
+
+                Assert.False(screen.panelEntry.activeSelf);
+                Assert.True(screen.parentBracketAndResults.activeSelf);
+                var first = screen.bracketSlots[tournament.num_rounds - 1][0];
+                Assert.Equal(session.Profile.pub.username, first.playerLeft.textName.text);
+                Assert.Equal("Rival1", first.playerRight.textName.text);
+                Assert.NotNull(screen.GetComponentInChildren<TournamentCountdownView>());
+            }
+        }
+
+        // Job 17: with its free battles used up and too few gems, the boss fight is refused: the
+        // fight button gives way to pay-to-fight, which asks the lobby for nothing.
+        [Fact]
+        public void ClanBossFightIsRefusedWithoutTicketsOrGems()
+        {
+            using (var session = new LobbySession())
+            {
+                var data = session.Profile;
+                data.clanQuestBattles = 3;
+                data.gems = 0;
+                data.clanJoinDate = DateTime.UtcNow.AddDays(-2);
+                data.pub.clan = new PlayerClan { id = "clan1" };
+                var clans = new GameObject("Clans").AddComponent<ClanManager>();
+                var panels = Place<DynamicPanelsController>("DynamicPanels", go => go.GetComponent<DynamicPanelsController>().panelNoGems.AddComponent<PanelChangeDepth>());
+                Assert.Equal("clan1", session.Request(Model.Clans.LOAD_PLAYER_CLAN).GetString(0));
+                var clan = new Clan { info = new ClanInfo { id = "clan1" } };
+                clan.members.Add(data.pub);
+                clan.clanQuest = new ClanQuestProgress { id = "boss1", bossHealthMax = 1000, started = DateTime.UtcNow.AddDays(-1), finished = DateTime.UtcNow.AddDays(1) };
+                ClientSession.instance.OnMessage(Message.Build(Model.Clans.LOAD_PLAYER_CLAN, clan));
+                Assert.NotNull(clans.clan);
+
+                var widget = Place<ClanChallengeWidget>("ClanChallenge", go => go.AddComponent<PanelStack>());
+                Assert.False(widget.fightButton.gameObject.activeSelf);
+                Assert.True(widget.payToFightButton.gameObject.activeSelf);
+
+                widget.PayToFight();
+
+                Assert.True(panels.panelNoGems.activeSelf);
+                LobbySession.RunUntil(() => false, 5);
+                Assert.DoesNotContain(session.Lobby.Received, m => m.Type == "ClanQuestStart");
+                Assert.NotEqual(Common.EGameMode.ClanBoss, GameManager.NextGameMode);
+            }
+        }
+
+        // Job 18: the fight button of the map's current level, once the lobby has flushed the
+        // profile, starts a local battle in CampaignMode for that level.
+        [Fact]
+        public void CampaignFightButtonStartsALocalCampaignBattleForItsLevel()
+        {
+            using (var session = new LobbySession())
+            {
+                var data = session.Profile;
+                Model.Campaign.Validate(data, Content.Parser);
+                Assert.Equal(1, Model.Campaign.getCurrentMission(data));
+                var holder = new GameObject("PVEmission1");
+                var slot = Place("CampaignSlot", holder.transform, 2, go => Place("buttonFight", go.GetComponent<CampaignSlotTeam>().status[1].transform, 0, null, typeof(UIButton)), typeof(CampaignSlotTeam)).GetComponent<CampaignSlotTeam>();
+                slot.num = 1;
+
+                slot.FightButton();
+                Assert.NotNull(session.Request("ProfileFlush"));
+                ClientSession.instance.OnMessage(Message.Create("ProfileFlush"));
+
+                Assert.True(LobbySession.RunUntil(() => GameManager.Instance && GameManager.Instance.GetSimulation() != null, 400));
+                var simulation = GameManager.Instance.GetSimulation();
+                Assert.Equal(Common.EGameMode.Campaign, simulation.GameMode);
+                Assert.Equal(1, PhotonGameClient.BattleConfig.campaignBattle);
+            }
+        }
+
+        /// <summary>A ranked battle of two bots from Content/, ended by the Blue invoker's fall.</summary>
+        static Tuple<Common.GameMode, Common.Simulation> BattleWonByRed()
+        {
+            var content = Common.ContentParser.Create();
+            var mode = Common.GameModeFactory.Create(Common.EGameMode.Ranked);
+            var players = new System.Collections.Generic.List<LanePlayer>();
+            players.Add(mode.CreateBot(Content.Parser, 1, 11, Common.PlayerTeam.Red, players, false, new BattleConfig()));
+            players.Add(mode.CreateBot(Content.Parser, 2, 12, Common.PlayerTeam.Blue, players, false, new BattleConfig()));
+            var info = mode.CreateGameStartInfo(new System.Random(5), new BattleConfig { sceneId = "castles" }, players, content, Content.Parser);
+            var simulation = new Common.Simulation(info, mode) { IsAuthority = true };
+            simulation.Start();
+            var red = simulation.GetObjectsByType(Common.GameObjectType.Invoker, Common.PlayerTeam.Red).First();
+            var blue = simulation.GetObjectsByType(Common.GameObjectType.Invoker, Common.PlayerTeam.Blue).First();
+            Common.GameUtils.AttackUnit(new Common.AttackContext(red, blue, simulation, Common.ContentParser.ParseHitParams(Common.Parameter.Split("damage:5000")), null), true);
+            simulation.Step();
+            Assert.True(simulation.Finished());
+            return Tuple.Create(mode, simulation);
+        }
+
         // ---- the profile and the scene's objects ----
 
         static ServiceMessages.Unit Owned(PlayerProfileData data, string name)

@@ -338,39 +338,27 @@ namespace Game.Tests
         [Fact]
         public void TheNewsFeedListsTheRowsOfItsTable()
         {
-            // The downloader also asks an outside host for the country: that host is pointed at a
-            // closed port on this machine, so the look-up fails and the profile's flag is kept.
-            var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            closed.Start();
-            int port = ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
-            closed.Stop();
-            lock (WWW.HostOverrides) WWW.HostOverrides["geoip.nekudo.com"] = "127.0.0.1:" + port;
-            try
+            // The table comes by HTTP from content.example, and the country look-up's outside host,
+            // both pointed at this machine by the host.
+            using (var session = new LobbySession())
             {
-                using (var session = new LobbySession())
-                {
-                    var downloader = Screen<FeedsDownloader>();
-                    Assert.True(LobbySession.RunUntil(() => downloader.feedsDownloaded));
+                var downloader = Screen<FeedsDownloader>();
+                Assert.True(LobbySession.RunUntil(() => downloader.feedsDownloaded));
 
-                    var feedPrefab = Obj("Feed");
-                    var row = feedPrefab.AddComponent<PopulateFeed>();
-                    row.image = Widget<UITexture>(); row.icon = Widget<UILabel>(); row.title = Widget<UILabel>();
-                    row.body = Widget<UILabel>(); row.date = Widget<UILabel>();
-                    row.buttonOpenURL = Obj("url"); row.buttonOpenSection = Obj("section");
-                    foreach (Component part in new Component[] { row.image, row.icon, row.title, row.body, row.date, row.buttonOpenURL.transform, row.buttonOpenSection.transform })
-                        part.transform.SetParent(feedPrefab.transform);
-                    var wall = Screen<FeedsManager>(f => { f.grid = Widget<UIGrid>(); f.feedPrefab = feedPrefab; });
+                var feedPrefab = Obj("Feed");
+                var row = feedPrefab.AddComponent<PopulateFeed>();
+                row.image = Widget<UITexture>(); row.icon = Widget<UILabel>(); row.title = Widget<UILabel>();
+                row.body = Widget<UILabel>(); row.date = Widget<UILabel>();
+                row.buttonOpenURL = Obj("url"); row.buttonOpenSection = Obj("section");
+                foreach (Component part in new Component[] { row.image, row.icon, row.title, row.body, row.date, row.buttonOpenURL.transform, row.buttonOpenSection.transform })
+                    part.transform.SetParent(feedPrefab.transform);
+                var wall = Screen<FeedsManager>(f => { f.grid = Widget<UIGrid>(); f.feedPrefab = feedPrefab; });
 
-                    var rows = wall.grid.GetComponentsInChildren<PopulateFeed>(true);
-                    Assert.Equal(new[] { "Join a clan", "Welcome to the lanes" }, rows.Select(r => r.title.text));
-                    Assert.All(rows, r => Assert.True(r.buttonOpenSection.activeSelf));
-                    Assert.Equal(CurrentServerTime.Instance.now().ToString("yyyy-MM-dd"), session.Request("MarkAsRead").GetString(0));
-                    Assert.False(downloader.AnyNews());
-                }
-            }
-            finally
-            {
-                lock (WWW.HostOverrides) WWW.HostOverrides.Remove("geoip.nekudo.com");
+                var rows = wall.grid.GetComponentsInChildren<PopulateFeed>(true);
+                Assert.Equal(new[] { "Join a clan", "Welcome to the lanes" }, rows.Select(r => r.title.text));
+                Assert.All(rows, r => Assert.True(r.buttonOpenSection.activeSelf));
+                Assert.Equal(CurrentServerTime.Instance.now().ToString("yyyy-MM-dd"), session.Request("MarkAsRead").GetString(0));
+                Assert.False(downloader.AnyNews());
             }
         }
 

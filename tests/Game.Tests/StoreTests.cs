@@ -303,9 +303,6 @@ namespace Game.Tests
         {
             using (var session = new LobbySession())
             {
-                // The offers table is served as the host serves content: a file:// URL of Content/.
-                string folder = Path.TrimEndingDirectorySeparator(Path.GetFullPath(Lobby.LobbyServer.FindContentFolder()));
-                Content.Parser.globals["SHOP_OFFERS_CONTENT"] = new Uri(folder + "/").AbsoluteUri;
                 Place<IAPManager>("IAP");
                 var offers = Place<ShopOffersDownloader>("Offers");
 
