@@ -189,7 +189,8 @@ namespace Lobby
             return new Dictionary<string, object> { { "chk", chk }, { "contentURLs", urls } };
         }
 
-        // A new player's profile: the device, and a public profile under the device's id and the login's name, at the first (lowest) rank.
+        // A new player's profile: the device, and a public profile under the device's id and the login's name, at
+        // the first (lowest) rank; its starting heroes, team and empty chest slots by the game's Model rules.
         private PlayerProfileData ProfileFor(string deviceId, string username)
         {
             lock (profiles)
@@ -201,6 +202,8 @@ namespace Lobby
                     var content = Lanes.MetaContentParser.Create();
                     Model.Unit.ValidateProfileUnits(profile, content);
                     Model.Army.CreateNew(profile, content);
+                    Model.SlotBoxes.Validate(profile, content);
+                    profile.sponsored = new SponsoredHeroes();
                     profiles[profile.device_id] = profile;
                 }
                 return profile;

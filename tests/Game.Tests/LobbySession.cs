@@ -25,8 +25,16 @@ namespace Game.Tests
             EngineLoop.RealTime = false;
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "lanes-test-" + Guid.NewGuid().ToString("N"));
             PlayerPrefs.DeleteAll();
-            // A fresh start has no profile cached from the last run (the cache is a static the app's end clears).
+            // The player starts with fresh statics: no profile cached from the last run (a static the
+            // app's end clears), no battle on the way, the launch settings as the program starts with them.
             typeof(PlayerProfile).GetField("s_data", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            GameManager.NextGameMode = Common.EGameMode.Singleplayer;
+            GameManager.PlayAgainstBot = false;
+            PhotonGameClient.RoomId = string.Empty;
+            PhotonGameClient.BattleConfig = null;
+            PhotonGameClient.AddReconnect = false;
+            GameFlow.NextScene = "Main_Menu";
+            PanelTournamentManager.data = null;
             PlayerPrefs.SetString("tutorial", tutorial.ToString());
             Lobby = new LobbyServer(LobbyServer.FindContentFolder());
             Lobby.Start();

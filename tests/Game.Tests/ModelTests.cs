@@ -377,21 +377,12 @@ namespace Game.Tests
                     matchmakingResponse = new Messages.MatchMakingResponse { roomId = "room-7", teamId = "1", config = new BattleConfig() },
                 };
                 int before = session.Lobby.Received.Count;
-                try
-                {
-                    SceneManager.LoadScene("GameFlow");
-                    Assert.True(LobbySession.RunUntil(() => SceneManager.GetActiveScene().name == "GameFlow"));
-                    LobbySession.RunUntil(() => session.Lobby.Received.Skip(before).Any(m => m.Type == "ProfileFlush") || SceneManager.GetActiveScene().name == "Main_Menu");
+                SceneManager.LoadScene("GameFlow");
+                Assert.True(LobbySession.RunUntil(() => SceneManager.GetActiveScene().name == "GameFlow"));
+                LobbySession.RunUntil(() => session.Lobby.Received.Skip(before).Any(m => m.Type == "ProfileFlush") || SceneManager.GetActiveScene().name == "Main_Menu");
 
-                    Assert.Equal(rejoins, session.Lobby.Received.Skip(before).Any(m => m.Type == "ProfileFlush"));
-                    Assert.Equal(rejoins, PhotonGameClient.AddReconnect);
-                }
-                finally
-                {
-                    // PlayerProfile keeps its data across sessions: leave no battle to rejoin behind.
-                    PhotonGameClient.AddReconnect = false;
-                    session.Profile.currentBattle = null;
-                }
+                Assert.Equal(rejoins, session.Lobby.Received.Skip(before).Any(m => m.Type == "ProfileFlush"));
+                Assert.Equal(rejoins, PhotonGameClient.AddReconnect);
             }
         }
     }

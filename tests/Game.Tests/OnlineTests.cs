@@ -9,6 +9,7 @@ using ServiceMessages;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.SceneObjects;
 using GameObject = UnityEngine.GameObject;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 using EventData = ExitGames.Client.Photon.EventData;
@@ -26,23 +27,6 @@ namespace Game.Tests
         public OnlineTests()
         {
             EngineLoop.Reset();
-            Fresh();
-        }
-
-        /// <summary>
-        /// A fresh device and no battle on the way: no profile kept from an earlier session of this
-        /// process, the launch settings as the program starts with them.
-        /// </summary>
-        private static void Fresh()
-        {
-            typeof(PlayerProfile).GetField("s_data", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-            GameManager.NextGameMode = EGameMode.Singleplayer;
-            GameManager.PlayAgainstBot = false;
-            PhotonGameClient.RoomId = string.Empty;
-            PhotonGameClient.BattleConfig = null;
-            PhotonGameClient.AddReconnect = false;
-            GameFlow.NextScene = "Main_Menu";
-            Time.timeScale = 1f;
         }
 
         public void Dispose()
@@ -52,7 +36,6 @@ namespace Game.Tests
                 server.Disconnect();
             RoomServer.All.Clear();
             EngineLoop.Reset();
-            Fresh();
         }
 
         /// <summary>The server's side of a Photon room: joins it by name, keeps what it gets, sends game messages.</summary>
@@ -102,17 +85,11 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>The lobby's answer, handed to the session as it would arrive.</summary>
-        private static void Answer(string type, params object[] values)
-        {
-            ClientSession.instance.OnMessage(Message.Create(type, values));
-        }
-
         /// <summary>Waits for the n-th "ProfileFlush" the lobby gets and hands the client the lobby's acknowledgement.</summary>
         private static void AnswerFlush(LobbySession session, int n)
         {
             Assert.True(LobbySession.RunUntil(() => session.Lobby.Received.Count(m => m.Type == "ProfileFlush") >= n));
-            Answer("ProfileFlush");
+            Answer(Message.Create("ProfileFlush"));
         }
 
         private static bool InBattleScene()
@@ -122,14 +99,11 @@ namespace Game.Tests
 
         private static FightLauncher NewLauncher()
         {
-            var go = new GameObject("panel - searching");
-            go.SetActive(false);
-            go.AddComponent<TimeOut>();
-            var launcher = go.AddComponent<FightLauncher>();
-            launcher.buttonsContainer = new GameObject("buttons");
-            launcher.errorContainer = new GameObject("error");
-            go.SetActive(true);
-            return launcher;
+            return Place("panel - searching", null, -1, go =>
+            {
+                go.GetComponent<FightLauncher>().buttonsContainer = Blank("buttons");
+                go.GetComponent<FightLauncher>().errorContainer = Blank("error");
+            }, typeof(TimeOut), typeof(FightLauncher)).GetComponent<FightLauncher>();
         }
 
         [Fact]
@@ -270,35 +244,33 @@ namespace Game.Tests
         {
             using (var session = new LobbySession())
             {
-                new GameObject("FriendsManager").AddComponent<FriendsManager>();
-                new GameObject("PanelHeader").AddComponent<PanelHeaderManager>();
-                var dynamicPanels = new GameObject("DynamicPanels");
-                dynamicPanels.SetActive(false);
-                var panels = dynamicPanels.AddComponent<DynamicPanelsController>();
-                panels.MasterFolder = new GameObject("MasterFolder");
-                panels.panelFriendProfile = new GameObject("panel - friend profile");
-                dynamicPanels.SetActive(true);
+                Blank<FriendsManager>("FriendsManager");
+                Blank<PanelHeaderManager>("PanelHeader");
+                Place<DynamicPanelsController>("DynamicPanels", p =>
+                {
+                    p.MasterFolder = Blank("MasterFolder");
+                    p.panelFriendProfile = Blank("panel - friend profile");
+                }, -1);
 
-                var waitingRoom = new GameObject("panel - friends challenge");
+                var waitingRoom = Blank("panel - friends challenge");
                 var room = waitingRoom.AddComponent<FriendsChallengeManager>();
-                room.LabelWaiting = new GameObject("label - waiting").AddComponent<UILabel>();
-                room.LabelWaitingFriend = new GameObject("label - waiting friend").AddComponent<UILabel>();
-                room.LabelFriendsOnline = new GameObject("label - friends online").AddComponent<UILabel>();
-                room.TextFriendsOnline = new GameObject("text - friends online");
-                room.LabelFriendJoined = new GameObject("label - friend joined");
-                room.LabelFriendRejected = new GameObject("label - friend rejected");
-                room.buttonNextTeam = new GameObject("button - next team").AddComponent<UIButton>();
+                room.LabelWaiting = Blank<UILabel>("label - waiting");
+                room.LabelWaitingFriend = Blank<UILabel>("label - waiting friend");
+                room.LabelFriendsOnline = Blank<UILabel>("label - friends online");
+                room.TextFriendsOnline = Blank("text - friends online");
+                room.LabelFriendJoined = Blank("label - friend joined");
+                room.LabelFriendRejected = Blank("label - friend rejected");
+                room.buttonNextTeam = Blank<UIButton>("button - next team");
                 room.buttonNextTeam.gameObject.AddComponent<ChangeTeamButton>();
-                room.buttonPrevTeam = new GameObject("button - previous team").AddComponent<UIButton>();
+                room.buttonPrevTeam = Blank<UIButton>("button - previous team");
                 room.buttonPrevTeam.gameObject.AddComponent<ChangeTeamButton>();
 
-                var challenges = new GameObject("ChallengeClient");
-                challenges.SetActive(false);
-                var challenge = challenges.AddComponent<ChallengeClient>();
-                challenge.PanelNotification = new GameObject("panel - notification");
-                challenge.PanelNotification.AddComponent<NotificationController>();
-                challenge.PanelFriendsChallenge = waitingRoom;
-                challenges.SetActive(true);
+                var challenge = Place<ChallengeClient>("ChallengeClient", c =>
+                {
+                    c.PanelNotification = Blank("panel - notification");
+                    c.PanelNotification.AddComponent<NotificationController>();
+                    c.PanelFriendsChallenge = waitingRoom;
+                }, -1);
                 EngineLoop.Frame();
 
                 challenge.ChallengeFriend("friend-1");
@@ -306,7 +278,7 @@ namespace Game.Tests
                 Assert.Equal("friend-1", request.GetString(0));
                 Assert.Equal(EGameMode.Challenge, GameManager.NextGameMode);
 
-                Answer("ChallengeRequestRejected", "friend-1");
+                Answer(Message.Create("ChallengeRequestRejected", "friend-1"));
 
                 var cancel = session.Request("ChallengeRequestCancel");
                 Assert.Equal("friend-1", cancel.GetString(0));
@@ -325,7 +297,7 @@ namespace Game.Tests
                 var request = session.Request("Spectator.BattleDetails");
                 Assert.Equal("friend-2", request.GetString(0));
 
-                Answer("Spectator.BattleDetailsAnswer", "castles");
+                Answer(Message.Create("Spectator.BattleDetailsAnswer", "castles"));
                 AnswerFlush(session, 1);
 
                 Assert.True(InBattleScene());
@@ -368,7 +340,7 @@ namespace Game.Tests
 
                 var answer = Message.Create("ReplayGetAnswer");
                 replay.Serialize(answer);
-                ClientSession.instance.OnMessage(answer);
+                Answer(answer);
                 AnswerFlush(session, 1);
                 Assert.True(InBattleScene());
                 Assert.True(LobbySession.RunUntil(() => GameObject.Find("GameManager") != null));

@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Lanes;
 using ServiceMessages;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.SceneObjects;
 using GameObject = UnityEngine.GameObject;
 using Token = ServiceMessages.Token;
 
@@ -25,9 +25,9 @@ namespace Game.Tests
             {
                 var data = session.Profile;
                 Owned(data, "Archer").level = 1;
-                new GameObject("Ads").AddComponent<AdsController>();
-                var panel = Place<PanelEditTeam>("PanelEditTeam", go =>
-                    go.GetComponent<PanelEditTeam>().HeroCardPrefab = Prefab("HeroCard", typeof(HeroCardManager), typeof(HeroCardDragDrop), typeof(SpringPosition)));
+                Blank<AdsController>("Ads");
+                var panel = Place<PanelEditTeam>("PanelEditTeam", p =>
+                    p.HeroCardPrefab = Prefab("HeroCard", typeof(HeroCardManager), typeof(HeroCardDragDrop), typeof(SpringPosition)));
                 LobbySession.RunUntil(() => false, 3);
 
                 var archer = panel.grid_heroes.transform.Find("Archer").GetComponent<HeroCardDragDrop>();
@@ -57,10 +57,10 @@ namespace Game.Tests
                 var stat = Prefab("Stat", typeof(UILabel), typeof(Tooltip), typeof(StatController));
                 Place("icon", stat.transform, 0, null, typeof(UISprite));
                 stat.GetComponent<StatController>().upgrade.AddComponent<UILabel>();
-                var screen = Place<ContainerHeroLevel>("ContainerHeroLevel", go =>
+                var screen = Place<ContainerHeroLevel>("ContainerHeroLevel", c =>
                 {
-                    go.GetComponent<ContainerHeroLevel>().buttonLevelup.AddComponent<UIButton>().isEnabled = false;
-                    go.GetComponent<ContainerHeroLevel>().stats_prefab = stat;
+                    c.buttonLevelup.AddComponent<UIButton>().isEnabled = false;
+                    c.stats_prefab = stat;
                 });
                 Assert.True(screen.buttonLevelup.GetComponent<UIButton>().isEnabled);
 
@@ -80,10 +80,9 @@ namespace Game.Tests
             {
                 var data = session.Profile;
                 data.achievements.Add(new Achievement { id = "a_win", value = 2, completed = true });
-                new GameObject("GameServices").AddComponent<GameServicesManager>();
-                var list = Place<FillAchievements>("FillAchievements", go =>
+                Blank<GameServicesManager>("GameServices");
+                var list = Place<FillAchievements>("FillAchievements", fill =>
                 {
-                    var fill = go.GetComponent<FillAchievements>();
                     fill.achievementPrefab = Prefab("Achievement", typeof(UIWidget), typeof(UIDragScrollView), typeof(AchievementWidgetController));
                     fill.ChallengeNotification.AddComponent<UILabel>();
                     fill.AvatarNotification.AddComponent<UILabel>();
@@ -109,7 +108,7 @@ namespace Game.Tests
             using (var session = new LobbySession())
             {
                 PlayerPrefs.SetInt("Beeping.AskForMicrophonePermission", 1);
-                var screen = Place<BeepingController>("Beeping", go => Place("Listener", go.transform, 0, null, typeof(BeepingUnity)));
+                var screen = Place<BeepingController>("Beeping", b => Place("Listener", b.transform, 0, null, typeof(BeepingUnity)));
                 var listener = screen.GetComponentInChildren<BeepingUnity>(true);
                 Assert.True(listener.listening);
 
@@ -128,8 +127,8 @@ namespace Game.Tests
             {
                 try
                 {
-                    var label = Place<LocalizeLabel>("Name", go => { go.AddComponent<UILabel>(); go.GetComponent<LocalizeLabel>().tid = "TID_UNIT_SWORDSMAN"; });
-                    var spanish = Place<LanguageSelector>("Spanish", go => { go.AddComponent<UILabel>().text = "Español"; go.GetComponent<LanguageSelector>().languageCode = "es"; });
+                    var label = Place<LocalizeLabel>("Name", l => { l.gameObject.AddComponent<UILabel>(); l.tid = "TID_UNIT_SWORDSMAN"; });
+                    var spanish = Place<LanguageSelector>("Spanish", l => { l.gameObject.AddComponent<UILabel>().text = "Español"; l.languageCode = "es"; });
                     LobbySession.RunUntil(() => false, 2);
                     Assert.Equal("Swordsman", label.GetComponent<UILabel>().text);
 
@@ -155,12 +154,12 @@ namespace Game.Tests
                 data.pub.xp = 150;
                 data.xp_level_up = true;
                 data.xp_level_up_nlevels = 1;
-                new GameObject("Friends").AddComponent<FriendsManager>();
-                var popup = Place<LevelUpXP>("LevelUpXP", go =>
+                Blank<FriendsManager>("Friends");
+                var popup = Place<LevelUpXP>("LevelUpXP", l =>
                 {
-                    var panel = Place("panel_level_up", go.transform, 1, null, typeof(GachaNotificationPanelLevelUp));
+                    var panel = Place("panel_level_up", l.transform, 1, null, typeof(GachaNotificationPanelLevelUp));
                     panel.SetActive(false);
-                    go.GetComponent<LevelUpXP>().panel_level_up = panel;
+                    l.panel_level_up = panel;
                 });
                 Assert.True(LobbySession.RunUntil(() => popup.panel_level_up.activeSelf, 20));
 
@@ -203,7 +202,7 @@ namespace Game.Tests
                 var mission = card.GetComponent<ContainerMissionController>();
                 mission.buttonClaim.AddComponent<UIButton>();
                 mission.collectable_box = Place("collectable_box", card.transform, 1, null, typeof(GachaBoxCollecting));
-                var panel = Place<PanelMissions>("PanelMissions", go => go.GetComponent<PanelMissions>().mission_prefab = card);
+                var panel = Place<PanelMissions>("PanelMissions", p => p.mission_prefab = card);
                 Assert.True(LobbySession.RunUntil(() => panel.grid.GetComponentInChildren<ContainerMissionController>() != null, 20));
                 var shown = panel.grid.GetComponentInChildren<ContainerMissionController>(true);
                 Assert.False(shown.buttonClaim.GetComponent<UIButton>().isEnabled);
@@ -234,13 +233,13 @@ namespace Game.Tests
                 var fields = slot.GetComponent<RankingSlot>().profile;
                 fields.copiers = new System.Collections.Generic.List<CopyValuesFromObj>();
                 fields.avatarMask = null;
-                var ranking = Place<TopRanking>("TopRanking", go =>
+                var ranking = Place<TopRanking>("TopRanking", t =>
                 {
-                    go.GetComponent<TopRanking>().slotPrefab = slot;
-                    go.GetComponent<TopRanking>().scroll.gameObject.AddComponent<UIPanel>();
+                    t.slotPrefab = slot;
+                    t.scroll.gameObject.AddComponent<UIPanel>();
                 });
                 Assert.Equal(session.Profile.pub.id, session.Request("SeasonRankPosition").GetString(0));
-                ClientSession.instance.OnMessage(Message.Create("SeasonRankPosition", 2L));
+                Answer(Message.Create("SeasonRankPosition", 2L));
                 var asked = session.Request("SeasonRanking");
                 Assert.Equal(1L, asked.GetLong(0));
 
@@ -251,7 +250,7 @@ namespace Game.Tests
                     var pub = i == 1 ? session.Profile.pub : new PublicProfile { id = "p" + i, username = names[i] };
                     answer.entries.Add(new RankingEntry { ranking = i + 1, pub = pub });
                 }
-                ClientSession.instance.OnMessage(Message.Build("SeasonRanking", answer));
+                Answer(Message.Build("SeasonRanking", answer));
                 LobbySession.RunUntil(() => false, 2);
 
                 var rows = ranking.grid.transform.Cast<Transform>().Select(t => t.GetComponent<RankingSlot>()).Where(r => r != null && r.gameObject.activeSelf && !r.Cleared).ToList();
@@ -268,10 +267,8 @@ namespace Game.Tests
         {
             using (var session = new LobbySession())
             {
-                PanelTournamentManager.data = null;
-                var screen = Place<PanelTournamentManager>("PanelTournament", go =>
+                var screen = Place<PanelTournamentManager>("PanelTournament", manager =>
                 {
-                    var manager = go.GetComponent<PanelTournamentManager>();
                     manager.PrefabBracketSlot = Prefab("BracketSlot", typeof(PanelTournamentBattlePair));
                     manager.PrefabCountdown = Prefab("Countdown", typeof(TournamentCountdownView));
                     Place("tween", manager.PrefabCountdown.transform, 0, null, typeof(TweenScale));
@@ -284,7 +281,7 @@ namespace Game.Tests
                 for (int i = 1; i < Model.Tournament.GetNumPlayers(tournament.num_rounds); i++)
                     tournament.players.Add(new TournamentPlayer { id = "p" + i, username = "Rival" + i });
                 Model.Tournament.CreateBattles(tournament, Content.Parser);
-                ClientSession.instance.OnMessage(Message.Build("Tournament.Update", tournament));
+                Answer(Message.Build("Tournament.Update", tournament));
                 LobbySession.RunUntil(() => false, 2);
 
                 Assert.False(screen.panelEntry.activeSelf);
@@ -308,16 +305,16 @@ namespace Game.Tests
                 data.gems = 0;
                 data.clanJoinDate = DateTime.UtcNow.AddDays(-2);
                 data.pub.clan = new PlayerClan { id = "clan1" };
-                var clans = new GameObject("Clans").AddComponent<ClanManager>();
-                var panels = Place<DynamicPanelsController>("DynamicPanels", go => go.GetComponent<DynamicPanelsController>().panelNoGems.AddComponent<PanelChangeDepth>());
+                var clans = Blank<ClanManager>("Clans");
+                var panels = Place<DynamicPanelsController>("DynamicPanels", p => { p.panelNoGems.AddComponent<PanelChangeDepth>(); p.panelNoGems.SetActive(false); });
                 Assert.Equal("clan1", session.Request(Model.Clans.LOAD_PLAYER_CLAN).GetString(0));
                 var clan = new Clan { info = new ClanInfo { id = "clan1" } };
                 clan.members.Add(data.pub);
                 clan.clanQuest = new ClanQuestProgress { id = "boss1", bossHealthMax = 1000, started = DateTime.UtcNow.AddDays(-1), finished = DateTime.UtcNow.AddDays(1) };
-                ClientSession.instance.OnMessage(Message.Build(Model.Clans.LOAD_PLAYER_CLAN, clan));
+                Answer(Message.Build(Model.Clans.LOAD_PLAYER_CLAN, clan));
                 Assert.NotNull(clans.clan);
 
-                var widget = Place<ClanChallengeWidget>("ClanChallenge", go => go.AddComponent<PanelStack>());
+                var widget = Place<ClanChallengeWidget>("ClanChallenge", w => w.gameObject.AddComponent<PanelStack>());
                 Assert.False(widget.fightButton.gameObject.activeSelf);
                 Assert.True(widget.payToFightButton.gameObject.activeSelf);
 
@@ -340,13 +337,13 @@ namespace Game.Tests
                 var data = session.Profile;
                 Model.Campaign.Validate(data, Content.Parser);
                 Assert.Equal(1, Model.Campaign.getCurrentMission(data));
-                var holder = new GameObject("PVEmission1");
+                var holder = Blank("PVEmission1");
                 var slot = Place("CampaignSlot", holder.transform, 2, go => Place("buttonFight", go.GetComponent<CampaignSlotTeam>().status[1].transform, 0, null, typeof(UIButton)), typeof(CampaignSlotTeam)).GetComponent<CampaignSlotTeam>();
                 slot.num = 1;
 
                 slot.FightButton();
                 Assert.NotNull(session.Request("ProfileFlush"));
-                ClientSession.instance.OnMessage(Message.Create("ProfileFlush"));
+                Answer(Message.Create("ProfileFlush"));
 
                 Assert.True(LobbySession.RunUntil(() => GameManager.Instance && GameManager.Instance.GetSimulation() != null, 400));
                 var simulation = GameManager.Instance.GetSimulation();
@@ -374,7 +371,7 @@ namespace Game.Tests
             return Tuple.Create(mode, simulation);
         }
 
-        // ---- the profile and the scene's objects ----
+        // ---- the profile ----
 
         static ServiceMessages.Unit Owned(PlayerProfileData data, string name)
         {
@@ -382,74 +379,6 @@ namespace Game.Tests
             if (unit == null)
                 data.units.Add(unit = new ServiceMessages.Unit { name = name });
             return unit;
-        }
-
-        /// <summary>
-        /// A new object carrying T, its object fields filled as a scene fills them (blank objects,
-        /// the components their types name, arrays of four), two levels deep; setup runs before
-        /// the object wakes.
-        /// </summary>
-        static T Place<T>(string name, Action<GameObject> setup = null) where T : Component
-        {
-            return (T)Place(name, null, 2, setup, typeof(T)).GetComponent(typeof(T));
-        }
-
-        /// <summary>An object carrying the components, kept asleep under an inactive holder, for a screen to copy.</summary>
-        static GameObject Prefab(string name, params Type[] types)
-        {
-            var holder = new GameObject("Prefabs");
-            holder.SetActive(false);
-            return Place(name, holder.transform, 2, null, types);
-        }
-
-        static GameObject Place(string name, Transform parent, int depth, Action<GameObject> setup, params Type[] types)
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            if (parent != null)
-                go.transform.parent = parent;
-            foreach (Type type in types)
-            {
-                var component = go.GetComponent(type) ?? go.AddComponent(type);
-                if (type.Assembly != typeof(PanelEditTeam).Assembly && type.Assembly != typeof(UILabel).Assembly)
-                    continue;
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
-                {
-                    if (field.DeclaringType.Assembly != type.Assembly && field.DeclaringType.Assembly != typeof(PanelEditTeam).Assembly)
-                        continue;
-                    if (field.GetValue(component) is UnityEngine.Object o && o)
-                        continue;
-                    Type element = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
-                    if (depth <= 0 && element != typeof(GameObject) && element != typeof(Transform))
-                        continue;
-                    if (element != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(element) || element.IsAbstract))
-                        continue;
-                    if (field.FieldType.IsArray)
-                    {
-                        var items = Array.CreateInstance(element, 4);
-                        for (int i = 0; i < 4; i++)
-                            items.SetValue(Object(element, field.Name + i, go.transform, depth - 1), i);
-                        field.SetValue(component, items);
-                    }
-                    else
-                        field.SetValue(component, Object(element, field.Name, go.transform, depth - 1));
-                }
-            }
-            if (setup != null)
-                setup(go);
-            go.SetActive(true);
-            return go;
-        }
-
-        static object Object(Type type, string name, Transform parent, int depth)
-        {
-            if (type == typeof(GameObject) || type == typeof(Transform))
-            {
-                var child = new GameObject(name);
-                child.transform.parent = parent;
-                return type == typeof(GameObject) ? (object)child : child.transform;
-            }
-            return Place(name, parent, depth, null, type).GetComponent(type);
         }
     }
 }

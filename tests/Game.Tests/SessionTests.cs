@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using game;
 using Lanes;
 using Lanes.MiniJSON;
 using Lobby;
@@ -9,6 +8,7 @@ using ServiceMessages;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.SceneObjects;
 
 namespace Game.Tests
 {
@@ -39,7 +39,7 @@ namespace Game.Tests
                 Messenger<string>.AddListener(expected, listener);
                 try
                 {
-                    Deliver(Message.Create("LoginResponse", response));
+                    Answer(Message.Create("LoginResponse", response), asReceived: true);
                     Assert.True(LobbySession.RunUntil(() => heard != null, 50));
                     Assert.Equal(error, ConnectionError.lastError);
                 }
@@ -59,7 +59,7 @@ namespace Game.Tests
                 var urls = new Dictionary<string, object> { { file, new System.Uri(Path.Combine(LobbyServer.FindContentFolder(), "localization.tsv")).AbsoluteUri } };
                 ConnectionError.lastError = null;
 
-                Deliver(Message.Create("LoginResponse", Json.Serialize(new Dictionary<string, object> { { "chk", chk }, { "contentURLs", urls } })));
+                Answer(Message.Create("LoginResponse", Json.Serialize(new Dictionary<string, object> { { "chk", chk }, { "contentURLs", urls } })), asReceived: true);
 
                 Assert.True(LobbySession.RunUntil(() => ConnectionError.lastError == ConnectionError.ERROR_CONTENT_DOWNLOAD, 200));
                 Assert.False(InGame.Utils.LocUtils.Downloaded);
@@ -97,15 +97,6 @@ namespace Game.Tests
                 }
                 finally { Messenger<string>.RemoveListener(MessengerEventsEnum.GAME_ON_ERROR, listener); }
             }
-        }
-
-        /// <summary>Hands a message to the session as a frame from the lobby reaches it: through its receive callback.</summary>
-        static void Deliver(Message message)
-        {
-            GameRequest request = message.ToGameRequest();
-            var bytes = new MemoryStream();
-            new GameProtoSerializer().Serialize(bytes, new GameReply { type = request.type, values = request.values });
-            ClientSession.instance.SendMessage("onReceive", bytes.ToArray());
         }
     }
 }

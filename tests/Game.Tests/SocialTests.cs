@@ -4,6 +4,7 @@ using Lanes;
 using ServiceMessages;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.SceneObjects;
 using GameObject = UnityEngine.GameObject;
 
 namespace Game.Tests
@@ -16,33 +17,6 @@ namespace Game.Tests
     /// </summary>
     public class SocialTests
     {
-        // A screen component on a new object, its fields filled before it wakes, as the scene holds it.
-        static T Screen<T>(Action<T> fill = null) where T : MonoBehaviour
-        {
-            var go = new GameObject(typeof(T).Name);
-            go.SetActive(false);
-            T screen = go.AddComponent<T>();
-            fill?.Invoke(screen);
-            go.SetActive(true);
-            return screen;
-        }
-
-        static T Widget<T>(string name = null) where T : Component
-        {
-            return new GameObject(name ?? typeof(T).Name).AddComponent<T>();
-        }
-
-        static GameObject Obj(string name = "object")
-        {
-            return new GameObject(name);
-        }
-
-        // Hands a message to the client as the lobby's answer would come.
-        static void Answer(Message m)
-        {
-            ClientSession.instance.OnMessage(m);
-        }
-
         static int Count(LobbySession session, string type)
         {
             return session.Lobby.Received.Count(m => m.Type == type);
@@ -59,25 +33,25 @@ namespace Game.Tests
         {
             using (var session = new LobbySession())
             {
-                Screen<FriendsManager>();
+                Place<FriendsManager>(depth: -1);
                 Assert.NotNull(session.Request("FriendsList"));
                 EmptyFriendLists();
 
-                new GameObject("BackCtrl").AddComponent<ButtonBackAndroidCtrl>();
-                var back = Widget<UIButton>("Back");
+                Blank<ButtonBackAndroidCtrl>("BackCtrl");
+                var back = Blank<UIButton>("Back");
                 back.gameObject.AddComponent<ButtonBackAndroid>();
-                var search = Screen<PanelSearchFriendsManager>(p =>
+                var search = Place<PanelSearchFriendsManager>(depth: -1, setup: p =>
                 {
-                    p.grid = Widget<UIGrid>().gameObject;
-                    p.rowPrefab = Obj("row");
-                    p.labelFriendCode = Widget<UILabel>();
-                    p.buttonUsernameSearch = Widget<UIButton>();
-                    p.panelSearching = Obj();
-                    p.panelResults = Obj();
-                    p.panelInvite = Obj();
+                    p.grid = Blank<UIGrid>().gameObject;
+                    p.rowPrefab = Blank("row");
+                    p.labelFriendCode = Blank<UILabel>();
+                    p.buttonUsernameSearch = Blank<UIButton>();
+                    p.panelSearching = Blank();
+                    p.panelResults = Blank();
+                    p.panelInvite = Blank();
                     p.backButton = back.gameObject;
                 });
-                var add = Screen<AddFriend>(a => { a.content = Obj("content"); a.labelSent = Obj("sent"); });
+                var add = Place<AddFriend>(depth: -1, setup: a => { a.content = Blank("content"); a.labelSent = Blank("sent"); });
                 LobbySession.RunUntil(() => false, 3);
 
                 // An empty code keeps the button off and a tap sends nothing; a bot (no id) gets no request.
@@ -111,39 +85,39 @@ namespace Game.Tests
         {
             using (var session = new LobbySession())
             {
-                Screen<FriendsManager>();
+                Place<FriendsManager>(depth: -1);
                 Assert.NotNull(session.Request("FriendsList"));
                 EmptyFriendLists();
 
-                var friends = Screen<PanelFriendsManager>(p =>
+                var friends = Place<PanelFriendsManager>(depth: -1, setup: p =>
                 {
-                    p.grid_request = Widget<UIGrid>().gameObject;
-                    p.grid_friends = Widget<UIGrid>().gameObject;
-                    p.grid_blocked = Widget<UIGrid>().gameObject;
-                    p.request_label = Obj(); p.friends_label = Obj(); p.blocked_label = Obj();
-                    p.rowPrefab = Obj("row");
-                    p.scrollView = Widget<UIScrollView>();
-                    p.table = Widget<UITable>();
-                    p.panelFriends = Obj(); p.panelLoading = Obj(); p.panelConfirmation = Obj(); p.slotLoadMore = Obj();
-                    p.labelRequestAccepted = Obj(); p.labelFriendRemoved = Obj(); p.labelFriendBlocked = Obj();
-                    p.labelFriendUnblocked = Obj(); p.labelGiftSent = Obj();
-                    p.buttonGiftRequest = Widget<UIButton>();
-                    p.iconGiftRequest = Widget<UISprite>();
-                    p.labelGiftRequest = Widget<UILabel>();
-                    p.labelGiftTimer = Widget<UILabel>();
-                    p.panelGiftsRequest = Obj();
-                    p.panelGiftsCollect = Screen<PanelGiftsReceived>(g => g.grid = Widget<UIGrid>()).gameObject;
+                    p.grid_request = Blank<UIGrid>().gameObject;
+                    p.grid_friends = Blank<UIGrid>().gameObject;
+                    p.grid_blocked = Blank<UIGrid>().gameObject;
+                    p.request_label = Blank(); p.friends_label = Blank(); p.blocked_label = Blank();
+                    p.rowPrefab = Blank("row");
+                    p.scrollView = Blank<UIScrollView>();
+                    p.table = Blank<UITable>();
+                    p.panelFriends = Blank(); p.panelLoading = Blank(); p.panelConfirmation = Blank(); p.slotLoadMore = Blank();
+                    p.labelRequestAccepted = Blank(); p.labelFriendRemoved = Blank(); p.labelFriendBlocked = Blank();
+                    p.labelFriendUnblocked = Blank(); p.labelGiftSent = Blank();
+                    p.buttonGiftRequest = Blank<UIButton>();
+                    p.iconGiftRequest = Blank<UISprite>();
+                    p.labelGiftRequest = Blank<UILabel>();
+                    p.labelGiftTimer = Blank<UILabel>();
+                    p.panelGiftsRequest = Blank();
+                    p.panelGiftsCollect = Place<PanelGiftsReceived>(depth: -1, setup: g => g.grid = Blank<UIGrid>()).gameObject;
                 });
-                Screen<FriendsController>(c =>
+                Place<FriendsController>(depth: -1, setup: c =>
                 {
                     c.panelFriends = friends.gameObject;
-                    c.panelSearch = Obj(); c.panelHelp = Obj();
-                    c.friendsBtn = Widget<UIToggle>(); c.searchBtn = Widget<UIToggle>();
+                    c.panelSearch = Blank(); c.panelHelp = Blank();
+                    c.friendsBtn = Blank<UIToggle>(); c.searchBtn = Blank<UIToggle>();
                 });
                 Assert.NotNull(session.Request("GiftsStatus"));
                 Answer(Message.Build("GiftsStatusAnswer", new GiftStatus { user_id = session.Profile.pub.id }));
 
-                var token = Screen<GiftToken>(t => { t.labelValue = Widget<UILabel>(); t.iconToken = Widget<UISprite>(); });
+                var token = Place<GiftToken>(depth: -1, setup: t => { t.labelValue = Blank<UILabel>(); t.iconToken = Blank<UISprite>(); });
                 token.LoadTokenGift("Swordsman", 5);
                 token.gameObject.SendMessage("OnClick");
 
@@ -171,32 +145,32 @@ namespace Game.Tests
         {
             using (var session = new LobbySession())
             {
-                Screen<ClanManager>();
+                Place<ClanManager>(depth: -1);
                 LobbySession.RunUntil(() => ClanManager.Instance.clan_loaded);
-                var clanScreen = Screen<PanelClanManager>(p =>
+                var clanScreen = Place<PanelClanManager>(depth: -1, setup: p =>
                 {
-                    p.panelNoClan = Obj(); p.panelClan = Obj(); p.panelInviteFriendsToClan = Obj(); p.panelRewards = Obj();
-                    p.panelLevelUp = Obj(); p.panelQuestInfo = Obj(); p.panelQuestStarted = Obj(); p.panelQuestFinished = Obj();
-                    p.panelClanShop = Obj();
+                    p.panelNoClan = Blank(); p.panelClan = Blank(); p.panelInviteFriendsToClan = Blank(); p.panelRewards = Blank();
+                    p.panelLevelUp = Blank(); p.panelQuestInfo = Blank(); p.panelQuestStarted = Blank(); p.panelQuestFinished = Blank();
+                    p.panelClanShop = Blank();
                     p.hideClanNotifications = new ClanNotification[0];
                 });
                 Assert.True(clanScreen.panelNoClan.activeSelf);
 
-                var slotPrefab = Obj("SlotClan");
+                var slotPrefab = Blank("SlotClan");
                 var slot = slotPrefab.AddComponent<SlotClan>();
                 slot.clanBanner = slotPrefab.AddComponent<ClanBanner>();
-                slot.clanName = Widget<UILabel>(); slot.members = Widget<UILabel>(); slot.trophies = Widget<UILabel>();
-                slot.join = Widget<UIButton>(); slot.request = Widget<UIButton>();
-                slot.clanFlag = Widget<CountryFlag>();
-                slot.clanFlag.flagIcon = Widget<UISprite>(); slot.clanFlag.countryName = Widget<UILabel>(); slot.clanFlag.countryName_selected = Widget<UILabel>();
-                slot.clanFlag.countryNameSide = Widget<UILabel>(); slot.clanFlag.countryNameSide_selected = Widget<UILabel>(); slot.clanFlag.selected = Obj();
+                slot.clanName = Blank<UILabel>(); slot.members = Blank<UILabel>(); slot.trophies = Blank<UILabel>();
+                slot.join = Blank<UIButton>(); slot.request = Blank<UIButton>();
+                slot.clanFlag = Blank<CountryFlag>();
+                slot.clanFlag.flagIcon = Blank<UISprite>(); slot.clanFlag.countryName = Blank<UILabel>(); slot.clanFlag.countryName_selected = Blank<UILabel>();
+                slot.clanFlag.countryNameSide = Blank<UILabel>(); slot.clanFlag.countryNameSide_selected = Blank<UILabel>(); slot.clanFlag.selected = Blank();
                 foreach (Transform t in new[] { slot.clanName.transform, slot.members.transform, slot.trophies.transform, slot.join.transform, slot.request.transform, slot.clanFlag.transform })
                     t.SetParent(slotPrefab.transform);
-                var search = Screen<ClanSearch>(s =>
+                var search = Place<ClanSearch>(depth: -1, setup: s =>
                 {
-                    s.clan_name = Widget<UILabel>(); s.search_button = Widget<UIButton>();
-                    s.grid = Widget<GridSearchSuggest>();
-                    s.grid.grid = Widget<UIGrid>(); s.grid.slotClan = slotPrefab;
+                    s.clan_name = Blank<UILabel>(); s.search_button = Blank<UIButton>();
+                    s.grid = Blank<GridSearchSuggest>();
+                    s.grid.grid = Blank<UIGrid>(); s.grid.slotClan = slotPrefab;
                 });
 
                 search.clan_name.text = "Wolves";
@@ -226,7 +200,7 @@ namespace Game.Tests
         static Clan InClan(LobbySession session)
         {
             session.Profile.pub.clan = new PlayerClan { id = "clan-7", name = "Wolves" };
-            Screen<ClanManager>();
+            Place<ClanManager>(depth: -1);
             Assert.Equal("clan-7", session.Request("ClanLoadPlayer").GetString(0));
             Clan clan = ClanOf(session, "clan-7");
             Answer(Message.Build("ClanLoadPlayer", clan));
@@ -240,27 +214,27 @@ namespace Game.Tests
             using (var session = new LobbySession())
             {
                 InClan(session);
-                var chat = Screen<ClanChatManager>();
+                var chat = Place<ClanChatManager>(depth: -1);
                 Assert.NotNull(session.Request("ClanGetChatLog"));
                 Answer(Message.Build("ClanGetChatLog", new ChatLog()));
 
-                var panel = Widget<UIPanel>("Scroll");
+                var panel = Blank<UIPanel>("Scroll");
                 var scroll = panel.gameObject.AddComponent<UIScrollView>();
-                var rowPrefab = Obj("ChatRow");
+                var rowPrefab = Blank("ChatRow");
                 rowPrefab.AddComponent<UIWidget>();
                 var row = rowPrefab.AddComponent<ChatMessageController>();
-                row.playerBubble = Obj("mine"); row.othersBubble = Obj("others");
-                row.texts = new[] { Widget<UILabel>("text") };
+                row.playerBubble = Blank("mine"); row.othersBubble = Blank("others");
+                row.texts = new[] { Blank<UILabel>("text") };
                 row.usernames = new UILabel[0]; row.avatars = new PlayerAvatarDisplay[0]; row.credentials = new UILabel[0]; row.timestamps = new UILabel[0];
                 foreach (Transform t in new[] { row.playerBubble.transform, row.othersBubble.transform, row.texts[0].transform })
                     t.SetParent(rowPrefab.transform);
-                var view = Screen<ChatController>(c =>
+                var view = Place<ChatController>(depth: -1, setup: c =>
                 {
                     c.gameObject.AddComponent<ForceScroll>().scroll = scroll;
-                    c.table = Widget<UITable>();
+                    c.table = Blank<UITable>();
                     c.table.transform.SetParent(panel.transform);
                     c.messagePrefab = rowPrefab;
-                    c.input = Widget<UIInput>();
+                    c.input = Blank<UIInput>();
                 });
                 LobbySession.RunUntil(() => false, 5);
 
@@ -286,39 +260,39 @@ namespace Game.Tests
                 Model.ClanShop.Validate(session.Profile);
                 session.Profile.clanCoins.Single(c => c.type == "coinCommon").value = 25;
 
-                var shopGrid = Obj("ShopGrid");
-                var tokenPrefab = Obj("RewardToken3D");
+                var shopGrid = Blank("ShopGrid");
+                var tokenPrefab = Blank("RewardToken3D");
                 var show = tokenPrefab.AddComponent<ShowToken3D>();
-                show.amount_lbl = Widget<UILabel>(); show.grid = Widget<UIGrid>(); show.tokenBought = Obj();
-                show.token_common = Obj("common"); show.token_rare = Obj("rare"); show.token_epic = Obj("epic");
+                show.amount_lbl = Blank<UILabel>(); show.grid = Blank<UIGrid>(); show.tokenBought = Blank();
+                show.token_common = Blank("common"); show.token_rare = Blank("rare"); show.token_epic = Blank("epic");
                 foreach (GameObject model in new[] { show.token_common, show.token_rare, show.token_epic })
-                    new GameObject("token").AddComponent<MeshRenderer>().transform.SetParent(model.transform);
+                    Blank<MeshRenderer>("token").transform.SetParent(model.transform);
                 foreach (Component part in new Component[] { show.amount_lbl, show.grid, show.tokenBought.transform, show.token_common.transform, show.token_rare.transform, show.token_epic.transform })
                     part.transform.SetParent(tokenPrefab.transform);
-                var coinPrefab = Widget<UILabel>("ClanCoin");
+                var coinPrefab = Blank<UILabel>("ClanCoin");
                 var coinInfo = coinPrefab.gameObject.AddComponent<ShopItemInfo>();
                 coinInfo.amount = coinPrefab; coinInfo.spr = coinPrefab.gameObject.AddComponent<UISprite>();
                 var coinPrice = coinPrefab.gameObject.AddComponent<ShopPriceChanged>();
-                coinPrice.amount = coinPrefab; coinPrice.fx = Obj("fx");
+                coinPrice.amount = coinPrefab; coinPrice.fx = Blank("fx");
 
-                var shop = Screen<PanelClanShop>(p =>
+                var shop = Place<PanelClanShop>(depth: -1, setup: p =>
                 {
                     p.clanShopGrid = shopGrid;
-                    p.confirmationPopup = Screen<ClanShopConfirmation>(c =>
+                    p.confirmationPopup = Place<ClanShopConfirmation>(depth: -1, setup: c =>
                     {
-                        c.gridCost = Widget<UIGrid>(); c.clan_coin = coinPrefab.gameObject;
-                        c.unit_name = Widget<UILabel>(); c.rarity = Widget<UILabel>(); c.unit_spr = Widget<UI2DSprite>();
+                        c.gridCost = Blank<UIGrid>(); c.clan_coin = coinPrefab.gameObject;
+                        c.unit_name = Blank<UILabel>(); c.rarity = Blank<UILabel>(); c.unit_spr = Blank<UI2DSprite>();
                         c.shopGrid = shopGrid; c.rewardToken3D = tokenPrefab;
-                        c.containerUnit = Obj(); c.containerToken = Obj(); c.containerCost = Obj(); c.lbl_notEnoughCoins = Obj();
-                        c.button = Widget<UIButton>(); c.lbl_button = Widget<UILabel>(); c.lbl_exclusive = Obj(); c.UIHero3D = Obj();
+                        c.containerUnit = Blank(); c.containerToken = Blank(); c.containerCost = Blank(); c.lbl_notEnoughCoins = Blank();
+                        c.button = Blank<UIButton>(); c.lbl_button = Blank<UILabel>(); c.lbl_exclusive = Blank(); c.UIHero3D = Blank();
                     });
                 });
 
-                var item = Screen<ClanShopItem>(i =>
+                var item = Place<ClanShopItem>(depth: -1, setup: i =>
                 {
-                    i.notification = Obj(); i.lbl_exclusive = Obj(); i.lbl_unlock = Obj();
-                    i.spr_unit = Widget<UISprite>(); i.value_tokens = Widget<UILabel>(); i.icon_tokens = Widget<UISprite>();
-                    i.gridCost = Widget<UIGrid>(); i.shop_item_info = coinPrefab.gameObject;
+                    i.notification = Blank(); i.lbl_exclusive = Blank(); i.lbl_unlock = Blank();
+                    i.spr_unit = Blank<UISprite>(); i.value_tokens = Blank<UILabel>(); i.icon_tokens = Blank<UISprite>();
+                    i.gridCost = Blank<UIGrid>(); i.shop_item_info = coinPrefab.gameObject;
                 });
                 var price = Model.ClanShop.GetPrice(Content.Parser, session.Profile, ClanManager.Instance.clan.shop, Model.ClanShop.SlotType.COMMON);
                 item.init(price, "Swordsman", Model.ClanShop.SlotType.COMMON);
@@ -342,17 +316,17 @@ namespace Game.Tests
             // both pointed at this machine by the host.
             using (var session = new LobbySession())
             {
-                var downloader = Screen<FeedsDownloader>();
+                var downloader = Place<FeedsDownloader>(depth: -1);
                 Assert.True(LobbySession.RunUntil(() => downloader.feedsDownloaded));
 
-                var feedPrefab = Obj("Feed");
+                var feedPrefab = Blank("Feed");
                 var row = feedPrefab.AddComponent<PopulateFeed>();
-                row.image = Widget<UITexture>(); row.icon = Widget<UILabel>(); row.title = Widget<UILabel>();
-                row.body = Widget<UILabel>(); row.date = Widget<UILabel>();
-                row.buttonOpenURL = Obj("url"); row.buttonOpenSection = Obj("section");
+                row.image = Blank<UITexture>(); row.icon = Blank<UILabel>(); row.title = Blank<UILabel>();
+                row.body = Blank<UILabel>(); row.date = Blank<UILabel>();
+                row.buttonOpenURL = Blank("url"); row.buttonOpenSection = Blank("section");
                 foreach (Component part in new Component[] { row.image, row.icon, row.title, row.body, row.date, row.buttonOpenURL.transform, row.buttonOpenSection.transform })
                     part.transform.SetParent(feedPrefab.transform);
-                var wall = Screen<FeedsManager>(f => { f.grid = Widget<UIGrid>(); f.feedPrefab = feedPrefab; });
+                var wall = Place<FeedsManager>(depth: -1, setup: f => { f.grid = Blank<UIGrid>(); f.feedPrefab = feedPrefab; });
 
                 var rows = wall.grid.GetComponentsInChildren<PopulateFeed>(true);
                 Assert.Equal(new[] { "Join a clan", "Welcome to the lanes" }, rows.Select(r => r.title.text));
@@ -367,12 +341,12 @@ namespace Game.Tests
         {
             using (var session = new LobbySession())
             {
-                Screen<SocialManager>();
-                var account = Screen<AccountManager>(a =>
+                Place<SocialManager>(depth: -1);
+                var account = Place<AccountManager>(depth: -1, setup: a =>
                 {
-                    a.panelChooseService = Obj(); a.panelChooseAccount = Obj();
-                    a.panelAccountConfirmation = Obj(); a.panelAccountInformation = Obj();
-                    a.labelAccountHeader = Widget<UILabel>(); a.labelAccountMessage = Widget<UILabel>();
+                    a.panelChooseService = Blank(); a.panelChooseAccount = Blank();
+                    a.panelAccountConfirmation = Blank(); a.panelAccountInformation = Blank();
+                    a.labelAccountHeader = Blank<UILabel>(); a.labelAccountMessage = Blank<UILabel>();
                 });
                 Assert.NotNull(session.Request("AccountIsLinked"));
                 Answer(Message.Create("AccountIsLinked", false));

@@ -1,11 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Lanes;
 using ServiceMessages;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.SceneObjects;
 
 namespace Game.Tests
 {
@@ -71,12 +71,11 @@ namespace Game.Tests
         {
             UICamera.currentCamera = Place<Camera>("UI Camera");
             Place<GetWorldPosition>("World positions");
-            var popup = Place<ShopBoxConfirmation>("Shop box popup", go =>
+            var popup = Place<ShopBoxConfirmation>("Shop box popup", c =>
             {
-                var c = go.GetComponent<ShopBoxConfirmation>();
                 c.UI_box3D_prefab = Box3DPrefab();
-                c.box_content.generic_content.currency_info_prefab = Prefab<CurrencyInfo>("currency_info");
-            });
+                c.box_content.generic_content.currency_info_prefab = Prefab("currency_info", typeof(CurrencyInfo));
+            }, 3);
             popup.init("shop_basic");
             LobbySession.RunUntil(() => false, 5);
             return popup;
@@ -85,10 +84,9 @@ namespace Game.Tests
         /// <summary>The 3D box the shop shows: a ShowBox3D with the tweens ShopItem3D moves.</summary>
         static GameObject Box3DPrefab()
         {
-            var prefab = Prefab<ShowBox3D>("UI_box3D");
+            var prefab = Prefab("UI_box3D", typeof(ShowBox3D));
             prefab.AddComponent<TweenPosition>();
-            var container = new GameObject("Container box 3D");
-            container.transform.parent = prefab.transform;
+            var container = Blank("Container box 3D", prefab.transform);
             container.AddComponent<TweenPosition>();
             prefab.GetComponent<ShowBox3D>().containerBox3D = container;
             return prefab;
@@ -96,11 +94,7 @@ namespace Game.Tests
 
         static DynamicPanelsController Panels()
         {
-            return Place<DynamicPanelsController>("Dynamic panels", go =>
-            {
-                var c = go.GetComponent<DynamicPanelsController>();
-                c.panelNoGems = Prefab<PanelChangeDepth>("Panel no gems");
-            });
+            return Place<DynamicPanelsController>("Dynamic panels", c => c.panelNoGems = Place<PanelChangeDepth>("Panel no gems", active: false).gameObject);
         }
 
         // ---- job 26: victory chests ----
@@ -138,8 +132,8 @@ namespace Game.Tests
                 session.Profile.gems = gems;
                 int boxes = session.Profile.gachas.Count;
                 var panels = Panels();
-                var popup = Place<SlotBoxPopup>("Slot box popup", go => go.GetComponent<SlotBoxPopup>().UI_box3D_prefab = Box3DPrefab());
-                popup.box_content.generic_content.currency_info_prefab = Prefab<CurrencyInfo>("currency_info");
+                var popup = Place<SlotBoxPopup>("Slot box popup", p => p.UI_box3D_prefab = Box3DPrefab(), 3);
+                popup.box_content.generic_content.currency_info_prefab = Prefab("currency_info", typeof(CurrencyInfo));
                 var slot = ChestSlot(session, DateTime.UtcNow.AddSeconds(300));
 
                 slot.OnSlotClick();
@@ -167,7 +161,7 @@ namespace Game.Tests
             Place<GetWorldPosition>("World positions");
             Place<SlotBoxesController>("Slot boxes");
             Assert.True(LobbySession.RunUntil(() => SlotBoxesController.Instance.Initialized, 50));
-            var slot = Place<SlotBox>("Slot 1", go => Collectable(go.GetComponent<SlotBox>().collectable_item));
+            var slot = Place<SlotBox>("Slot 1", s => Collectable(s.collectable_item));
             slot.Init(SlotBoxesController.Instance.GetLocalSlotBoxes()[0]);
             return slot;
         }
@@ -188,7 +182,7 @@ namespace Game.Tests
                 };
                 UICamera.currentCamera = Place<Camera>("UI Camera");
                 Place<GetWorldPosition>("World positions");
-                var widget = Place<GemsSubscriptionController>("Gems subscription", go => Collectable(go.GetComponent<GemsSubscriptionController>().collecableItem));
+                var widget = Place<GemsSubscriptionController>("Gems subscription", g => Collectable(g.collecableItem));
                 Assert.True(LobbySession.RunUntil(() => widget.collectButton.activeSelf, 50));
 
                 widget.Collect();
@@ -220,7 +214,7 @@ namespace Game.Tests
                 answer.rewards.Add(new Bundle { gems = 25 });
                 var message = Message.Create("GachaAnswer");
                 answer.Serialize(message);
-                ClientSession.instance.OnMessage(message);
+                Answer(message);
                 Assert.True(LobbySession.RunUntil(() => gacha.RewardsReady, 200));
 
                 Assert.Equal(30, session.Profile.gems);
@@ -232,16 +226,14 @@ namespace Game.Tests
         /// <summary>The altar's box-opening screen, with its three box sprites and three reward anchors.</summary>
         static GachaController GachaScreen()
         {
-            return Place<GachaController>("Gacha", go =>
+            return Place<GachaController>("Gacha", c =>
             {
-                var c = go.GetComponent<GachaController>();
-                c.boxes = new[] { "box 1", "box 2", "box 3" }.Select(n => Child(n, go.transform)).ToArray();
+                c.boxes = new[] { "box 1", "box 2", "box 3" }.Select(n => Blank(n, c.transform)).ToArray();
                 foreach (var box in c.boxes)
                     box.AddComponent<UISprite>();
-                c.rewardAnchors = new[] { "anchor 1", "anchor 2", "anchor 3" }.Select(n => Child(n, go.transform).transform).ToArray();
-                Child("box", c.gatcha_box.transform);
-                c.widgetPrefabGems = Prefab<GachaRewardInfo>("widget gems");
-                Add<GachaProgressionInfo>(c.widgetPrefabGems);
+                c.rewardAnchors = new[] { "anchor 1", "anchor 2", "anchor 3" }.Select(n => Blank(n, c.transform).transform).ToArray();
+                Blank("box", c.gatcha_box.transform);
+                c.widgetPrefabGems = Prefab("widget gems", typeof(GachaRewardInfo), typeof(GachaProgressionInfo));
             });
         }
 
@@ -288,7 +280,7 @@ namespace Game.Tests
                 Assert.Equal("receipt-1", session.Request("ShopValidateReceipt").GetString(1));
                 int profileRequests = session.Lobby.Received.Count(m => m.Type == "ProfileRequest");
                 Assert.Equal(gems, session.Profile.gems);
-                ClientSession.instance.OnMessage(Message.Create("ShopValidateReceipt", valid));
+                Answer(Message.Create("ShopValidateReceipt", valid));
                 LobbySession.RunUntil(() => false, 50);
 
                 Assert.Equal(new[] { "sku_gems_1" }, UnityEngine.Purchasing.UnityPurchasing.ConfirmedPurchases);
@@ -326,7 +318,7 @@ namespace Game.Tests
                 session.Profile.sponsored.units.Add(new SponsoredUnit { name = "Shaman", level = 3 });
                 CurrentHero.id = "Shaman";
                 Place<AdsController>("Ads");
-                var panel = Place<SponsoredController>("Sponsored", go => go.GetComponent<SponsoredController>().buttonViewAd.AddComponent<UIButton>());
+                var panel = Place<SponsoredController>("Sponsored", s => s.buttonViewAd.AddComponent<UIButton>());
                 int profileRequests = session.Lobby.Received.Count(m => m.Type == "ProfileRequest");
 
                 panel.OnWatchVideoButtonClicked();
@@ -347,44 +339,14 @@ namespace Game.Tests
                 lent.sponsored.units.Add(new SponsoredUnit { name = "Shaman", level = 3, canEquip = true });
                 var loaded = Message.Create("ProfileLoaded");
                 lent.Serialize(loaded);
-                ClientSession.instance.OnMessage(loaded);
+                Answer(loaded);
 
                 Assert.True(LobbySession.RunUntil(() => panel.labelAvailable.activeSelf, 600));
                 Assert.True(Model.Sponsored.CanEquip(session.Profile, Content.Parser, "Shaman"));
             }
         }
 
-        // ---- placing a scene's objects ----
-
-        /// <summary>
-        /// A new object carrying T, its own object fields filled as a scene fills them (blank
-        /// objects, and the components their types name, three levels deep); setup runs before the
-        /// object wakes.
-        /// </summary>
-        static T Place<T>(string name, Action<GameObject> setup = null) where T : Component
-        {
-            return (T)Place(typeof(T), name, null, 3, setup, true);
-        }
-
-        /// <summary>An inactive object carrying T, for a screen to copy.</summary>
-        static GameObject Prefab<T>(string name) where T : Component
-        {
-            return Place(typeof(T), name, null, 3, null, false).gameObject;
-        }
-
-        static Component Place(Type type, string name, Transform parent, int depth, Action<GameObject> setup = null, bool active = true)
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            if (parent != null)
-                go.transform.parent = parent;
-            var component = go.AddComponent(type);
-            Fill(component, depth);
-            if (setup != null)
-                setup(go);
-            go.SetActive(active);
-            return component;
-        }
+        // ---- the scene's objects ----
 
         /// <summary>
         /// The item that flies to the altar or the gems counter, hidden until collected: the token
@@ -393,41 +355,10 @@ namespace Game.Tests
         static void Collectable(CollectableItem item)
         {
             item.gameObject.SetActive(false);
-            Child("token", item.item_sprite.transform).AddComponent<UISprite>();
+            Blank("token", item.item_sprite.transform).AddComponent<UISprite>();
             item.substituted_item.AddComponent<UISprite>();
             item.tween.AddComponent<TweenPosition>();
-            Child("Sprite", item.tween.transform).AddComponent<TweenPosition>();
-        }
-
-        /// <summary>T added to an inactive object (a prefab), its fields filled as Place fills them.</summary>
-        static T Add<T>(GameObject prefab) where T : Component
-        {
-            var component = prefab.AddComponent<T>();
-            Fill(component, 2);
-            return component;
-        }
-
-        static void Fill(Component component, int depth)
-        {
-            Type type = component.GetType();
-            if (type.Assembly != typeof(ShopBoxConfirmation).Assembly)
-                return;
-            foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
-            {
-                if (field.GetValue(component) is UnityEngine.Object o && o)
-                    continue;
-                if (field.FieldType == typeof(GameObject))
-                    field.SetValue(component, Child(field.Name, component.transform));
-                else if (depth > 0 && typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
-                    field.SetValue(component, Place(field.FieldType, field.Name, component.transform, depth - 1));
-            }
-        }
-
-        static GameObject Child(string name, Transform parent)
-        {
-            var go = new GameObject(name);
-            go.transform.parent = parent;
-            return go;
+            Blank("Sprite", item.tween.transform).AddComponent<TweenPosition>();
         }
     }
 }
