@@ -18,7 +18,17 @@ namespace Game.Tests
         private static readonly ContentParser content = ContentParser.Create();
         private static readonly MetaContentParser meta = MetaContentParser.Create();
 
-        private static Simulation Create(GameMode mode, List<LanePlayer> players, int seed, out GameStartInfo info)
+        /// <summary>The two bots of a test battle, Red and Blue, as the mode creates them.</summary>
+        internal static List<LanePlayer> TwoBots(GameMode mode)
+        {
+            var players = new List<LanePlayer>();
+            players.Add(mode.CreateBot(meta, 1, 11, PlayerTeam.Red, players, false, new BattleConfig()));
+            players.Add(mode.CreateBot(meta, 2, 12, PlayerTeam.Blue, players, false, new BattleConfig()));
+            return players;
+        }
+
+        /// <summary>A battle on the castles scene from the content tables, started but not stepped.</summary>
+        internal static Simulation Create(GameMode mode, List<LanePlayer> players, int seed, out GameStartInfo info)
         {
             var config = new BattleConfig { sceneId = "castles" };
             info = mode.CreateGameStartInfo(new System.Random(seed), config, players, content, meta);
@@ -48,10 +58,7 @@ namespace Game.Tests
         private static Simulation NewBattle(out GameStartInfo info)
         {
             var mode = GameModeFactory.Create(EGameMode.Ranked);
-            var players = new List<LanePlayer>();
-            players.Add(mode.CreateBot(meta, 1, 11, PlayerTeam.Red, players, false, new BattleConfig()));
-            players.Add(mode.CreateBot(meta, 2, 12, PlayerTeam.Blue, players, false, new BattleConfig()));
-            return Create(mode, players, 5, out info);
+            return Create(mode, TwoBots(mode), 5, out info);
         }
 
         /// <summary>A button press as LocalGameClient takes it: stamped with the current frame, injected before the next step.</summary>
@@ -84,9 +91,7 @@ namespace Game.Tests
         public void BotBattleRunsFromTheContentTablesToAWinnerAndItsReward()
         {
             var mode = GameModeFactory.Create(EGameMode.Ranked);
-            var players = new List<LanePlayer>();
-            players.Add(mode.CreateBot(meta, 1, 11, PlayerTeam.Red, players, false, new BattleConfig()));
-            players.Add(mode.CreateBot(meta, 2, 12, PlayerTeam.Blue, players, false, new BattleConfig()));
+            var players = TwoBots(mode);
 
             var simulation = Run(mode, players, 5, 60 * 60 * 10);
 

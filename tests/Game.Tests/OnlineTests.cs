@@ -309,15 +309,10 @@ namespace Game.Tests
         public void AReplayFromTheLobbyIsResimulatedToTheRecordedEnd()
         {
             // A battle of two bots as BattleTests runs one, its commands recorded with their frames.
-            var meta = MetaContentParser.Create();
             var mode = GameModeFactory.Create(EGameMode.Ranked);
-            var config = new BattleConfig { sceneId = "castles" };
-            var players = new List<LanePlayer>();
-            players.Add(mode.CreateBot(meta, 1, 11, PlayerTeam.Red, players, false, config));
-            players.Add(mode.CreateBot(meta, 2, 12, PlayerTeam.Blue, players, false, config));
-            var replay = new Replay { startInfo = mode.CreateGameStartInfo(new System.Random(5), config, players, ContentParser.Create(), meta) };
-            var simulation = new Simulation(replay.startInfo, mode) { IsAuthority = true };
-            simulation.Start();
+            var players = BattleTests.TwoBots(mode);
+            var replay = new Replay();
+            var simulation = BattleTests.Create(mode, players, 5, out replay.startInfo);
             while (!simulation.Finished() && simulation.GetFrame() < 36000)
             {
                 foreach (var player in players)

@@ -355,14 +355,9 @@ namespace Game.Tests
         /// <summary>A ranked battle of two bots from Content/, ended by the Blue invoker's fall.</summary>
         static Tuple<Common.GameMode, Common.Simulation> BattleWonByRed()
         {
-            var content = Common.ContentParser.Create();
             var mode = Common.GameModeFactory.Create(Common.EGameMode.Ranked);
-            var players = new System.Collections.Generic.List<LanePlayer>();
-            players.Add(mode.CreateBot(Content.Parser, 1, 11, Common.PlayerTeam.Red, players, false, new BattleConfig()));
-            players.Add(mode.CreateBot(Content.Parser, 2, 12, Common.PlayerTeam.Blue, players, false, new BattleConfig()));
-            var info = mode.CreateGameStartInfo(new System.Random(5), new BattleConfig { sceneId = "castles" }, players, content, Content.Parser);
-            var simulation = new Common.Simulation(info, mode) { IsAuthority = true };
-            simulation.Start();
+            Messages.GameStartInfo info;
+            var simulation = BattleTests.Create(mode, BattleTests.TwoBots(mode), 5, out info);
             var red = simulation.GetObjectsByType(Common.GameObjectType.Invoker, Common.PlayerTeam.Red).First();
             var blue = simulation.GetObjectsByType(Common.GameObjectType.Invoker, Common.PlayerTeam.Blue).First();
             Common.GameUtils.AttackUnit(new Common.AttackContext(red, blue, simulation, Common.ContentParser.ParseHitParams(Common.Parameter.Split("damage:5000")), null), true);
