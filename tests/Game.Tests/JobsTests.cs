@@ -1,0 +1,214 @@
+using System;
+using System.Linq;
+using Common;
+using Lanes;
+using ServiceMessages;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using VoxelBusters.NativePlugins;
+using Xunit;
+using static Game.Tests.SceneObjects;
+using GameObject = UnityEngine.GameObject;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The battle result screen (job 11), the clan box (34), analytics and error reporting (3),
+    /// sharing (39), arena training (9) and the co-op lobby (42), run against the lobby stand-in.
+    /// </summary>
+    public class JobsTests : IDisposable
+    {
+        public JobsTests()
+        {
+            EngineLoop.Reset();
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+        }
+
+        // ---- job 11: battle result screen ----
+
+        // A campaign fight won (the debug panel's Win kills the enemy invoker): the result screen
+        // the battle scene then shows names the player as the winner, adds the campaign's reward
+        // panel and shows the victory chest the win earns.
+        [Fact]
+        public void TheResultScreenOfAWonCampaignFightShowsTheWinAndTheChestItEarned()
+        {
+            using (var session = new LobbySession())
+            {
+                Model.Campaign.Validate(session.Profile, Content.Parser);
+                var holder = new GameObject("PVEmission1");
+                var slot = Place("CampaignSlot", holder.transform, 2, go => Place("buttonFight", go.GetComponent<CampaignSlotTeam>().status[1].transform, 0, null, typeof(UIButton)), typeof(CampaignSlotTeam)).GetComponent<CampaignSlotTeam>();
+                slot.num = 1;
+                slot.FightButton();
+                Assert.NotNull(session.Request("ProfileFlush"));
+                Answer(Message.Create("ProfileFlush"));
+                Assert.True(LobbySession.RunUntil(() => GameManager.Instance && GameManager.Instance.GetSimulation() != null && GameManager.Instance.GetSimulation().GetFrame() > 0, 400));
+                SROptions.Current.WinMatch();
+                Assert.True(LobbySession.RunUntil(() => GameManager.Instance.IsFinished, 400));
+
+                var data = Place<DataProvider>("panel - result", d => { d.player = new DataProvider.Player(); d.enemy = new DataProvider.Player(); });
+                var rewards = Place<AddRewardWidget>("rewards");
+                var chest = Place<ResultBoxReward>("box reward");
+                Assert.True(LobbySession.RunUntil(() => data.player.name != null && chest.sprite.gameObject.activeSelf, 50));
+
+                Assert.True(data.ShowResultVictory);
+                Assert.False(data.ShowResultLose || data.ShowResultDraw);
+                Assert.Equal(session.Profile.pub.username, data.PlayerName);
+                Assert.True(data.ModeHasRewards);
+                Assert.Equal(rewards.campaign.name + "(Clone)", rewards.transform.Cast<Transform>().Last().name);
+                Assert.Equal("box_basic", chest.sprite.spriteName);
+                Assert.False(chest.slotBoxesFull.activeSelf);
+            }
+        }
+
+        // ---- job 34: clan box rewards ----
+
+        // The clan's last box, finished with the player's skulls in it, is claimed from the clan
+        // screen: the claim goes to the lobby once, and the reward the lobby answers with is added
+        // to the profile.
+        [Fact]
+        public void ClaimingTheClanBoxSendsTheClaimAndTheAnsweredRewardReachesTheProfile()
+        {
+            using (var session = new LobbySession())
+            {
+                DateTime now = DateTime.UtcNow;
+                session.Profile.pub.clan = new PlayerClan { id = "clan-7", name = "Wolves" };
+                session.Profile.clanJoinDate = now.AddDays(-30);
+                session.Profile.gems = 5;
+                Place<ClanManager>(depth: -1);
+                Assert.Equal("clan-7", session.Request("ClanLoadPlayer").GetString(0));
+                var clan = new Clan
+                {
+                    info = new ClanInfo { id = "clan-7", name = "Wolves", banner = "1-2-3", access = Model.Clans.Access.PUBLIC, maxCapacity = 20, currentCapacity = 1 },
+                    members = { session.Profile.pub },
+                    admin = session.Profile.pub.id,
+                    prevClanBox = new ClanBox { skulls = 25, started = now.AddDays(-8), finished = now.AddDays(-1), contribution = { new ClanBoxContribution { userId = session.Profile.pub.id, contribution = 25 } } },
+                    clanBox = new ClanBox { started = now.AddHours(1), finished = now.AddDays(7) },
+                };
+                Answer(Message.Build("ClanLoadPlayer", clan));
+                var box = Place<SlotClanBox>("Clan box");
+                Assert.True(box.panelClaim.activeSelf);
+                Assert.True(box.buttonClaimBox.isEnabled);
+
+                box.OnClaimBoxClick();
+                box.OnClaimBoxClick();
+                Assert.NotNull(session.Request("ClanClaimBoxReward"));
+                Assert.Single(session.Lobby.Received, m => m.Type == "ClanClaimBoxReward");
+                Assert.False(box.buttonClaimBox.isEnabled);
+                Answer(Message.Build("ClanClaimBoxReward", new Bundle { id = "clanbox3", gems = 30 }));
+
+                Assert.Equal(35, session.Profile.gems);
+                Assert.InRange(session.Profile.clanBoxLastClaim, now.AddMinutes(-1), now.AddMinutes(1));
+            }
+        }
+
+        // ---- job 3: analytics and error reporting ----
+
+        // A loaded profile starts the crash reporter under the player's id and a tracking session;
+        // the analytics SDKs the content leaves off (DELTADNA_ENABLED, APPSFLYER_ENABLED 0) are not
+        // started, and the country look-up goes to the host's stand-in, never outside.
+        [Fact]
+        public void ALoadedProfileStartsCrashReportingAndTrackingWithTheSdksTheContentLeavesOff()
+        {
+            using (var session = new LobbySession())
+            {
+                Place<UnityCrashReport>(depth: -1);
+                LobbySession.RunUntil(() => false, 2);
+                PlayerProfile.Instance.Refresh();
+                Assert.NotNull(session.Request("ProfileRefresh"));
+                var loaded = Message.Create("ProfileLoaded");
+                session.Profile.Serialize(loaded);
+                Answer(loaded);
+                Assert.True(LobbySession.RunUntil(() => UnityEngine.CrashLog.CrashReporting.userId == session.Profile.pub.id));
+
+                Assert.True(LobbySession.RunUntil(() => TrackingClient.instance.SessionCount == 1));
+                Assert.False(DeltaDNA.DDNA.Instance.HasStarted);
+                Assert.Null(AppsFlyer.CustomerUserID);
+            }
+        }
+
+        // ---- job 39: share, invite, rate ----
+
+        // A tap on the share button opens the platform's share sheet with the button's text,
+        // localised; on Android closing it leaves the player where they were.
+        [Fact]
+        public void TheShareButtonOpensTheShareSheetWithItsLocalisedText()
+        {
+            using (var session = new LobbySession())
+            {
+                var button = Place<ShareSheetButton>("button - share", b => b.text = "TID_SHARE_INVITE");
+                LobbySession.RunUntil(() => false, 2);
+
+                button.SendMessage("OnClick");
+
+                var sheet = Assert.IsType<ShareSheet>(NPBinding.Sharing.LastShown);
+                Assert.Equal("Come and fight me in the lanes!", sheet.Text);
+                Assert.True(button.icon_android.activeSelf);
+                Assert.False(button.icon_ios.activeSelf);
+                LobbySession.RunUntil(() => false, 5);
+                Assert.Equal("Main_Menu", SceneManager.GetActiveScene().name);
+            }
+        }
+
+        // ---- job 9: arena training ----
+
+        // A tap on an arena's card launches a training fight on that arena, against the server's
+        // bot in a private room of the player's own, once the lobby has the profile flushed.
+        [Fact]
+        public void AnArenaCardLaunchesATrainingFightOnItsArenaInAPrivateRoom()
+        {
+            using (var session = new LobbySession())
+            {
+                var card = Place<ArenaCardController>("arena card", c => c.arena_id = "castles");
+                LobbySession.RunUntil(() => false, 2);
+
+                card.button.SendMessage("OnClick");
+                Assert.NotNull(session.Request("ProfileFlush"));
+                Answer(Message.Create("ProfileFlush"));
+
+                Assert.True(LobbySession.RunUntil(() => SceneManager.GetActiveScene().name == "Battle_castles"));
+                Assert.Equal(EGameMode.ArenaTraining, GameManager.NextGameMode);
+                Assert.StartsWith(session.Profile.pub.id + "@", PhotonGameClient.RoomId);
+                Assert.Equal("castles", PhotonGameClient.BattleConfig.sceneId);
+                Assert.True(LobbySession.RunUntil(() => GameManager.Instance));
+                Assert.NotNull(GameManager.Instance.GetComponent<PhotonGameClient>());
+            }
+        }
+
+        // ---- job 42: co-op lobby ----
+
+        // The partner search itself (TeamMateFinderClient.Connect/Cancel) has no body in this code;
+        // what the lobby screen does: a partner joining shows their name and ready text, and the
+        // chat lists both sides' lines under their names, markup stripped.
+        [Fact]
+        public void TheCoopLobbyShowsTheJoinedPartnerAndTheirChat()
+        {
+            using (var session = new LobbySession())
+            {
+                Place<WarLobby.TeamMateFinderClient>("Team mate finder");
+                var coop = Place<CoopManager>("panel - coop");
+                coop.OnButtonCoopRandom();
+                Assert.True(coop.label_waiting_random.gameObject.activeSelf);
+
+                var join = Message.Create(TeamLobby.TeamLobby.PLAYER_JOIN);
+                new PublicProfile { id = "mate-1", username = "Mate" }.Serialize(join);
+                coop.PlayerJoin(join);
+                coop.PlayerReady();
+                coop.ChatMsgReceived("[FF0000]Hi[-] there");
+                coop.uiInput.value = "Ready?";
+                coop.OnSubmit();
+
+                Assert.False(coop.label_waiting_random.gameObject.activeSelf);
+                Assert.True(coop.label_friend_joined.gameObject.activeSelf);
+                Assert.Equal("Mate", coop.label_team_mate_username.text);
+                Assert.True(coop.label_ready.gameObject.activeSelf);
+                Assert.Equal("Mate is ready", coop.label_ready.text);
+                Assert.Equal(new[] { "[AAFFFF]Mate: [FFFFFF]Hi there", "[AAFFFF]" + session.Profile.pub.username + ": [FFFFFF]Ready?" }, coop.textList.paragraphs);
+                Assert.Equal(string.Empty, coop.uiInput.value);
+            }
+        }
+    }
+}
