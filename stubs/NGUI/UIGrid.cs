@@ -40,16 +40,22 @@ public class UIGrid : UIWidgetContainer
 	/// <summary>Asks for a Reposition on the next Update.</summary>
 	public bool repositionNow { set { if (value) { mReposition = true; enabled = true; } } }
 
+	/// <summary>The children of a layout, the inactive ones left out when it hides them.</summary>
+	internal static List<Transform> Children(Transform parent, bool hideInactive)
+	{
+		List<Transform> list = new List<Transform>();
+		for (int i = 0; i < parent.childCount; ++i)
+		{
+			Transform t = parent.GetChild(i);
+			if (!hideInactive || (t && t.gameObject.activeSelf)) list.Add(t);
+		}
+		return list;
+	}
+
 	/// <summary>The children in layout order.</summary>
 	public List<Transform> GetChildList()
 	{
-		Transform myTrans = transform;
-		List<Transform> list = new List<Transform>();
-		for (int i = 0; i < myTrans.childCount; ++i)
-		{
-			Transform t = myTrans.GetChild(i);
-			if (!hideInactive || (t && t.gameObject.activeSelf)) list.Add(t);
-		}
+		List<Transform> list = Children(transform, hideInactive);
 
 		if (sorting != Sorting.None && arrangement != Arrangement.CellSnap)
 		{

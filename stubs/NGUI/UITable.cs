@@ -39,13 +39,7 @@ public class UITable : UIWidgetContainer
 	/// <summary>The children in layout order.</summary>
 	public List<Transform> GetChildList()
 	{
-		Transform myTrans = transform;
-		List<Transform> list = new List<Transform>();
-		for (int i = 0; i < myTrans.childCount; ++i)
-		{
-			Transform t = myTrans.GetChild(i);
-			if (!hideInactive || (t && t.gameObject.activeSelf)) list.Add(t);
-		}
+		List<Transform> list = UIGrid.Children(transform, hideInactive);
 
 		if (sorting != Sorting.None)
 		{
