@@ -1,21 +1,22 @@
 using UnityEngine;
+using Helpshift;
 
 /// <summary>
-/// The help desk (FAQ) screens. This player has no help desk, so they never open.
+/// The help desk (FAQ) screens, shown by the help desk service over the game.
 /// </summary>
 public class HelpShiftManager : MonoBehaviour
 {
 	/// <summary>
 	/// True while the help screens are open over the game.
 	/// </summary>
-	public static bool IsOpen { get; private set; }
+	public static bool IsOpen { get { return HelpshiftSdk.IsOpen; } }
 
 	/// <summary>
-	/// Opens the FAQ screens. With no help desk in this player, the request is only logged and
-	/// nothing opens, so IsOpen stays false.
+	/// Opens the FAQ screens of the help desk.
 	/// </summary>
 	public void ShowFAQ()
 	{
-		Debug.Log("HelpShiftManager.ShowFAQ : no help desk, FAQ not shown");
+		Debug.Log("HelpShiftManager.ShowFAQ");
+		HelpshiftSdk.ShowFAQs();
 	}
 }

@@ -262,9 +262,7 @@ public class SkinManager : MonoBehaviour
 					return null;
 				}
 
-				// The Transform is returned for a GameObject-typed field. field.SetValue then
-				// throws a type mismatch, and FromDict's catch logs it.
-				return t.transform;
+				return t.gameObject;
 			}
 
 			if (type.IsSubclassOf(typeof(Component)))

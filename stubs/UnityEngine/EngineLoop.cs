@@ -78,6 +78,7 @@ namespace UnityEngine
             SceneManagement.SceneManager.activeScene = new SceneManagement.Scene("");
             Time.ResetClock();
             lastFrameReal = DateTime.UtcNow;
+            GooglePlayGames.PlayGamesPlatform.Clear(); Helpshift.HelpshiftSdk.Close();
         }
 
         /// <summary>Runs one frame, as the Unity player does.</summary>

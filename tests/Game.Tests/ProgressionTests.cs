@@ -144,6 +144,24 @@ namespace Game.Tests
             }
         }
 
+        // Job 41: the settings' FAQ button opens the help desk's FAQ; while it is open, a pause
+        // leaves the session as it is.
+        [Fact]
+        public void TheFAQButtonOpensTheHelpDesksFAQ()
+        {
+            using (new LobbySession())
+            {
+                Blank<HelpShiftManager>("HelpShift");
+                var faq = Blank<ButtonFAQ>("button - FAQ");
+
+                faq.OnButtonFAQClick();
+
+                Assert.True(HelpShiftManager.IsOpen);
+                ClientSession.instance.SendMessage("OnApplicationPause", true);
+                Assert.False(ClientSession.instance.isPaused);
+            }
+        }
+
         // Job 25: the level-up popup pays the new level's reward and tells the lobby.
         [Fact]
         public void LevelUpPopupPaysTheLevelRewardAndSendsTheClaim()

@@ -98,5 +98,23 @@ namespace Game.Tests
                 finally { Messenger<string>.RemoveListener(MessengerEventsEnum.GAME_ON_ERROR, listener); }
             }
         }
+
+        // Job 2: a skin's SetActive operation, read from the JSON a skin row of the content holds,
+        // switches off the object it names on the unit, and back on when the skin is reverted.
+        [Fact]
+        public void ASkinsSetActiveOperationSwitchesTheObjectItNames()
+        {
+            var unit = new GameObject("Swordsman");
+            var helmet = new GameObject("helmet");
+            helmet.transform.SetParent(new GameObject("head").transform);
+            helmet.transform.parent.SetParent(unit.transform);
+            var skins = unit.AddComponent<SkinManager>();
+            skins.AddSkinFromJSON("\"bare\": [ { \"SetActive\": { \"obj\": \"head/helmet\", \"active\": \"0\" } } ]");
+
+            skins.Apply("bare");
+            Assert.False(helmet.activeSelf);
+            skins.Revert();
+            Assert.True(helmet.activeSelf);
+        }
     }
 }

@@ -336,6 +336,76 @@ namespace Game.Tests
             }
         }
 
+        // Job 33: the no-clan panel's create button opens the new clan's editor with the name typed
+        // in the panel, and accepting it sends ClanCreate; a blank name opens nothing.
+        [Fact]
+        public void TheNoClanPanelsCreateButtonOpensTheEditorWithTheNameAndABlankNameNothing()
+        {
+            using (var session = new LobbySession())
+            {
+                Place<ClanManager>(depth: -1);
+                LobbySession.RunUntil(() => ClanManager.Instance.clan_loaded);
+                var editor = Place<ClanEditInfo>("panel - clan edit", e => e.gameObject.AddComponent<PanelChangeDepth>(), active: false);
+                Place<DynamicPanelsController>("DynamicPanels", p => { p.MasterFolder = Blank(); p.panelClanEdit = editor.gameObject; }, -1);
+                var firstLook = Place<PanelFirstLook>("panel - no clan");
+                Place<PanelClanManager>(depth: -1, setup: p =>
+                {
+                    p.panelNoClan = firstLook.gameObject; p.panelClan = Blank(); p.panelInviteFriendsToClan = Blank(); p.panelRewards = Blank();
+                    p.panelLevelUp = Blank(); p.panelQuestInfo = Blank(); p.panelQuestStarted = Blank(); p.panelQuestFinished = Blank();
+                    p.panelClanShop = Blank();
+                    p.hideClanNotifications = new ClanNotification[0];
+                });
+                firstLook.ClickCreate();
+                var create = Place<ClanCreateButton>("button - create");
+
+                create.clanName.value = "  ";
+                create.createClan();
+                Assert.False(editor.gameObject.activeSelf);
+                Assert.True(firstLook.containerCreated.activeSelf);
+
+                create.clanName.value = "Wolves";
+                create.createClan();
+                Assert.True(editor.gameObject.activeSelf);
+                Assert.Equal("Wolves", editor.clanName.value);
+                Assert.False(firstLook.containerCreated.activeSelf);
+
+                editor.OnAccept();
+                var sent = new ClanInfo();
+                sent.ParseFromMessage(session.Request("ClanCreate"));
+                Assert.Equal("Wolves", sent.name);
+                Assert.Equal(1, Count(session, "ClanCreate"));
+            }
+        }
+
+        // Job 37: a player the platform's game services sign in is linked through them: the
+        // sign-in's id is kept in the profile and sent to the lobby as a game-service account.
+        [Fact]
+        public void AGameServicesSignInLinksTheAccountWithItsId()
+        {
+            using (var session = new LobbySession())
+            {
+                GooglePlayGames.PlayGamesPlatform.TestPlayerId = "g-4711";
+                var account = Place<AccountManager>(depth: -1, setup: a =>
+                {
+                    a.panelChooseService = Blank(); a.panelChooseAccount = Blank();
+                    a.panelAccountConfirmation = Blank(); a.panelAccountInformation = Blank();
+                    a.labelAccountHeader = Blank<UILabel>(); a.labelAccountMessage = Blank<UILabel>();
+                });
+                Assert.NotNull(session.Request("AccountIsLinked"));
+                Answer(Message.Create("AccountIsLinked", false));
+
+                Blank<GameServicesManager>("GameServices");
+                Assert.True(LobbySession.RunUntil(() => GameServicesManager.LoginInProgress, 5));
+
+                Assert.Equal("<gp>g-4711", session.Request("AccountLinkSocial").GetString(0));
+                Assert.False(GameServicesManager.LoginInProgress);
+                Assert.Equal("g-4711", session.Profile.gameservice_id);
+                Answer(Message.Create("AccountLinkSocialAnswer", true));
+                Assert.True(account.IsLinked);
+                Assert.True(account.panelAccountConfirmation.activeSelf);
+            }
+        }
+
         [Fact]
         public void LinkingAnAccountIsRefusedWhileNotSignedIn()
         {

@@ -1,0 +1,82 @@
+// Stand-in for GooglePlayGames.PlayGamesPlatform (Google Play Games plugin for Unity): the platform's game services sign-in; no one signs in unless a test does (TestPlayerId), so a sign-in answers cancelled, on a later frame as the platform answers; a signed-in player's achievements screen opens and the progress reported is kept.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace GooglePlayGames
+{
+    public enum SignInStatus { Success, Canceled }
+
+    public class PlayGamesPlatform
+    {
+        public static readonly PlayGamesPlatform Instance = new PlayGamesPlatform();
+
+        /// <summary>A test's sign-in: the next sign-in answers signed in as this player (null: nobody signs in).</summary>
+        public static string TestPlayerId;
+
+        /// <summary>The progress reported for each achievement id, in percent.</summary>
+        public readonly Dictionary<string, double> Progress = new Dictionary<string, double>();
+
+        /// <summary>True once the achievements screen has been asked for.</summary>
+        public bool AchievementsUIShown { get; private set; }
+
+        private string playerId;
+        private Action answer;
+        private int askedFrame;
+        private GameObject answerer;
+
+        public bool IsAuthenticated() { return playerId != null; }
+
+        public string GetUserId() { return playerId ?? string.Empty; }
+
+        public void Authenticate(Action<SignInStatus> callback)
+        {
+            string id = TestPlayerId;
+            askedFrame = Time.frameCount;
+            answer = () =>
+            {
+                playerId = id;
+                callback(id != null ? SignInStatus.Success : SignInStatus.Canceled);
+            };
+            if (!answerer)
+            {
+                answerer = new GameObject("PlayGamesPlatform");
+                answerer.AddComponent<Answerer>();
+                UnityEngine.Object.DontDestroyOnLoad(answerer);
+            }
+        }
+
+        public void ShowAchievementsUI()
+        {
+            AchievementsUIShown = IsAuthenticated();
+        }
+
+        public void ReportProgress(string achievementId, double progress, Action<bool> callback)
+        {
+            if (IsAuthenticated()) Progress[achievementId] = progress;
+            if (callback != null) callback(IsAuthenticated());
+        }
+
+        /// <summary>Forgets the test's player and the signed-in one (a new run of the engine).</summary>
+        internal static void Clear()
+        {
+            TestPlayerId = null;
+            Instance.playerId = null;
+            Instance.answer = null;
+            Instance.AchievementsUIShown = false;
+            Instance.Progress.Clear();
+        }
+
+        /// <summary>Hands the platform's answer to the game on the frame after the request.</summary>
+        private class Answerer : MonoBehaviour
+        {
+            void Update()
+            {
+                Action a = Instance.answer;
+                if (a == null || Time.frameCount <= Instance.askedFrame) return;
+                Instance.answer = null;
+                a();
+            }
+        }
+    }
+}
