@@ -33,20 +33,19 @@ namespace Player
 
             EngineLoop.RegisterScene("GameFlow", () =>
             {
-                // The session, the profile, the tutorial and the tracking live across scenes; the
-                // code keeps the first of each and the scene's copy steps aside.
-                if (ClientSession.instance == null)
-                {
-                    var session = new GameObject("ClientSession");
-                    session.SetActive(false);
-                    session.AddComponent<ClientSession>();
-                    Object.DontDestroyOnLoad(session);
-                    session.AddComponent<PlayerProfile>();
-                    session.AddComponent<TrackingClient>();
-                    session.SetActive(true);
-                }
-                if (Tutorial.Instance == null)
-                    new GameObject("Tutorial").AddComponent<Tutorial>();
+                // The scene holds the session with the profile on every load, as the engine's scene
+                // does: the new session logs in again (or takes over the open connection) and the
+                // older one, kept across scenes, retires itself in its Update. The tracking and the
+                // tutorial live across scenes on their own objects: the code keeps the first of each
+                // and a later copy destroys itself.
+                var session = new GameObject("ClientSession");
+                session.SetActive(false);
+                session.AddComponent<ClientSession>();
+                Object.DontDestroyOnLoad(session);
+                session.AddComponent<PlayerProfile>();
+                session.SetActive(true);
+                new GameObject("TrackingClient").AddComponent<TrackingClient>();
+                new GameObject("Tutorial").AddComponent<Tutorial>();
                 new GameObject("GameFlow").AddComponent<GameFlow>();
             });
             BattleScene.Register();

@@ -198,6 +198,47 @@ namespace Game.Tests
             }
         }
         [Fact]
+        public void RestartAfterTheLobbyWasLostLogsInAgainAndGoesBackToThePendingBattle()
+        {
+            using (var session = new LobbySession())
+            {
+                // A veteran's battle that matchmaking assigned is under way when the lobby goes down.
+                session.Profile.numBattles = 10;
+                GameManager.NextGameMode = EGameMode.Ranked;
+                NewLauncher().Launch();
+                AnswerFlush(session, 1);
+                var server = new RoomServer("MatchMaking");
+                Assert.True(server.Until(() => server.RoomProperties != null));
+                var assign = Message.Create("MatchMakingAssignRoom");
+                new MatchMakingResponse { roomId = "room-42", teamId = string.Empty, config = new BattleConfig { sceneId = "castles" } }.Serialize(assign);
+                server.Send(assign);
+                AnswerFlush(session, 2);
+                Assert.True(InBattleScene());
+                var panel = Place<Hud_ErrorPanel>("panel - error");
+                EngineLoop.Frame();
+                var lostSession = ClientSession.instance;
+
+                session.Lobby.Stop();
+                Assert.True(LobbySession.RunUntil(() => panel.gameObject.activeSelf));
+                Assert.False(ClientSession.IsConnected);
+
+                session.Lobby.Start();
+                panel.OnRestartClick();
+
+                // The GameFlow scene's own session logs in again, the profile is loaded and the
+                // flow goes back to the battle that was under way.
+                Assert.True(LobbySession.RunUntil(() => session.Lobby.Received.Count(m => m.Type == "ProfileFlush") >= 3));
+                Assert.Equal(2, session.Lobby.Received.Count(m => m.Type == "LoginExtended"));
+                Assert.NotSame(lostSession, ClientSession.instance);
+                Assert.True(ClientSession.IsConnected && PlayerProfile.IsLoaded);
+                Answer(Message.Create("ProfileFlush"));
+                Assert.True(LobbySession.RunUntil(() => PhotonGameClient.RoomId == "room-42" && SceneManager.GetActiveScene().name == "Battle_castles"));
+                Assert.True(PhotonGameClient.AddReconnect);
+                Assert.Equal(EGameMode.Ranked, GameManager.NextGameMode);
+            }
+        }
+
+        [Fact]
         public void OnlineBattleStartsFromTheServersStartInfoAndRelaysThePlayersCommands()
         {
             using (var session = new LobbySession())
