@@ -80,6 +80,14 @@ namespace Player
             }
             // A replay's HUD takes the in-game HUD's place: GameManager anchors its widget.
             EngineLoop.RegisterPrefab("panel - HUD Replay", typeof(UIWidget));
+            // So does a spectator's, which holds the top containers of a battle and of a boss battle.
+            EngineLoop.RegisterPrefab("panel - HUD Spectator", typeof(UIWidget));
+            var spectatorHud = (GameObject)Resources.Load("panel - HUD Spectator");
+            if (spectatorHud.transform.Find("container -  top") == null)
+            {
+                Child(spectatorHud, "container -  top");
+                Child(spectatorHud, "container -  top - boss");
+            }
 
             // The two lanes' waypoint paths, in name order (lane 0 first), across the level from the
             // red side to the blue side.

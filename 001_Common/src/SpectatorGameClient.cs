@@ -73,8 +73,8 @@ public class SpectatorGameClient : MonoBehaviour, GameClient
         {
             // ServerIp must be "host:port"; a bad format throws and leads to the Exiting state.
             client = new LanesNetwork.AsynchronousClient(ServerIp.Split(':')[0], int.Parse(ServerIp.Split(':')[1]), OnReceive, OnError);
-            client.StartClient(OnConnected);
             state = State.Connecting;
+            client.StartClient(OnConnected);
         }
         catch (Exception e)
         {

@@ -6,6 +6,7 @@
 // HTTP port answers the client's address look-up (GET /<platform>/<version>) with "127.0.0.1:<tcp port>",
 // and serves the files of Content/ that the code fetches by HTTP (GET /<file>: the offers and news tables).
 // Stop closes the open connections as a server going down does; Start again listens on the same ports.
+// The spectator server's stand-in (SpectatorServer) starts and stops with it, and the login answer names it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,6 +33,9 @@ namespace Lobby
         private readonly Dictionary<string, PlayerProfileData> profiles = new Dictionary<string, PlayerProfileData>();
         private readonly List<Message> received = new List<Message>();
         private volatile bool stopped;
+
+        /// <summary>The spectator server's stand-in that the login answer names (spectatorURL).</summary>
+        public readonly SpectatorServer Spectator = new SpectatorServer();
 
         public LobbyServer(string contentFolder)
         {
@@ -64,12 +68,14 @@ namespace Lobby
             AddressPort = ((IPEndPoint)addressListener.LocalEndpoint).Port;
             new Thread(() => AcceptLoop(listener, Serve)) { IsBackground = true, Name = "Lobby" }.Start();
             new Thread(() => AcceptLoop(addressListener, ServeAddress)) { IsBackground = true, Name = "Lobby address" }.Start();
+            Spectator.Start();
         }
 
         /// <summary>Stops listening and closes every open connection.</summary>
         public void Stop()
         {
             stopped = true;
+            Spectator.Stop();
             if (listener == null) return;
             listener.Stop();
             addressListener.Stop();
@@ -186,7 +192,7 @@ namespace Lobby
                     chk[file] = BitConverter.ToString(md5.ComputeHash(File.ReadAllBytes(path))).Replace("-", "").ToLowerInvariant();
                 urls[file] = new Uri(path).AbsoluteUri;
             }
-            return new Dictionary<string, object> { { "chk", chk }, { "contentURLs", urls } };
+            return new Dictionary<string, object> { { "chk", chk }, { "contentURLs", urls }, { "spectatorURL", "127.0.0.1:" + Spectator.Port } };
         }
 
         // A new player's profile: the device, and a public profile under the device's id and the login's name, at

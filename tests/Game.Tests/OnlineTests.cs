@@ -330,7 +330,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SpectatingAFriendAsksTheLobbyForTheBattleAndLaunchesItsScene()
+        public void SpectatingAFriendWatchesTheBattleTheSpectatorServerSendsToItsWinner()
         {
             using (var session = new LobbySession())
             {
@@ -342,10 +342,82 @@ namespace Game.Tests
                 AnswerFlush(session, 1);
 
                 Assert.True(InBattleScene());
-                Assert.Equal(EGameMode.Spectator, GameManager.NextGameMode);
-                Assert.Equal("castles", PhotonGameClient.BattleConfig.sceneId);
+
+                // The watcher reaches the spectator server the lobby's login answer named.
+                var spectator = session.Lobby.Spectator;
+                Assert.True(LobbySession.RunUntil(() => spectator.Viewed.Contains("friend-2")));
+                Assert.NotNull(GameManager.Instance.GetComponent<SpectatorGameClient>());
+
+                // The game server's part: the friend's battle, two bots, restored to the watcher
+                // part way, then its commands, its state every 20 steps and its result.
+                var mode = GameModeFactory.Create(EGameMode.Ranked);
+                var players = BattleTests.TwoBots(mode);
+                GameStartInfo info;
+                var battle = BattleTests.Create(mode, players, 5, out info);
+                var commands = new List<PlayerCommand>();
+                battle.OnEvent += (sender, e) => { if (e.serverCommand != null) commands.Add(e.serverCommand.Copy()); };
+                Action step = () =>
+                {
+                    foreach (var command in players.Select(p => p.GetCommand(battle)).Where(c => c != null).ToList())
+                        battle.InjectInput(command);
+                    battle.Step();
+                };
+                while (battle.GetFrame() < 600)
+                    step();
+                var restore = new GameStateRestore { startInfo = info, commands = commands.ToList(), state = battle.GetGameState() };
+                GameStateUpdate restored = null;
+                Action onRestored = () => restored = GameManager.Instance.GetSimulation().GetGameState();
+                Messenger.AddListener(MessengerEventsEnum.GAME_ON_GAME_RESTORED, onRestored);
+                try
+                {
+                    var message = Message.Create("GameStateRestore");
+                    restore.Serialize(message);
+                    Assert.Equal(1, spectator.Send("friend-2", message));
+                    Assert.True(LobbySession.RunUntil(() => restored != null));
+                }
+                finally { Messenger.RemoveListener(MessengerEventsEnum.GAME_ON_GAME_RESTORED, onRestored); }
+                Func<GameStateUpdate, string> units = s => string.Join(",", s.units.Select(u => u.id + "@" + u.lane + ":" + u.posx));
+                Assert.Equal(restore.state.frame, restored.frame);
+                Assert.Equal(units(restore.state), units(restored));
+
+                // The server keeps the watcher's pace; the battle's end is sent once it is over.
+                var watched = GameManager.Instance.GetSimulation();
+                int sent = commands.Count, synced = battle.GetFrame();
+                bool over = false;
+                Action<Message> send = m => spectator.Send("friend-2", m);
+                Assert.True(EngineLoop.RunUntil(() =>
+                {
+                    while (!battle.Finished() && (battle.GetFrame() < watched.GetFrame() || watched.Finished()))
+                        step();
+                    foreach (var command in commands.Skip(sent).ToList())
+                    {
+                        var create = Message.Create("ServerCreateCommand");
+                        command.Serialize(create);
+                        send(create);
+                    }
+                    sent = commands.Count;
+                    if (battle.GetFrame() >= synced + 20 || battle.Finished() && !over)
+                    {
+                        var update = Message.Create("GameStateUpdate");
+                        battle.GetGameState().Serialize(update);
+                        send(update);
+                        synced = battle.GetFrame();
+                    }
+                    if (battle.Finished() && !over)
+                    {
+                        var finished = Message.Create("GameFinished");
+                        new GameResult { winner = battle.GetWinner() }.Serialize(finished);
+                        send(finished);
+                        over = true;
+                    }
+                    return GameManager.Instance.IsFinished;
+                }, 20000));
+
+                Assert.Equal(battle.GetWinner(), GameManager.Instance.GameResult.winner);
+                Assert.True(GameManager.Instance.GetSimulation().GetFrame() >= battle.GetFrame());
             }
         }
+
         [Fact]
         public void AReplayFromTheLobbyIsResimulatedToTheRecordedEnd()
         {

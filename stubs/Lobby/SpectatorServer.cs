@@ -1,0 +1,137 @@
+// Stand-in for the game's spectator server (a game server: not rebuilt, a plain stand-in): TCP on 127.0.0.1, each
+// message framed by a 4-byte big-endian length as the client's LanesNetwork.AsynchronousClient frames it, requests as
+// game.GameRequest and what it passes on as game.GameReply. A watcher's "Spectator.ViewUser" names the player whose
+// battle it watches; what that battle's game server sends for the player (the restore, the commands, the state updates,
+// the result: played by a test, as a second Photon client plays a room's server) is passed on to each of its watchers.
+// It runs no battle. Stop closes the open connections; Start again listens on the same port.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using game;
+using ServiceMessages;
+
+namespace Lobby
+{
+    public class SpectatorServer : IDisposable
+    {
+        private TcpListener listener;
+        // Each open connection and the player it watches (null until its "Spectator.ViewUser").
+        private readonly Dictionary<NetworkStream, string> watchers = new Dictionary<NetworkStream, string>();
+        private readonly List<string> viewed = new List<string>();
+        private volatile bool stopped;
+
+        /// <summary>The TCP port, chosen at the first Start.</summary>
+        public int Port { get; private set; }
+
+        /// <summary>The players whose battles watchers asked to view, in order.</summary>
+        public List<string> Viewed { get { lock (watchers) return viewed.ToList(); } }
+
+        public void Start()
+        {
+            stopped = false;
+            listener = new TcpListener(IPAddress.Loopback, Port);
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            new Thread(AcceptLoop) { IsBackground = true, Name = "Spectator" }.Start();
+        }
+
+        /// <summary>Stops listening and closes every open connection.</summary>
+        public void Stop()
+        {
+            stopped = true;
+            if (listener == null) return;
+            listener.Stop();
+            lock (watchers)
+            {
+                foreach (var stream in watchers.Keys) stream.Close();
+                watchers.Clear();
+            }
+        }
+
+        public void Dispose()
+        {
+            Stop();
+        }
+
+        /// <summary>
+        /// Passes a message of the game server's for the player's battle on to each watcher of that player;
+        /// gives how many it reached.
+        /// </summary>
+        public int Send(string userId, Message message)
+        {
+            var request = message.ToGameRequest();
+            var bytes = new MemoryStream();
+            new GameProtoSerializer().Serialize(bytes, new GameReply { type = request.type, values = request.values });
+            byte[] payload = bytes.ToArray();
+            var frame = new byte[4 + payload.Length];
+            frame[0] = (byte)(payload.Length >> 24);
+            frame[1] = (byte)(payload.Length >> 16);
+            frame[2] = (byte)(payload.Length >> 8);
+            frame[3] = (byte)payload.Length;
+            Buffer.BlockCopy(payload, 0, frame, 4, payload.Length);
+            int sent = 0;
+            lock (watchers)
+            {
+                foreach (var watcher in watchers.Where(w => w.Value == userId))
+                {
+                    try { watcher.Key.Write(frame, 0, frame.Length); sent++; }
+                    catch (IOException) { } // the watcher left
+                }
+            }
+            return sent;
+        }
+
+        private void AcceptLoop()
+        {
+            while (!stopped)
+            {
+                TcpClient client;
+                try { client = listener.AcceptTcpClient(); }
+                catch (Exception) { return; }
+                var stream = client.GetStream();
+                lock (watchers) watchers[stream] = null;
+                new Thread(() =>
+                {
+                    try { Serve(stream); }
+                    catch (Exception) { } // the connection was closed
+                    finally { lock (watchers) watchers.Remove(stream); client.Close(); }
+                }) { IsBackground = true, Name = "Spectator client" }.Start();
+            }
+        }
+
+        // Reads the watcher's requests: "Spectator.ViewUser" names the player it watches; nothing else is asked of it.
+        private void Serve(NetworkStream stream)
+        {
+            var header = new byte[4];
+            while (!stopped && ReadExactly(stream, header))
+            {
+                var payload = new byte[(header[0] << 24) | (header[1] << 16) | (header[2] << 8) | header[3]];
+                if (!ReadExactly(stream, payload)) return;
+                var request = (GameRequest)new GameProtoSerializer().Deserialize(new MemoryStream(payload), null, typeof(GameRequest));
+                var message = new Message(new GameReply { type = request.type, values = request.values });
+                if (message.Type == Model.Spectator.VIEW_USER)
+                    lock (watchers)
+                    {
+                        watchers[stream] = message.GetString(0);
+                        viewed.Add(message.GetString(0));
+                    }
+            }
+        }
+
+        private static bool ReadExactly(Stream stream, byte[] buffer)
+        {
+            int read = 0;
+            while (read < buffer.Length)
+            {
+                int n = stream.Read(buffer, read, buffer.Length - read);
+                if (n <= 0) return false;
+                read += n;
+            }
+            return true;
+        }
+    }
+}
