@@ -148,13 +148,16 @@ namespace UnityEngine
 
         // Copies the object, its children and their components. A component's fields that point into the
         // copied hierarchy point to the copy; other references are shared, as Unity's Instantiate does.
+        // Lists, arrays and the serializable objects a field holds (an NGUI EventDelegate ...) are the
+        // copy's own, their references remapped the same way.
         internal static GameObject CloneHierarchy(GameObject original, Transform parent, bool worldPositionStays)
         {
             var map = new Dictionary<Object, Object>();
             GameObject copy = CloneObjects(original, map);
             copy.name = original.name + "(Clone)";
+            var copies = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             foreach (var pair in map.ToArray())
-                if (pair.Value is Component c) RemapFields(c, map);
+                if (pair.Value is Component c) RemapFields(c, map, copies);
             copy.transform.parent = null;
             if (parent != null) copy.transform.SetParent(parent, worldPositionStays);
             foreach (var pair in map)
@@ -188,16 +191,65 @@ namespace UnityEngine
             return copy;
         }
 
-        private static void RemapFields(Component c, Dictionary<Object, Object> map)
+        // The fields of the component's own classes, down to the engine's Component/Behaviour/MonoBehaviour.
+        private static void RemapFields(Component c, Dictionary<Object, Object> map, Dictionary<object, object> copies)
         {
-            for (Type t = c.GetType(); t != null && t != typeof(Component); t = t.BaseType)
-            {
-                if (t.Assembly == typeof(GameObject).Assembly && t != c.GetType()) break;
+            for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (typeof(Object).IsAssignableFrom(f.FieldType) && f.GetValue(c) is Object o && map.TryGetValue(o, out Object mapped))
-                        f.SetValue(c, mapped);
+                    object value = f.GetValue(c), copied = CopyValue(value, map, copies);
+                    if (!ReferenceEquals(value, copied)) f.SetValue(c, copied);
                 }
+        }
+
+        private static readonly MethodInfo memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
+        private static readonly Dictionary<Type, bool> ownSerializable = new Dictionary<Type, bool>();
+
+        // A value as the copy holds it: an engine object of the copied hierarchy is its copy, a list, an
+        // array or a serializable class of the game or a plug-in is copied, anything else is shared.
+        private static object CopyValue(object value, Dictionary<Object, Object> map, Dictionary<object, object> copies)
+        {
+            if (value == null || value is string || value.GetType().IsValueType) return value;
+            if (value is Object o) return map.TryGetValue(o, out Object mapped) ? mapped : o;
+            if (value is Delegate d)
+                return d.Target is Object target && map.TryGetValue(target, out Object to) && d.GetInvocationList().Length == 1 ? Delegate.CreateDelegate(d.GetType(), to, d.Method) : d;
+            if (copies.TryGetValue(value, out object done)) return done;
+            Type type = value.GetType();
+            if (value is Array array && array.Rank == 1)
+            {
+                var copy = (Array)array.Clone();
+                copies[value] = copy;
+                if (!type.GetElementType().IsValueType)
+                    for (int i = 0; i < copy.Length; i++) copy.SetValue(CopyValue(array.GetValue(i), map, copies), i);
+                return copy;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var copy = (System.Collections.IList)Activator.CreateInstance(type);
+                copies[value] = copy;
+                foreach (object item in (System.Collections.IList)value) copy.Add(CopyValue(item, map, copies));
+                return copy;
+            }
+            if (!IsOwnSerializable(type)) return value;
+            object clone = memberwiseClone.Invoke(value, null);
+            copies[value] = clone;
+            for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    f.SetValue(clone, CopyValue(f.GetValue(value), map, copies));
+            return clone;
+        }
+
+        private static bool IsOwnSerializable(Type type)
+        {
+            lock (ownSerializable)
+            {
+                if (!ownSerializable.TryGetValue(type, out bool own))
+                {
+                    string engine = typeof(GameObject).Assembly.GetName().Name;
+                    own = type.IsSerializable && (type.Assembly == typeof(GameObject).Assembly || type.Assembly.GetReferencedAssemblies().Any(a => a.Name == engine));
+                    ownSerializable[type] = own;
+                }
+                return own;
             }
         }
     }

@@ -128,6 +128,55 @@ namespace Game.Tests
             }
         }
 
+        // Friend requests listed from one row prefab: each copied row's accept button accepts its own player.
+        [Fact]
+        public void EachFriendRequestRowCopiedFromThePrefabAcceptsItsOwnPlayer()
+        {
+            using (var session = new LobbySession())
+            {
+                Place<FriendsManager>(depth: -1);
+                Assert.NotNull(session.Request("FriendsList"));
+                Answer(Message.Build("FriendsListAnswer", new FriendProfileList()));
+                Answer(Message.Build("FriendsListRequestsAnswer", new FriendProfileList { profiles = { new FriendProfile { id = "player-1" }, new FriendProfile { id = "player-2" } } }));
+                Answer(Message.Build("FriendsListBlockedAnswer", new FriendProfileList()));
+
+                var friends = Place<PanelFriendsManager>(depth: 0, setup: p =>
+                {
+                    p.rowPrefab = Prefab("row", typeof(FriendSlot), typeof(UIDragScrollView));
+                    p.grid_request = Blank<UIGrid>().gameObject;
+                    p.grid_friends = Blank<UIGrid>().gameObject;
+                    p.grid_blocked = Blank<UIGrid>().gameObject;
+                    p.scrollView = Blank<UIScrollView>();
+                    p.table = Blank<UITable>();
+                    p.buttonGiftRequest = Blank<UIButton>();
+                    p.iconGiftRequest = Blank<UISprite>();
+                    p.labelGiftRequest = Blank<UILabel>();
+                    p.labelGiftTimer = Blank<UILabel>();
+                    p.panelGiftsCollect = Place<PanelGiftsReceived>(depth: -1, setup: g => g.grid = Blank<UIGrid>()).gameObject;
+                });
+                Place<FriendsController>(depth: -1, setup: c =>
+                {
+                    c.panelFriends = friends.gameObject;
+                    c.panelSearch = Blank(); c.panelHelp = Blank();
+                    c.friendsBtn = Blank<UIToggle>(); c.searchBtn = Blank<UIToggle>();
+                });
+                Assert.NotNull(session.Request("FriendsListProfiles"));
+                var profiles = Message.Create("FriendsListProfiles");
+                new PublicProfileList { profiles = { new PublicProfile { id = "player-1", username = "One" }, new PublicProfile { id = "player-2", username = "Two" } } }.Serialize(profiles);
+                Answer(profiles);
+                FriendSlot[] rows = friends.grid_request.GetComponentsInChildren<FriendSlot>(true);
+                Assert.Equal(new[] { "player-1", "player-2" }, rows.Select(r => r.profile.id));
+
+                rows[1].ButtonAcceptFriend.SendMessage("OnClick");
+                Assert.True(LobbySession.RunUntil(() => Count(session, "FriendsAcceptRequest") > 0, 400));
+                rows[0].ButtonAcceptFriend.SendMessage("OnClick");
+                Assert.True(LobbySession.RunUntil(() => Count(session, "FriendsAcceptRequest") > 1, 400));
+                LobbySession.RunUntil(() => false, 20);
+
+                Assert.Equal(new[] { "player-2", "player-1" }, session.Lobby.Received.Where(m => m.Type == "FriendsAcceptRequest").Select(m => m.GetString(0)));
+            }
+        }
+
         // The player's clan as the lobby sends it: one member (the player, admin), open, room for more.
         static Clan ClanOf(LobbySession session, string id)
         {
