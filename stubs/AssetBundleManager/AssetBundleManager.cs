@@ -24,6 +24,12 @@ public static class AssetBundleManager
 		bundles[url] = new BundleRef { bundle = bundle, version = version };
 	}
 
+	/// <summary>A new run of the engine: no bundle registered.</summary>
+	internal static void Reset()
+	{
+		bundles.Clear();
+	}
+
 	/// <summary>The registered bundle of that URL and version, or null.</summary>
 	public static AssetBundle GetAssetBundle(string url, int version)
 	{

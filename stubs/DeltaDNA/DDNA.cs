@@ -1,5 +1,6 @@
-// Stand-in for DDNA (DeltaDNA analytics SDK): keeps the settings and the user id it is started with; events are dropped, nothing is sent.
+// Stand-in for DDNA (DeltaDNA analytics SDK): keeps the settings and the user id it is started with, and the events it is handed in a list; nothing is sent.
 using System;
+using System.Collections.Generic;
 
 namespace DeltaDNA
 {
@@ -23,6 +24,18 @@ namespace DeltaDNA
 
         public bool HasStarted { get; private set; }
 
+        /// <summary>The events recorded this run, in order (a GameEvent, a Transaction ...).</summary>
+        public readonly List<object> Events = new List<object>();
+
+        /// <summary>A new run of the engine: not started, nothing recorded.</summary>
+        internal static void Reset()
+        {
+            instance.ClientVersion = instance.EnvironmentKey = instance.CollectURL = instance.EngageURL = instance.UserID = null;
+            instance.HasStarted = false;
+            instance.timestampFunc = null;
+            instance.Events.Clear();
+        }
+
         public void StartSDK(string envKey, string collectURL, string engageURL, string userID)
         {
             EnvironmentKey = envKey;
@@ -39,6 +52,7 @@ namespace DeltaDNA
 
         public void RecordEvent<T>(T gameEvent) where T : GameEvent<T>
         {
+            Events.Add(gameEvent);
         }
     }
 }

@@ -1,6 +1,7 @@
-// Stand-in for Facebook.Unity.FB (Facebook SDK for Unity): initializes at once; no one signs in unless a test does (TestUser), so a login answers cancelled and Graph API calls and invites answer an error; a test's user gets the Graph answers the test sets (TestGraph).
+// Stand-in for Facebook.Unity.FB (Facebook SDK for Unity): initializes at once; no one signs in unless a test does (TestUser), so a login answers cancelled and Graph API calls and invites answer an error; a test's user gets the Graph answers the test sets (TestGraph) and its invites are sent. Logins, Graph calls and invites answer on a later frame, as the SDK's answers arrive.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace Facebook.Unity
 {
@@ -22,6 +23,39 @@ namespace Facebook.Unity
 
         public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
+        private static readonly Queue<Action> answers = new Queue<Action>();
+        private static GameObject plugin;
+
+        // The SDK's answers reach the game through its own object, on a frame after the call.
+        private sealed class Answers : MonoBehaviour
+        {
+            void Update()
+            {
+                while (answers.Count > 0) answers.Dequeue()();
+            }
+        }
+
+        private static void Answer(Action answer)
+        {
+            if (!plugin)
+            {
+                plugin = new GameObject("UnityFacebookSDKPlugin", typeof(Answers));
+                UnityEngine.Object.DontDestroyOnLoad(plugin);
+            }
+            answers.Enqueue(answer);
+        }
+
+        /// <summary>A new run of the engine: nobody signed in, no answers set or waiting.</summary>
+        internal static void Reset()
+        {
+            IsInitialized = false;
+            TestUser = null;
+            TestGraph.Clear();
+            AccessToken.CurrentAccessToken = null;
+            answers.Clear();
+            plugin = null;
+        }
+
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
             IsInitialized = true;
@@ -32,13 +66,14 @@ namespace Facebook.Unity
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
-            if (TestUser != null)
+            AccessToken user = TestUser;
+            Answer(() =>
             {
-                AccessToken.CurrentAccessToken = TestUser;
-                if (callback != null) callback(new LoginResult { Token = TestUser, RawResult = "{\"access_token\":\"" + TestUser.TokenString + "\",\"user_id\":\"" + TestUser.UserId + "\"}" });
-                return;
-            }
-            if (callback != null) callback(new LoginResult { Cancelled = true, RawResult = "{\"cancelled\":true}" });
+                AccessToken.CurrentAccessToken = user ?? AccessToken.CurrentAccessToken;
+                if (callback == null) return;
+                if (user != null) callback(new LoginResult { Token = user, RawResult = "{\"access_token\":\"" + user.TokenString + "\",\"user_id\":\"" + user.UserId + "\"}" });
+                else callback(new LoginResult { Cancelled = true, RawResult = "{\"cancelled\":true}" });
+            });
         }
 
         public static void LogOut()
@@ -51,19 +86,19 @@ namespace Facebook.Unity
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
         {
             string json;
-            if (IsLoggedIn && TestGraph.TryGetValue(query, out json))
-            {
-                if (callback != null) callback(new GraphResult { RawResult = json });
-                return;
-            }
-            if (callback != null) callback(new GraphResult { Error = (IsLoggedIn ? "No answer for " : "Not logged in: ") + query, RawResult = string.Empty });
+            GraphResult result = IsLoggedIn && TestGraph.TryGetValue(query, out json) ? new GraphResult { RawResult = json }
+                : new GraphResult { Error = (IsLoggedIn ? "No answer for " : "Not logged in: ") + query, RawResult = string.Empty };
+            if (callback != null) Answer(() => callback(result));
         }
 
         public static class Mobile
         {
             public static void AppInvite(Uri appLinkUrl, Uri previewImageUrl = null, FacebookDelegate<IAppInviteResult> callback = null)
             {
-                if (callback != null) callback(new AppInviteResult { Error = "App invites are not available", RawResult = string.Empty });
+                // The invite dialog is the SDK's: a signed-in user's invite is sent, else it errs.
+                AppInviteResult result = IsLoggedIn ? new AppInviteResult { RawResult = "{\"didComplete\":true}" }
+                    : new AppInviteResult { Error = "Not logged in", RawResult = string.Empty };
+                if (callback != null) Answer(() => callback(result));
             }
         }
     }

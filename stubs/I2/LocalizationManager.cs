@@ -1,5 +1,6 @@
-// Stand-in for I2.Loc.LocalizationManager (I2 Localization): keeps the current language code; its own term sources (editor assets) are missing, so every term is not found and the game's downloaded table answers.
+// Stand-in for I2.Loc.LocalizationManager (I2 Localization): keeps the current language code in PlayerPrefs, so a restart starts in it; its own term sources (editor assets) are missing, so every term is not found and the game's downloaded table answers.
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace I2.Loc
 {
@@ -13,7 +14,25 @@ namespace I2.Loc
             { "ja", "Japanese" }, { "zh", "Chinese" }, { "ko", "Korean" }
         };
 
-        public static string CurrentLanguageCode { get; set; } = "en";
+        private const string LanguageKey = "I2 Language";
+        private static string currentCode;
+
+        /// <summary>The language chosen on this device, read once a run from PlayerPrefs; English until one is chosen.</summary>
+        public static string CurrentLanguageCode
+        {
+            get { return currentCode ?? (currentCode = PlayerPrefs.GetString(LanguageKey, "en")); }
+            set
+            {
+                currentCode = value;
+                PlayerPrefs.SetString(LanguageKey, value);
+            }
+        }
+
+        /// <summary>A new run of the engine: the language is read from PlayerPrefs again.</summary>
+        internal static void Reset()
+        {
+            currentCode = null;
+        }
 
         /// <summary>The language name for a code ("es" gives "Spanish"); null for a code it doesn't know.</summary>
         public static string GetLanguageFromCode(string code)

@@ -1,4 +1,4 @@
-// Stand-in for UniAndroidPermission (UniAndroidPermission): Android runtime permissions; no system dialog here, a request is answered at once from the permissions granted so far (none unless a caller grants them).
+// Stand-in for UniAndroidPermission (UniAndroidPermission): Android runtime permissions; no system dialog here, a request is answered at once from the permissions granted so far in this run of the engine (none unless a caller grants them).
 using System;
 using System.Collections.Generic;
 

@@ -61,7 +61,7 @@ namespace UnityEngine
 
         private static readonly Dictionary<string, Type[]> prefabs = new Dictionary<string, Type[]>();
 
-        /// <summary>Destroys every object and forgets the scenes, the time and the registry: a new player.</summary>
+        /// <summary>Destroys every object and forgets the scenes, the time, the registry and the plug-ins' state: a new player.</summary>
         public static void Reset()
         {
             foreach (GameObject go in objects.ToArray()) if (!go.destroyed && go.transform.parent == null) DestroyNow(go);
@@ -73,6 +73,10 @@ namespace UnityEngine
             asyncOperations.Clear();
             scenes.Clear();
             prefabs.Clear();
+            // The plug-ins' stand-ins start afresh too: nobody signed in, nothing granted, registered or recorded.
+            Facebook.Unity.FB.Reset(); UniAndroidPermission.Granted.Clear(); VoxelBusters.NativePlugins.NPBinding.Sharing.Reset();
+            I2.Loc.LocalizationManager.Reset(); AssetBundleManager.Reset(); CrashLog.CrashReporting.Init(null, null, null);
+            DeltaDNA.DDNA.Reset(); AppsFlyer.Reset(); Analytics.Analytics.Events.Clear();
             loadedScenes.Clear();
             pendingScene = null;
             SceneManagement.SceneManager.activeScene = new SceneManagement.Scene("");

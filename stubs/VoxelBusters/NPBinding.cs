@@ -1,4 +1,4 @@
-// Stand-in for VoxelBusters.NativePlugins (Cross Platform Native Plugins): no native share views here; showing one keeps it and reports the share's result (closed) at once.
+// Stand-in for VoxelBusters.NativePlugins (Cross Platform Native Plugins): no native share views here; showing one keeps it and reports the share's result (closed) at once. WhatsApp is there only when a test says the device has it.
 namespace VoxelBusters.NativePlugins
 {
 	public enum eShareResult
@@ -28,10 +28,20 @@ namespace VoxelBusters.NativePlugins
 		public IShareView LastShown { get; private set; }
 		public eShareResult Result = eShareResult.CLOSED;
 
-		/// <summary>No WhatsApp on this machine.</summary>
+		/// <summary>Whether the device has WhatsApp: off unless a test turns it on.</summary>
+		public bool WhatsAppAvailable;
+
 		public bool IsWhatsAppServiceAvailable()
 		{
-			return false;
+			return WhatsAppAvailable;
+		}
+
+		/// <summary>A new run of the engine: nothing shown, no WhatsApp.</summary>
+		internal void Reset()
+		{
+			LastShown = null;
+			Result = eShareResult.CLOSED;
+			WhatsAppAvailable = false;
 		}
 
 		public void ShowView(IShareView _view, SharingCompletion _onCompletion)

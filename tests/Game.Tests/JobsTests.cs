@@ -107,11 +107,11 @@ namespace Game.Tests
 
         // ---- job 3: analytics and error reporting ----
 
-        // A loaded profile starts the crash reporter under the player's id and a tracking session;
-        // the analytics SDKs the content leaves off (DELTADNA_ENABLED, APPSFLYER_ENABLED 0) are not
-        // started, and the country look-up goes to the host's stand-in, never outside.
+        // A loaded profile starts the crash reporter under the player's id and a tracking session:
+        // the analytics SDKs the content turns on start under the player's id and each receives the
+        // session start; the country look-up goes to the host's stand-in, never outside.
         [Fact]
-        public void ALoadedProfileStartsCrashReportingAndTrackingWithTheSdksTheContentLeavesOff()
+        public void ALoadedProfileStartsCrashReportingAndTheSessionStartReachesEachAnalyticsSdk()
         {
             using (var session = new LobbySession())
             {
@@ -124,9 +124,16 @@ namespace Game.Tests
                 Answer(loaded);
                 Assert.True(LobbySession.RunUntil(() => UnityEngine.CrashLog.CrashReporting.userId == session.Profile.pub.id));
 
-                Assert.True(LobbySession.RunUntil(() => TrackingClient.instance.SessionCount == 1));
-                Assert.False(DeltaDNA.DDNA.Instance.HasStarted);
-                Assert.Null(AppsFlyer.CustomerUserID);
+                Assert.True(LobbySession.RunUntil(() => DeltaDNA.DDNA.Instance.Events.Count > 0));
+                Assert.Equal(1, TrackingClient.instance.SessionCount);
+                Assert.Equal(session.Profile.pub.id, DeltaDNA.DDNA.Instance.UserID);
+                Assert.Equal(session.Profile.pub.id, AppsFlyer.CustomerUserID);
+                var start = DeltaDNA.DDNA.Instance.Events.OfType<DeltaDNA.GameEvent>().Single(e => e.Name == "startSession");
+                Assert.Equal(session.Profile.gems, start.parameters.GetParam("currencyGems"));
+                Assert.Single(AppsFlyer.Events, e => e.Key == "af_login");
+                var unity = UnityEngine.Analytics.Analytics.Events.Single(e => e.Key == "start_session");
+                Assert.Equal(session.Profile.gems.ToString(), unity.Value["currency_gems"]);
+                Assert.Equal("android", unity.Value["om_platform"]);
             }
         }
 
@@ -150,6 +157,24 @@ namespace Game.Tests
                 Assert.False(button.icon_ios.activeSelf);
                 LobbySession.RunUntil(() => false, 5);
                 Assert.Equal("Main_Menu", SceneManager.GetActiveScene().name);
+            }
+        }
+
+        // On a device with WhatsApp its share button stays, and a tap shares the button's text,
+        // localised, through WhatsApp.
+        [Fact]
+        public void OnADeviceWithWhatsAppItsButtonSharesTheLocalisedText()
+        {
+            using (var session = new LobbySession())
+            {
+                NPBinding.Sharing.WhatsAppAvailable = true;
+                var button = Place<WhatsAppShareButton>("button - whatsapp", b => b.shareText = "TID_SHARE_INVITE");
+                LobbySession.RunUntil(() => false, 2);
+
+                button.SendMessage("OnClick");
+
+                var composer = Assert.IsType<WhatsAppShareComposer>(NPBinding.Sharing.LastShown);
+                Assert.Equal("Come and fight me in the lanes!", composer.Text);
             }
         }
 

@@ -19,12 +19,14 @@ namespace Game.Tests
     {
         public readonly LobbyServer Lobby;
 
-        public LobbySession(bool tutorial = false)
+        /// <param name="device">An earlier session's data folder: the player restarts on that device, its PlayerPrefs kept.</param>
+        public LobbySession(bool tutorial = false, string device = null)
         {
             EngineLoop.Reset();
             EngineLoop.RealTime = false;
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "lanes-test-" + Guid.NewGuid().ToString("N"));
-            PlayerPrefs.DeleteAll();
+            Application.persistentDataPath = device ?? Path.Combine(Path.GetTempPath(), "lanes-test-" + Guid.NewGuid().ToString("N"));
+            if (device == null)
+                PlayerPrefs.DeleteAll();
             // The player starts with fresh statics: no profile cached from the last run (a static the
             // app's end clears), no battle on the way, the launch settings as the program starts with them.
             typeof(PlayerProfile).GetField("s_data", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
@@ -35,6 +37,7 @@ namespace Game.Tests
             PhotonGameClient.AddReconnect = false;
             GameFlow.NextScene = "Main_Menu";
             PanelTournamentManager.data = null;
+            InGame.Utils.LocUtils.Invalidate();
             PlayerPrefs.SetString("tutorial", tutorial.ToString());
             Lobby = new LobbyServer(LobbyServer.FindContentFolder());
             Lobby.Start();

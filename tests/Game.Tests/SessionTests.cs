@@ -67,6 +67,47 @@ namespace Game.Tests
             }
         }
 
+        // The language chosen in the settings is the one a restart on the same device loads its texts in.
+        [Fact]
+        public void ARestartLoadsTheTextsInTheLanguageChosenBefore()
+        {
+            string device;
+            using (new LobbySession())
+            {
+                device = Application.persistentDataPath;
+                var spanish = Place<LanguageSelector>("Spanish", l => { l.gameObject.AddComponent<UILabel>().text = "Español"; l.languageCode = "es"; });
+                spanish.SendMessage("OnClick");
+            }
+            using (new LobbySession(device: device))
+            {
+                var label = Place<LocalizeLabel>("Name", l => { l.gameObject.AddComponent<UILabel>(); l.tid = "TID_UNIT_SWORDSMAN"; });
+                LobbySession.RunUntil(() => false, 2);
+                Assert.Equal("Espadachín", label.GetComponent<UILabel>().text);
+            }
+        }
+
+        // An asset pack the host holds dresses a hero's skinned meshes in the pack's material.
+        [Fact]
+        public void AnAssetPacksMaterialDressesTheHerosMeshes()
+        {
+            using (new LobbySession())
+            {
+                var gold = new Texture2D(4, 4) { name = "gold" };
+                var pack = new AssetBundle();
+                pack.Add(new UnityEngine.Material(Shader.Find("Standard")) { name = "swordsman_gold", mainTexture = gold });
+                AssetBundleManager.Register(AssetBundleManager.HomeURL + "heroskins", 1, pack);
+                var hero = Place<DLCMaterial>("Swordsman", h =>
+                {
+                    h.materialName = "heroskins/swordsman_gold";
+                    var body = Blank<SkinnedMeshRenderer>("body");
+                    body.transform.SetParent(h.transform);
+                    body.sharedMaterial = new UnityEngine.Material(Shader.Find("Standard"));
+                });
+                LobbySession.RunUntil(() => false, 2);
+                Assert.Same(gold, hero.GetComponentInChildren<SkinnedMeshRenderer>().material.mainTexture);
+            }
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]

@@ -385,6 +385,34 @@ namespace Game.Tests
             }
         }
 
+        // A test's user signs in from the Facebook button: the answer comes on a later frame, the
+        // sign-in is over by the time the app pauses, so the pause flushes the profile; the
+        // signed-in player's invite is sent.
+        [Fact]
+        public void AFacebookSignInFromItsButtonEndsSoAPauseFlushesTheProfileAndTheInviteIsSent()
+        {
+            using (var session = new LobbySession())
+            {
+                Facebook.Unity.FB.TestUser = new Facebook.Unity.AccessToken("token-1", "fb-1", new[] { "public_profile" });
+                Facebook.Unity.FB.TestGraph["/me"] = "{\"id\":\"fb-1\",\"name\":\"Ann\"}";
+                Place<SocialManager>(depth: -1);
+                var button = Place<FacebookButton>("button - facebook");
+                Assert.True(LobbySession.RunUntil(() => Facebook.Unity.FB.IsInitialized, 50));
+
+                button.SendMessage("OnClick");
+                Assert.True(LobbySession.RunUntil(() => SocialManager.Instance.IsUserLoginComplete, 50));
+                Assert.Equal("fb-1", session.Profile.facebook_id);
+                Assert.True(button.LoggedFacebook.activeSelf);
+
+                int flushes = Count(session, "ProfileFlush");
+                ClientSession.instance.SendMessage("OnApplicationPause", true);
+                Assert.True(LobbySession.RunUntil(() => Count(session, "ProfileFlush") > flushes, 400));
+
+                Place<FacebookInviteButton>("button - invite").SendMessage("OnClick");
+                Assert.True(LobbySession.RunUntil(() => DeltaDNA.DDNA.Instance.Events.OfType<DeltaDNA.GameEvent>().Any(e => e.Name == "socialShare" && (string)e.parameters.GetParam("actionID") == "invite")));
+            }
+        }
+
         [Fact]
         public void LinkingAnAccountIsRefusedWhileNotSignedIn()
         {
