@@ -74,9 +74,15 @@ namespace UnityEngine
             scenes.Clear();
             prefabs.Clear();
             // The plug-ins' stand-ins start afresh too: nobody signed in, nothing granted, registered or recorded.
-            Facebook.Unity.FB.Reset(); UniAndroidPermission.Granted.Clear(); VoxelBusters.NativePlugins.NPBinding.Sharing.Reset();
-            I2.Loc.LocalizationManager.Reset(); AssetBundleManager.Reset(); CrashLog.CrashReporting.Init(null, null, null);
-            DeltaDNA.DDNA.Reset(); AppsFlyer.Reset(); Analytics.Analytics.Events.Clear();
+            Facebook.Unity.FB.Reset();
+            UniAndroidPermission.Granted.Clear();
+            VoxelBusters.NativePlugins.NPBinding.Sharing.Reset();
+            I2.Loc.LocalizationManager.Reset();
+            AssetBundleManager.Reset();
+            CrashLog.CrashReporting.Init(null, null, null);
+            DeltaDNA.DDNA.Reset();
+            AppsFlyer.Reset();
+            Analytics.Analytics.Events.Clear();
             loadedScenes.Clear();
             pendingScene = null;
             SceneManagement.SceneManager.activeScene = new SceneManagement.Scene("");
