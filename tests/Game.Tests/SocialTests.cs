@@ -128,6 +128,55 @@ namespace Game.Tests
             }
         }
 
+        // Friend requests listed from one row prefab: each copied row's accept button accepts its own player.
+        [Fact]
+        public void EachFriendRequestRowCopiedFromThePrefabAcceptsItsOwnPlayer()
+        {
+            using (var session = new LobbySession())
+            {
+                Place<FriendsManager>(depth: -1);
+                Assert.NotNull(session.Request("FriendsList"));
+                Answer(Message.Build("FriendsListAnswer", new FriendProfileList()));
+                Answer(Message.Build("FriendsListRequestsAnswer", new FriendProfileList { profiles = { new FriendProfile { id = "player-1" }, new FriendProfile { id = "player-2" } } }));
+                Answer(Message.Build("FriendsListBlockedAnswer", new FriendProfileList()));
+
+                var friends = Place<PanelFriendsManager>(depth: 0, setup: p =>
+                {
+                    p.rowPrefab = Prefab("row", typeof(FriendSlot), typeof(UIDragScrollView));
+                    p.grid_request = Blank<UIGrid>().gameObject;
+                    p.grid_friends = Blank<UIGrid>().gameObject;
+                    p.grid_blocked = Blank<UIGrid>().gameObject;
+                    p.scrollView = Blank<UIScrollView>();
+                    p.table = Blank<UITable>();
+                    p.buttonGiftRequest = Blank<UIButton>();
+                    p.iconGiftRequest = Blank<UISprite>();
+                    p.labelGiftRequest = Blank<UILabel>();
+                    p.labelGiftTimer = Blank<UILabel>();
+                    p.panelGiftsCollect = Place<PanelGiftsReceived>(depth: -1, setup: g => g.grid = Blank<UIGrid>()).gameObject;
+                });
+                Place<FriendsController>(depth: -1, setup: c =>
+                {
+                    c.panelFriends = friends.gameObject;
+                    c.panelSearch = Blank(); c.panelHelp = Blank();
+                    c.friendsBtn = Blank<UIToggle>(); c.searchBtn = Blank<UIToggle>();
+                });
+                Assert.NotNull(session.Request("FriendsListProfiles"));
+                var profiles = Message.Create("FriendsListProfiles");
+                new PublicProfileList { profiles = { new PublicProfile { id = "player-1", username = "One" }, new PublicProfile { id = "player-2", username = "Two" } } }.Serialize(profiles);
+                Answer(profiles);
+                FriendSlot[] rows = friends.grid_request.GetComponentsInChildren<FriendSlot>(true);
+                Assert.Equal(new[] { "player-1", "player-2" }, rows.Select(r => r.profile.id));
+
+                rows[1].ButtonAcceptFriend.SendMessage("OnClick");
+                Assert.True(LobbySession.RunUntil(() => Count(session, "FriendsAcceptRequest") > 0, 400));
+                rows[0].ButtonAcceptFriend.SendMessage("OnClick");
+                Assert.True(LobbySession.RunUntil(() => Count(session, "FriendsAcceptRequest") > 1, 400));
+                LobbySession.RunUntil(() => false, 20);
+
+                Assert.Equal(new[] { "player-2", "player-1" }, session.Lobby.Received.Where(m => m.Type == "FriendsAcceptRequest").Select(m => m.GetString(0)));
+            }
+        }
+
         // The player's clan as the lobby sends it: one member (the player, admin), open, room for more.
         static Clan ClanOf(LobbySession session, string id)
         {
@@ -403,6 +452,34 @@ namespace Game.Tests
                 Answer(Message.Create("AccountLinkSocialAnswer", true));
                 Assert.True(account.IsLinked);
                 Assert.True(account.panelAccountConfirmation.activeSelf);
+            }
+        }
+
+        // A test's user signs in from the Facebook button: the answer comes on a later frame, the
+        // sign-in is over by the time the app pauses, so the pause flushes the profile; the
+        // signed-in player's invite is sent.
+        [Fact]
+        public void AFacebookSignInFromItsButtonEndsSoAPauseFlushesTheProfileAndTheInviteIsSent()
+        {
+            using (var session = new LobbySession())
+            {
+                Facebook.Unity.FB.TestUser = new Facebook.Unity.AccessToken("token-1", "fb-1", new[] { "public_profile" });
+                Facebook.Unity.FB.TestGraph["/me"] = "{\"id\":\"fb-1\",\"name\":\"Ann\"}";
+                Place<SocialManager>(depth: -1);
+                var button = Place<FacebookButton>("button - facebook");
+                Assert.True(LobbySession.RunUntil(() => Facebook.Unity.FB.IsInitialized, 50));
+
+                button.SendMessage("OnClick");
+                Assert.True(LobbySession.RunUntil(() => SocialManager.Instance.IsUserLoginComplete, 50));
+                Assert.Equal("fb-1", session.Profile.facebook_id);
+                Assert.True(button.LoggedFacebook.activeSelf);
+
+                int flushes = Count(session, "ProfileFlush");
+                ClientSession.instance.SendMessage("OnApplicationPause", true);
+                Assert.True(LobbySession.RunUntil(() => Count(session, "ProfileFlush") > flushes, 400));
+
+                Place<FacebookInviteButton>("button - invite").SendMessage("OnClick");
+                Assert.True(LobbySession.RunUntil(() => DeltaDNA.DDNA.Instance.Events.OfType<DeltaDNA.GameEvent>().Any(e => e.Name == "socialShare" && (string)e.parameters.GetParam("actionID") == "invite")));
             }
         }
 
