@@ -2,7 +2,7 @@
 // framed by a 4-byte big-endian length, requests as game.GameRequest and answers as game.GameReply.
 // It answers "LoginExtended" with a "LoginResponse" JSON that gives the content files' MD5 checksums and
 // file:// URLs, "ProfileRequest" with "ProfileLoaded" (a new profile for the device at first, later the
-// last one "ProfileSave" sent; a new account gets its starting heroes and team by the game's Model rules), and every other request with "Received". Nothing else. Beside it, a loopback
+// last one "ProfileSave" or "ProfileSaveAll" sent; a new account is validated by the game's Model rules), and every other request with "Received". Nothing else. Beside it, a loopback
 // HTTP port answers the client's address look-up (GET /<platform>/<version>) with "127.0.0.1:<tcp port>",
 // and serves the files of Content/ that the code fetches by HTTP (GET /<file>: the offers and news tables).
 // Stop closes the open connections as a server going down does; Start again listens on the same ports.
@@ -166,6 +166,7 @@ namespace Lobby
                     ProfileFor(deviceId, username).Serialize(reply);
                     return reply;
                 case "ProfileSave":
+                case "ProfileSaveAll":
                     var saved = new PlayerProfileData();
                     saved.ParseFromMessage(message);
                     lock (profiles) profiles[deviceId] = saved;
@@ -190,7 +191,9 @@ namespace Lobby
         }
 
         // A new player's profile: the device, and a public profile under the device's id and the login's name, at
-        // the first (lowest) rank; its starting heroes, team and empty chest slots by the game's Model rules.
+        // the first (lowest) rank; validated by the game's Model rules as the server validates a profile: its
+        // starting heroes and team, chest slots, skull box, gem subscription, mission slots, achievements,
+        // campaign, clan coins and guaranteed box.
         private PlayerProfileData ProfileFor(string deviceId, string username)
         {
             lock (profiles)
@@ -202,7 +205,16 @@ namespace Lobby
                     var content = Lanes.MetaContentParser.Create();
                     Model.Unit.ValidateProfileUnits(profile, content);
                     Model.Army.CreateNew(profile, content);
+                    Model.Rank.Validate(profile, content);
                     Model.SlotBoxes.Validate(profile, content);
+                    Model.SkullBox.Validate(profile, content);
+                    Model.GemsSubscribe.Validate(profile, content);
+                    Model.Quests.Fill(profile, content);
+                    Model.Achievements.ValidateProfileAchievements(profile, content);
+                    Model.Campaign.Validate(profile, content);
+                    Model.ClanShop.Validate(profile);
+                    profile.guaranteed_box = new GuaranteedGacha();
+                    Model.Gacha.changeGuaranteedBox(profile, content);
                     profile.sponsored = new SponsoredHeroes();
                     profiles[profile.device_id] = profile;
                 }

@@ -18,7 +18,6 @@ namespace Game.Tests
             using (var session = new LobbySession())
             {
                 var data = session.Profile;
-                Model.Campaign.Validate(data, Content.Parser);
                 int battles = data.numBattles;
                 var holder = new GameObject("PVEmission1");
                 var slot = SceneObjects.Place("CampaignSlot", holder.transform, 2, go => SceneObjects.Place("buttonFight", go.GetComponent<CampaignSlotTeam>().status[1].transform, 0, null, typeof(UIButton)), typeof(CampaignSlotTeam)).GetComponent<CampaignSlotTeam>();

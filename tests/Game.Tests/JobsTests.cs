@@ -38,7 +38,6 @@ namespace Game.Tests
         {
             using (var session = new LobbySession())
             {
-                Model.Campaign.Validate(session.Profile, Content.Parser);
                 var holder = new GameObject("PVEmission1");
                 var slot = Place("CampaignSlot", holder.transform, 2, go => Place("buttonFight", go.GetComponent<CampaignSlotTeam>().status[1].transform, 0, null, typeof(UIButton)), typeof(CampaignSlotTeam)).GetComponent<CampaignSlotTeam>();
                 slot.num = 1;

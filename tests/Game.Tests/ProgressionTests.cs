@@ -72,31 +72,40 @@ namespace Game.Tests
             }
         }
 
-        // Job 24: a won achievement's claim button pays its reward once and tells the lobby.
+        // Job 24: two won battles, ended as the game mode ends them, complete the new player's
+        // first achievement; its claim button pays its reward once and tells the lobby.
         [Fact]
         public void AchievementClaimPaysItsRewardAndSendsAchievementsClaim()
         {
             using (var session = new LobbySession())
             {
                 var data = session.Profile;
-                data.achievements.Add(new Achievement { id = "a_win", value = 2, completed = true });
                 Blank<GameServicesManager>("GameServices");
+                Blank<AvatarManager>("Avatars");
+                for (int i = 0; i < 2; i++)
+                {
+                    var battle = BattleWonByRed();
+                    battle.Item1.UpdateWinnerProfile(data, Content.Parser, battle.Item2, Common.PlayerTeam.Red);
+                }
                 var list = Place<FillAchievements>("FillAchievements", fill =>
                 {
                     fill.achievementPrefab = Prefab("Achievement", typeof(UIWidget), typeof(UIDragScrollView), typeof(AchievementWidgetController));
+                    Place("avatarSprite", fill.achievementPrefab.GetComponent<AchievementWidgetController>().avatar.transform, 0, null, typeof(UISprite));
                     fill.ChallengeNotification.AddComponent<UILabel>();
                     fill.AvatarNotification.AddComponent<UILabel>();
                 });
                 LobbySession.RunUntil(() => false, 2);
-                var widget = list.grid.GetComponentInChildren<AchievementWidgetController>();
-                Assert.True(widget.claimButton.activeSelf);
+                var widgets = list.grid.GetComponentsInChildren<AchievementWidgetController>();
+                Assert.Equal(Content.Achievements.Count, widgets.Length);
+                var widget = widgets.Single(w => w.claimButton.activeSelf);
 
+                int gems = data.gems;
                 widget.Claim();
                 widget.Claim();
 
-                Assert.Equal(40, data.gems);
-                Assert.True(data.achievements[0].claimed);
-                Assert.Equal(0, session.Request("AchievementsClaim").GetInt(0));
+                var won = data.achievements.Single(a => a.claimed);
+                Assert.Equal(gems + Content.Achievements[won.id].reward.gems, data.gems);
+                Assert.Equal(data.achievements.IndexOf(won), session.Request("AchievementsClaim").GetInt(0));
                 Assert.Single(session.Lobby.Received, m => m.Type == "AchievementsClaim");
             }
         }
@@ -185,19 +194,15 @@ namespace Game.Tests
             }
         }
 
-        // Job 23: a won battle, ended as the game mode ends it, completes the mission on the
-        // missions screen; its claim pays the stage's reward and tells the lobby.
+        // Job 23: two won battles, ended as the game mode ends them, complete the new player's
+        // mission on the missions screen; its claim pays the stage's reward and tells the lobby.
         [Fact]
         public void AWonBattleCompletesTheMissionWhoseClaimPaysItsRewardAndSendsQuestsClaim()
         {
             using (var session = new LobbySession())
             {
                 var data = session.Profile;
-                var quest = Model.Quests.CreateQuest(Content.Parser, "q_win", data, new System.Random(1));
-                quest.timestamp = Model.Quests.Now();
-                quest.stages[0].conditions[0].value = 1;
-                data.quests.Clear();
-                data.quests.Add(quest);
+                var quest = Assert.Single(data.quests);
                 var card = Prefab("Mission", typeof(ContainerMissionController));
                 var mission = card.GetComponent<ContainerMissionController>();
                 mission.buttonClaim.AddComponent<UIButton>();
@@ -207,8 +212,11 @@ namespace Game.Tests
                 var shown = panel.grid.GetComponentInChildren<ContainerMissionController>(true);
                 Assert.False(shown.buttonClaim.GetComponent<UIButton>().isEnabled);
 
-                var battle = BattleWonByRed();
-                battle.Item1.UpdateWinnerProfile(data, Content.Parser, battle.Item2, Common.PlayerTeam.Red);
+                for (int i = 0; i < 2; i++)
+                {
+                    var battle = BattleWonByRed();
+                    battle.Item1.UpdateWinnerProfile(data, Content.Parser, battle.Item2, Common.PlayerTeam.Red);
+                }
                 LobbySession.RunUntil(() => false, 3);
                 Assert.True(quest.stages[0].completed);
                 Assert.True(shown.buttonClaim.GetComponent<UIButton>().isEnabled);
@@ -335,7 +343,6 @@ namespace Game.Tests
             using (var session = new LobbySession())
             {
                 var data = session.Profile;
-                Model.Campaign.Validate(data, Content.Parser);
                 Assert.Equal(1, Model.Campaign.getCurrentMission(data));
                 var holder = Blank("PVEmission1");
                 var slot = Place("CampaignSlot", holder.transform, 2, go => Place("buttonFight", go.GetComponent<CampaignSlotTeam>().status[1].transform, 0, null, typeof(UIButton)), typeof(CampaignSlotTeam)).GetComponent<CampaignSlotTeam>();

@@ -128,16 +128,18 @@ namespace Game.Tests
             }
         }
 
-        // The player's clan as the lobby sends it: one member (the player, admin), open, room for more.
+        // The player's clan as the lobby sends it: one member (the player, admin), open, room for more,
+        // and the week's clan shop the server rolls from the content's table.
         static Clan ClanOf(LobbySession session, string id)
         {
-            return new Clan
+            var clan = new Clan
             {
                 info = new ClanInfo { id = id, name = "Wolves", banner = "1-2-3", access = Model.Clans.Access.PUBLIC, maxCapacity = 20, currentCapacity = 1 },
                 members = { session.Profile.pub },
                 admin = session.Profile.pub.id,
-                shop = new ServiceMessages.ClanShop { currentWeek = Model.ClanShop.GetWeekOfYear(DateTime.UtcNow), slot_common = "Swordsman", slot_rare = "Shaman", slot_epic = "Colossus" },
             };
+            Assert.True(Model.ClanShop.ShopOffers(Content.Parser, clan));
+            return clan;
         }
 
         [Fact]
@@ -251,14 +253,15 @@ namespace Game.Tests
             }
         }
 
+        // The clan shop's grid lists the week's three slots; the rare one's popup buys its hero's
+        // tokens for the slot's coins and tells the lobby.
         [Fact]
         public void AClanShopPurchaseTakesTheClanCoinsAndSendsTheBuy()
         {
             using (var session = new LobbySession())
             {
                 InClan(session);
-                Model.ClanShop.Validate(session.Profile);
-                session.Profile.clanCoins.Single(c => c.type == "coinCommon").value = 25;
+                session.Profile.clanCoins.Single(c => c.type == "coinRare").value = 25;
 
                 var shopGrid = Blank("ShopGrid");
                 var tokenPrefab = Blank("RewardToken3D");
@@ -287,25 +290,23 @@ namespace Game.Tests
                         c.button = Blank<UIButton>(); c.lbl_button = Blank<UILabel>(); c.lbl_exclusive = Blank(); c.UIHero3D = Blank();
                     });
                 });
+                var itemPrefab = Prefab("ClanShopItem", typeof(ClanShopItem));
+                itemPrefab.GetComponent<ClanShopItem>().shop_item_info = coinPrefab.gameObject;
+                var grid = Place<ClanShopGrid>(depth: -1, setup: g => { g.clanShopGrid = Blank<UIGrid>(); g.clanShopItem = itemPrefab; g.clanShopGrid.transform.SetParent(shopGrid.transform); });
+                var items = grid.clanShopGrid.GetComponentsInChildren<ClanShopItem>(true);
+                Assert.Equal(new[] { "Shaman_avatar_long", "Colossus_avatar_long" }, items.Skip(1).Select(i => i.spr_unit.spriteName));
+                Assert.All(items, i => Assert.NotEmpty(i.gridCost.transform.Cast<Transform>()));
 
-                var item = Place<ClanShopItem>(depth: -1, setup: i =>
-                {
-                    i.notification = Blank(); i.lbl_exclusive = Blank(); i.lbl_unlock = Blank();
-                    i.spr_unit = Blank<UISprite>(); i.value_tokens = Blank<UILabel>(); i.icon_tokens = Blank<UISprite>();
-                    i.gridCost = Blank<UIGrid>(); i.shop_item_info = coinPrefab.gameObject;
-                });
-                var price = Model.ClanShop.GetPrice(Content.Parser, session.Profile, ClanManager.Instance.clan.shop, Model.ClanShop.SlotType.COMMON);
-                item.init(price, "Swordsman", Model.ClanShop.SlotType.COMMON);
-                item.OpenConfirmationPopup();
+                items[1].OpenConfirmationPopup();
                 Assert.True(shop.confirmationPopup.gameObject.activeSelf);
                 Assert.True(shop.confirmationPopup.button.isEnabled);
 
-                int tokensBefore = Lanes.UnitExtensions.GetNumTokens(session.Profile, Content.Parser, "Swordsman");
+                int tokensBefore = Lanes.UnitExtensions.GetNumTokens(session.Profile, Content.Parser, "Shaman");
                 shop.confirmationPopup.Buy();
 
                 Assert.NotNull(session.Request("BuyItem"));
-                Assert.Equal(15, session.Profile.clanCoins.Single(c => c.type == "coinCommon").value);
-                Assert.True(Lanes.UnitExtensions.GetNumTokens(session.Profile, Content.Parser, "Swordsman") > tokensBefore);
+                Assert.Equal(15, session.Profile.clanCoins.Single(c => c.type == "coinRare").value);
+                Assert.Equal(tokensBefore + Content.Globals.GetInt("slot_rare_reward_tokens"), Lanes.UnitExtensions.GetNumTokens(session.Profile, Content.Parser, "Shaman"));
             }
         }
 

@@ -99,6 +99,10 @@ namespace Game.Tests
 
         // ---- job 26: victory chests ----
 
+        /// <summary>
+        /// A chest started from its popup and left to count down past its time (the lobby's clock
+        /// answering later) opens for free on a tap.
+        /// </summary>
         [Fact]
         public void AVictoryChestWhoseTimeIsOverOpensForFreeOnATap()
         {
@@ -106,7 +110,11 @@ namespace Game.Tests
             {
                 session.Profile.gems = 100;
                 int boxes = session.Profile.gachas.Count;
-                var slot = ChestSlot(session, DateTime.UtcNow.AddMinutes(-1));
+                Panels();
+                SlotBoxPopup popup;
+                var slot = StartedChest(out popup);
+                Answer(Message.Create("QuestsNow", Common.StringDate.String(DateTime.UtcNow.AddSeconds(Model.SlotBoxes.LockedTime("0", Content.Parser) + 60))));
+                Assert.True(LobbySession.RunUntil(() => slot.status_ready_collect.activeSelf, 20));
 
                 slot.OnSlotClick();
 
@@ -120,7 +128,8 @@ namespace Game.Tests
 
         /// <summary>
         /// Before its time is over a tap only opens the chest's popup; paying there opens it at
-        /// one gem plus TIMEBOX_GEMS_PER_MIN (0.1) a second left — if the gems are there.
+        /// one gem plus TIMEBOX_GEMS_PER_MIN (0.1) a second left of the basic box's 600 — if the
+        /// gems are there.
         /// </summary>
         [Theory]
         [InlineData(100, true)]
@@ -132,16 +141,15 @@ namespace Game.Tests
                 session.Profile.gems = gems;
                 int boxes = session.Profile.gachas.Count;
                 var panels = Panels();
-                var popup = Place<SlotBoxPopup>("Slot box popup", p => p.UI_box3D_prefab = Box3DPrefab(), 3);
-                popup.box_content.generic_content.currency_info_prefab = Prefab("currency_info", typeof(CurrencyInfo));
-                var slot = ChestSlot(session, DateTime.UtcNow.AddSeconds(300));
+                SlotBoxPopup popup;
+                var slot = StartedChest(out popup);
 
                 slot.OnSlotClick();
                 Assert.True(popup.status_opening.activeSelf);
                 Assert.Equal(boxes, session.Profile.gachas.Count);
                 popup.PayToInstantOpening();
 
-                Assert.InRange(gems - session.Profile.gems, paid ? 30 : 0, paid ? 31 : 0);
+                Assert.InRange(gems - session.Profile.gems, paid ? 60 : 0, paid ? 61 : 0);
                 Assert.Equal(paid ? boxes + 1 : boxes, session.Profile.gachas.Count);
                 Assert.Equal(!paid, panels.panelNoGems.activeSelf);
                 Assert.Equal(paid, session.Request("SlotBoxPayToUnlock") != null);
@@ -150,45 +158,77 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The chest slot of the main menu, holding the profile's one victory chest (cycle 0, the
-        /// basic box), opening until the given time.
+        /// The chest slot of the main menu holding a victory chest, its countdown started from its
+        /// popup: the chest the debug panel's "New Box" puts in the profile (cycle 0, the basic
+        /// box), taken into the slots as the menu takes a won battle's chest.
         /// </summary>
-        static SlotBox ChestSlot(LobbySession session, DateTime countdown)
+        static SlotBox StartedChest(out SlotBoxPopup popup)
         {
-            session.Profile.slot_boxes = new ServiceMessages.SlotBoxes { last_order = 1 };
-            session.Profile.slot_boxes.boxes.Add(new ServiceMessages.SlotBox { id = 0, countdown = countdown });
             UICamera.currentCamera = Place<Camera>("UI Camera");
             Place<GetWorldPosition>("World positions");
             Place<SlotBoxesController>("Slot boxes");
             Assert.True(LobbySession.RunUntil(() => SlotBoxesController.Instance.Initialized, 50));
+            popup = Place<SlotBoxPopup>("Slot box popup", p => p.UI_box3D_prefab = Box3DPrefab(), 3);
+            popup.box_content.generic_content.currency_info_prefab = Prefab("currency_info", typeof(CurrencyInfo));
+            SROptions.Current.NewBox();
+            Assert.NotNull(SlotBoxesController.Instance.AddBox());
             var slot = Place<SlotBox>("Slot 1", s => Collectable(s.collectable_item));
             slot.Init(SlotBoxesController.Instance.GetLocalSlotBoxes()[0]);
+            Assert.True(slot.status_ready_open.activeSelf);
+
+            slot.OnSlotClick();
+            popup.StartOpening();
+            LobbySession.RunUntil(() => false, 2);
+            Assert.True(slot.status_opening.activeSelf);
             return slot;
         }
 
         // ---- job 30: gem subscription ----
 
+        /// <summary>
+        /// The gem shop lists the subscription at the day's price (a new player's promotion);
+        /// bought there and its receipt validated by the lobby, which grants what the SKU holds,
+        /// its daily gems are delivered once a day.
+        /// </summary>
         [Fact]
-        public void ASubscriptionsDailyGemsAreDeliveredOnceADay()
+        public void ABoughtSubscriptionsDailyGemsAreDeliveredOnceADay()
         {
             using (var session = new LobbySession())
             {
-                session.Profile.gems = 10;
-                session.Profile.gems_subscription = new ServiceMessages.GemsSubscription
-                {
-                    gems = 40,
-                    expiration = DateTime.UtcNow.AddDays(20),
-                    next_delivery = DateTime.UtcNow.AddMinutes(-1),
-                };
                 UICamera.currentCamera = Place<Camera>("UI Camera");
                 Place<GetWorldPosition>("World positions");
+                Place<SocialManager>("Social");
+                var iap = Place<IAPManager>("IAP");
+                Assert.True(LobbySession.RunUntil(() => iap.IsInitialized, 50));
+                Place<DynamicPanelsController>("Dynamic panels", c => c.popupConfirmationGemsSubscription.AddComponent<GemsSubscriptionBox>());
+                var shop = Place<GemsController>("Gems shop", c =>
+                {
+                    c.gem_button_prefab = Prefab("Gems button", typeof(ShopGemsButton));
+                    c.gems_subscription_prefab = Prefab("Subscription", typeof(GemsSubscriptionBox));
+                });
+                Assert.True(LobbySession.RunUntil(() => shop.grid_items.GetComponentInChildren<GemsSubscriptionBox>() != null, 50));
+
+                shop.grid_items.GetComponentsInChildren<GemsSubscriptionBox>().Single().OnBuy();
+                string sku = Assert.Single(UnityEngine.Purchasing.UnityPurchasing.PendingPurchases);
+                Assert.Equal(Content.Globals.GetString("GEMS_SUBSCRIPTION_PROMO_PRICE"), sku);
+                UnityEngine.Purchasing.UnityPurchasing.CompletePurchase(sku, "receipt-1", "transaction-1");
+                Assert.Equal("receipt-1", session.Request("ShopValidateReceipt").GetString(1));
+                // The lobby's part: the receipt holds, and the server grants the SKU's items and
+                // the subscription on the profile it keeps, then answers.
+                var kept = session.Lobby.Profile(session.Profile.device_id);
+                Model.Shop.CreateShopDelivery(kept, Content.Parser, sku);
+                Assert.NotNull(kept.shop_delivery);
+                Assert.True(Model.GemsSubscribe.Subscribe(kept, Content.Parser, sku));
+                Answer(Message.Create("ShopValidateReceipt", true));
+                Assert.True(LobbySession.RunUntil(() => session.Profile.gems_subscription.subscribed_times == 1, 100));
+
+                int gems = session.Profile.gems;
                 var widget = Place<GemsSubscriptionController>("Gems subscription", g => Collectable(g.collecableItem));
                 Assert.True(LobbySession.RunUntil(() => widget.collectButton.activeSelf, 50));
-
                 widget.Collect();
                 widget.Collect();
 
-                Assert.Equal(50, session.Profile.gems);
+                Assert.Equal(gems + Content.SKUs[sku].gems, session.Profile.gems);
                 Assert.NotNull(session.Request("GetDelivery"));
                 Assert.True(session.Profile.gems_subscription.next_delivery > DateTime.UtcNow.AddHours(23));
             }
