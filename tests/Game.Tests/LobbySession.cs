@@ -28,6 +28,12 @@ namespace Game.Tests
             // The player starts with fresh statics: no profile cached from the last run (a static the
             // app's end clears), no battle on the way, the launch settings as the program starts with them.
             typeof(PlayerProfile).GetField("s_data", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            // Nor the lobby's clock an earlier run was told: the device clock until the lobby answers.
+            foreach (string field in new[] { "offset", "loaded" })
+            {
+                var clock = typeof(CurrentServerTime).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                clock.SetValue(CurrentServerTime.Instance, Activator.CreateInstance(clock.FieldType));
+            }
             GameManager.NextGameMode = Common.EGameMode.Singleplayer;
             GameManager.PlayAgainstBot = false;
             PhotonGameClient.RoomId = string.Empty;
