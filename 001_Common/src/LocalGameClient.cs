@@ -37,7 +37,7 @@ public class LocalGameClient : MonoBehaviour, GameClient
 			yield return new WaitForEndOfFrame();
 
 		Messenger.Broadcast(MessengerEventsEnum.GAME_ROOM_JOINED);
-		lanePlayers.Add(new LocalPlayer(PlayerProfile.Instance.data));
+		lanePlayers.Add(new LocalPlayer(PlayerProfile.Instance.data.Copy()));
         gameMode = GameModeFactory.Create(GameManager.NextGameMode);
 		// A config handed over by PhotonGameClient wins; otherwise a random level from the
 		// "Battle" group whose scene is the active scene is used.
@@ -324,7 +324,7 @@ public class LocalGameClient : MonoBehaviour, GameClient
             // True when no invoker outside the winning team has health left. On a draw, any living
             // invoker makes it false.
             result.invokerDestroyed = !simulation.GetObjects().Where(o => o.type == GameObjectType.Invoker && o.team != winnerTeam && o.health > 0).Any();
-            PlayerProfile.Instance.Save();
+            ClientSession.instance.Send(Message.Build(Model.Profile.SAVE, profile));
             ClientSession.instance.Send ("ProfileFlush");
         }
 	}

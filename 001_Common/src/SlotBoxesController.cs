@@ -162,8 +162,11 @@ public class SlotBoxesController : MonoBehaviour
 
     public void StartOpeningBox(int box_id)
     {
+        DateTime now = CurrentServerTime.Instance.now();
         Model.SlotBoxes.StartCountingDown(
-            slot_boxes, Content.Parser, CurrentServerTime.Instance.now(), box_id);
+            slot_boxes, Content.Parser, now, box_id);
+        Model.SlotBoxes.StartCountingDown(
+            PlayerProfile.Instance.data.slot_boxes, Content.Parser, now, box_id);
         ClientSession.instance.Send("SlotBoxStartingCountingDown", box_id);
         NotificationClient.ScheduleNotification(
             NotificationClient.NotificationID.VictoryBox, 

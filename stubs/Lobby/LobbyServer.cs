@@ -162,6 +162,7 @@ namespace Lobby
                     username = login.TryGetValue("username", out var name) ? name?.ToString() : null;
                     return Message.Create("LoginResponse", Json.Serialize(LoginResponse()));
                 case "ProfileRequest":
+                case "ProfileRefresh":
                     var reply = Message.Create("ProfileLoaded");
                     ProfileFor(deviceId, username).Serialize(reply);
                     return reply;

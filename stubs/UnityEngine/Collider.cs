@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Collider / Collider2D / BoxCollider / CapsuleCollider (Unity engine physics): hold what is set on them (enabled, the box's center and size, the capsule's radius and height); nothing collides and no ray hits them.
+// Stand-in for UnityEngine.Collider / Collider2D / BoxCollider / CapsuleCollider (Unity engine physics): hold what is set on them (enabled, the box's center and size, the capsule's radius and height); rays (Physics) hit a box collider, and nothing else collides.
 namespace UnityEngine
 {
     public class Collider : Component

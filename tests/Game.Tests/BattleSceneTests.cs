@@ -9,8 +9,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// The first tutorial battle in the Battle_castles scene as the start registers it: GameManager
-    /// with the LocalGameClient it picks, the simulation run against the tutorial bot, the profile
-    /// saved to the lobby at the end and GameFlow reloaded.
+    /// with the LocalGameClient it picks, the simulation run against the tutorial bot, played through
+    /// the HUD's controls, the profile saved to the lobby at the end and GameFlow reloaded.
     /// </summary>
     public class BattleSceneTests
     {
@@ -22,42 +22,59 @@ namespace Game.Tests
             return session;
         }
 
+        // Jobs 8, 10, 11, 19: the hand plays the battle through the HUD's buttons and lane taps. At
+        // its end the result screen compares the profile the battle started from with the battle's
+        // result, which holds the win's reward; the lobby receives the updated profile, the client
+        // loads it back, and the tutorial goes on to its next step.
         [Fact]
-        public void FirstTutorialBattlePlaysToAWinnerSavesTheProfileAndGoesOnToTheNextStep()
+        public void FirstTutorialBattlePlayedThroughTheHudSavesItsResultAndGoesOnToTheNextStep()
         {
             using (var session = StartFirstBattle())
             {
-                int battles = session.Profile.numBattles;
+                int battles = session.Profile.numBattles, gems = session.Profile.gems;
+                int shownGems = -1, resultGems = -1;
+                System.Action finished = () => { shownGems = PlayerProfile.Instance.data.gems; resultGems = GameManager.Instance.GameResult.profile.gems; };
+                Messenger.AddListener(MessengerEventsEnum.GAME_ON_FINISHED, finished);
 
                 Assert.True(EngineLoop.RunUntil(() => { Player.BattleScene.Act(); return GameManager.Instance.IsFinished; }, 60 * 60 * 4));
+                Messenger.RemoveListener(MessengerEventsEnum.GAME_ON_FINISHED, finished);
 
                 PlayerTeam winner = GameManager.Instance.GameResult.winner;
                 Assert.Equal(GameManager.Instance.GetSimulation().GetWinner(), winner);
-                Assert.NotEqual(PlayerTeam.None, winner);
-                Assert.Equal(battles + 1, session.Profile.numBattles);
-                var saved = new PlayerProfileData();
-                saved.ParseFromMessage(session.Request("ProfileSave"));
-                Assert.Equal(battles + 1, saved.numBattles);
+                Assert.Equal(GameManager.Instance.GetPlayerTeam(), winner);
+                int reward = Content.Parser.bundles[Content.Globals.GetString("TUTORIAL_1_BUNDLE")].gems;
+                Assert.True(reward > 0);
+                Assert.Equal(gems, shownGems);
+                Assert.Equal(gems + reward, resultGems);
                 Assert.NotNull(session.Request("ProfileFlush"));
+                var saved = session.Lobby.Received.Where(m => m.Type == "ProfileSave").Select(m => { var p = new PlayerProfileData(); p.ParseFromMessage(m); return p; }).ToList();
+                Assert.Contains(saved, p => p.numBattles == battles + 1 && p.gems == gems + reward && p.completed_tutorials.Contains("FirstBattle"));
+                Assert.True(LobbySession.RunUntil(() => session.Profile.numBattles == battles + 1, 100));
 
                 Assert.True(LobbySession.RunUntil(() => Tutorial.Instance.tutorialId == "AfterFirstBattle", 400));
                 Assert.Equal("Main_Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             }
         }
 
+        // Job 10: a tap on a hero's button and then on a lane deploys the hero on that lane; a tap
+        // on the other lane while it lives deploys nothing more.
         [Fact]
-        public void HeroDeployFromTheHudSpawnsOnTheChosenLaneOnceWhileTheHeroLives()
+        public void AHeroTappedOnTheHudAndThenALaneSpawnsOnThatLaneOnceWhileItLives()
         {
             using (StartFirstBattle())
             {
                 var manager = GameManager.Instance;
-                manager.DeployUnit(UnitType.Unit1, 1);
+                Assert.True(LobbySession.RunUntil(() => Object.FindObjectsOfType<Hud_HeroDeploy>().Length == 4, 10));
+                var button = Object.FindObjectsOfType<Hud_HeroDeploy>().Single(b => b.UnitType == UnitType.Unit1);
+
+                UICamera.Notify(button.gameObject, "OnClick", null);
+                Assert.Equal(UnitType.Unit1, Hud_HeroDeploy.UnitSelected);
+                Player.BattleScene.TapLane(1);
                 Assert.True(LobbySession.RunUntil(() => manager.FindGameObject(UnitType.Unit1) != null, 100));
                 Assert.Equal(1, manager.FindGameObject(UnitType.Unit1).lane);
                 Assert.NotEqual("event:UNIT_DEPLOYED", Tutorial.Instance.debugParams);
 
-                // The same hero again, on the other lane, while the first lives: refused.
-                manager.DeployUnit(UnitType.Unit1, 0);
+                Player.BattleScene.TapLane(0);
                 EngineLoop.RunUntil(() => false, 30);
                 var heroes = manager.GetSimulation().GetObjectsByType(GameObjectType.Unit, manager.GetPlayerTeam()).Where(o => o.unitType == UnitType.Unit1).ToList();
                 Assert.Single(heroes);

@@ -346,6 +346,44 @@ namespace Game.Tests
             }
         }
 
+        // ---- job 26: a chest started, then paid ----
+
+        // A chest started from its popup and paid there costs the price the popup shows: with just
+        // that many gems it opens, the box received and the gems spent.
+        [Fact]
+        public void AChestStartedFromItsPopupCostsThePriceThePopupShows()
+        {
+            using (var session = new LobbySession())
+            {
+                Panels();
+                UICamera.currentCamera = Place<Camera>("UI Camera");
+                Place<GetWorldPosition>("World positions");
+                Place<SlotBoxesController>("Slot boxes");
+                Assert.True(LobbySession.RunUntil(() => SlotBoxesController.Instance.Initialized, 50));
+                var popup = Place<SlotBoxPopup>("Slot box popup", p => p.UI_box3D_prefab = Box3DPrefab(), 3);
+                popup.box_content.generic_content.currency_info_prefab = Prefab("currency_info", typeof(CurrencyInfo));
+                // The debug panel's New Box puts a chest in the profile; the menu takes it into its slots.
+                SROptions.Current.NewBox();
+                Assert.NotNull(SlotBoxesController.Instance.AddBox());
+                var slot = Place<SlotBox>("Slot 1", s => Collectable(s.collectable_item));
+                slot.Init(SlotBoxesController.Instance.GetLocalSlotBoxes()[0]);
+                slot.OnSlotClick();
+                popup.StartOpening();
+                Assert.NotNull(session.Request("SlotBoxStartingCountingDown"));
+
+                slot.OnSlotClick();
+                Assert.True(LobbySession.RunUntil(() => !string.IsNullOrEmpty(popup.pay_to_open_opening.text), 5));
+                int price = int.Parse(popup.pay_to_open_opening.text);
+                session.Profile.gems = price;
+                int boxes = session.Profile.gachas.Count;
+                popup.PayToInstantOpening();
+
+                Assert.Equal(0, session.Profile.gems);
+                Assert.Equal(boxes + 1, session.Profile.gachas.Count);
+                Assert.NotNull(session.Request("SlotBoxPayToUnlock"));
+            }
+        }
+
         // ---- the scene's objects ----
 
         /// <summary>
