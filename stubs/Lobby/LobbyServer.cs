@@ -1,7 +1,7 @@
 // Stand-in for the game's lobby server (not rebuilt, a plain stand-in): TCP on 127.0.0.1, each message
 // framed by a 4-byte big-endian length, requests as game.GameRequest and answers as game.GameReply.
 // It answers "LoginExtended" with a "LoginResponse" JSON that gives the content files' MD5 checksums and
-// file:// URLs, "ProfileRequest" with "ProfileLoaded" (a new profile for the device at first, later the
+// file:// URLs, "ProfileRequest" and "ProfileRefresh" with "ProfileLoaded" (a new profile for the device at first, later the
 // last one "ProfileSave" or "ProfileSaveAll" sent; a new account is validated by the game's Model rules), and every other request with "Received". Nothing else. Beside it, a loopback
 // HTTP port answers the client's address look-up (GET /<platform>/<version>) with "127.0.0.1:<tcp port>",
 // and serves the files of Content/ that the code fetches by HTTP (GET /<file>: the offers and news tables).

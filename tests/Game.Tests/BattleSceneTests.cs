@@ -49,7 +49,7 @@ namespace Game.Tests
                 Assert.NotNull(session.Request("ProfileFlush"));
                 var saved = session.Lobby.Received.Where(m => m.Type == "ProfileSave").Select(m => { var p = new PlayerProfileData(); p.ParseFromMessage(m); return p; }).ToList();
                 Assert.Contains(saved, p => p.numBattles == battles + 1 && p.gems == gems + reward && p.completed_tutorials.Contains("FirstBattle"));
-                Assert.True(LobbySession.RunUntil(() => session.Profile.numBattles == battles + 1, 100));
+                Assert.True(LobbySession.RunUntil(() => PlayerProfile.IsLoaded && session.Profile.numBattles == battles + 1, 100));
 
                 Assert.True(LobbySession.RunUntil(() => Tutorial.Instance.tutorialId == "AfterFirstBattle", 400));
                 Assert.Equal("Main_Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);

@@ -127,18 +127,18 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Before its time is over a tap only opens the chest's popup; paying there opens it at
-        /// one gem plus TIMEBOX_GEMS_PER_MIN (0.1) a second left of the basic box's 600 — if the
-        /// gems are there.
+        /// Before its time is over a tap only opens the chest's popup, which shows the price to open
+        /// it now (one gem plus TIMEBOX_GEMS_PER_MIN, 0.1, a second left of the basic box's 600).
+        /// With just that many gems paying there opens it, the gems spent; a gem short, nothing is
+        /// taken and the chest stays in its slot.
         /// </summary>
         [Theory]
-        [InlineData(100, true)]
-        [InlineData(20, false)]
-        public void AVictoryChestStillCountingDownCostsGemsToOpen(int gems, bool paid)
+        [InlineData(0, true)]
+        [InlineData(1, false)]
+        public void AVictoryChestStillCountingDownCostsThePriceItsPopupShows(int shortBy, bool paid)
         {
             using (var session = new LobbySession())
             {
-                session.Profile.gems = gems;
                 int boxes = session.Profile.gachas.Count;
                 var panels = Panels();
                 SlotBoxPopup popup;
@@ -146,13 +146,17 @@ namespace Game.Tests
 
                 slot.OnSlotClick();
                 Assert.True(popup.status_opening.activeSelf);
-                Assert.Equal(boxes, session.Profile.gachas.Count);
+                Assert.True(LobbySession.RunUntil(() => !string.IsNullOrEmpty(popup.pay_to_open_opening.text), 5));
+                int price = int.Parse(popup.pay_to_open_opening.text);
+                Assert.InRange(price, 59, 60);
+                session.Profile.gems = price - shortBy;
                 popup.PayToInstantOpening();
 
-                Assert.InRange(gems - session.Profile.gems, paid ? 60 : 0, paid ? 61 : 0);
+                Assert.Equal(paid ? 0 : price - shortBy, session.Profile.gems);
                 Assert.Equal(paid ? boxes + 1 : boxes, session.Profile.gachas.Count);
                 Assert.Equal(!paid, panels.panelNoGems.activeSelf);
                 Assert.Equal(paid, session.Request("SlotBoxPayToUnlock") != null);
+                Assert.Equal(paid, SlotBoxesController.Instance.GetLocalSlotBoxes()[0].id == Model.SlotBoxes.EMPTY);
                 Assert.DoesNotContain(session.Lobby.Received, m => m.Type == "SlotBoxClaim");
             }
         }
@@ -170,7 +174,10 @@ namespace Game.Tests
             Assert.True(LobbySession.RunUntil(() => SlotBoxesController.Instance.Initialized, 50));
             popup = Place<SlotBoxPopup>("Slot box popup", p => p.UI_box3D_prefab = Box3DPrefab(), 3);
             popup.box_content.generic_content.currency_info_prefab = Prefab("currency_info", typeof(CurrencyInfo));
+            var before = PlayerProfile.Instance.data;
             SROptions.Current.NewBox();
+            // The debug panel saves the profile and asks for it again: the menu goes on with the reloaded one.
+            Assert.True(LobbySession.RunUntil(() => PlayerProfile.IsLoaded && PlayerProfile.Instance.data != before, 100));
             Assert.NotNull(SlotBoxesController.Instance.AddBox());
             var slot = Place<SlotBox>("Slot 1", s => Collectable(s.collectable_item));
             slot.Init(SlotBoxesController.Instance.GetLocalSlotBoxes()[0]);
@@ -383,44 +390,6 @@ namespace Game.Tests
 
                 Assert.True(LobbySession.RunUntil(() => panel.labelAvailable.activeSelf, 600));
                 Assert.True(Model.Sponsored.CanEquip(session.Profile, Content.Parser, "Shaman"));
-            }
-        }
-
-        // ---- job 26: a chest started, then paid ----
-
-        // A chest started from its popup and paid there costs the price the popup shows: with just
-        // that many gems it opens, the box received and the gems spent.
-        [Fact]
-        public void AChestStartedFromItsPopupCostsThePriceThePopupShows()
-        {
-            using (var session = new LobbySession())
-            {
-                Panels();
-                UICamera.currentCamera = Place<Camera>("UI Camera");
-                Place<GetWorldPosition>("World positions");
-                Place<SlotBoxesController>("Slot boxes");
-                Assert.True(LobbySession.RunUntil(() => SlotBoxesController.Instance.Initialized, 50));
-                var popup = Place<SlotBoxPopup>("Slot box popup", p => p.UI_box3D_prefab = Box3DPrefab(), 3);
-                popup.box_content.generic_content.currency_info_prefab = Prefab("currency_info", typeof(CurrencyInfo));
-                // The debug panel's New Box puts a chest in the profile; the menu takes it into its slots.
-                SROptions.Current.NewBox();
-                Assert.NotNull(SlotBoxesController.Instance.AddBox());
-                var slot = Place<SlotBox>("Slot 1", s => Collectable(s.collectable_item));
-                slot.Init(SlotBoxesController.Instance.GetLocalSlotBoxes()[0]);
-                slot.OnSlotClick();
-                popup.StartOpening();
-                Assert.NotNull(session.Request("SlotBoxStartingCountingDown"));
-
-                slot.OnSlotClick();
-                Assert.True(LobbySession.RunUntil(() => !string.IsNullOrEmpty(popup.pay_to_open_opening.text), 5));
-                int price = int.Parse(popup.pay_to_open_opening.text);
-                session.Profile.gems = price;
-                int boxes = session.Profile.gachas.Count;
-                popup.PayToInstantOpening();
-
-                Assert.Equal(0, session.Profile.gems);
-                Assert.Equal(boxes + 1, session.Profile.gachas.Count);
-                Assert.NotNull(session.Request("SlotBoxPayToUnlock"));
             }
         }
 
