@@ -25,7 +25,7 @@ namespace Game.Tests
         // Jobs 8, 10, 11, 19: the hand plays the battle through the HUD's buttons and lane taps. At
         // its end the result screen compares the profile the battle started from with the battle's
         // result, which holds the win's reward; the lobby receives the updated profile, the client
-        // loads it back, and the tutorial goes on to its next step.
+        // loads it back, and the tutorial goes on to its next step, the lobby still holding the result.
         [Fact]
         public void FirstTutorialBattlePlayedThroughTheHudSavesItsResultAndGoesOnToTheNextStep()
         {
@@ -52,6 +52,8 @@ namespace Game.Tests
                 Assert.True(LobbySession.RunUntil(() => PlayerProfile.IsLoaded && session.Profile.numBattles == battles + 1, 100));
 
                 Assert.True(LobbySession.RunUntil(() => Tutorial.Instance.tutorialId == "AfterFirstBattle", 400));
+                // The tutorial's own save of the step comes after the refreshed profile: the lobby keeps the battle's result.
+                Assert.Equal(battles + 1, session.Lobby.Profile(session.Profile.device_id).numBattles);
                 Assert.Equal("Main_Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             }
         }
