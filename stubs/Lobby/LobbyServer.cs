@@ -229,13 +229,13 @@ namespace Lobby
             }
         }
 
-        private static GameReply ToReply(Message message)
+        internal static GameReply ToReply(Message message)
         {
             var request = message.ToGameRequest();
             return new GameReply { type = request.type, values = request.values };
         }
 
-        private static byte[] ReadFrame(Stream stream)
+        internal static byte[] ReadFrame(Stream stream)
         {
             byte[] header = ReadExactly(stream, 4);
             if (header == null) return null;
@@ -260,7 +260,7 @@ namespace Lobby
             return buffer;
         }
 
-        private static void WriteFrame(Stream stream, byte[] payload)
+        internal static void WriteFrame(Stream stream, byte[] payload)
         {
             var frame = new byte[4 + payload.Length];
             frame[0] = (byte)(payload.Length >> 24);

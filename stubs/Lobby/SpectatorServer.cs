@@ -63,22 +63,15 @@ namespace Lobby
         /// </summary>
         public int Send(string userId, Message message)
         {
-            var request = message.ToGameRequest();
             var bytes = new MemoryStream();
-            new GameProtoSerializer().Serialize(bytes, new GameReply { type = request.type, values = request.values });
+            new GameProtoSerializer().Serialize(bytes, LobbyServer.ToReply(message));
             byte[] payload = bytes.ToArray();
-            var frame = new byte[4 + payload.Length];
-            frame[0] = (byte)(payload.Length >> 24);
-            frame[1] = (byte)(payload.Length >> 16);
-            frame[2] = (byte)(payload.Length >> 8);
-            frame[3] = (byte)payload.Length;
-            Buffer.BlockCopy(payload, 0, frame, 4, payload.Length);
             int sent = 0;
             lock (watchers)
             {
                 foreach (var watcher in watchers.Where(w => w.Value == userId))
                 {
-                    try { watcher.Key.Write(frame, 0, frame.Length); sent++; }
+                    try { LobbyServer.WriteFrame(watcher.Key, payload); sent++; }
                     catch (IOException) { } // the watcher left
                 }
             }
@@ -106,11 +99,9 @@ namespace Lobby
         // Reads the watcher's requests: "Spectator.ViewUser" names the player it watches; nothing else is asked of it.
         private void Serve(NetworkStream stream)
         {
-            var header = new byte[4];
-            while (!stopped && ReadExactly(stream, header))
+            byte[] payload;
+            while (!stopped && (payload = LobbyServer.ReadFrame(stream)) != null)
             {
-                var payload = new byte[(header[0] << 24) | (header[1] << 16) | (header[2] << 8) | header[3]];
-                if (!ReadExactly(stream, payload)) return;
                 var request = (GameRequest)new GameProtoSerializer().Deserialize(new MemoryStream(payload), null, typeof(GameRequest));
                 var message = new Message(new GameReply { type = request.type, values = request.values });
                 if (message.Type == Model.Spectator.VIEW_USER)
@@ -120,18 +111,6 @@ namespace Lobby
                         viewed.Add(message.GetString(0));
                     }
             }
-        }
-
-        private static bool ReadExactly(Stream stream, byte[] buffer)
-        {
-            int read = 0;
-            while (read < buffer.Length)
-            {
-                int n = stream.Read(buffer, read, buffer.Length - read);
-                if (n <= 0) return false;
-                read += n;
-            }
-            return true;
         }
     }
 }
