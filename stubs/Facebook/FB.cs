@@ -23,37 +23,13 @@ namespace Facebook.Unity
 
         public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
-        private static readonly Queue<Action> answers = new Queue<Action>();
-        private static GameObject plugin;
-
-        // The SDK's answers reach the game through its own object, on a frame after the call.
-        private sealed class Answers : MonoBehaviour
-        {
-            void Update()
-            {
-                while (answers.Count > 0) answers.Dequeue()();
-            }
-        }
-
-        private static void Answer(Action answer)
-        {
-            if (!plugin)
-            {
-                plugin = new GameObject("UnityFacebookSDKPlugin", typeof(Answers));
-                UnityEngine.Object.DontDestroyOnLoad(plugin);
-            }
-            answers.Enqueue(answer);
-        }
-
-        /// <summary>A new run of the engine: nobody signed in, no answers set or waiting.</summary>
+        /// <summary>A new run of the engine: nobody signed in, no answers set.</summary>
         internal static void Reset()
         {
             IsInitialized = false;
             TestUser = null;
             TestGraph.Clear();
             AccessToken.CurrentAccessToken = null;
-            answers.Clear();
-            plugin = null;
         }
 
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
@@ -67,7 +43,7 @@ namespace Facebook.Unity
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
             AccessToken user = TestUser;
-            Answer(() =>
+            EngineLoop.AnswerLater(() =>
             {
                 AccessToken.CurrentAccessToken = user ?? AccessToken.CurrentAccessToken;
                 if (callback == null) return;
@@ -88,7 +64,7 @@ namespace Facebook.Unity
             string json;
             GraphResult result = IsLoggedIn && TestGraph.TryGetValue(query, out json) ? new GraphResult { RawResult = json }
                 : new GraphResult { Error = (IsLoggedIn ? "No answer for " : "Not logged in: ") + query, RawResult = string.Empty };
-            if (callback != null) Answer(() => callback(result));
+            if (callback != null) EngineLoop.AnswerLater(() => callback(result));
         }
 
         public static class Mobile
@@ -98,7 +74,7 @@ namespace Facebook.Unity
                 // The invite dialog is the SDK's: a signed-in user's invite is sent, else it errs.
                 AppInviteResult result = IsLoggedIn ? new AppInviteResult { RawResult = "{\"didComplete\":true}" }
                     : new AppInviteResult { Error = "Not logged in", RawResult = string.Empty };
-                if (callback != null) Answer(() => callback(result));
+                if (callback != null) EngineLoop.AnswerLater(() => callback(result));
             }
         }
     }

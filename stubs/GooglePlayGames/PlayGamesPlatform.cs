@@ -21,9 +21,6 @@ namespace GooglePlayGames
         public bool AchievementsUIShown { get; private set; }
 
         private string playerId;
-        private Action answer;
-        private int askedFrame;
-        private GameObject answerer;
 
         public bool IsAuthenticated() { return playerId != null; }
 
@@ -32,18 +29,11 @@ namespace GooglePlayGames
         public void Authenticate(Action<SignInStatus> callback)
         {
             string id = TestPlayerId;
-            askedFrame = Time.frameCount;
-            answer = () =>
+            EngineLoop.AnswerLater(() =>
             {
                 playerId = id;
                 callback(id != null ? SignInStatus.Success : SignInStatus.Canceled);
-            };
-            if (!answerer)
-            {
-                answerer = new GameObject("PlayGamesPlatform");
-                answerer.AddComponent<Answerer>();
-                UnityEngine.Object.DontDestroyOnLoad(answerer);
-            }
+            });
         }
 
         public void ShowAchievementsUI()
@@ -58,25 +48,12 @@ namespace GooglePlayGames
         }
 
         /// <summary>Forgets the test's player and the signed-in one (a new run of the engine).</summary>
-        internal static void Clear()
+        internal static void Reset()
         {
             TestPlayerId = null;
             Instance.playerId = null;
-            Instance.answer = null;
             Instance.AchievementsUIShown = false;
             Instance.Progress.Clear();
-        }
-
-        /// <summary>Hands the platform's answer to the game on the frame after the request.</summary>
-        private class Answerer : MonoBehaviour
-        {
-            void Update()
-            {
-                Action a = Instance.answer;
-                if (a == null || Time.frameCount <= Instance.askedFrame) return;
-                Instance.answer = null;
-                a();
-            }
         }
     }
 }

@@ -36,6 +36,8 @@ namespace UnityEngine
         private static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
         private static readonly List<string> loadedScenes = new List<string>();
         private static string pendingScene;
+        // The plug-ins' answers (a sign-in, a Graph call ...) and the frame they were asked on.
+        private static readonly List<(int frame, Action answer)> pluginAnswers = new List<(int, Action)>();
         private static DateTime lastFrameReal = DateTime.UtcNow;
 
         /// <summary>Game time a frame advances, in seconds (before Time.timeScale).</summary>
@@ -73,8 +75,11 @@ namespace UnityEngine
             asyncOperations.Clear();
             scenes.Clear();
             prefabs.Clear();
+            pluginAnswers.Clear();
             // The plug-ins' stand-ins start afresh too: nobody signed in, nothing granted, registered or recorded.
             Facebook.Unity.FB.Reset();
+            GooglePlayGames.PlayGamesPlatform.Reset();
+            Helpshift.HelpshiftSdk.Close();
             UniAndroidPermission.Granted.Clear();
             VoxelBusters.NativePlugins.NPBinding.Sharing.Reset();
             I2.Loc.LocalizationManager.Reset();
@@ -88,8 +93,10 @@ namespace UnityEngine
             SceneManagement.SceneManager.activeScene = new SceneManagement.Scene("");
             Time.ResetClock();
             lastFrameReal = DateTime.UtcNow;
-            GooglePlayGames.PlayGamesPlatform.Clear(); Helpshift.HelpshiftSdk.Close();
         }
+
+        /// <summary>A plug-in's answer to the game, handed over on a frame after the one it was asked on, as the SDK's answers arrive.</summary>
+        internal static void AnswerLater(Action answer) { pluginAnswers.Add((Time.frameCount, answer)); }
 
         /// <summary>Runs one frame, as the Unity player does.</summary>
         public static void Frame()
@@ -118,6 +125,11 @@ namespace UnityEngine
                 ResumeCoroutines(w => w is WaitForFixedUpdate);
             }
 
+            foreach (var due in pluginAnswers.Where(a => a.frame < Time.frameCount).ToArray())
+            {
+                pluginAnswers.Remove(due);
+                due.answer();
+            }
             CallAll("Update");
             RunInvocations();
             ResumeCoroutines(w => !(w is WaitForEndOfFrame) && !(w is WaitForFixedUpdate));
