@@ -42,16 +42,20 @@ namespace Game.Tests
             GameStartInfo info;
             var simulation = Create(mode, players, seed, out info);
             for (int i = 0; i < maxSteps && !simulation.Finished(); i++)
-            {
-                foreach (var player in players)
-                {
-                    var command = player.GetCommand(simulation);
-                    if (command != null)
-                        simulation.InjectInput(command);
-                }
-                simulation.Step();
-            }
+                Step(simulation, players);
             return simulation;
+        }
+
+        /// <summary>One step of the battle, each player's command of the step injected first.</summary>
+        internal static void Step(Simulation simulation, List<LanePlayer> players)
+        {
+            foreach (var player in players)
+            {
+                var command = player.GetCommand(simulation);
+                if (command != null)
+                    simulation.InjectInput(command);
+            }
+            simulation.Step();
         }
 
         /// <summary>A ranked battle of two bots from the content tables, started but not stepped.</summary>

@@ -356,14 +356,8 @@ namespace Game.Tests
                 var battle = BattleTests.Create(mode, players, 5, out info);
                 var commands = new List<PlayerCommand>();
                 battle.OnEvent += (sender, e) => { if (e.serverCommand != null) commands.Add(e.serverCommand.Copy()); };
-                Action step = () =>
-                {
-                    foreach (var command in players.Select(p => p.GetCommand(battle)).Where(c => c != null).ToList())
-                        battle.InjectInput(command);
-                    battle.Step();
-                };
                 while (battle.GetFrame() < 600)
-                    step();
+                    BattleTests.Step(battle, players);
                 var restore = new GameStateRestore { startInfo = info, commands = commands.ToList(), state = battle.GetGameState() };
                 GameStateUpdate restored = null;
                 Action onRestored = () => restored = GameManager.Instance.GetSimulation().GetGameState();
@@ -388,7 +382,7 @@ namespace Game.Tests
                 Assert.True(EngineLoop.RunUntil(() =>
                 {
                     while (!battle.Finished() && (battle.GetFrame() < watched.GetFrame() || watched.Finished()))
-                        step();
+                        BattleTests.Step(battle, players);
                     foreach (var command in commands.Skip(sent).ToList())
                     {
                         var create = Message.Create("ServerCreateCommand");

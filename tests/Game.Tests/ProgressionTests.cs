@@ -82,11 +82,7 @@ namespace Game.Tests
                 var data = session.Profile;
                 Blank<GameServicesManager>("GameServices");
                 Blank<AvatarManager>("Avatars");
-                for (int i = 0; i < 2; i++)
-                {
-                    var battle = BattleWonByRed();
-                    battle.Item1.UpdateWinnerProfile(data, Content.Parser, battle.Item2, Common.PlayerTeam.Red);
-                }
+                WinBattles(data, 2);
                 var list = Place<FillAchievements>("FillAchievements", fill =>
                 {
                     fill.achievementPrefab = Prefab("Achievement", typeof(UIWidget), typeof(UIDragScrollView), typeof(AchievementWidgetController));
@@ -230,11 +226,7 @@ namespace Game.Tests
                 var shown = panel.grid.GetComponentInChildren<ContainerMissionController>(true);
                 Assert.False(shown.buttonClaim.GetComponent<UIButton>().isEnabled);
 
-                for (int i = 0; i < 2; i++)
-                {
-                    var battle = BattleWonByRed();
-                    battle.Item1.UpdateWinnerProfile(data, Content.Parser, battle.Item2, Common.PlayerTeam.Red);
-                }
+                WinBattles(data, 2);
                 LobbySession.RunUntil(() => false, 3);
                 Assert.True(quest.stages[0].completed);
                 Assert.True(shown.buttonClaim.GetComponent<UIButton>().isEnabled);
@@ -377,18 +369,24 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>A ranked battle of two bots from Content/, ended by the Blue invoker's fall.</summary>
-        static Tuple<Common.GameMode, Common.Simulation> BattleWonByRed()
+        /// <summary>
+        /// Ranked battles of two bots from Content/, each ended by the Blue invoker's fall and scored
+        /// for the player on Red as the game mode scores a winner.
+        /// </summary>
+        static void WinBattles(PlayerProfileData data, int count)
         {
-            var mode = Common.GameModeFactory.Create(Common.EGameMode.Ranked);
-            Messages.GameStartInfo info;
-            var simulation = BattleTests.Create(mode, BattleTests.TwoBots(mode), 5, out info);
-            var red = simulation.GetObjectsByType(Common.GameObjectType.Invoker, Common.PlayerTeam.Red).First();
-            var blue = simulation.GetObjectsByType(Common.GameObjectType.Invoker, Common.PlayerTeam.Blue).First();
-            Common.GameUtils.AttackUnit(new Common.AttackContext(red, blue, simulation, Common.ContentParser.ParseHitParams(Common.Parameter.Split("damage:5000")), null), true);
-            simulation.Step();
-            Assert.True(simulation.Finished());
-            return Tuple.Create(mode, simulation);
+            for (int i = 0; i < count; i++)
+            {
+                var mode = Common.GameModeFactory.Create(Common.EGameMode.Ranked);
+                Messages.GameStartInfo info;
+                var simulation = BattleTests.Create(mode, BattleTests.TwoBots(mode), 5, out info);
+                var red = simulation.GetObjectsByType(Common.GameObjectType.Invoker, Common.PlayerTeam.Red).First();
+                var blue = simulation.GetObjectsByType(Common.GameObjectType.Invoker, Common.PlayerTeam.Blue).First();
+                Common.GameUtils.AttackUnit(new Common.AttackContext(red, blue, simulation, Common.ContentParser.ParseHitParams(Common.Parameter.Split("damage:5000")), null), true);
+                simulation.Step();
+                Assert.True(simulation.Finished());
+                mode.UpdateWinnerProfile(data, Content.Parser, simulation, Common.PlayerTeam.Red);
+            }
         }
 
         // ---- the profile ----
