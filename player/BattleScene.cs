@@ -10,7 +10,8 @@ namespace Player
     /// tap areas, the in-game HUD with its hero buttons, surrender button, powerup tap and kill
     /// messages, the tutorial's label, the view effects) and the components the placeholders of the
     /// prefab paths the code loads carry (a character, tower or bonus view is bound to its model through
-    /// ModelConnection; an invoker's view is placed by its NavMeshAgent).
+    /// ModelConnection, which hands the model's events to a character's MinionView or a tower's
+    /// TowerView; a character's view walks by its NavMeshAgent).
     /// </summary>
     public static class BattleScene
     {
@@ -21,6 +22,9 @@ namespace Player
 
         /// <summary>The project's layer of the lanes' tap areas, which the camera's lane tap casts its ray into.</summary>
         public const int UiScenarioLayer = 8;
+
+        /// <summary>The project's layers of the menus' UI (the HUD's camera draws it) and of each team's views.</summary>
+        public const int UiMenusLayer = 9, RedTeamLayer = 10, BlueTeamLayer = 11;
 
         /// <summary>The winner of the last battle played in the scene, once it has finished.</summary>
         public static Common.PlayerTeam? Winner;
@@ -90,6 +94,9 @@ namespace Player
         public static void Register()
         {
             LayerMask.SetLayerName(UiScenarioLayer, "UI scenario");
+            LayerMask.SetLayerName(UiMenusLayer, "Ui menus");
+            LayerMask.SetLayerName(RedTeamLayer, "RedTeam");
+            LayerMask.SetLayerName(BlueTeamLayer, "BlueTeam");
             EngineLoop.RegisterScene(Name, Build);
         }
 
@@ -103,10 +110,22 @@ namespace Player
             // named by its content row.
             foreach (var unit in Content.UnitsData.Values.Where(u => !string.IsNullOrEmpty(u.prefab)))
             {
-                EngineLoop.RegisterPrefab("Characters/" + unit.prefab, typeof(ModelConnection), typeof(NavMeshAgent));
-                EngineLoop.RegisterPrefab("Towers/" + unit.prefab, typeof(ModelConnection));
+                View("Characters/" + unit.prefab, typeof(NavMeshAgent), typeof(NavMeshObstacle), typeof(MinionView));
+                View("Towers/" + unit.prefab, typeof(NavMeshObstacle), typeof(TowerView));
                 EngineLoop.RegisterPrefab("Bonuses/" + unit.prefab, typeof(ModelConnection));
             }
+            // The bars a view's CharacterUI hangs beside the UI camera: a sprite with its slider.
+            foreach (var bar in new[] { "HealthBar", "ShieldBar", "PowerUpBar" })
+                foreach (var suffix in new[] { "", "_small" })
+                {
+                    var type = bar == "HealthBar" ? typeof(HealthBar) : bar == "ShieldBar" ? typeof(ShieldBar) : typeof(PowerBar);
+                    var prefab = Prefab("Characters_UIs/" + bar + suffix, typeof(UISprite));
+                    if (!prefab.GetComponent(type))
+                    {
+                        Slider(prefab);
+                        prefab.AddComponent(type);
+                    }
+                }
             // A replay's HUD takes the in-game HUD's place: GameManager anchors its widget.
             EngineLoop.RegisterPrefab("panel - HUD Replay", typeof(UIWidget));
             // So does a spectator's, which holds the top containers of a battle and of a boss battle.
@@ -166,7 +185,7 @@ namespace Player
             camera.SetActive(false);
             camera.tag = "MainCamera";
             camera.transform.position = new Vector3(0f, 60f, -60f);
-            camera.AddComponent<Camera>();
+            camera.AddComponent<Camera>().cullingMask = ~(1 << UiMenusLayer);
             camera.AddComponent<AudioListener>();
             var cameraController = camera.AddComponent<CameraController>();
             cameraController.camTarget = new GameObject("CameraTarget").transform;
@@ -184,7 +203,7 @@ namespace Player
             var ui = new GameObject("UI Root");
             ui.AddComponent<UIRoot>();
             var uiCamera = Child(ui, "UI Camera");
-            uiCamera.layer = 5;
+            uiCamera.layer = UiMenusLayer;
             uiCamera.AddComponent<Camera>().cullingMask = 1 << uiCamera.layer;
             uiCamera.AddComponent<UICamera>();
             var hud = Child(ui, "panel - HUD ingame");
@@ -210,7 +229,12 @@ namespace Player
             var surrender = Child(hud, "button - surrender").AddComponent<SurrenderButton>();
             surrender.panelPopUps = popups;
             surrender.panelSurrenderPrefab = Child(prefabs, "popup - surrender");
-            surrender.panelSurrenderPrefab.AddComponent<Popup>();
+            var popup = surrender.panelSurrenderPrefab.AddComponent<Popup>();
+            popup.panel = surrender.panelSurrenderPrefab.AddComponent<UIPanel>();
+            popup.header = Child(popup.gameObject, "label - header").AddComponent<UILabel>();
+            popup.body = Child(popup.gameObject, "label - body").AddComponent<UILabel>();
+            popup.accept = Child(popup.gameObject, "button - accept").AddComponent<UIButton>();
+            popup.cancel = Child(popup.gameObject, "button - cancel").AddComponent<UIButton>();
             surrender.text_header = "TID_SURRENDER_HEADER";
             surrender.text_body = "TID_SURRENDER_BODY";
 
@@ -235,6 +259,28 @@ namespace Player
             var manager = new GameObject("GameManager");
             manager.AddComponent<TimeOut>();
             manager.AddComponent<GameManager>();
+        }
+
+        /// <summary>
+        /// A character's or tower's view prefab: bound to its model by ModelConnection, its view class
+        /// with the parts it looks up (the model's Animator in a child, the navigation parts), its
+        /// bars (CharacterUI, over an anchor point).
+        /// </summary>
+        static void View(string path, params System.Type[] parts)
+        {
+            var prefab = Prefab(path, new[] { typeof(ModelConnection) }.Concat(parts).Concat(new[] { typeof(CharacterUI) }).ToArray());
+            if (prefab.transform.Find("model") == null)
+            {
+                Child(prefab, "model").AddComponent<Animator>();
+                prefab.GetComponent<CharacterUI>().anchorPoint = Child(prefab, "anchor").transform;
+            }
+        }
+
+        /// <summary>Registers a prefab path's components and gives its placeholder.</summary>
+        static GameObject Prefab(string path, params System.Type[] components)
+        {
+            EngineLoop.RegisterPrefab(path, components);
+            return (GameObject)Resources.Load(path);
         }
 
         /// <summary>A lane's tap area: a box over the lane, in the tap layer, that names the lane.</summary>
@@ -273,9 +319,17 @@ namespace Player
         static GameObject Bar<T>(GameObject parent, string name) where T : StatBar
         {
             var bar = Child(parent, name);
-            bar.AddComponent<UISlider>().foregroundWidget = Child(bar, "Foreground").AddComponent<UISprite>();
+            Slider(bar);
             bar.AddComponent<T>();
             return bar;
+        }
+
+        /// <summary>A bar's slider, with its background and foreground sprites.</summary>
+        static void Slider(GameObject bar)
+        {
+            var slider = bar.AddComponent<UISlider>();
+            slider.backgroundWidget = Child(bar, "Background").AddComponent<UISprite>();
+            slider.foregroundWidget = Child(bar, "Foreground").AddComponent<UISprite>();
         }
 
         static GameObject Child(GameObject parent, string name)

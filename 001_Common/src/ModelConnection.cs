@@ -21,7 +21,9 @@ public class ModelConnection : MonoBehaviour
 	/// </summary>
 	public bool allowDeployIfNoTargets;
 
-	static Dictionary<int, ModelConnection> connections = new Dictionary<int, ModelConnection>();
+	// The bound views. A game mode may renumber its invokers after their views are bound (an
+	// invoker takes its player's connection id), so a view is found by its model's current id.
+	static List<ModelConnection> connections = new List<ModelConnection>();
 
 	public Common.GameObject model { get; private set; }
 
@@ -30,8 +32,7 @@ public class ModelConnection : MonoBehaviour
 	/// </summary>
 	internal static ModelConnection Find(int gameObjectId)
 	{
-		ModelConnection connection;
-		return connections.TryGetValue(gameObjectId, out connection) && connection ? connection : null;
+		return connections.FirstOrDefault(connection => connection && connection.model != null && connection.model.gameObjectId == gameObjectId);
 	}
 
 	/// <summary>
@@ -47,7 +48,7 @@ public class ModelConnection : MonoBehaviour
 		Unbind();
 		model = newModel;
 		model.OnEvent += OnModelEvent;
-		connections[model.gameObjectId] = this;
+		connections.Add(this);
 	}
 
 	/// <summary>
@@ -64,9 +65,7 @@ public class ModelConnection : MonoBehaviour
 		if (model == null)
 			return;
 		model.OnEvent -= OnModelEvent;
-		ModelConnection current;
-		if (connections.TryGetValue(model.gameObjectId, out current) && current == this)
-			connections.Remove(model.gameObjectId);
+		connections.Remove(this);
 		model = null;
 	}
 

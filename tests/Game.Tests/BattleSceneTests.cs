@@ -83,5 +83,48 @@ namespace Game.Tests
                 Assert.Equal(1, heroes[0].lane);
             }
         }
+
+        // Job 10: a deployed hero's view walks with its model along the lane; the surrender
+        // button's popup, filled from the scene's prefab, gives the battle up on accept and leaves
+        // it going on cancel.
+        [Fact]
+        public void AHerosViewFollowsItsModelAndTheSurrenderPopupGivesTheBattleUpOnlyOnAccept()
+        {
+            using (StartFirstBattle())
+            {
+                var manager = GameManager.Instance;
+                Assert.True(LobbySession.RunUntil(() => Object.FindObjectsOfType<Hud_HeroDeploy>().Length == 4, 10));
+                UICamera.Notify(Object.FindObjectsOfType<Hud_HeroDeploy>().Single(b => b.UnitType == UnitType.Unit1).gameObject, "OnClick", null);
+                Player.BattleScene.TapLane(0);
+                Assert.True(LobbySession.RunUntil(() => manager.FindGameObject(UnitType.Unit1) != null, 100));
+                var hero = manager.FindGameObject(UnitType.Unit1);
+                var view = CoreGame.GameUtils.FindUnityGameObject(hero.gameObjectId);
+                Assert.NotNull(view.GetComponent<MinionView>());
+                // The tutorial renumbers the invokers after their views are bound: each is still found by its id.
+                Assert.NotNull(CoreGame.GameUtils.FindUnityGameObject(manager.GetPlayerInvoker().gameObjectId));
+                float startX = view.transform.position.x;
+                for (int second = 0; second < 3; second++)
+                {
+                    EngineLoop.RunUntil(() => false, 60);
+                    var lane = CoreGame.GameUtils.GetPosition(manager.Globals, hero.posx, hero.lane);
+                    Assert.InRange(view.transform.position.x, lane.x - 2f, lane.x + 2f);
+                }
+                Assert.True(System.Math.Abs(view.transform.position.x - startX) > 2f);
+
+                var surrender = Object.FindObjectOfType<SurrenderButton>();
+                UICamera.Notify(surrender.gameObject, "OnClick", null);
+                var popup = surrender.panelPopUps.GetComponentInChildren<Popup>();
+                Assert.Equal(InGame.Utils.LocUtils.Localize(surrender.text_header), popup.header.text);
+                UICamera.Notify(popup.cancel.gameObject, "OnClick", null);
+                EngineLoop.RunUntil(() => false, 60);
+                Assert.False(popup);
+                Assert.False(manager.IsFinished);
+
+                UICamera.Notify(surrender.gameObject, "OnClick", null);
+                UICamera.Notify(surrender.panelPopUps.GetComponentInChildren<Popup>().accept.gameObject, "OnClick", null);
+                Assert.True(LobbySession.RunUntil(() => manager.IsFinished, 100));
+                Assert.Equal(manager.GetEnemyTeam(), manager.GameResult.winner);
+            }
+        }
     }
 }
