@@ -84,13 +84,15 @@ namespace UnityEngine
         public Component GetComponentInParent(Type type) { return SelfAndAncestors().Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null); }
         public T[] GetComponentsInParent<T>(bool includeInactive = false) { return SelfAndAncestors().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).ToArray(); }
 
+        // The object itself whatever its active state, as Unity searches it; its children only when
+        // active in the hierarchy, or with includeInactive.
         internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
             yield return this;
             foreach (Transform child in transform.children.ToArray())
-                foreach (GameObject g in child.gameObject.SelfAndDescendants(includeInactive))
-                    yield return g;
+                if (includeInactive || child.gameObject.activeInHierarchy)
+                    foreach (GameObject g in child.gameObject.SelfAndDescendants(includeInactive))
+                        yield return g;
         }
 
         private IEnumerable<GameObject> SelfAndAncestors()
@@ -122,6 +124,7 @@ namespace UnityEngine
 
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
         {
+            if (!activeInHierarchy) return;
             foreach (GameObject g in SelfAndDescendants(false).ToArray()) g.SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
         }
 

@@ -337,20 +337,78 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// The shop lists the offers table's offers for the player (and tells the lobby of them). An
+        /// offer bought with gems hides its popup; a tap on an offer opens it again with the price,
+        /// and the lobby's next bundle opens its popup, which the shop hid.
+        /// </summary>
         [Fact]
-        public void TheOffersDownloaderReadsItsOffersTable()
+        public void TheShopsPopupsOpenAgainAfterAnOfferIsBoughtWithGems()
         {
             using (var session = new LobbySession())
             {
-                Place<IAPManager>("IAP");
-                var offers = Place<ShopOffersDownloader>("Offers");
-
-                Assert.True(LobbySession.RunUntil(() => offers.offersDownloaded, 400));
-
-                Assert.Equal("offer_1", offers.validOffers.Single().offer_id);
+                session.Profile.gems = 120;
+                var shop = ShopScreen(out ShopOffersManager offers);
+                Assert.True(LobbySession.RunUntil(() => offers.grid.transform.childCount == 2, 400));
+                Assert.Equal(new[] { "offer_1", "offer_2" }, ShopOffersDownloader.Instance.validOffers.Select(o => o.offer_id));
                 Assert.NotNull(session.Request("UpdateOffers"));
                 Assert.Contains(session.Profile.shopOffers.offer, o => o.offer_id == "offer_1" && o.product_id == "offer_gems");
+                var heroOffer = offers.grid.GetComponentsInChildren<ShopOfferBundle>().Single(o => o.bundle_title.text == "Hero offer");
+                var popup = offers.confirmationPopup;
+
+                UICamera.Notify(heroOffer.gameObject, "OnClick", null);
+                popup.GetComponent<ShopConfirmationPopupBuyButton>().OnBuyClick();
+                Assert.Equal(70, session.Profile.gems);
+                Assert.Equal("offer_2", session.Request("BuyByGems").GetString(0));
+                Assert.False(popup.gameObject.activeSelf);
+                UICamera.Notify(heroOffer.gameObject, "OnClick", null);
+                Assert.True(popup.gameObject.activeSelf);
+                Assert.Equal("50", popup.gems_cost.text);
+
+                // The lobby's answer to the shop's "ShopNextBundle": this week's bundle.
+                var bundle = Message.Create("ShopNextBundle");
+                new ShopBundle { sku = "sku_bundle_1", bundle_id = "offer_hero_bundle", finished = DateTime.UtcNow.AddDays(1), unlock_hero = "Shaman", tokens = 10, is_available = true }.Serialize(bundle);
+                Answer(bundle);
+                UICamera.Notify(shop.panelBundle.gameObject, "OnClick", null);
+                Assert.True(shop.bundleConfirmation.gameObject.activeSelf);
             }
+        }
+
+        /// <summary>
+        /// The shop screen: its boxes, its bundle button and the bundle popup, the offers list from
+        /// the downloaded table and the offer popup.
+        /// </summary>
+        static ShopController ShopScreen(out ShopOffersManager offers)
+        {
+            UICamera.currentCamera = Place<Camera>("UI Camera");
+            Place<GetWorldPosition>("World positions");
+            var iap = Place<IAPManager>("IAP");
+            Assert.True(LobbySession.RunUntil(() => iap.IsInitialized, 50));
+            Place<ClanManager>(depth: -1);
+            Place<ShopManager>("Shop manager");
+            Place<ShopOffersDownloader>("Offers downloader");
+            var shop = Place<ShopController>("Shop", c =>
+            {
+                c.shop_button_prefab = Prefab("Shop button", typeof(ShopButtonCtrl));
+                c.gems_subscription_prefab = Prefab("Subscription", typeof(GemsSubscriptionBox));
+                c.panelStarterPack = Blank("Starter pack", c.containerStarterPack.transform).transform;
+                c.panelBundle = Place("Bundle", c.containerBundles.transform, 2, go => go.GetComponent<ShopBundleData>().itemGroup = new ShopBundleGroup(), typeof(ShopBundleData), typeof(ShopBundleButton)).transform;
+                c.bundleConfirmation = ShopPopup<ShopBundleConfirmation>("Bundle popup", c.transform);
+                c.bundleConfirmation.item_prefab = Prefab("Item", typeof(ShopDeliveryItem));
+            });
+            offers = Place<ShopOffersManager>("Offers", m =>
+            {
+                m.shop_offer_prefab = Prefab("Offer", typeof(ShopOfferBundle));
+                m.confirmationPopup = ShopPopup<ShopOfferConfirmation>("Offer popup", null);
+                m.confirmationPopup.item_prefab = Prefab("Item", typeof(ShopDeliveryItem));
+            });
+            return shop;
+        }
+
+        /// <summary>A shop popup: T with its buy button and clan reward on its own object, as the scene holds them.</summary>
+        static T ShopPopup<T>(string name, Transform parent) where T : Component
+        {
+            return Place(name, parent, 2, null, typeof(T), typeof(ShopConfirmationPopupBuyButton), typeof(ClanRewardPopup)).GetComponent<T>();
         }
 
         // ---- job 22: sponsored hero ----
