@@ -1,7 +1,7 @@
 // Stand-in for the game's lobby server (not rebuilt, a plain stand-in): TCP on 127.0.0.1, each message
 // framed by a 4-byte big-endian length, requests as game.GameRequest and answers as game.GameReply.
 // It answers "LoginExtended" with a "LoginResponse" JSON that gives the content files' MD5 checksums and
-// file:// URLs, "ProfileRequest" and "ProfileRefresh" with "ProfileLoaded" (a new profile for the device at first, later the
+// file:// URLs, "ProfileRequest" and "ProfileRefresh" with "ProfileLoaded" (a new profile for the device at first, with a user code of its own, later the
 // last one "ProfileSave" or "ProfileSaveAll" sent; a new account is validated by the game's Model rules), and every other request with "Received". Nothing else. Beside it, a loopback
 // HTTP port answers the client's address look-up (GET /<platform>/<version>) with "127.0.0.1:<tcp port>",
 // and serves the files of Content/ that the code fetches by HTTP (GET /<file>: the offers and news tables).
@@ -32,6 +32,9 @@ namespace Lobby
         private readonly List<TcpClient> connections = new List<TcpClient>();
         private readonly Dictionary<string, PlayerProfileData> profiles = new Dictionary<string, PlayerProfileData>();
         private readonly List<Message> received = new List<Message>();
+        // The last user code given to a new profile: one sequence for every lobby of the process, as
+        // one server's, so each new player has a code of its own.
+        private static int lastUserCode;
         private volatile bool stopped;
 
         /// <summary>The spectator server's stand-in that the login answer names (spectatorURL).</summary>
@@ -197,8 +200,8 @@ namespace Lobby
             return new Dictionary<string, object> { { "chk", chk }, { "contentURLs", urls }, { "spectatorURL", "127.0.0.1:" + Spectator.Port } };
         }
 
-        // A new player's profile: the device, and a public profile under the device's id and the login's name, at
-        // the first (lowest) rank; validated by the game's Model rules as the server validates a profile: its
+        // A new player's profile: the device, and a public profile under the device's id and the login's name, with a
+        // user code of its own (1, 2, ...), at the first (lowest) rank; validated by the game's Model rules as the server validates a profile: its
         // starting heroes and team, chest slots, skull box, gem subscription, mission slots, achievements,
         // campaign, clan coins and guaranteed box.
         private PlayerProfileData ProfileFor(string deviceId, string username)
@@ -208,7 +211,7 @@ namespace Lobby
                 if (!profiles.TryGetValue(deviceId ?? "", out var profile))
                 {
                     profile = new PlayerProfileData { device_id = deviceId ?? "" };
-                    profile.pub = new PublicProfile { id = profile.device_id, username = username ?? "", rank = Model.Rank.MAX_RANK };
+                    profile.pub = new PublicProfile { id = profile.device_id, username = username ?? "", rank = Model.Rank.MAX_RANK, usercode = Interlocked.Increment(ref lastUserCode).ToString() };
                     var content = Lanes.MetaContentParser.Create();
                     Model.Unit.ValidateProfileUnits(profile, content);
                     Model.Army.CreateNew(profile, content);

@@ -13,7 +13,7 @@ using GameObject = UnityEngine.GameObject;
 namespace Game.Tests
 {
     /// <summary>
-    /// The battle result screen (job 11), the clan box (34), analytics and error reporting (3),
+    /// The battle result screen (job 11), the clan box and quest rewards (34), analytics and error reporting (3),
     /// sharing (39), arena training (9) and the co-op lobby (42), run against the lobby stand-in.
     /// </summary>
     public class JobsTests : IDisposable
@@ -63,7 +63,7 @@ namespace Game.Tests
             }
         }
 
-        // ---- job 34: clan box rewards ----
+        // ---- job 34: clan box and quest rewards ----
 
         // The clan's last box, finished with the player's skulls in it, is claimed from the clan
         // screen: the claim goes to the lobby once, and the reward the lobby answers with is added
@@ -101,6 +101,44 @@ namespace Game.Tests
 
                 Assert.Equal(35, session.Profile.gems);
                 Assert.InRange(session.Profile.clanBoxLastClaim, now.AddMinutes(-1), now.AddMinutes(1));
+            }
+        }
+
+        // The clan screen is open when the clan comes, its last boss quest finished since the
+        // player's last check with a reward event: the rewards panel claims it, and the clan coins
+        // of boss1's reward bundle that the lobby answers with arrive once (a second answer finds no
+        // claim waiting).
+        [Fact]
+        public void ABossQuestFinishedSinceTheLastCheckIsClaimedFromTheClanScreenAndItsCoinsArriveOnce()
+        {
+            using (var session = new LobbySession())
+            {
+                DateTime ended = DateTime.UtcNow.AddHours(-1);
+                session.Profile.pub.clan = new PlayerClan { id = "clan-7", name = "Wolves" };
+                Place<ClanManager>(depth: -1);
+                var coin = Prefab("ClanCoin", typeof(ShopItemInfo), typeof(TweenAlpha), typeof(TweenScale));
+                var rewards = Place<ClanRewardsGrid>("Rewards", g => { g.coins_prefab = coin; g.gameObject.AddComponent<PanelClanRewards>(); });
+                Place<PanelClanManager>(depth: 0, setup: p => { p.panelRewards = rewards.gameObject; p.hideClanNotifications = new ClanNotification[0]; });
+                Assert.Equal("clan-7", session.Request("ClanLoadPlayer").GetString(0));
+                var clan = new Clan
+                {
+                    info = new ClanInfo { id = "clan-7", name = "Wolves", access = Model.Clans.Access.PUBLIC, maxCapacity = 20, currentCapacity = 1 },
+                    members = { session.Profile.pub },
+                    admin = session.Profile.pub.id,
+                    prevClanQuest = new ClanQuestProgress { id = "boss1", started = ended.AddDays(-5), finished = ended, lastUpdated = ended, rewardEvents = { new ClanQuestRewardEvent { id = "boss1", timestamp = ended } } },
+                    clanQuest = new ClanQuestProgress { id = "boss1", started = ended.AddDays(2), finished = ended.AddDays(7) },
+                };
+                Answer(Message.Build("ClanLoadPlayer", clan));
+                Assert.NotNull(session.Request("ClanClaimQuestReward"));
+
+                ClanCoins won = Content.Parser.bundles[Content.BossFights["boss1"].bossReward].clanCoins[0];
+                int before = session.Profile.clanCoins.Single(c => c.type == won.type).value;
+                Answer(Message.Build("ClanClaimQuestReward", new Bundle { clanCoins = { won } }));
+                Answer(Message.Build("ClanClaimQuestReward", new Bundle { clanCoins = { won } }));
+
+                Assert.True(rewards.gameObject.activeSelf);
+                Assert.Equal(won.type, rewards.grid.transform.Cast<Transform>().Single().name);
+                Assert.Equal(before + won.value, session.Profile.clanCoins.Single(c => c.type == won.type).value);
             }
         }
 

@@ -149,6 +149,53 @@ namespace Game.Tests
             }
         }
 
+        // Job 41: the settings panel shows the user code the lobby gave the new player's profile;
+        // a second new player has a code of their own.
+        [Fact]
+        public void TheSettingsPanelShowsTheUserCodeTheLobbyGaveEachNewPlayer()
+        {
+            var codes = new string[2];
+            for (int i = 0; i < 2; i++)
+                using (var session = new LobbySession())
+                {
+                    var settings = Place<PanelSettingsController>(setup: s =>
+                    {
+                        s.facebook = s.youtube = s.twitter = new PanelSettingsController.ButtonData();
+                        s.credits = s.support = s.privacy = new PanelSettingsController.LinkButtonData();
+                    });
+                    codes[i] = settings.LabelUserId.text;
+                    Assert.Equal(session.Lobby.Profile(session.Profile.device_id).pub.usercode, codes[i]);
+                    Assert.NotEqual(0, int.Parse(codes[i]));
+                }
+            Assert.NotEqual(codes[0], codes[1]);
+        }
+
+        // Job 25: the flag picker lists the content's flags; tapping one makes it the player's flag,
+        // marks its card and saves the profile to the lobby.
+        [Fact]
+        public void TheFlagPickerListsTheFlagsAndTheOneTappedIsSaved()
+        {
+            using (var session = new LobbySession())
+            {
+                var card = Prefab("FlagCard", typeof(UIWidget), typeof(UIDragScrollView), typeof(SetFlag));
+                Place("flag_icon", card.transform, 0, null, typeof(UISprite));
+                Place("Region_Label", card.transform, 0, null, typeof(UILabel));
+                Blank("Current Flag", card.transform);
+                var profileScreen = Place<UserProfileController>(depth: -1);
+                var picker = Place<FillFlags>(depth: -1, setup: f => { f.flagButtonPrefab = card; f.userProfileController = profileScreen; f.gameObject.AddComponent<UIGrid>(); });
+                var cards = picker.GetComponentsInChildren<SetFlag>(true);
+                Assert.Equal(Content.CountryFlags.Keys.OrderBy(id => id), cards.Select(c => c.id).OrderBy(id => id));
+                var spain = cards.Single(c => c.id == "ES");
+                Assert.Equal("Spain", spain.GetComponentInChildren<UILabel>().text);
+
+                UICamera.Notify(spain.gameObject, "OnClick", null);
+
+                Assert.Equal("ES", session.Profile.pub.flag);
+                Assert.True(spain.flagMarker.activeSelf);
+                Assert.True(LobbySession.RunUntil(() => session.Lobby.Profile(session.Profile.device_id).pub.flag == "ES", 400));
+            }
+        }
+
         // Job 41: the settings' FAQ button opens the help desk's FAQ; while it is open, a pause
         // leaves the session as it is.
         [Fact]
