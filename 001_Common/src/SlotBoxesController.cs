@@ -98,7 +98,7 @@ public class SlotBoxesController : MonoBehaviour
 
     /// <summary>
     /// Works on a copy, so local changes do not touch the profile data until the server confirms
-    /// them.
+    /// them; only a started countdown is set on the profile too (StartOpeningBox).
     /// </summary>
     private void Initialize()
     {

@@ -441,9 +441,7 @@ public class TrackingClient : MonoBehaviour
         // Awake has run.
         if(instance.isTrackingStarted)
         {
-            // When sent directly, only the first parameter map goes out. The unity_parameters map
-            // is used only when a queued event is replayed.
-            Tracking.trackCustomEvent(eventType, parameters);
+            Tracking.trackCustomEvent(eventType, parameters, unity_parameters);
         }
         else
         {

@@ -1,6 +1,5 @@
-// Stand-in for GooglePlayGames.PlayGamesPlatform (Google Play Games plugin for Unity): the platform's game services sign-in; no one signs in unless a test does (TestPlayerId), so a sign-in answers cancelled, on a later frame as the platform answers; a signed-in player's achievements screen opens and the progress reported is kept.
+// Stand-in for GooglePlayGames.PlayGamesPlatform (Google Play Games plugin for Unity): the platform's game services sign-in; no one signs in unless a test does (TestPlayerId), so a sign-in answers cancelled, on a later frame as the platform answers; the achievements screen and reported progress show nothing.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace GooglePlayGames
@@ -13,12 +12,6 @@ namespace GooglePlayGames
 
         /// <summary>A test's sign-in: the next sign-in answers signed in as this player (null: nobody signs in).</summary>
         public static string TestPlayerId;
-
-        /// <summary>The progress reported for each achievement id, in percent.</summary>
-        public readonly Dictionary<string, double> Progress = new Dictionary<string, double>();
-
-        /// <summary>True once the achievements screen has been asked for.</summary>
-        public bool AchievementsUIShown { get; private set; }
 
         private string playerId;
 
@@ -38,12 +31,10 @@ namespace GooglePlayGames
 
         public void ShowAchievementsUI()
         {
-            AchievementsUIShown = IsAuthenticated();
         }
 
         public void ReportProgress(string achievementId, double progress, Action<bool> callback)
         {
-            if (IsAuthenticated()) Progress[achievementId] = progress;
             if (callback != null) callback(IsAuthenticated());
         }
 
@@ -52,8 +43,6 @@ namespace GooglePlayGames
         {
             TestPlayerId = null;
             Instance.playerId = null;
-            Instance.AchievementsUIShown = false;
-            Instance.Progress.Clear();
         }
     }
 }

@@ -66,8 +66,8 @@ namespace Lobby
             addressListener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             AddressPort = ((IPEndPoint)addressListener.LocalEndpoint).Port;
-            new Thread(() => AcceptLoop(listener, Serve)) { IsBackground = true, Name = "Lobby" }.Start();
-            new Thread(() => AcceptLoop(addressListener, ServeAddress)) { IsBackground = true, Name = "Lobby address" }.Start();
+            new Thread(() => AcceptLoop(listener, () => stopped, Track, Serve)) { IsBackground = true, Name = "Lobby" }.Start();
+            new Thread(() => AcceptLoop(addressListener, () => stopped, Track, ServeAddress)) { IsBackground = true, Name = "Lobby address" }.Start();
             Spectator.Start();
         }
 
@@ -100,20 +100,35 @@ namespace Lobby
             throw new DirectoryNotFoundException("No Content folder above " + AppContext.BaseDirectory);
         }
 
-        private void AcceptLoop(TcpListener from, Action<TcpClient> serve)
+        /// <summary>
+        /// Accepts connections until the listener or the server stops, serving each on a thread of its own
+        /// (named after the accepting thread); track is told of each connection as it opens (true) and once
+        /// it has been served (false), before it is closed.
+        /// </summary>
+        internal static void AcceptLoop(TcpListener from, Func<bool> stopped, Action<TcpClient, bool> track, Action<TcpClient> serve)
         {
-            while (!stopped)
+            string name = Thread.CurrentThread.Name + " client";
+            while (!stopped())
             {
                 TcpClient client;
                 try { client = from.AcceptTcpClient(); }
                 catch (Exception) { return; }
-                lock (connections) connections.Add(client);
+                track(client, true);
                 new Thread(() =>
                 {
                     try { serve(client); }
                     catch (Exception) { } // the connection was closed
-                    finally { lock (connections) connections.Remove(client); client.Close(); }
-                }) { IsBackground = true, Name = "Lobby client" }.Start();
+                    finally { track(client, false); client.Close(); }
+                }) { IsBackground = true, Name = name }.Start();
+            }
+        }
+
+        private void Track(TcpClient client, bool open)
+        {
+            lock (connections)
+            {
+                if (open) connections.Add(client);
+                else connections.Remove(client);
             }
         }
 

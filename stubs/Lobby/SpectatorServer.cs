@@ -16,11 +16,11 @@ using ServiceMessages;
 
 namespace Lobby
 {
-    public class SpectatorServer : IDisposable
+    public class SpectatorServer
     {
         private TcpListener listener;
         // Each open connection and the player it watches (null until its "Spectator.ViewUser").
-        private readonly Dictionary<NetworkStream, string> watchers = new Dictionary<NetworkStream, string>();
+        private readonly Dictionary<TcpClient, string> watchers = new Dictionary<TcpClient, string>();
         private readonly List<string> viewed = new List<string>();
         private volatile bool stopped;
 
@@ -36,7 +36,7 @@ namespace Lobby
             listener = new TcpListener(IPAddress.Loopback, Port);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            new Thread(AcceptLoop) { IsBackground = true, Name = "Spectator" }.Start();
+            new Thread(() => LobbyServer.AcceptLoop(listener, () => stopped, Track, Serve)) { IsBackground = true, Name = "Spectator" }.Start();
         }
 
         /// <summary>Stops listening and closes every open connection.</summary>
@@ -47,14 +47,9 @@ namespace Lobby
             listener.Stop();
             lock (watchers)
             {
-                foreach (var stream in watchers.Keys) stream.Close();
+                foreach (var client in watchers.Keys) client.Close();
                 watchers.Clear();
             }
-        }
-
-        public void Dispose()
-        {
-            Stop();
         }
 
         /// <summary>
@@ -71,34 +66,26 @@ namespace Lobby
             {
                 foreach (var watcher in watchers.Where(w => w.Value == userId))
                 {
-                    try { LobbyServer.WriteFrame(watcher.Key, payload); sent++; }
-                    catch (IOException) { } // the watcher left
+                    try { LobbyServer.WriteFrame(watcher.Key.GetStream(), payload); sent++; }
+                    catch (Exception) { } // the watcher left
                 }
             }
             return sent;
         }
 
-        private void AcceptLoop()
+        private void Track(TcpClient client, bool open)
         {
-            while (!stopped)
+            lock (watchers)
             {
-                TcpClient client;
-                try { client = listener.AcceptTcpClient(); }
-                catch (Exception) { return; }
-                var stream = client.GetStream();
-                lock (watchers) watchers[stream] = null;
-                new Thread(() =>
-                {
-                    try { Serve(stream); }
-                    catch (Exception) { } // the connection was closed
-                    finally { lock (watchers) watchers.Remove(stream); client.Close(); }
-                }) { IsBackground = true, Name = "Spectator client" }.Start();
+                if (open) watchers[client] = null;
+                else watchers.Remove(client);
             }
         }
 
         // Reads the watcher's requests: "Spectator.ViewUser" names the player it watches; nothing else is asked of it.
-        private void Serve(NetworkStream stream)
+        private void Serve(TcpClient client)
         {
+            var stream = client.GetStream();
             byte[] payload;
             while (!stopped && (payload = LobbyServer.ReadFrame(stream)) != null)
             {
@@ -107,7 +94,7 @@ namespace Lobby
                 if (message.Type == Model.Spectator.VIEW_USER)
                     lock (watchers)
                     {
-                        watchers[stream] = message.GetString(0);
+                        watchers[client] = message.GetString(0);
                         viewed.Add(message.GetString(0));
                     }
             }

@@ -108,7 +108,8 @@ namespace Game.Tests
 
         // A loaded profile starts the crash reporter under the player's id and a tracking session:
         // the analytics SDKs the content turns on start under the player's id and each receives the
-        // session start; the country look-up goes to the host's stand-in, never outside.
+        // session start, and later events such as a button's click; the country look-up goes to the
+        // host's stand-in, never outside.
         [Fact]
         public void ALoadedProfileStartsCrashReportingAndTheSessionStartReachesEachAnalyticsSdk()
         {
@@ -133,6 +134,15 @@ namespace Game.Tests
                 var unity = UnityEngine.Analytics.Analytics.Events.Single(e => e.Key == "start_session");
                 Assert.Equal(session.Profile.gems.ToString(), unity.Value["currency_gems"]);
                 Assert.Equal("android", unity.Value["om_platform"]);
+
+                // A tracked button tapped once tracking has started reaches Unity Analytics too.
+                Place<PanelHeaderManager>("PanelHeader", depth: -1);
+                Place<MenuButtonController>("Button Clan", b => b.panel = Blank("panel - clan"), -1);
+                PanelHeaderManager.instance.openClanPanel();
+                Place<TrackingClick>("button - clan shop", b => b.actionId = "clan_shop", -1).SendMessage("OnClick");
+                var click = UnityEngine.Analytics.Analytics.Events.Single(e => e.Key == "click_on");
+                Assert.Equal("clan_shop", click.Value["action_id"]);
+                Assert.Equal("panel - clan", click.Value["current_screen"]);
             }
         }
 

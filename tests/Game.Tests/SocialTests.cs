@@ -80,6 +80,33 @@ namespace Game.Tests
             }
         }
 
+        // The friends panel as its scene holds it, its rows copied from one row prefab, and the
+        // friends screen's controller that shows it.
+        static PanelFriendsManager FriendsPanel()
+        {
+            var friends = Place<PanelFriendsManager>(depth: 0, setup: p =>
+            {
+                p.rowPrefab = Prefab("row", typeof(FriendSlot), typeof(UIDragScrollView));
+                p.grid_request = Blank<UIGrid>().gameObject;
+                p.grid_friends = Blank<UIGrid>().gameObject;
+                p.grid_blocked = Blank<UIGrid>().gameObject;
+                p.scrollView = Blank<UIScrollView>();
+                p.table = Blank<UITable>();
+                p.buttonGiftRequest = Blank<UIButton>();
+                p.iconGiftRequest = Blank<UISprite>();
+                p.labelGiftRequest = Blank<UILabel>();
+                p.labelGiftTimer = Blank<UILabel>();
+                p.panelGiftsCollect = Place<PanelGiftsReceived>(depth: -1, setup: g => g.grid = Blank<UIGrid>()).gameObject;
+            });
+            Place<FriendsController>(depth: -1, setup: c =>
+            {
+                c.panelFriends = friends.gameObject;
+                c.panelSearch = Blank(); c.panelHelp = Blank();
+                c.friendsBtn = Blank<UIToggle>(); c.searchBtn = Blank<UIToggle>();
+            });
+            return friends;
+        }
+
         [Fact]
         public void AGiftRequestSendsTheTokenAndSetsThePlayersGiftRecord()
         {
@@ -89,31 +116,7 @@ namespace Game.Tests
                 Assert.NotNull(session.Request("FriendsList"));
                 EmptyFriendLists();
 
-                var friends = Place<PanelFriendsManager>(depth: -1, setup: p =>
-                {
-                    p.grid_request = Blank<UIGrid>().gameObject;
-                    p.grid_friends = Blank<UIGrid>().gameObject;
-                    p.grid_blocked = Blank<UIGrid>().gameObject;
-                    p.request_label = Blank(); p.friends_label = Blank(); p.blocked_label = Blank();
-                    p.rowPrefab = Blank("row");
-                    p.scrollView = Blank<UIScrollView>();
-                    p.table = Blank<UITable>();
-                    p.panelFriends = Blank(); p.panelLoading = Blank(); p.panelConfirmation = Blank(); p.slotLoadMore = Blank();
-                    p.labelRequestAccepted = Blank(); p.labelFriendRemoved = Blank(); p.labelFriendBlocked = Blank();
-                    p.labelFriendUnblocked = Blank(); p.labelGiftSent = Blank();
-                    p.buttonGiftRequest = Blank<UIButton>();
-                    p.iconGiftRequest = Blank<UISprite>();
-                    p.labelGiftRequest = Blank<UILabel>();
-                    p.labelGiftTimer = Blank<UILabel>();
-                    p.panelGiftsRequest = Blank();
-                    p.panelGiftsCollect = Place<PanelGiftsReceived>(depth: -1, setup: g => g.grid = Blank<UIGrid>()).gameObject;
-                });
-                Place<FriendsController>(depth: -1, setup: c =>
-                {
-                    c.panelFriends = friends.gameObject;
-                    c.panelSearch = Blank(); c.panelHelp = Blank();
-                    c.friendsBtn = Blank<UIToggle>(); c.searchBtn = Blank<UIToggle>();
-                });
+                var friends = FriendsPanel();
                 Assert.NotNull(session.Request("GiftsStatus"));
                 Answer(Message.Build("GiftsStatusAnswer", new GiftStatus { user_id = session.Profile.pub.id }));
 
@@ -140,26 +143,7 @@ namespace Game.Tests
                 Answer(Message.Build("FriendsListRequestsAnswer", new FriendProfileList { profiles = { new FriendProfile { id = "player-1" }, new FriendProfile { id = "player-2" } } }));
                 Answer(Message.Build("FriendsListBlockedAnswer", new FriendProfileList()));
 
-                var friends = Place<PanelFriendsManager>(depth: 0, setup: p =>
-                {
-                    p.rowPrefab = Prefab("row", typeof(FriendSlot), typeof(UIDragScrollView));
-                    p.grid_request = Blank<UIGrid>().gameObject;
-                    p.grid_friends = Blank<UIGrid>().gameObject;
-                    p.grid_blocked = Blank<UIGrid>().gameObject;
-                    p.scrollView = Blank<UIScrollView>();
-                    p.table = Blank<UITable>();
-                    p.buttonGiftRequest = Blank<UIButton>();
-                    p.iconGiftRequest = Blank<UISprite>();
-                    p.labelGiftRequest = Blank<UILabel>();
-                    p.labelGiftTimer = Blank<UILabel>();
-                    p.panelGiftsCollect = Place<PanelGiftsReceived>(depth: -1, setup: g => g.grid = Blank<UIGrid>()).gameObject;
-                });
-                Place<FriendsController>(depth: -1, setup: c =>
-                {
-                    c.panelFriends = friends.gameObject;
-                    c.panelSearch = Blank(); c.panelHelp = Blank();
-                    c.friendsBtn = Blank<UIToggle>(); c.searchBtn = Blank<UIToggle>();
-                });
+                var friends = FriendsPanel();
                 Assert.NotNull(session.Request("FriendsListProfiles"));
                 var profiles = Message.Create("FriendsListProfiles");
                 new PublicProfileList { profiles = { new PublicProfile { id = "player-1", username = "One" }, new PublicProfile { id = "player-2", username = "Two" } } }.Serialize(profiles);
