@@ -115,10 +115,9 @@ namespace Player
                 EngineLoop.RegisterPrefab("Bonuses/" + unit.prefab, typeof(ModelConnection));
             }
             // The bars a view's CharacterUI hangs beside the UI camera: a sprite with its slider.
-            foreach (var bar in new[] { "HealthBar", "ShieldBar", "PowerUpBar" })
+            foreach (var (bar, type) in new[] { ("HealthBar", typeof(HealthBar)), ("ShieldBar", typeof(ShieldBar)), ("PowerUpBar", typeof(PowerBar)) })
                 foreach (var suffix in new[] { "", "_small" })
                 {
-                    var type = bar == "HealthBar" ? typeof(HealthBar) : bar == "ShieldBar" ? typeof(ShieldBar) : typeof(PowerBar);
                     var prefab = Prefab("Characters_UIs/" + bar + suffix, typeof(UISprite));
                     if (!prefab.GetComponent(type))
                     {
