@@ -403,8 +403,8 @@ public class AnimBridge : MonoBehaviour
     }
 
     /// <summary>
-    /// Walks the whole hierarchy depth first; two children with the same listed name make
-    /// Dictionary.Add throw.
+    /// Walks the whole hierarchy depth first; when two children share a listed name, both are
+    /// disabled and the map keeps the last one found.
     /// </summary>
     void DisableChildrenByName(Transform transform)
     {
@@ -415,7 +415,7 @@ public class AnimBridge : MonoBehaviour
             {
                 // Kept by name because FindDeepChild may not find inactive objects; FindGameObject
                 // falls back to this map.
-                disabledObjects.Add(t.name, t.gameObject);
+                disabledObjects[t.name] = t.gameObject;
                 t.gameObject.SetActive(false);
             }
             DisableChildrenByName(t);
