@@ -77,7 +77,7 @@ public class AnimXPManager : MonoBehaviour
         Debug.Log("init addxp con : " + delta);
 		
 		int new_points = current_points + delta;
-		int nextLevel_points = 0;
+		int nextLevel_points = -1;
 		// A gain that crosses the level cap is split; with 240 of 250 points and a gain of 30, 10
 		// are animated now and 20 are carried into the next level.
 		if(new_points >= current_level_max_points)
@@ -103,7 +103,7 @@ public class AnimXPManager : MonoBehaviour
         {
             // Only one level-up is handled per call; the carried points go up to the next cap
             // without checking it again.
-            if (nextLevel_points != 0)
+            if (nextLevel_points >= 0)
             {
                 current_level++;
                 calculateMaxPoints(current_level, current_level - 1);
@@ -114,7 +114,7 @@ public class AnimXPManager : MonoBehaviour
 
                 bar_fill.fillAmount = 0;
                 bar_fill_white.fillAmount = 0;
-                StartCoroutine(animAddingXP(q, nextLevel_points, 0));
+                StartCoroutine(animAddingXP(nextLevel_points > 0 ? q : 0, nextLevel_points, -1));
             }
             else
             {
