@@ -776,9 +776,9 @@ public class CameraController : MonoBehaviour {
         //if reached one of the limits
         if (zoomInLimitReached || zoomOutLimitReached)
         {
-            float distance = (zoomInLimitReached) ? (minZoom - currentZoom) : (maxZoom - currentZoom);
+            float distance = (zoomInLimitReached) ? (minZoom - currentZoom) : (currentZoom - maxZoom);
             // The overshoot is normalized by the allowed hard margin. Example: maxZoom 2,
-            // zoomHardLimitOut 0.01, currentZoom 2.02 gives -0.02 / 0.01 = -2.
+            // zoomHardLimitOut 0.01, currentZoom 2.02 gives 0.02 / 0.01 = 2.
             float normalizedDistance = distance / ((zoomOutLimitReached) ? zoomHardLimitOut : zoomHardLimitIn);
 
             //hard limit - we do not allow going further in that direction than you already have
