@@ -22,8 +22,8 @@ public class CampaignHeroLocation : MonoBehaviour {
 		while( !PlayerProfile.Instance || PlayerProfile.Instance.data == null )
 			yield return null;
 
-		// Mission 0 goes to the heroName branch even though the field comment calls it valid.
-		if( mission > 0 ) {
+		// Mission 0 and above use campaign content; negative missions use heroName.
+		if( mission >= 0 ) {
 
 			var campaignProgress = PlayerProfile.Instance.data.campaignBattles;
 			if( !hero ) {
