@@ -78,7 +78,12 @@ public class CampaignSlotDot : MonoBehaviour {
 
 		currentStatus = Model.Campaign.Status.Fight;
 
-		activateStatus( currentStatus );
+		if( !checkRewardHero( currentStatus ) ) {
+			activateStatus( currentStatus );
+		} else {
+			StopAllCoroutines();
+			unlock_tooltip.SetActive( false );
+		}
 	}
 
 	public void Click() {
