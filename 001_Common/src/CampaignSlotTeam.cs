@@ -182,6 +182,8 @@ public class CampaignSlotTeam : MonoBehaviour {
 					CurrentServerTime.Instance.now())) {
 				StartCoroutine (initTweensShow());
 				Fight ();
+			} else {
+				currentStatus = Model.Campaign.Status.Hidden;
 			}
 			break;
 		}
