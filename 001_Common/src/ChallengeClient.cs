@@ -382,6 +382,7 @@ public class ChallengeClient : MonoBehaviour
 	{
 		// Challenge state is cleared before leaving for the match.
 		resetChallenge();
+		IsBroadcastChallenge = false;
 		GameManager.NextGameMode = Common.EGameMode.Challenge;
 		
 		PhotonGameClient.AltMasterAddress = serverUrl;
