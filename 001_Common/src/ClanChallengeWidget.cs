@@ -350,6 +350,10 @@ public class ClanChallengeWidget : MonoBehaviour
 
         var player = PlayerProfile.Instance.data;
         var quest = clan.clanQuest;
+        if (quest == null)
+        {
+            return;
+        }
 
         // Only players who joined the clan before the quest started may fight.
         questAvailable = questStarted && (PlayerProfile.Instance.data.clanJoinDate < quest.started);
@@ -685,6 +689,18 @@ public class ClanChallengeWidget : MonoBehaviour
                     }
 
                     Debug.LogWarning("StartClanQuest: Server replied with error: " + code);
+
+                    if (isPayToFight)
+                    {
+                        isPayToFight = false;
+                        if (isEnabled)
+                        {
+                            // OnEnable may have started a loop while the request was pending.
+                            if (updateCoroutine != null)
+                                StopCoroutine(updateCoroutine);
+                            updateCoroutine = StartCoroutine(UpdateTime());
+                        }
+                    }
                 }
             }
             else
