@@ -28,6 +28,7 @@ public class ClanChatManager : MonoBehaviour
     /// </summary>
     private Queue<ChatMessage> msgQueue = new Queue<ChatMessage>();
     private bool locked = false;
+    private bool replaceOnPush = false;
 
     [Comment("Put a delay to prevent a flood of chat read messages")]
     public float markAsReadDelay = 1f;
@@ -83,6 +84,8 @@ public class ClanChatManager : MonoBehaviour
                 {
                     ChatLog log = new ChatLog();
                     log.ParseFromMessage(m);
+                    msgQueue.Clear();
+                    replaceOnPush = true;
                     foreach (ChatMessage msg in log.msgs)
                         msgQueue.Enqueue(msg);
                 }
@@ -133,8 +136,9 @@ public class ClanChatManager : MonoBehaviour
 
     void PushQueue()
     {
-        if (Messages == null)
+        if (Messages == null || replaceOnPush)
             Messages = new ChatLog();
+        replaceOnPush = false;
 
         // Per-message update events are suppressed here and a single CHAT_UPDATE is sent after the
         // loop.
