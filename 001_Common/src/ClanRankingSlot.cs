@@ -100,8 +100,9 @@ public class ClanRankingSlot : MonoBehaviour
                     if (button)
                     {
                         button.isEnabled = true;
-                        // Listeners are added with EventDelegate.Add and Clear does not remove
-                        // them, so a reused slot may keep handlers from earlier bindings.
+                        // A reused slot may still hold GoToProfile from an earlier binding, so it
+                        // is removed before this one is added.
+                        EventDelegate.Remove(button.onClick, GoToProfile);
                         EventDelegate.Add(button.onClick, mainController.GoToPlayerRanks);  
                     }
                     break;
@@ -117,6 +118,8 @@ public class ClanRankingSlot : MonoBehaviour
             {
                 button.isEnabled = true;
                 // Other clans link to their clan profile through GoToProfile.
+                if (mainController != null)
+                    EventDelegate.Remove(button.onClick, mainController.GoToPlayerRanks);
                 EventDelegate.Add(button.onClick, GoToProfile);  
             }
         }
