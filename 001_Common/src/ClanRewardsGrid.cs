@@ -78,9 +78,10 @@ public class ClanRewardsGrid : MonoBehaviour
 
         foreach (var coin in origin)
         {
-            // If no balance slot has the same name, dest is null and the next call to
-            // dest.gameObject throws.
+            // If no balance slot has the same name, dest is null and the coin is skipped.
             var dest = destine.Where(u => u.gameObject.name == coin.gameObject.name).FirstOrDefault();
+            if (dest == null)
+                continue;
             coin.FindChild("Collectable_Item").GetComponent<CollectableItem>().init(GetWorldPosition.Objects.Custom, CollectableItem.Type.None, string.Empty, string.Empty);
             coin.FindChild("Collectable_Item").GetComponent<CollectableItem>().SetDestination(dest.gameObject);
             coin.FindChild("Collectable_Item").GetComponent<CollectableItem>().SetCustomMsg(MessengerEventsEnum.CLAN_COINS_UPDATE);
