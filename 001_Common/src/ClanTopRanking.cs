@@ -226,6 +226,9 @@ public class ClanTopRanking : MonoBehaviour
 		
 		if (fakePlayerRanking)
 			Destroy(fakePlayerRanking.gameObject);
+
+		ClientSession.instance.OnMessage -= OnPlayerRanking;
+		ClientSession.instance.OnMessage -= OnRankingPage;
 	}
 
 	/// <summary>
@@ -371,6 +374,7 @@ public class ClanTopRanking : MonoBehaviour
 		// The handler unsubscribes itself once a "ClanRankList" reply arrives, so each request
 		// subscribes it again.
 		ClientSession.instance.Send("ClanRankList", requestedFrom, requestedTo);
+		ClientSession.instance.OnMessage -= OnRankingPage;
 		ClientSession.instance.OnMessage += OnRankingPage;
 	}
 	
@@ -680,6 +684,7 @@ public class ClanTopRanking : MonoBehaviour
 		
 		if (sendRequest)
 		{	ClientSession.instance.Send("ClanRankList", requestedFrom, requestedTo);
+			ClientSession.instance.OnMessage -= OnRankingPage;
 			ClientSession.instance.OnMessage += OnRankingPage;
 			
 			VoidPage.Create(this, grid.gameObject, slotPrefab, requestedFrom, requestedTo);
