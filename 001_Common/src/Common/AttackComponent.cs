@@ -344,13 +344,13 @@ namespace Common
         {
             UnitStats stats = gameObject.Stats;
             UnitStats originalStats = gameObject.StatsComponent.Original;
-            var targets = FindAreaEnemies(center).OrderBy(o => Math.Abs(o.posx - gameObject.posx));
+            var targets = FindAreaEnemies(center).OrderBy(o => Math.Abs(o.posx - gameObject.posx)).ToList();
             // Damage is truncated to an integer before the percentages are applied.
             int dmgFirstTarget = (int)(originalStats.attack_rate * stats.dps);
             int magicDmgFirstTarget = (int)(originalStats.attack_rate * stats.magic_dps);
 
-            // targets is a deferred query and is re-evaluated by Count and ElementAt on each pass,
-            // which costs quadratic time in the number of targets.
+            // targets is taken once as a list, so units that die during the loop do not shift the
+            // indices of the others.
             for (int i = 0; i < targets.Count(); i++)
             {
                 float dmgCurrentTarget = i == 0 ? dmgFirstTarget * (stats.areaAttack.first / 100.0f) : dmgFirstTarget * (stats.areaAttack.others / 100.0f);
