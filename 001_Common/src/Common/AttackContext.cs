@@ -135,10 +135,9 @@ namespace Common
             enemy = state.enemyId >= 0 ? world.GetObjectById(state.enemyId) : null;
             this.simulation = world;
             this.hitParams = state.hitParams;
-            this.element = attacker != null ? attacker.Stats.element : default(Element);
+            this.element = state.element;
             this.currentRound = state.currentRound;
-            // Parameters and the saved element are not restored. The element is recomputed from
-            // the attacker, and if the attacker is missing it falls back to the default.
+            // Parameters are not restored. The element is taken from the saved state.
             this.parameters = new List<string>();
         }
 
