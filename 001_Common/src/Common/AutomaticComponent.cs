@@ -228,8 +228,8 @@ namespace Common
                 }
             }
 
-            // This is gated on influence, but it looks up projectile_influence.
-            if (automatic.influence != null && trigger.Contains(PROJ_TARGET_DAMAGE))
+            // This is gated on projectile_influence, which it looks up.
+            if (automatic.projectile_influence != null && trigger.Contains(PROJ_TARGET_DAMAGE))
             {
                 if (projTargetCondition == null)
                 {
@@ -253,7 +253,7 @@ namespace Common
                 }
             }
 
-            if (automatic.influence != null && trigger.Contains(BEST_PROJ_TARGET_DAMAGE))
+            if (automatic.projectile_influence != null && trigger.Contains(BEST_PROJ_TARGET_DAMAGE))
             {
                 if (bestProjTarget == null)
                 {
