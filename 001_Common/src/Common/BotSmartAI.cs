@@ -331,7 +331,7 @@ namespace Common
 				return 0;
 			}
 			//Do not activate a powerup, if there is no mana left
-			if (summary.allyInvoker.ManaComponent.Mana < 1) {
+			if (summary.allyInvoker == null || summary.allyInvoker.ManaComponent.Mana < 1) {
 				return 0;
 			}
 
