@@ -205,10 +205,10 @@ namespace Common
 
 		private bool IsHarmful(StatModifier mod)
 		{
-			// For attack_speed a negative sum or factor counts as harmful; for every other field
-			// the test is inverted and a non-negative modifier counts as harmful.
+			// For every field but attack_speed a negative sum or factor counts as harmful; for
+			// attack_speed the test is inverted and a non-negative modifier counts as harmful.
 			bool baddy = mod.sum < 0 || mod.factor < 0;
-			return mod.field == "attack_speed" ? baddy : !baddy;
+			return mod.field == "attack_speed" ? !baddy : baddy;
 		}
 
 		private bool IsHarmful(AttackContext context)
@@ -795,7 +795,7 @@ namespace Common
 			shoveState.time -= deltaTime;
 			if (shoveState.time < 0)
 			{
-				deltaTime = -shoveState.time;
+				deltaTime += shoveState.time;
 			}
 			float posx = gameObject.posx + shoveState.speed * deltaTime;
 			GameUtils.ClampToBounds(simulation.globals, ref posx, gameObject.Stats, colFactor);
