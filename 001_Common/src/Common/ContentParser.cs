@@ -696,7 +696,7 @@ namespace Common
 					{
 						// A "level" parameter can override the level given to the units the power
 						// spawns or refers to. Those units are then levelled recursively.
-						level = Parameter.ParseInt( p.parameters, "level", level );
+						level = Parameter.ParseInt( p.parameters, "level", pl.level );
 						foreach ( var u in p.unitParameter )
 						{
 							var unit = new Unit();
