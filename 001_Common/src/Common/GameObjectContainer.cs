@@ -260,6 +260,9 @@ namespace Common
                 var affected = InfluenceHelper.Affected(trap.simulation, trap.attacker, trap.team, trap.posx, trap.lane, trap.attackerSpeed, trap.influence, null, null);
                 GameUtils.DeployAttack(new AttackDeployContext(trap), affected, trap.depth, true);
                 trap.hits_left--;
+
+                if (trap.hits_left <= 0)
+                    return;
             }
 
             trap.cooldown = trap.hit_cooldown;
