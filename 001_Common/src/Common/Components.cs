@@ -770,7 +770,7 @@ namespace Common
 			// The shove is rounded to whole 1/25 s steps, at least one, and speed is rescaled to
 			// keep the same distance, e.g. 0.1s at speed 10 becomes 0.12s at about 8.33.
 			int timestepsNeeded = Math.Max (1, (int)Math.Round(Math.Abs(time) / TIMESTEP));
-			shoveState.shover = shover.gameObjectId;
+			shoveState.shover = shover != null ? shover.gameObjectId : -1;
 			shoveState.time = TIMESTEP * timestepsNeeded;
 			shoveState.speed = speed * (time / shoveState.time);
 			state = State.Shoved;

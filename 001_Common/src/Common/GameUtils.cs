@@ -160,7 +160,7 @@ namespace Common
             // speed 10 gives time 0.5 with speed flipped to -10.
             if (context.hitParams.shove_to_distance)
             {
-              int attackFrom = GameUtils.SpeedFactor(context.attacker);
+              int attackFrom = context.attacker == null ? -GameUtils.SpeedFactor(context.enemy) : GameUtils.SpeedFactor(context.attacker);
               float src = context.attacker == null ? context.enemy.posx : context.attacker.posx;
               float target = src + (context.hitParams.shove_amount * attackFrom);
               float distance = target - context.enemy.posx;
@@ -173,7 +173,7 @@ namespace Common
             }
             else
             {
-              shoveSpeed *= GameUtils.SpeedFactor(context.attacker);
+              shoveSpeed *= context.attacker == null ? -GameUtils.SpeedFactor(context.enemy) : GameUtils.SpeedFactor(context.attacker);
               shoveTime = context.hitParams.shove_amount;
             }
 
