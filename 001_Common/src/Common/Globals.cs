@@ -42,9 +42,9 @@ namespace Common
 
     internal bool Has(string parameter)
     {
-      // rows is only set by the GameStartInfo constructor; after the empty constructor this
-      // throws.
-      return rows.ContainsKey(parameter);
+      // rows is only set by the GameStartInfo constructor; after the empty constructor no
+      // name is known.
+      return rows != null && rows.ContainsKey(parameter);
     }
   }
 }
