@@ -282,9 +282,9 @@ namespace Common {
     }
     
     public void Add (string key, float value) {
-      // The float is formatted with the current culture, so a decimal comma may be written that
-      // the invariant parsers cannot read back.
-      parameters.Add (String.Format ("{0}:{1}", key, value));
+      // The float is formatted with the invariant culture, so the invariant parsers can read it
+      // back.
+      parameters.Add (String.Format (CultureInfo.InvariantCulture, "{0}:{1}", key, value));
     }
     
     public bool Contains (string name) {
