@@ -76,9 +76,9 @@ namespace Common
             var automaticChain = unitDescription.automatic.GetChain(p => p.chainPower);
 
             powerDepth = activeChain.Count();
-            // Union drops duplicate entries, so a power object that appears in both chains gets
-            // only one flag. That would shift the automatic offset.
-            halting = activeChain.Union(automaticChain).Select(p => p == null || Parameter.ParseBool(p.parameters, "halt", true)).ToArray();
+            // Concat keeps every entry, so a power object that appears in both chains gets one
+            // flag per chain and the automatic offset stays at powerDepth.
+            halting = activeChain.Concat(automaticChain).Select(p => p == null || Parameter.ParseBool(p.parameters, "halt", true)).ToArray();
             this.playerId = playerId;
         }
 
@@ -179,10 +179,13 @@ namespace Common
                     if (noReturnFrame < 0 || simulation.GetFrame() < noReturnFrame)
                     {
                         var power = GetPowerup(currentPowerup, depth);
-                        // This refund does not check the power type, so an automatic power's cost
-                        // is credited here too. It also assumes the invoker was found.
-                        invoker.ManaComponent.IncreaseMana(power.cost);
-                        nextCooldownFrame = 0;
+                        // Only an active power drained mana and set the cooldown, so only it is
+                        // refunded. The invoker may be missing.
+                        if (currentPowerup == PowerType.Active)
+                        {
+                            if (invoker != null) invoker.ManaComponent.IncreaseMana(power.cost);
+                            nextCooldownFrame = 0;
+                        }
                     }
                     else
                     {
@@ -390,13 +393,13 @@ namespace Common
 
                 else
                 {
-                    // Mana is drained before targets are checked. If no target is found
-                    // afterwards, the method returns false without refunding.
-                    if (invokerMana != null) invokerMana.Drain(power.cost);
+                    // Mana is drained only once targets are found, so a failed activation costs
+                    // nothing.
                     var affected = GetAffected (power);
                     requireTarget = Parameter.ParseBool(power.parameters, "requireTarget");
                     if (!requireTarget || affected.Any())
                     {
+                        if (invokerMana != null) invokerMana.Drain(power.cost);
 
                         currentPowerup = powerupType;
                         depth = 0;
@@ -670,14 +673,21 @@ namespace Common
             nextCooldownFrame = s.powerupState.nextCooldownFrame;
             noReturnFrame = s.powerupState.noReturnFrame;
             mustDieAfterPowerup = s.powerupState.mustDieAfterPowerup;
-            // The list is taken over by reference from the message, not copied. GetState shares it
-            // the same way.
-            targets = s.powerupState.targets;
+            // The list is copied from the message, as GetState hands out a copy, so a kept
+            // snapshot never shares the live list.
+            targets = new List<int>(s.powerupState.targets);
             playerId = s.powerupState.playerId;
             repeatCount = s.powerupState.repeatCount;
             waitForShove = s.powerupState.waitForShoveEnd;
-            // repeat, repeatCooldown and requireTarget are not saved. They are set again only when
-            // SetupFirstRepeat or Charge next runs.
+            // repeat, repeatCooldown and requireTarget are not saved. They are read again from the
+            // current power here, and set again when SetupFirstRepeat or Charge next runs.
+            var restoredPower = GetPowerup(currentPowerup, depth);
+            if (restoredPower != null)
+            {
+                repeat = Parameter.ParseInt(restoredPower.parameters, "repeat", 0);
+                repeatCooldown = Parameter.ParseFloat(restoredPower.parameters, "repeat_cooldown", 0);
+                requireTarget = Parameter.ParseBool(restoredPower.parameters, "requireTarget");
+            }
             savedDestination.lane = s.powerupState.savedDestination.lane;
             savedDestination.posx = s.powerupState.savedDestination.posx;
         }
@@ -694,7 +704,7 @@ namespace Common
             s.powerupState.nextStateFrame = nextStateFrame;
             s.powerupState.noReturnFrame = noReturnFrame;
             s.powerupState.mustDieAfterPowerup = mustDieAfterPowerup;
-            s.powerupState.targets = targets;
+            s.powerupState.targets = targets != null ? new List<int>(targets) : null;
             s.powerupState.waitForShoveEnd = waitForShove;
             s.powerupState.savedDestination = new Messages.Destination ();
             s.powerupState.savedDestination.lane = savedDestination.lane;
@@ -779,9 +789,12 @@ namespace Common
                 else if (NeedsToCancelShoveWait(context, currentPower))
                 {
                     // A waiting projectile power that gets shoved or stunned loses its in-flight
-                    // projectiles, and its cost goes back to the invoker.
+                    // projectiles. A root active power's cost goes back to the invoker.
                     AbortProjectiles(currentPower);
-                    invoker.ManaComponent.IncreaseMana(currentPower.cost);
+                    if (currentPowerup == PowerType.Active && depth == 0)
+                    {
+                        if (invoker != null) invoker.ManaComponent.IncreaseMana(currentPower.cost);
+                    }
                 }
             }
         }
