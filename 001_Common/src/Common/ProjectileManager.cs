@@ -97,9 +97,11 @@ namespace Common
 
             if (projectile != null)
             {
-                // A reused live one is added to projectiles a second time; Update then handles it
-                // twice.
-                projectiles.Add(projectile);
+                // A reused live one is already in projectiles, so it is added only once.
+                if (!projectiles.Contains(projectile))
+                {
+                    projectiles.Add(projectile);
+                }
                 deadPool.Remove(projectile);
                 projectile.config = projectileConfig;
                 projectile.posx = projectileConfig.startPos;
