@@ -244,7 +244,7 @@ namespace Common
 			for (int i = 0; i < target.armies[target.currentArmy].heroes.Count; i+=1)
 			{
 				string name = target.armies[target.currentArmy].heroes[i];
-				Unit heroToMimic = origin.units.Where(u => u.name == origin.armies[origin.currentArmy].heroes[i]).First();
+				Unit heroToMimic = origin.units.Where(u => u.name == origin.armies[origin.currentArmy].heroes[i]).FirstOrDefault();
 				Unit heroToMimic2 = target.units.Where(u => u.name == name).First();
 
 				if (heroToMimic == null || heroToMimic2 == null)
@@ -532,7 +532,7 @@ namespace Common
 			Unit towerUnit = profile.totem_units.FirstOrDefault(u => u.name == totem.tower);
 			if (isBattleFair)
 			{
-				towerUnit = towerUnit.Copy();
+				towerUnit = towerUnit != null ? towerUnit.Copy() : new Unit { name = totem.tower, skin = result.tower.skin };
                 towerUnit.level = 10;
                 towerUnit.power_level = 10;
 			}
@@ -546,7 +546,7 @@ namespace Common
 			Unit minionUnit = profile.totem_units.FirstOrDefault(u => u.name == totem.minion);
 			if (isBattleFair)
 			{
-				minionUnit = minionUnit.Copy();
+				minionUnit = minionUnit != null ? minionUnit.Copy() : new Unit { name = totem.minion, skin = result.minion.skin };
 				minionUnit.level = 10;
 				minionUnit.power_level = 10;
 			}
