@@ -125,7 +125,7 @@ namespace Common
 		public override void SetState(GameObjectState state)
 		{
 			modifiers.Clear();
-			state.statsState.modifiers.ForEach(x => modifiers.Add(x));
+			state.statsState.modifiers.ForEach(x => modifiers.Add(x.Copy()));
 
 			// Stats are rebuilt from originalStats, so SetStats must have run before any state is
 			// loaded.
