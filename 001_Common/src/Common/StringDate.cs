@@ -46,9 +46,8 @@ namespace Common
 
         public static string String(DateTime dateTime)
         {
-            // No culture is passed here, so separators follow the current culture unlike the
-            // invariant parse.
-            return dateTime.ToString(Formats[0]);
+            // The invariant culture is passed here, so separators match the invariant parse.
+            return dateTime.ToString(Formats[0], CultureInfo.InvariantCulture);
         }
 
         public static DateTime DateTimeFromDBTimestamp(double timestamp)
