@@ -64,7 +64,7 @@ namespace Common
 			nextFrameSpawn[UnitType.Unit4] = s.summonerState.nextFrameSpawn[3];
 			tier = s.summonerState.tier;
 			modifiers.Clear();
-			s.summonerState.modifiers.ForEach(x => modifiers.Add(x));
+			s.summonerState.modifiers.ForEach(x => modifiers.Add(x.Copy()));
 		}
 
 		public void AddModifiers(IEnumerable<StatModifier> mods, string powerId = null)
