@@ -75,6 +75,8 @@ namespace Common
             powerDepth = config.powerDepth;
 
 
+            shouldDestroy = false;
+            affected.Clear();
             shoveToTarget = config.shoveToTarget;
             shoveTarget = config.shoveTarget;
             radius = config.radius;
@@ -255,7 +257,8 @@ namespace Common
 
             if (wave != null)
             {
-                waves.Add(wave);
+                if (!waves.Contains(wave))
+                    waves.Add(wave);
                 deadPool.Remove(wave);
                 wave.Init(waveConfig);
             }
