@@ -13,7 +13,7 @@ public class CostFinishLevelUp : MonoBehaviour {
 		UpdateValue();	
 	}
 
-	void OnDestroy () {
+	void OnDisable () {
 		Messenger.RemoveListener(MessengerEventsEnum.UNIT_UPGRADING, UpdateValue);
 	}
 
