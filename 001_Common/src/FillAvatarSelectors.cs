@@ -41,10 +41,10 @@ public class FillAvatarSelectors : MonoBehaviour
             GameObject card = null;
             var unit = Model.Unit.FindUnit(data.name, d, false);
 
-            // Cards are created only while the pool is smaller than the unit count. After that
+            // Cards are created only for units that have no pooled card yet. Otherwise
             // they are looked up by name, so each card's name must stay "avatarSelect_" plus the
             // unit name.
-            if (cardsPool.Count < d.units.Count)
+            if (!cardsPool.Exists(u => u.name == "avatarSelect_" + data.name))
             {
                 card = NGUITools.AddChild(gameObject, avatarButtonPrefab);
                 card.name = "avatarSelect_" + data.name;
