@@ -56,6 +56,7 @@ public class GachaBoxCollecting : MonoBehaviour {
             case GetWorldPosition.Objects.Gems: Messenger.Broadcast(MessengerEventsEnum.GEMS_COLLECTED); break;
         }
 
+        guaranteedToken = false;
         gameObject.SetActive(false);
     }
 
