@@ -1038,8 +1038,9 @@ public class GachaController : MonoBehaviour
 
     public void HeroUnlockViewNow ()
     {
+        var unlockedHero = heroUnlock;
         Advance ();
-        PanelHeaderManager.instance.HeroButtonClicked (heroUnlock, true, false);
+        PanelHeaderManager.instance.HeroButtonClicked (unlockedHero, true, false);
 
         panelNewHeroUnlocked.SetActive (false);
     }
