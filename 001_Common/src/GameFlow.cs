@@ -153,7 +153,10 @@ public class GameFlow : MonoBehaviour
         }
         else
         {
-            Tutorial.Instance.enabled = false;
+            if (Tutorial.Instance != null)
+            {
+                Tutorial.Instance.enabled = false;
+            }
         }
 
         // Resumes an unfinished battle only when no tutorial scene is loading and no other scene
