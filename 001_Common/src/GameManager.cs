@@ -170,6 +170,8 @@ public class GameManager : MonoBehaviour {
 
         Messenger<Parameters>.RemoveListener(MessengerEventsEnum.PAUSE_GAME, OnPauseGame);
         Messenger<Parameters>.RemoveListener(MessengerEventsEnum.RESUME_GAME, OnResumeGame);
+        Messenger.RemoveListener( MessengerEventsEnum.SHOW_BOSS_INFO_END, BossStartCinematic );
+        Messenger.RemoveListener( MessengerEventsEnum.CINEMATIC_SEQUENCE_END, CinematicSequenceEnd );
     }
 
     bool isPlayingAgainstBot;
@@ -645,6 +647,7 @@ public class GameManager : MonoBehaviour {
     }
 
     void BossStartCinematic () {
+        Messenger.RemoveListener( MessengerEventsEnum.SHOW_BOSS_INFO_END, BossStartCinematic );
 
         bool anyListener = MessengerInternal.AnyListener(MessengerEventsEnum.CINEMATIC_SEQUENCE_START);
 
