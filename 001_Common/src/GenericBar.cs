@@ -106,8 +106,9 @@ public class GenericBar : MonoBehaviour {
 		// Subtracting 0.01 means an exact multiple adds no divider at the end. For example, 1000
 		// with steps of 250 gives 3 dividers, and 1001 gives 4.
 		int totalBars = (int)((stat - 0.01f)/ divisionAmount); //keeps same count as v0.7.2, since we want 249 as a special divider case, not a 251
-		// With zero bars this divides by zero, but the positioning loop then runs no times.
-		float frac = 1f / totalBars;
+		// Each divider is one step of the stat apart. A stat of zero divides by zero, but the
+		// positioning loop then runs no times.
+		float frac = divisionAmount / stat;
 		// Dividers are created and repositioned only when the count changes. Extra ones are hidden
 		// rather than destroyed, so they can be reused.
 		if(slider && slider.backgroundWidget && totalBars != divisions.Count) {
