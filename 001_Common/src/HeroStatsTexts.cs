@@ -46,7 +46,7 @@ public static class HeroStatsTexts {
 			res = InGame.Utils.LocUtils.Localize("TID_SPEED_VERYSLOW");
 		else if (stat < 6.5f)
 			res = InGame.Utils.LocUtils.Localize("TID_SPEED_SLOW");
-		else if (stat == 7.5f)
+		else if (stat <= 7.5f)
 			res = InGame.Utils.LocUtils.Localize("TID_SPEED_AVERAGE");
 		else if (stat <= 8.5f)
 			res = InGame.Utils.LocUtils.Localize("TID_SPEED_FAST");
