@@ -261,7 +261,7 @@ public class HintViewer : MonoBehaviour {
 		var meshesToProcess = hint.runtime.meshes == null
 			? Enumerable.Empty<MeshData>()
 			: hint.runtime.meshes.Where(o => o.renderer);
-		int meshesToProcessCount = meshesToProcess.Count();
+		int meshesToProcessCount = hint.runtime.meshes == null ? 0 : hint.runtime.meshes.Length;
 		
 		if (
 			hint.runtime.materials == null ||
@@ -276,12 +276,11 @@ public class HintViewer : MonoBehaviour {
 		}
 		
 		foreach (var o in meshesToProcess) {
-			// Index i counts only meshes with renderers. When some meshes lack a renderer,
-			// materials[i] and meshes[i] can refer to different meshes. Update indexes both arrays
-			// by the same i.
+			// Index i is the mesh's own position, so materials[i] and meshes[i] refer to the same
+			// mesh even when some meshes lack a renderer. Update indexes both arrays by the same i.
+			i = Array.IndexOf(hint.runtime.meshes, o);
 			o.renderer.sharedMaterial = hint.runtime.materials[i];
 			o.renderer.sharedMaterial.color = hint.runtime.originalColor;
-			++i;
 		}
 	}
 	
@@ -594,7 +593,8 @@ public class HintViewer : MonoBehaviour {
 				mat.color = alpha;
 				// The GameObject is kept active until alpha reaches exactly 0, so the fade-out
 				// stays visible.
-				q.gameObject.SetActive(alpha.a != 0f);
+				if (q.gameObject)
+					q.gameObject.SetActive(alpha.a != 0f);
 			}
 		}
 	}
@@ -1180,7 +1180,10 @@ public class HintViewer : MonoBehaviour {
 	
 	private void CreateQuadIfNeeded(GameManager gameManager, HintData hint, int index) {
 		// Grows the array so that index exists. Example: length 2, index 4 adds 3 quads.
-		if (index >= hint.runtime.meshes.Length)
+		if (index >= hint.runtime.meshes.Length) {
 			hint.runtime.meshes = hint.runtime.meshes.Concat(NewQuads(gameManager, index - hint.runtime.meshes.Length + 1, name + hint.type)).ToArray();
+			if (hint.material)
+				ActivateMaterials(hint);
+		}
 	}
 }
