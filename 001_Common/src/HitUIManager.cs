@@ -193,7 +193,7 @@ public class HitUIManager : MonoBehaviour
     internal void SpawnCritical(Transform anchor)
     {
         var o = SpawnUI(anchor, criticalPool, criticalPrefab);
-        var uiWidget = o.GetComponentInChildren<UIWidget>();
+        var uiWidget = o ? o.GetComponentInChildren<UIWidget>() : null;
         if (uiWidget)
         {
             // Lifts the critical above the depth SpawnUI just set, so it draws over the hit
@@ -279,7 +279,7 @@ public class HitUIManager : MonoBehaviour
         if (delta.hpDelta > 0) //Heal
         {
             var healUp = SpawnUI(anchor, hpUpPool, hpUpPrefab, popupXNoiseStdDev);
-            healUp.transform.localScale = Vector3.one * hpUpSize.Scale(delta.hpDelta);
+            if (healUp) healUp.transform.localScale = Vector3.one * hpUpSize.Scale(delta.hpDelta);
             var label = healUp ? healUp.GetComponentInChildren<UILabel>() : null;
             if (label)
             {
@@ -289,7 +289,7 @@ public class HitUIManager : MonoBehaviour
         else if (delta.hpDelta < 0) // Damage
         {
             var dmgDown = SpawnUI(anchor, hpDownPool, hpDownPrefab, popupXNoiseStdDev);
-            dmgDown.transform.localScale = Vector3.one * hpDownSize.Scale(delta.hpDelta);
+            if (dmgDown) dmgDown.transform.localScale = Vector3.one * hpDownSize.Scale(delta.hpDelta);
             var label = dmgDown ? dmgDown.GetComponentInChildren<UILabel>() : null;
             if (label)
             {
@@ -301,7 +301,7 @@ public class HitUIManager : MonoBehaviour
         if (delta.spDelta > 0) // SP up
         {
             var spUp = SpawnUI(anchor, spUpPool, spUpPrefab, popupXNoiseStdDev);
-            spUp.transform.localScale = Vector3.one * spUpSize.Scale(delta.spDelta);
+            if (spUp) spUp.transform.localScale = Vector3.one * spUpSize.Scale(delta.spDelta);
             var label = spUp ? spUp.GetComponentInChildren<UILabel>() : null;
             if (label)
             {
@@ -311,7 +311,7 @@ public class HitUIManager : MonoBehaviour
         else if (delta.spDelta < 0) // SP Down
         {
             var spDown = SpawnUI(anchor, spDownPool, spDownPrefab, popupXNoiseStdDev);
-            spDown.transform.localScale = Vector3.one * spDownSize.Scale(delta.spDelta);
+            if (spDown) spDown.transform.localScale = Vector3.one * spDownSize.Scale(delta.spDelta);
             var label = spDown ? spDown.GetComponentInChildren<UILabel>() : null;
             if (label)
             {
