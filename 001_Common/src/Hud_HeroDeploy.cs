@@ -757,7 +757,7 @@ public class Hud_HeroDeploy : MonoBehaviour
 				}
 			}
 
-			if(cooldownTime > 0)
+			if(cooldownTime > 0 && tierUnlockGrayOut != null)
 			{
 				// Reuses the gray-out sprite as a cooldown fill on a 24 s scale: 12 s left gives
 				// 0.5.
