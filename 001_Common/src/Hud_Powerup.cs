@@ -268,11 +268,11 @@ public class Hud_Powerup : MonoBehaviour
             float stunCD = maxStun != 0 ? Hud_HeroDeploy.Get(currentType).StunCooldown() / maxStun : 0f;
             if (stunCooldown != null)
             {
-                stunCooldown.fillAmount = stunCD / 24.0f;
+                stunCooldown.fillAmount = stunCD;
             }
             if (freezeCooldown != null)
             {
-                freezeCooldown.fillAmount = stunCD / 24.0f;
+                freezeCooldown.fillAmount = stunCD;
             }
 
             // The trigger fires only when switching from one unit to another, not on the first
