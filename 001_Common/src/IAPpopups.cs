@@ -142,6 +142,7 @@ public class IAPpopups : MonoBehaviour {
             Messenger.Broadcast(MessengerEventsEnum.GEMS_SUBSCRIPTION_RENEW);
             PanelHeaderManager.instance.SetButtonSelected("Button War Lobby");
         }
+        sku = null;
 
     }
 	
