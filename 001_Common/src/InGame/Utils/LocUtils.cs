@@ -62,7 +62,10 @@ namespace InGame.Utils
             PlayerPrefs.SetString("language", code);
 
 			// switch the active dictionary to the new language
-			activeDict = LocUtils.parser.GetDictionary(code);
+			if(LocUtils.parser != null)
+			{
+				activeDict = LocUtils.parser.GetDictionary(code);
+			}
         }
         public static string GetLanguage()
         {
