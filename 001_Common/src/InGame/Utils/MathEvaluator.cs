@@ -44,7 +44,7 @@ namespace InGame.Utils {
 
             double span;
             // A formula that is just a number is returned without running the parser.
-            if (double.TryParse(expression, out span)) {
+            if (double.TryParse(expression, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out span)) {
                 return span;
             }
 
