@@ -99,7 +99,7 @@ namespace InGame.Utils {
             // Integrates the decaying velocity over the step. Example: velocity 10, strength 100
             // and 0.016 s give 0.9^16 ≈ 0.185, so velocity becomes about 1.85 and the result is
             // about 77.3 × 0.06 ≈ 4.64.
-            float delta__ = velocity * ((delta_t - 1) / Mathf.Log(delta_));
+            float delta__ = velocity * (delta_ == 1f ? timesPow_ : (delta_t - 1) / Mathf.Log(delta_));
             velocity = velocity * delta_t;
             return delta__ * 0.06f;
         }
