@@ -58,12 +58,12 @@ namespace InGame.Utils
         }
 
         /// <summary>
-        /// Whitespace is stripped before splitting, so "A, B" and "A,B" both give tokens A and B.
+        /// Whitespace that is not a separator is stripped before splitting, so "A, B" and "A,B" both give tokens A and B.
         /// </summary>
         public static int ParseFlags<T>(String source, Char[] separators, Func<String, String> transformTokens, int? failOnMiss = null)
             where T : struct, IConvertible
         {
-            source = source.RemoveChars(' ', '\n', '\r', '\t');
+            source = source.RemoveChars(new[] { ' ', '\n', '\r', '\t' }.Where(c => separators == null || !separators.Contains(c)).ToArray());
             return ParseFlags<T>(source.Split(separators), transformTokens, false, failOnMiss);
         }
 
