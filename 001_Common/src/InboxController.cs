@@ -207,7 +207,7 @@ public class InboxController : MonoBehaviour
         if(cleanupOnDisable)
         {
             // Grids are rebuilt here only when cleanupOnDisable is set; otherwise the old children
-            // stay, and the next OnEnable calls Load and adds the messages on top of them.
+            // stay until the next OnEnable calls Load, which rebuilds the grids before adding messages.
             PrepareGrids();
         }
     }
@@ -242,9 +242,14 @@ public class InboxController : MonoBehaviour
         PrepareGrids();
     }
 
+    Coroutine filling;
+
     void Load()
     {
-        StartCoroutine(FillMessages());
+        PrepareGrids();
+        // A fill still running from the last Load would add its remaining messages to the rebuilt grids.
+        if (filling != null) StopCoroutine(filling);
+        filling = StartCoroutine(FillMessages());
     }
 
     void PrepareGrids()
@@ -338,16 +343,15 @@ public class InboxController : MonoBehaviour
     internal void RemoveMessage(InboxMsgSlotController clanMsgSlotController)
     {
         var msg = clanMsgSlotController.msg;
-        Destroy(clanMsgSlotController.gameObject);
+        NGUITools.Destroy(clanMsgSlotController.gameObject);
 
         // The setup is looked up from the message type. RemoveMessage assumes this setup is
         // non-null, which holds only while the type still passes the filter.
         MessageSetup setup = GetSetupForMessage(msg);
         Reposition(setup);
 
-        // The slot is removed with Destroy, which takes effect at the end of the frame, so
-        // childCount in the Reposition call just above may still include it. The delayed
-        // draggability check runs after it is gone.
+        // The slot is detached from the grid by NGUITools.Destroy, so childCount in the Reposition
+        // call just above no longer includes it. The delayed draggability check runs after it is gone.
         CheckDraggability(setup.grid);
     }
 
@@ -404,8 +408,7 @@ public class InboxController : MonoBehaviour
         {
             if (setup.grid)
             {
-                // The placeholder shows when the grid has no children. With Destroy-based removal
-                // this can lag by one frame.
+                // The placeholder shows when the grid has no children.
                 setup.noElements.SetActive(setup.grid.transform.childCount == 0);
                 Reposition(setup.grid, spring);
             }
