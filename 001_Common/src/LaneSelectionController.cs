@@ -26,7 +26,7 @@ class LaneAlphaController
     private float highlightFadeOut;
     private float highlightTime;
     private bool featureActive = true;
-    private Renderer[] highlightRenderers;
+    private Renderer[] highlightRenderers = new Renderer[0];
 
     public LaneAlphaController(GameObject obj, float maxAlpha, ParticleSystem highlight, LaneSelectionController.HighlightBehavior highlightBehavior,
                                float highlightFadeIn, float highlightFadeOut)
