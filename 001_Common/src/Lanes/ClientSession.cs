@@ -773,6 +773,13 @@ namespace Lanes
                 Disconnect();
             }
 
+            if (client != null)
+            {
+                client.connectedCallback = null;
+                client.receiveCallback = null;
+                client.errorCallback = null;
+                client.ShutdownClient();
+            }
             client = null;
 
             ClientRestart = true;
