@@ -1569,11 +1569,10 @@ namespace Lanes
             {
                 Dictionary<string, object> dict = obj as Dictionary<string, object>;
                 LevelData.Tower tower = new LevelData.Tower();
-                // MiniJSON yields long for integers and double for decimals, hence the double
-                // cast. A posx written without a decimal point arrives as long and fails the
-                // double cast.
+                // MiniJSON yields long for integers and double for decimals, so posx is
+                // converted from either type.
                 tower.lane = (int)(long)dict["lane"];
-                tower.posx = (float)(double)dict["posx"];
+                tower.posx = Convert.ToSingle(dict["posx"], CultureInfo.InvariantCulture);
                 tower.team = (int)(long)dict["team"];
                 data.towers.Add(tower);
             }
@@ -1682,9 +1681,10 @@ namespace Lanes
 			bf.scene = row[(int)BossFightColumns.scene].ToString();
 			bf.round = ParseInt(row[(int)BossFightColumns.round].ToString(), 0);
 			bf.level = ParseInt(row[(int)BossFightColumns.level].ToString(), 0);
-            // The mana factors are read as integers, so "1.5" falls back to 0.
-            bf.playerManaFactor = ParseInt(row[(int)BossFightColumns.playerManaFactor].ToString(), 0);
-			bf.bossManaFactor = ParseInt(row[(int)BossFightColumns.bossManaFactor].ToString(), 0);
+            // The mana factors are read as invariant-culture floats; blank or invalid text gives 0.
+            float manaFactor;
+            bf.playerManaFactor = float.TryParse(row[(int)BossFightColumns.playerManaFactor].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out manaFactor) ? manaFactor : 0f;
+			bf.bossManaFactor = float.TryParse(row[(int)BossFightColumns.bossManaFactor].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out manaFactor) ? manaFactor : 0f;
             // Tier times that are blank or non-numeric become -1 instead of failing the fight.
             bf.playerTierTimes = InGame.Utils.TextUtils.RemoveChars(row[(int)BossFightColumns.playerTierTimes].ToString(), ' ', '\t', '\n').Split(',').Select(s => ParseInt(s, -1)).ToArray();
 			bf.bossTierTimes = InGame.Utils.TextUtils.RemoveChars(row[(int)BossFightColumns.bossTierTimes].ToString(), ' ', '\t', '\n').Split(',').Select(s => ParseInt(s, -1)).ToArray();
