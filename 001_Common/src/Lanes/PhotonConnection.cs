@@ -353,6 +353,11 @@ namespace Lanes
             if (!OpJoinOrCreateRoom(roomName, roomOptions, null, null))
             {
                 Debug.LogError("PhotonConnection.CreateJoinRoom : error creating room!");
+                roomId = String.Empty;
+                if (onRoomError != null)
+                {
+                    onRoomError("PhotonConnection.CreateJoinRoom : error creating room!");
+                }
             }
         }
 
