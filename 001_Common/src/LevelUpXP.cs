@@ -41,9 +41,8 @@ public class LevelUpXP : MonoBehaviour {
 		value_old.text = (level - PlayerProfile.Instance.data.xp_level_up_nlevels).ToString();
 		value_new.text = new_level.ToString();
 		
-		// The reward is read from the entry for the current level, not from the level shown in the
-		// popup.
-		ServiceMessages.Bundle level_reward = Lanes.Content.xp[level.ToString()].reward;
+		// The reward is read from the entry for the level shown in the popup.
+		ServiceMessages.Bundle level_reward = Lanes.Content.xp[new_level.ToString()].reward;
 		// Only the first gacha's box icon is shown. If there is no gacha, the icon keeps its
 		// previous sprite.
 		if (level_reward.gachas.Count > 0)
@@ -84,8 +83,8 @@ public class LevelUpXP : MonoBehaviour {
 			xp_points.text = current_points.ToString();
 		}
 		// This depends on the xp table's order, and takes the first entry whose threshold is above
-		// the current xp. First() throws if no entry is above it.
-		string level_xp_compare = Content.Parser.xp.ToList().SkipWhile(p => p.Value.xp <= current_points).First().Key;
+		// the current xp. If no entry is above it, the last entry is used.
+		string level_xp_compare = Content.Parser.xp.ToList().SkipWhile(p => p.Value.xp <= current_points).DefaultIfEmpty(Content.Parser.xp.Last()).First().Key;
 		int level = int.Parse(level_xp_compare);
 		int max_points = Content.Parser.xp[level.ToString()].xp;
 		if (xp_points_max != null){
