@@ -381,7 +381,7 @@ public class MainMenuCamera : MonoBehaviour {
         }
 
         // Null when the player does not own the unit; the skin lookup and the FORCE_SKIN check
-        // below read newUnitModel.name without a null check.
+        // below use prefabName, which matches the unit name, and handle a null model.
         var newUnitModel = PlayerProfile.Instance.data.units.FirstOrDefault(u => u.name == prefabName);
 
         var skinManager = heroCharacterAsset.AddMissingComponent<SkinManager>();
@@ -404,16 +404,16 @@ public class MainMenuCamera : MonoBehaviour {
         skinManager.skins.Add(defaultSkin);
 
 
-        var heroSkin = forceSkin != null ? forceSkin : newUnitModel.skin;
+        var heroSkin = forceSkin != null ? forceSkin : (newUnitModel != null ? newUnitModel.skin : string.Empty);
 
         //HACK END
 
         //Yes, this is a switch in a configuration. This is just to wean off. We'll create the configuration as the core of these units is on the servers.
-        if (Lanes.Content.Globals.ContainsKey("FORCE_SKIN_" + newUnitModel.name) && Lanes.Content.Skins.ContainsKey(newUnitModel.name))
+        if (Lanes.Content.Globals.ContainsKey("FORCE_SKIN_" + prefabName) && Lanes.Content.Skins.ContainsKey(prefabName))
         {
-            var forceSkinConfig = Lanes.Content.Globals.GetString("FORCE_SKIN_" + newUnitModel.name);
+            var forceSkinConfig = Lanes.Content.Globals.GetString("FORCE_SKIN_" + prefabName);
             if (!string.IsNullOrEmpty(forceSkinConfig) &&
-                Lanes.Content.Skins[newUnitModel.name].ContainsKey(forceSkinConfig))
+                Lanes.Content.Skins[prefabName].ContainsKey(forceSkinConfig))
             {
                 allowSkin = true;
                 heroSkin = forceSkinConfig;
@@ -455,7 +455,7 @@ public class MainMenuCamera : MonoBehaviour {
 			ProfileHeroController profileController = heroCharacterAsset.AddComponent<ProfileHeroController>();
             profileController.ChangeAnimation(powerupParam);
 
-            var isSponsored = Model.Sponsored.IsSponsored(PlayerProfile.Instance.data, Lanes.Content.Parser, newUnitModel.name);
+            var isSponsored = Model.Sponsored.IsSponsored(PlayerProfile.Instance.data, Lanes.Content.Parser, prefabName);
 
             // The level 0 check also covers units the player has not unlocked yet.
             if (newUnitModel == null || newUnitModel.level == 0)
