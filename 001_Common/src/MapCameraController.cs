@@ -284,8 +284,8 @@ public class MapCameraController : MonoBehaviour {
 			} 
 			// Apply momentum
 			else if (Mathf.Abs(momentum) > 0.0001f || Mathf.Abs(scroll) > 0.0001f) {
-				// Leftover wheel scroll slowly wears down momentum that runs the same way.
-				momentum -= Mathf.Sign(momentum) * scroll * 0.05f;
+				// Leftover wheel scroll feeds into the momentum.
+				momentum -= scroll * 0.05f;
 				scroll = NGUIMath.SpringLerp(scroll, 0f, 20f, deltaTime);
 				
 				var f = MathUtils.SpringDampen(ref momentum, dampenStrength, deltaTime);
