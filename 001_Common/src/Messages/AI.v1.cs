@@ -406,11 +406,11 @@ namespace Messages {
             // objects are compared with their own Equals.
             if ((rseed.Equals(o.rseed)
                 && System.Linq.Enumerable.SequenceEqual(playersConfig, o.playersConfig)
-                && ((levelData == null) || levelData.Equals(o.levelData))
+                && ((levelData == null) ? (o.levelData == null) : levelData.Equals(o.levelData))
                 && System.Linq.Enumerable.SequenceEqual(globalParams, o.globalParams)
                 && System.Linq.Enumerable.SequenceEqual(globalValues, o.globalValues)
                 && System.Linq.Enumerable.SequenceEqual(spawnBonusTasks, o.spawnBonusTasks)
-                && ((clanBossSetup == null) || clanBossSetup.Equals(o.clanBossSetup)))) {
+                && ((clanBossSetup == null) ? (o.clanBossSetup == null) : clanBossSetup.Equals(o.clanBossSetup)))) {
                 return true;
             }
             else {
@@ -424,14 +424,24 @@ namespace Messages {
             int result = 13;
             unchecked { // Overflow is fine, just wrap around
                 result = ((result * 7) + rseed.GetHashCode());
-                result = ((result * 7) + playersConfig.GetHashCode());
+                result = ((result * 7) + ListHash(playersConfig));
                 result = ((result * 7) + ((levelData == null) ? 0 : levelData.GetHashCode()));
-                result = ((result * 7) + globalParams.GetHashCode());
-                result = ((result * 7) + globalValues.GetHashCode());
-                result = ((result * 7) + spawnBonusTasks.GetHashCode());
+                result = ((result * 7) + ListHash(globalParams));
+                result = ((result * 7) + ListHash(globalValues));
+                result = ((result * 7) + ListHash(spawnBonusTasks));
                 result = ((result * 7) + ((clanBossSetup == null) ? 0 : clanBossSetup.GetHashCode()));
             }
             return result;
+        }
+
+        private static int ListHash<T>(List<T> list) {
+            int h = 0;
+            unchecked {
+                foreach (T item in list) {
+                    h = ((h * 31) + ((item == null) ? 0 : item.GetHashCode()));
+                }
+            }
+            return h;
         }
 
         /// <summary>
