@@ -536,8 +536,8 @@ namespace Messages
         }
 
         /// <summary>
-        /// A null stats, active or automatic on this side matches anything on the other side, so
-        /// Equals is not symmetric when only one side is null.
+        /// A null stats, active or automatic on this side matches only a null on the other side,
+        /// so Equals is symmetric.
         /// </summary>
         public override bool Equals(object other)
         {
@@ -546,9 +546,9 @@ namespace Messages
             return name.Equals(otherObj.name) &&
                 type.Equals(otherObj.type) &&
                 unitType.Equals(otherObj.unitType) &&
-                (stats == null || stats.Equals(otherObj.stats)) &&
-                (active == null || active.Equals(otherObj.active)) &&
-                (automatic == null || automatic.Equals(otherObj.automatic)) &&
+                (stats == null ? otherObj.stats == null : stats.Equals(otherObj.stats)) &&
+                (active == null ? otherObj.active == null : active.Equals(otherObj.active)) &&
+                (automatic == null ? otherObj.automatic == null : automatic.Equals(otherObj.automatic)) &&
                 level.Equals(otherObj.level) &&
                 spawnModifier.Equals(otherObj.spawnModifier) && 
                 skin.Equals(otherObj.skin) && 
