@@ -120,9 +120,8 @@ namespace Messages
             {
                 return false;
             }
-            // A null attackContext here matches any context on the other side, so a.Equals(b) can
-            // differ from b.Equals(a).
-            if (((attackContext == null || attackContext.Equals(otherObj.attackContext)) && cooldown.Equals(otherObj.cooldown)))
+            // A null attackContext matches only a null attackContext on the other side.
+            if ((object.Equals(attackContext, otherObj.attackContext) && cooldown.Equals(otherObj.cooldown)))
             {
                 return true;
             }
