@@ -435,10 +435,9 @@ namespace Messages
             {
                 return false;
             }
-            // A null projectileState or waveState on this side matches anything on the other side.
-            // Equality is therefore not symmetric. Lists are compared element by element with each
-            // type's Equals.
-            if (frame.Equals(otherObj.frame) && (factoryState.Equals(otherObj.factoryState) && ((units.SequenceEqual(otherObj.units) && fractionedAttacks.SequenceEqual(otherObj.fractionedAttacks)) && (traps.SequenceEqual(otherObj.traps) && spawnBonusTasks.SequenceEqual(otherObj.spawnBonusTasks) && (projectileState == null || projectileState.Equals(otherObj.projectileState)) && (waveState == null || waveState.Equals(otherObj.waveState))))))
+            // A null projectileState or waveState matches only a null state on the other side.
+            // Lists are compared element by element with each type's Equals.
+            if (frame.Equals(otherObj.frame) && (factoryState.Equals(otherObj.factoryState) && ((units.SequenceEqual(otherObj.units) && fractionedAttacks.SequenceEqual(otherObj.fractionedAttacks)) && (traps.SequenceEqual(otherObj.traps) && spawnBonusTasks.SequenceEqual(otherObj.spawnBonusTasks) && (projectileState == null ? otherObj.projectileState == null : projectileState.Equals(otherObj.projectileState)) && (waveState == null ? otherObj.waveState == null : waveState.Equals(otherObj.waveState))))))
             {
                 return true;
             }
