@@ -322,8 +322,7 @@ namespace Messages {
 		}
 
 		/// <summary>
-		/// Lists add their reference hash, not their contents, so two equal instances with separate
-		/// lists usually hash differently.
+		/// Lists add a hash of their contents in order, so equal instances hash alike.
 		/// </summary>
 		public override int GetHashCode() {
 			int hash = 13;
@@ -333,11 +332,18 @@ namespace Messages {
 			hash = hash * 7 + laneLength.GetHashCode();
 			hash = hash * 7 + commonZone.GetHashCode();
 			hash = hash * 7 + invokerOffset.GetHashCode();
-			hash = hash * 7 + towers.GetHashCode();
-			hash = hash * 7 + spawn.GetHashCode();
-			hash = hash * 7 + bonusPool.GetHashCode();
-			hash = hash * 7 + bonusSpawnTimes.GetHashCode();
-			hash = hash * 7 + bonusParameters.GetHashCode();
+			hash = hash * 7 + ListHash(towers);
+			hash = hash * 7 + ListHash(spawn);
+			hash = hash * 7 + ListHash(bonusPool);
+			hash = hash * 7 + ListHash(bonusSpawnTimes);
+			hash = hash * 7 + ListHash(bonusParameters);
+			return hash;
+		}
+
+		private static int ListHash<T>(List<T> list) {
+			int hash = 17;
+			foreach (T item in list)
+				hash = hash * 31 + (item == null ? 0 : item.GetHashCode());
 			return hash;
 		}
 
