@@ -284,8 +284,8 @@ namespace Messages{
 				return false;
 			}
 			return this.attackerId.Equals(o.attackerId) && 
-				(this.hitParams == null || this.hitParams.Equals(o.hitParams)) && 
-				(this.influence == null || this.influence.Equals(o.influence)) && 
+				object.Equals(this.hitParams, o.hitParams) && 
+				object.Equals(this.influence, o.influence) && 
 				this.statModifiers.SequenceEqual(o.statModifiers) && 
 				this.hits_left.Equals(o.hits_left) && 
 				this.hit_cooldown.Equals(o.hit_cooldown) && 
@@ -308,7 +308,7 @@ namespace Messages{
 				hash = hash * 7 + this.attackerId.GetHashCode();
 				hash = hash * 7 + (this.hitParams==null?0:this.hitParams.GetHashCode());
 				hash = hash * 7 + (this.influence==null?0:this.influence.GetHashCode());
-				hash = hash * 7 + this.statModifiers.GetHashCode();
+				hash = hash * 7 + this.statModifiers.Aggregate(0, (h, s) => h * 31 + (s == null ? 0 : s.GetHashCode()));
 				hash = hash * 7 + this.hits_left.GetHashCode();
 				hash = hash * 7 + this.hit_cooldown.GetHashCode();
 				hash = hash * 7 + this.cooldown.GetHashCode();
@@ -446,7 +446,7 @@ namespace Messages{
 			}
 			return this.attackerId.Equals(o.attackerId) && 
 				this.enemyId.Equals(o.enemyId) && 
-				(this.hitParams == null || this.hitParams.Equals(o.hitParams)) && 
+				object.Equals(this.hitParams, o.hitParams) && 
 				this.element.Equals(o.element) && 
 				this.currentRound.Equals(o.currentRound);
 		}
