@@ -258,7 +258,7 @@ public class PowerupComponentState  : IMessage {
 && mustDieAfterPowerup.Equals(obj.mustDieAfterPowerup) 
 && waitForShoveEnd.Equals(obj.waitForShoveEnd) 
 && targets.SequenceEqual(obj.targets) 
-&& (savedDestination == null || savedDestination.Equals(obj.savedDestination));
+&& (savedDestination == null ? obj.savedDestination == null : savedDestination.Equals(obj.savedDestination));
     }
 
     public override int GetHashCode() {
@@ -276,7 +276,7 @@ public class PowerupComponentState  : IMessage {
 		hash = (hash * 7) + currentPowerup.GetHashCode();
 		hash = (hash * 7) + mustDieAfterPowerup.GetHashCode();
 		hash = (hash * 7) + waitForShoveEnd.GetHashCode();
-		hash = (hash * 7) + targets.GetHashCode();
+		hash = (hash * 7) + targets.Aggregate(0, (h, v) => (h * 7) + v.GetHashCode());
 		hash = (hash * 7) + (savedDestination == null ? 0 : savedDestination.GetHashCode());
         return hash;
     }
