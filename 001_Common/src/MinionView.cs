@@ -287,6 +287,7 @@ public class MinionView : MonoBehaviour, ViewInterface, HintTargetView
             Stun = animator.parameters.FirstOrDefault(a => a.nameHash == AnimParameter.Stun) != null;
             Frozen = animator.parameters.FirstOrDefault(a => a.nameHash == AnimParameter.Frozen) != null;
             RideOver = animator.parameters.FirstOrDefault(a => a.nameHash == AnimParameter.RideOver) != null;
+            Interrupt = animator.parameters.FirstOrDefault(a => a.nameHash == AnimParameter.Interrupt) != null;
             HookBegin = animator.parameters.FirstOrDefault(a => a.nameHash == AnimParameter.HookBegin) != null;
             HookEnd = animator.parameters.FirstOrDefault(a => a.nameHash == AnimParameter.HookEnd) != null;
             TargetLeft = animator.parameters.FirstOrDefault(a => a.nameHash == AnimParameter.TargetLeft) != null;
@@ -1210,10 +1211,10 @@ public class MinionView : MonoBehaviour, ViewInterface, HintTargetView
             Vector2 distanceToAspiration = newTicket.Value - meleeTargetPos;
             float newTicketSqrDistance = distanceToAspiration.sqrMagnitude;
 			// The new spot is dropped in two cases: the previous ticket was strictly closer to the
-			// enemy, or the unit's own distance to the enemy is already at least the new spot's
+			// enemy, or the unit's own distance to the enemy is already less than the new spot's
 			// distance. Either way the previous reservation is restored below.
 			if (!(prevTicket == null || (prevTicket - meleeTargetPos).Value.sqrMagnitude >= newTicketSqrDistance) 
-				|| (transform.position - meleeTargetView.transform.position).sqrMagnitude >= newTicketSqrDistance)
+				|| (transform.position - meleeTargetView.transform.position).sqrMagnitude < newTicketSqrDistance)
 			{
 				removeOwnTicket = true;
 			}
@@ -1373,7 +1374,7 @@ public class MinionView : MonoBehaviour, ViewInterface, HintTargetView
             direction = -direction;
         }
         RaycastHit hit;
-        bool collided = Physics.Linecast(src, src + direction, out hit, gameObject.layer);
+        bool collided = Physics.Linecast(src, src + direction, out hit, 1 << gameObject.layer);
 
         Debug.DrawRay(src + Vector3.up * 2f, direction, !collided ? Color.green : Color.red, 0f, false);
         if (collided)
@@ -1401,9 +1402,9 @@ public class MinionView : MonoBehaviour, ViewInterface, HintTargetView
 		{
 			Quaternion desired = Quaternion.LookRotation(newDir);
 			Debug.DrawLine(transform.position, lookAt, Color.yellow);
-			// The turn is measured from transform.rotation but applied to rotatePivot. Awake makes
-			// these the same transform when no pivot is set.
-			rotatePivot.rotation = Quaternion.RotateTowards(transform.rotation, desired, step);
+			// The turn is measured from and applied to rotatePivot. Awake makes it the root
+			// transform when no pivot is set.
+			rotatePivot.rotation = Quaternion.RotateTowards(rotatePivot.rotation, desired, step);
 		}
 	}
 
@@ -1453,7 +1454,7 @@ public class MinionView : MonoBehaviour, ViewInterface, HintTargetView
         {
             float unitScale = CoreGame.GameUtils.GetUnitScale(Globals);
             float radius = model.Stats.radius * unitScale;
-            obstacle.radius = radius;
+            if (obstacle) obstacle.radius = radius;
             agent.radius = radius;
             agent.speed = Mathf.Abs(model.Stats.speed);
             originalSpeed = agent.speed;
@@ -2043,7 +2044,7 @@ public class MinionView : MonoBehaviour, ViewInterface, HintTargetView
 	    float timeMultiplier = (clampedPos - model.posx) / (args.position - model.posx);
 	    shoveData.time *= timeMultiplier;
 
-        Vector3 targetArrival = CoreGame.GameUtils.GetPosition(Globals, args.position, args.lane);
+        Vector3 targetArrival = CoreGame.GameUtils.GetPosition(Globals, clampedPos, args.lane);
         Vector2 targetArrivalPos = new Vector2(targetArrival.x, targetArrival.z);
 
         Vector2 shoveSrc = new Vector2(gameObject.transform.position.x, gameObject.transform.position.z);
