@@ -78,7 +78,7 @@ namespace Model
         internal static void CreateNew(PlayerProfileData profile, MetaContentParser metacontent)
         {
             var units = Unit.StartingUnits(profile, metacontent);
-            profile.armies = new ServiceMessages.Army { heroes = units.Take(Army.ARMY_SIZE).ToList() }.AsRepeatedEnumerable(Army.MAX_ARMIES).ToList();
+            profile.armies = Enumerable.Range(0, Army.MAX_ARMIES).Select(_ => new ServiceMessages.Army { heroes = units.Take(Army.ARMY_SIZE).ToList() }).ToList();
             Validate(profile, metacontent);
         }
 
