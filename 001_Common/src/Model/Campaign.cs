@@ -34,11 +34,14 @@ namespace Model
                     SlotBoxes.AddNewBox(profile, content);
                 }
             }
-            UnlockHeroIfRequired(battleId, profile, content);
-
-            if (numberBattleId + 1 < profile.campaignBattles.Count && profile.campaignBattles[numberBattleId + 1].status == Campaign.Status.Locked)
+            if (battle.status == Status.Completed)
             {
-                profile.campaignBattles[numberBattleId + 1].status = Campaign.Status.Fight;
+                UnlockHeroIfRequired(battleId, profile, content);
+
+                if (numberBattleId + 1 < profile.campaignBattles.Count && profile.campaignBattles[numberBattleId + 1].status == Campaign.Status.Locked)
+                {
+                    profile.campaignBattles[numberBattleId + 1].status = Campaign.Status.Fight;
+                }
             }
             Sponsored.RestorePreviousArmies(profile);
         }
