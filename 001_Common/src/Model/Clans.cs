@@ -276,9 +276,9 @@ namespace Model
 		{
 			switch (access)
 			{
-				case Access.HIDDEN: return "TID_GEN_PUBLIC";
+				case Access.HIDDEN: return "TID_GEN_HIDEN";
 				case Access.PRIVATE: return "TID_GEN_PRIVATE";
-				case Access.PUBLIC: default: return "TID_GEN_HIDEN";
+				case Access.PUBLIC: default: return "TID_GEN_PUBLIC";
 			}
 		}
 		
@@ -685,9 +685,11 @@ namespace Model
 					}
 				}
 				
-				// This is overwritten even when no damage was credited above, so the user's
-				// reported health becomes the clan's health.
-				clanQuest.bossHealth = user.clanQuest.bossHealth;
+				// This is overwritten only for the same boss id, and only when the server's health is
+				// not set yet (negative) or the reported health is no higher than the server's, so a
+				// stale report cannot heal the boss.
+				if (clanQuest.id == user.clanQuest.id && (clanQuest.bossHealth < 0 || clanQuest.bossHealth >= user.clanQuest.bossHealth))
+					clanQuest.bossHealth = user.clanQuest.bossHealth;
 				clanQuest.lastUpdated = DateTime.UtcNow;
 				
 				// transition to new clan boss
@@ -1066,7 +1068,7 @@ namespace Model
 		public static int FindClanBoxRewardIndex(MetaContentParser content, int skulls)
 		{
 			// Below the first requirement there is no reward, so this returns -1. Example:
-			// requirements 10, 30, 60 with 35 skulls return 2. Values past the last requirement
+			// requirements 10, 30, 60 with 35 skulls return 1. Values past the last requirement
 			// clamp to the last index.
 			if (skulls < content.Globals.GetInt(ClanBoxSkullRequirements[0]))
 				return -1;
@@ -1078,7 +1080,7 @@ namespace Model
 				if (skulls < content.Globals.GetInt(ClanBoxSkullRequirements[i]))
 					break;
 			}
-			return (i < ClanBoxSkullRequirements.Length) ? i : ClanBoxSkullRequirements.Length - 1;
+			return (i < ClanBoxSkullRequirements.Length) ? i - 1 : ClanBoxSkullRequirements.Length - 1;
 		}
 		
 		public static int ClanBoxRewardCount
