@@ -113,9 +113,9 @@ namespace Model
 			if(!profile.xp_level_up)
 				return;
 
-            // Pays the reward for the level the player is at now on every call. A multi-level jump
-            // therefore pays that same entry once per pending level.
-            Reward(metacontent.xp[GetLevel(profile, metacontent).ToString()].reward, profile, metacontent, "Earn_XP_LevelUp");
+            // Pays the reward for the oldest pending level. A multi-level jump therefore pays each
+            // crossed level's entry once, in order.
+            Reward(metacontent.xp[(GetLevel(profile, metacontent) - profile.xp_level_up_nlevels + 1).ToString()].reward, profile, metacontent, "Earn_XP_LevelUp");
 
             // The pending count goes down by one per claim. The flag is cleared only when it
             // reaches exactly zero.
@@ -165,9 +165,9 @@ namespace Model
 			if(GetLevel(profile, metacontent) > prevLevel)
 			{
 				profile.xp_level_up = true;
-				// Records how many levels were crossed. For example, level 2 to level 5 leaves 3
-				// pending claims.
-				profile.xp_level_up_nlevels = GetLevel(profile, metacontent) - prevLevel;
+				// Adds how many levels were crossed to the pending claims. For example, level 2 to
+				// level 5 adds 3 pending claims.
+				profile.xp_level_up_nlevels += GetLevel(profile, metacontent) - prevLevel;
 			}
 		}
 
