@@ -40,6 +40,9 @@ namespace Model
             if (upgrade == null)
                 return false;
 
+            if (FindUnit(unitName, playerProfile).level >= MaxLevel(unitName, metacontent))
+                return false;
+
             return Profile.Have(upgrade.cost, playerProfile);
         }
 
