@@ -24,6 +24,7 @@ public class NotificationController : MonoBehaviour
 	private string challengeFriendId = string.Empty;
 	private string challengeFriendName = string.Empty;
 	private string challengeFriendAvatar = string.Empty;
+	private RequestType challengeType = RequestType.Type_Challenge;
     private List<PendingRequest> pendingRequests = new List<PendingRequest>();
 
 	#region Data
@@ -197,6 +198,7 @@ public class NotificationController : MonoBehaviour
 			this.challengeFriendId = publicId;
 			this.challengeFriendName = username;
 			this.challengeFriendAvatar = avatar;
+			this.challengeType = type;
             if (AvatarChallengeUser) {
                 AvatarChallengeUser.SetAvatarName(avatar, true);
             }
@@ -233,6 +235,10 @@ public class NotificationController : MonoBehaviour
         } else {
 			var pendingRequest = pendingRequests.Where(p => p.friendId == publicId).FirstOrDefault();
 			if (pendingRequest != null) {
+				pendingRequests.Remove(pendingRequest);
+				if (!string.IsNullOrEmpty(challengeFriendId) && (challengeType == RequestType.Type_Challenge)) {
+					ChallengeClient.Instance.OnRejectChallenge(challengeFriendId);
+				}
 				challengeFriendId = pendingRequest.friendId;
 				challengeFriendName = pendingRequest.friendName;
 				challengeFriendAvatar = pendingRequest.friendAvatar;
