@@ -53,6 +53,7 @@ public class PanelBattleLog : MonoBehaviour
 		Debug.Log("Battlelog.OnMessage : m.Type=" + m.Type);
 		if (m.Type == "BattleLogListAnswer") {
 			n_victories = n_draws = n_defeats = 0;
+			NGUITools.DestroyChildren(grid.transform);
 			BattleLogList logList = new BattleLogList();
 			logList.ParseFromMessage(m);
 			Debug.Log("n battles in the log: " + logList.battles.Count);
