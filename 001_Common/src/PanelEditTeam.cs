@@ -147,9 +147,9 @@ public partial class PanelEditTeam : MonoBehaviour {
 
 	private GameObject addCard( UIGrid current_grid, string cardName ){
 		GameObject newCard = null;
-		// While the pool is smaller than the unit count, a new card is made; after that every name
-		// must already be in the pool, or Find returns null.
-		if( cardsPool.Count < PlayerProfile.Instance.data.units.Count ){
+		// While the pool is smaller than the unit count, a new card is made for a name not yet in the
+		// pool; after that every name must already be in the pool, or Find returns null.
+		if( cardsPool.Count < PlayerProfile.Instance.data.units.Count && !cardsPool.Exists(u => u.name == cardName) ){
 			newCard = NGUITools.AddChild( current_grid.gameObject, HeroCardPrefab );
 			newCard.name = cardName;
 			cardsPool.Add( newCard );
