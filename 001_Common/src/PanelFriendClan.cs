@@ -44,6 +44,7 @@ public class PanelFriendClan : MonoBehaviour
 
         DynamicPanelsController.Instance.hideLoading();
         clanHeader.SetActive(true);
+        gridMembers.gameObject.SetActive(true);
 
         GameObject headerClanGO = NGUITools.AddChild(clanHeader.gameObject, slotClanHeader);
         headerClanGO.GetComponent<SlotHeaderClanInfo>().init(clan);
