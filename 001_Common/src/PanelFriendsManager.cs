@@ -209,16 +209,17 @@ public class PanelFriendsManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Replaces the cached copy with the manager's updated profile. Assumes cachedProfiles is not
-    /// null, which holds only after a FriendsListProfiles answer since the last disable.
+    /// Replaces the cached copy with the manager's updated profile. While cachedProfiles is null,
+    /// before a FriendsListProfiles answer since the last disable, only the slot is updated.
     /// </summary>
     void FriendProfileRefresh( string publicId )
     {
-        PublicProfile cachedProfile = cachedProfiles.FirstOrDefault( p => p.id == publicId );
+        PublicProfile cachedProfile = cachedProfiles == null ? null : cachedProfiles.FirstOrDefault( p => p.id == publicId );
         if( cachedProfile != null )
             cachedProfiles.Remove( cachedProfile );
         PublicProfile profile = FriendsManager.Instance.UpdatedProfile;
-        cachedProfiles.Add( profile );
+        if( cachedProfiles != null )
+            cachedProfiles.Add( profile );
         FriendSlot slot = findFriendSlot(publicId);
         if (slot) {
             slot.SetProfile(profile);
@@ -231,7 +232,7 @@ public class PanelFriendsManager : MonoBehaviour
     /// </summary>
     void FriendClanRefresh(string publicId)
     {
-        PublicProfile cachedProfile = cachedProfiles.FirstOrDefault(p => p.id == publicId);
+        PublicProfile cachedProfile = cachedProfiles == null ? null : cachedProfiles.FirstOrDefault(p => p.id == publicId);
         if (cachedProfile != null)
         {
             cachedProfile.clan = FriendsManager.Instance.UpdatedClan;
@@ -756,7 +757,7 @@ public class PanelFriendsManager : MonoBehaviour
             bool success = m.GetBoolean(0);
             if( success )
             {
-                GiftStatus giftStatusResult = giftStatusFriends.FirstOrDefault( p => p.user_id == friendId );
+                GiftStatus giftStatusResult = giftStatusFriends == null ? null : giftStatusFriends.FirstOrDefault( p => p.user_id == friendId );
                 
                 if( giftStatusResult != null )
                 {
