@@ -74,6 +74,12 @@ public class PanelSearchFriendsManager : MonoBehaviour {
 		Messenger.RemoveListener(MessengerEventsEnum.FRIENDS_REFRESH,OnFriendsRefresh);
 	}
 
+	void OnDestroy() {
+		if(Lanes.ClientSession.instance != null) {
+			Lanes.ClientSession.instance.OnMessage -= new ClientSession.Callback(this.OnMessage);
+		}
+	}
+
 	/// <summary>
 	/// Brings the panel back to its idle state: no rows, an empty code, the search button disabled
 	/// and the invite panel shown.
