@@ -90,9 +90,9 @@ public class PanelSettingsController : MonoBehaviour
 		foreach (LanguageSelector languageSelector in languageSelectors)
 		{
 			bool isCurrentLanguage = languageSelector.languageCode == lang;
-			// This checks the current language, not this button's language, so an unsupported
-			// current language disables every button and unchecks all.
-			bool isSupportedLanguage = LocUtils.HasLanguage(lang);
+			// Buttons whose own language is not supported are disabled; the current language's
+			// button is checked only if it is supported.
+			bool isSupportedLanguage = LocUtils.HasLanguage(languageSelector.languageCode);
 			if(!isSupportedLanguage){
 				UIButton showedLanguage = languageSelector.GetComponent<UIButton>();
 				showedLanguage.isEnabled = false;
