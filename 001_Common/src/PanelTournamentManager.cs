@@ -187,9 +187,10 @@ public class PanelTournamentManager : MonoBehaviour
 			yield return null;
 		}
 		Refresh();
-		Messenger.AddListener(MessengerEventsEnum.TOURNAMENT_LEAVE, OnClickedConfirmLeave);
 		// Removing before adding keeps a single subscription when the panel is enabled more than
 		// once.
+		Messenger.RemoveListener(MessengerEventsEnum.TOURNAMENT_LEAVE, OnClickedConfirmLeave);
+		Messenger.AddListener(MessengerEventsEnum.TOURNAMENT_LEAVE, OnClickedConfirmLeave);
 		ClientSession.instance.OnMessage -= OnServerMessage;
 		ClientSession.instance.OnMessage += OnServerMessage;
 		AskGet();
@@ -213,6 +214,7 @@ public class PanelTournamentManager : MonoBehaviour
 
 	private void OnDestroy()
 	{
+		Messenger.RemoveListener(MessengerEventsEnum.TOURNAMENT_LEAVE, OnClickedConfirmLeave);
 		if (isInitialized)
 		{
 			ClientSession.instance.OnMessage -= OnServerMessage;
