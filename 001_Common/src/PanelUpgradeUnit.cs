@@ -52,12 +52,13 @@ public class PanelUpgradeUnit : MonoBehaviour{
 		// Work on a copy, because the level is raised below to compute the next-level stats.
 		ServiceMessages.Unit player_unit = Model.Unit.FindUnit(hero_name, PlayerProfile.Instance.data, false).Copy(); //we work with a copy so we don't get overriden by the upgrades
 
-		upgradeTimeCost = upgrade.time;
-		upgradeTime.text = SetUpgradeTime(upgradeTimeCost);
+		if(upgrade != null){
+			upgradeTimeCost = upgrade.time;
+			upgradeTime.text = SetUpgradeTime(upgradeTimeCost);
+		}
 	
 		unit_next_level.text = LocUtils.Localize ("TID_UPGRADE_TO_LEVEL") + " " + (player_unit.level+1).ToString();
-		// Since upgrade was already used for upgrade.time above, this null check comes too late to
-		// protect that use.
+		// The requirements are shown only when a further upgrade exists.
 		if(upgrade != null){
 			grid_requeriments.Initialize(upgrade.cost, hero_name);
 		}
