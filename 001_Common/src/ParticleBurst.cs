@@ -114,5 +114,6 @@ public class ParticleBurst : MonoBehaviour
 	{
 		time = 0;
 		emitted = 0;
+		calledBack = 0;
 	}
 }
