@@ -145,7 +145,7 @@ public class PhotonBaseClient : MonoBehaviour, GameClient
 
     public void Disconnect()
     {
-        if (connection.IsConnected)
+        if (connection != null && connection.IsConnected)
             connection.Disconnect();
         IsError = false;
     }
