@@ -141,6 +141,7 @@ internal class ProjectileController : MonoBehaviour
         if (this.data == null)
         {
             this.data = data;
+            gotoDeadTargetPos = false;
         }
         else
         {
