@@ -32,6 +32,12 @@ internal class RankFriendsManager : MonoBehaviour
         StartCoroutine(RefreshFriends());
     }
 
+    void OnDisable()
+    {
+        if (ClientSession.instance != null)
+            ClientSession.instance.OnMessage -= OnMessage;
+    }
+
     IEnumerator RefreshFriends()
     {
         loaded = false;
@@ -62,6 +68,8 @@ internal class RankFriendsManager : MonoBehaviour
             // Counts the replies still pending; OnMessage decreases it.
             friendPages++;
         }
+        if (friendPages == 0)
+            ClientSession.instance.OnMessage -= OnMessage;
     }
 	
 	void OnMessage (ServiceMessages.Message m)
