@@ -9,10 +9,9 @@ public class RankVisual : MonoBehaviour
 	public void init(int rank, bool showScore = false, string scoreValue = "0", bool ShowScoreOnlyElite = false)
 	{
 
-		// Rank is clamped to 1..15, so the zero check below never yields the empty string and the
-		// rank > 0 branch always runs; with ShowScoreOnlyElite true the score is therefore always
-		// hidden.
-		rank = Mathf.Clamp(rank, 1, 15);
+		// Rank is clamped to 0..15; rank 0 is shown without a numeral, and with
+		// ShowScoreOnlyElite true the score is shown only for rank 0.
+		rank = Mathf.Clamp(rank, 0, 15);
 		rank_value.text = rank == 0 ? string.Empty : Model.Rank.ConvertRankToRomanNumbers(rank);
 		if (elo_value)
 		{
