@@ -133,8 +133,9 @@ public class RankingSlot : MonoBehaviour
                     if (button)
                     {
                         button.isEnabled = true;
-                        // EventDelegate.Add runs on each init without removing earlier delegates,
-                        // so a reused row can build up handlers.
+                        // A reused row may still hold the profile handler from an earlier init,
+                        // so it is removed before this one is added.
+                        EventDelegate.Remove(button.onClick, GoToProfile);
                         EventDelegate.Add(button.onClick, mainController.GoToPlayerRanks);
                     }
                     break;
@@ -150,6 +151,10 @@ public class RankingSlot : MonoBehaviour
         else if (button)
         {
             button.isEnabled = true;
+            if (mainController != null)
+            {
+                EventDelegate.Remove(button.onClick, mainController.GoToPlayerRanks);
+            }
             EventDelegate.Add(button.onClick, GoToProfile);
         }
         SetWatchLive(entry.inBattle);
