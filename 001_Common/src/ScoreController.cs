@@ -96,7 +96,10 @@ public class ScoreController : MonoBehaviour
                 yield return null;
             }
 
-            refreshPeriodicallyCO = StartCoroutine(RefreshPeriodically());   
+            if (stops == 0 && refreshPeriodicallyCO == null)
+            {
+                refreshPeriodicallyCO = StartCoroutine(RefreshPeriodically());   
+            }
         }
 
     }
