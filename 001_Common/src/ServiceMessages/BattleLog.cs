@@ -188,9 +188,8 @@ namespace ServiceMessages
 		public override int GetHashCode()
 		{
 			int hashCode = 13;
-			// The list hashes by reference while Equals compares contents, so two logs that
-			// compare equal can give different hash codes.
-			hashCode = hashCode * 7 + teams.GetHashCode();
+			// The list hashes by its contents, in order, to match Equals.
+			hashCode = hashCode * 7 + teams.Aggregate(0, (h, o) => h * 7 + (o == null ? 0 : o.GetHashCode()));
 			hashCode = hashCode * 7 + started.GetHashCode();
 			hashCode = hashCode * 7 + finished.GetHashCode();
 			hashCode = hashCode * 7 + replay_id.GetHashCode();
