@@ -146,9 +146,8 @@ namespace ServiceMessages
 		public override int GetHashCode()
 		{
 			int hashCode = 13;
-			// Hashes the list reference, so equal lists of battles can still give different
-			// hashes.
-			hashCode = hashCode * 7 + battles.GetHashCode();
+			// Hashes each battle in order, matching the comparison in Equals.
+			foreach( BattleLog o in battles ) { hashCode = unchecked( hashCode * 7 + ( o == null ? 0 : o.GetHashCode( ) ) ); }
 			return hashCode;
 		} // GetHashCode()
 
