@@ -161,9 +161,11 @@ namespace ServiceMessages
     public override int GetHashCode()
     {
       var hash = 13;
-      // Uses the list reference's hash while Equals compares the contents, so two equal teams can
-      // hash differently.
-      hash = hash * 7 + players.GetHashCode();
+      // Combines each player's hash in order, matching the content comparison in Equals.
+      foreach (var p in players)
+      {
+        hash = hash * 7 + (p == null ? 0 : p.GetHashCode());
+      }
       hash = hash * 7 + stars.GetHashCode();
       hash = hash * 7 + invokerDestroyed.GetHashCode();
       hash = hash * 7 + hasRetreated.GetHashCode();
