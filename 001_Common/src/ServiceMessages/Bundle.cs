@@ -552,18 +552,29 @@ namespace ServiceMessages
 		{
 			var h = 13;
 			h = (h * 7) + id.GetHashCode();
-			h = (h * 7) + tokens.GetHashCode();
+			h = (h * 7) + ListHash(tokens);
 			h = (h * 7) + gems.GetHashCode();
-			h = (h * 7) + materials.GetHashCode();
-			h = (h * 7) + gachas.GetHashCode();
+			h = (h * 7) + ListHash(materials);
+			h = (h * 7) + ListHash(gachas);
 			h = (h * 7) + xp.GetHashCode();
-			h = (h * 7) + avatars.GetHashCode();
-			h = (h * 7) + heroUnlocks.GetHashCode();
+			h = (h * 7) + ListHash(avatars);
+			h = (h * 7) + ListHash(heroUnlocks);
 			h = (h * 7) + panel_group.GetHashCode();
-			h = (h * 7) + clanCoins.GetHashCode();
-			h = (h * 7) + bundleUnlocks.GetHashCode();
+			h = (h * 7) + ListHash(clanCoins);
+			h = (h * 7) + ListHash(bundleUnlocks);
 			h = (h * 7) + collectibleId.GetHashCode();
 			return h;
+		}
+		
+		private static int ListHash<T>(List<T> list)
+		{
+			unchecked
+			{
+				var h = 17;
+				foreach (var e in list)
+					h = (h * 31) + (e == null ? 0 : e.GetHashCode());
+				return h;
+			}
 		}
 		
 		/// <summary>
