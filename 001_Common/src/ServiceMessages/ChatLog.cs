@@ -103,7 +103,7 @@ public class ChatLog : IMessage {
 
 	public override int GetHashCode () {
 		int hash = 13;
-		hash = (hash * 7) + msgs.GetHashCode ();
+		foreach (ChatMessage m in msgs) hash = (hash * 7) + ((m == null) ? 0 : m.GetHashCode ());
 		return hash;
 	}
 
