@@ -153,9 +153,10 @@ namespace ServiceMessages
 			int hash = 13;
 			unchecked {
 				hash = (hash * 7) + this.id.GetHashCode();
-				// This hashes the list reference, not its contents, so two Equals-equal objects
-				// with separate lists usually hash differently.
-				hash = (hash * 7) + this.results.GetHashCode();
+				// Results are hashed element by element in order, matching Equals.
+				foreach (int result in this.results) {
+					hash = (hash * 7) + result.GetHashCode();
+				}
 				hash = (hash * 7) + this.value.GetHashCode();
 			}
 			return hash;
