@@ -174,9 +174,9 @@ namespace ServiceMessages {
         public override int GetHashCode()
         {
             // The hash starts at 13 and multiplies by 7 for each field. With one field the result
-            // is 13*7 + the list's hash, which is 91 + h.
+            // is 13*7 + the hash of the list's items, which is 91 + h.
             int hash = 13;
-            hash = (hash * 7) + giftStatus.GetHashCode();
+            hash = (hash * 7) + giftStatus.Aggregate(0, (h, e) => unchecked(h * 7 + (e == null ? 0 : e.GetHashCode())));
             return hash;
         }
 
@@ -345,7 +345,7 @@ namespace ServiceMessages {
             }
             // user_id must not be null, or Equals throws. The field starts as string.Empty, and
             // FromDatabaseObject defaults it to empty.
-            bool ret = (user_id.Equals(o.user_id) && (token == null || token.Equals(o.token)));
+            bool ret = (user_id.Equals(o.user_id) && (token == null ? o.token == null : token.Equals(o.token)));
             return ret;
         }
 
@@ -552,7 +552,7 @@ namespace ServiceMessages {
             {
                 return false;
             }
-            bool ret = ((profile == null || profile.Equals(o.profile)) && (token == null || token.Equals(o.token)));
+            bool ret = ((profile == null ? o.profile == null : profile.Equals(o.profile)) && (token == null ? o.token == null : token.Equals(o.token)));
             return ret;
         }
 
@@ -750,7 +750,7 @@ namespace ServiceMessages {
         public override int GetHashCode()
         {
             int hash = 13;
-            hash = (hash * 7) + gifts.GetHashCode();
+            hash = (hash * 7) + gifts.Aggregate(0, (h, e) => unchecked(h * 7 + (e == null ? 0 : e.GetHashCode())));
             return hash;
         }
 
@@ -926,7 +926,7 @@ namespace ServiceMessages {
             {
                 return false;
             }
-            bool ret = ((pub == null || pub.Equals(o.pub)) && gems.Equals(o.gems) && timestamp.Equals(o.timestamp));
+            bool ret = ((pub == null ? o.pub == null : pub.Equals(o.pub)) && gems.Equals(o.gems) && timestamp.Equals(o.timestamp));
             return ret;
         }
 
