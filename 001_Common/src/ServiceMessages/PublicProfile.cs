@@ -295,8 +295,7 @@ namespace ServiceMessages
 			var v = other as PublicProfile;
 			if(v == null)
 				return false;
-			// A null clan on this side matches any clan on the other side, so Equals is not
-			// symmetric for clan.
+			// A null clan on this side matches only a null clan on the other side.
 			return id.Equals(v.id)
 			&& username.Equals(v.username)
 			&& usercode.Equals(v.usercode)
@@ -308,7 +307,7 @@ namespace ServiceMessages
 			&& is_online.Equals(v.is_online)
 			&& xp.Equals(v.xp)
 			&& elo.Equals(v.elo)
-			&& (clan == null || clan.Equals(v.clan))
+			&& (clan == null ? v.clan == null : clan.Equals(v.clan))
 			&& unlocked_heroes.SequenceEqual(v.unlocked_heroes)
 			&& season.Equals(v.season)
 			&& collectibles.SequenceEqual(v.collectibles)
