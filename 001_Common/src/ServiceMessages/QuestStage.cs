@@ -132,8 +132,9 @@ namespace ServiceMessages
 		public override int GetHashCode() {
 			int hash = 13;
 			unchecked {
-				// Hashes the list reference, so equal stages do not necessarily share a hash.
-				hash = (hash * 7) + this.conditions.GetHashCode();
+				// Hashes each condition in order, matching the element-wise comparison in Equals.
+				foreach (ConditionProgress condition in this.conditions)
+					hash = (hash * 7) + (condition == null ? 0 : condition.GetHashCode());
 				hash = (hash * 7) + this.completed.GetHashCode();
 			}
 			return hash;
