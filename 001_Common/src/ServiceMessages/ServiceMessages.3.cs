@@ -229,27 +229,26 @@ namespace ServiceMessages
         }
 
         /// <summary>
-        /// Each nullable sub-record on this side is compared only when it is non-null. When this
-        /// side's field is null, the other side's value is not checked for that field. List fields
+        /// A null sub-record on this side matches only a null one on the other side. List fields
         /// compare item by item with SequenceEqual.
         /// </summary>
         public override bool Equals(object other)
         {
             Clan value = other as Clan;
             if(value == null) { return false; }
-            return (this.info == null || this.info.Equals(value.info))
+            return (this.info == null ? value.info == null : this.info.Equals(value.info))
                 && (this.members.SequenceEqual(value.members))
                 && (this.admin.Equals(value.admin))
                 && (this.co_admins.SequenceEqual(value.co_admins))
                 && (this.created_timestamp.Equals(value.created_timestamp))
                 && (this.elders.SequenceEqual(value.elders))
-                && (this.shop == null || this.shop.Equals(value.shop))
-                && (this.clanQuest == null || this.clanQuest.Equals(value.clanQuest))
-                && (this.prevClanQuest == null || this.prevClanQuest.Equals(value.prevClanQuest))
+                && (this.shop == null ? value.shop == null : this.shop.Equals(value.shop))
+                && (this.clanQuest == null ? value.clanQuest == null : this.clanQuest.Equals(value.clanQuest))
+                && (this.prevClanQuest == null ? value.prevClanQuest == null : this.prevClanQuest.Equals(value.prevClanQuest))
                 && (this.clanQuestLock.Equals(value.clanQuestLock))
                 && (this.clanQuestCurrentUser.Equals(value.clanQuestCurrentUser))
-                && (this.clanBox == null || this.clanBox.Equals(value.clanBox))
-                && (this.prevClanBox == null || this.prevClanBox.Equals(value.prevClanBox)) 
+                && (this.clanBox == null ? value.clanBox == null : this.clanBox.Equals(value.clanBox))
+                && (this.prevClanBox == null ? value.prevClanBox == null : this.prevClanBox.Equals(value.prevClanBox)) 
                 ? true : false;
         }
 
@@ -263,13 +262,13 @@ namespace ServiceMessages
             unchecked
             {
             __h = __h * 7 + (this.info == null ? 0 : this.info.GetHashCode());
-            // The lists contribute List<T>.GetHashCode, which is based on the list instance, not
-            // on its items.
-            __h = __h * 7 + this.members.GetHashCode();
+            // The lists contribute a hash built from their items, so equal contents give equal
+            // hashes.
+            __h = __h * 7 + ListHash(this.members);
             __h = __h * 7 + this.admin.GetHashCode();
-            __h = __h * 7 + this.co_admins.GetHashCode();
+            __h = __h * 7 + ListHash(this.co_admins);
             __h = __h * 7 + this.created_timestamp.GetHashCode();
-            __h = __h * 7 + this.elders.GetHashCode();
+            __h = __h * 7 + ListHash(this.elders);
             __h = __h * 7 + (this.shop == null ? 0 : this.shop.GetHashCode());
             __h = __h * 7 + (this.clanQuest == null ? 0 : this.clanQuest.GetHashCode());
             __h = __h * 7 + (this.prevClanQuest == null ? 0 : this.prevClanQuest.GetHashCode());
@@ -279,6 +278,16 @@ namespace ServiceMessages
             __h = __h * 7 + (this.prevClanBox == null ? 0 : this.prevClanBox.GetHashCode());
             }
             return __h;
+        }
+
+        private static int ListHash<T>(List<T> list)
+        {
+            int h = 0;
+            unchecked
+            {
+            foreach (var x in list) { h = h * 7 + (x == null ? 0 : x.GetHashCode()); }
+            }
+            return h;
         }
 
         /// <summary>
