@@ -285,11 +285,10 @@ namespace ServiceMessages
 				int hash = 13;
 				hash = (hash * 7) + this.id.GetHashCode();
 				hash = (hash * 7) + this.num_rounds.GetHashCode();
-				// The hash uses the list references, not their contents, so two Tournaments that
-				// are Equal can still hash differently.
-				hash = (hash * 7) + this.scenes.GetHashCode();
-				hash = (hash * 7) + this.players.GetHashCode();
-				hash = (hash * 7) + this.battles.GetHashCode();
+				// The hash uses the list lengths, which Equal Tournaments always share.
+				hash = (hash * 7) + this.scenes.Count;
+				hash = (hash * 7) + this.players.Count;
+				hash = (hash * 7) + this.battles.Count;
 
 				return hash;
 			}
