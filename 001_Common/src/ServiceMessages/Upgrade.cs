@@ -182,9 +182,9 @@ namespace ServiceMessages
       if (obj == null) {
         return false;
       }
-      // A null cost on this side matches any cost on the other side, so Equals is not symmetric
+      // A null cost on this side matches only a null cost on the other side, so Equals is symmetric
       // for null bundles.
-      return this.id.Equals(obj.id) && this.unit_id.Equals(obj.unit_id) && this.level.Equals(obj.level) && (this.cost == null || this.cost.Equals(obj.cost)) && this.time.Equals(obj.time) && (this.powerup_cost == null || this.powerup_cost.Equals(obj.powerup_cost)) && true;
+      return this.id.Equals(obj.id) && this.unit_id.Equals(obj.unit_id) && this.level.Equals(obj.level) && object.Equals(this.cost, obj.cost) && this.time.Equals(obj.time) && object.Equals(this.powerup_cost, obj.powerup_cost) && true;
     }
 
     #endregion
