@@ -87,9 +87,11 @@ public class SetRankElite : MonoBehaviour
 		} 
 		else 
 		{
-			// An elite player's rating always comes from the local profile, even when isEnemy is
-			// set.
-			label.text = PlayerProfile.Instance.data.pub.elo.ToString();
+			// An elite player's rating comes from the enemy's profile when isEnemy is set, otherwise
+			// from the local profile.
+			label.text = (isEnemy ? GameManager.Instance.gameInfo.playersConfig
+				.Where (p => p.profile.id != PlayerProfile.Instance.data.pub.id)
+				.First ().profile.elo : PlayerProfile.Instance.data.pub.elo).ToString();
 			label.enabled = bShowELO;
         }
 	}
