@@ -131,8 +131,7 @@ public class ShopBundleConfirmation : MonoBehaviour {
         {
             DateTime time = CurrentServerTime.Instance.now();
 
-            // On expiry this branch runs every frame and broadcasts a refresh each time until
-            // finished changes or the component is disabled.
+            // On expiry the else branch broadcasts a single refresh and clears finished.
             if (finished != null && finished.Value > time)
             {
                 var delta = finished.Value - time;
@@ -143,6 +142,7 @@ public class ShopBundleConfirmation : MonoBehaviour {
             else
             {
                 countDown.gameObject.SetActive(false);
+                finished = null;
                 Messenger.Broadcast(MessengerEventsEnum.SHOP_BUNDLE_REFRESH);
             }
         }
