@@ -58,9 +58,10 @@ public class ShopBundleData : MonoBehaviour
             }
             else
             {
-                // Also runs every frame after expiry and broadcasts SHOP_BUNDLE_REFRESH again each
-                // time.
-                labelTimer.gameObject.SetActive(false);
+                // Runs once on expiry and broadcasts SHOP_BUNDLE_REFRESH.
+                finished = null;
+                if (labelTimer)
+                    labelTimer.gameObject.SetActive(false);
                 Messenger.Broadcast(MessengerEventsEnum.SHOP_BUNDLE_REFRESH);
             }
         }
@@ -170,8 +171,7 @@ public class ShopBundleData : MonoBehaviour
         {
             panelDisabled.SetActive(!value);
         }
-        // itemGroup.root is not null-checked here, unlike the other references.
-        if (!value)
+        if (!value && itemGroup.root)
             itemGroup.root.SetActive(false);
     }
 
