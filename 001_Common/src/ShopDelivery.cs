@@ -333,6 +333,11 @@ public class ShopDelivery : MonoBehaviour
 			hero.SetActive(false);
 			heroName.text = LocUtils.Localize(Lanes.Content.UnitsData[unit].name);
 		}
+		else
+		{
+			hero.SetActive(false);
+			heroName.text = "";
+		}
 
 	}
 	
