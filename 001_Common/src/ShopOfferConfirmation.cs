@@ -88,11 +88,11 @@ public class ShopOfferConfirmation : MonoBehaviour
         }
         else
         {
-            // Find returns null when no token has id "hero", and .quantity then throws; the
-            // downloader only checks that tokens is non-empty for owned heroes.
-            var tokens = bundle.tokens.Find(u => u.id == "hero").quantity;
+            // Hero tokens have the id "hero"; a bundle without one shows 0 tokens (the downloader
+            // only checks that tokens is non-empty for owned heroes).
+            var tokens = bundle.tokens.Find(u => u.id == "hero");
             var token = go.GetComponent<ShopDeliveryItem>();
-            token.ShowToken(unit, tokens);
+            token.ShowToken(unit, tokens == null ? 0 : tokens.quantity);
         }
     }
 
