@@ -58,6 +58,7 @@ public class ShowFriendsClan : MonoBehaviour
         }
         else if (m.Type == "ClanLoadCancel")
         {
+            Lanes.ClientSession.instance.OnMessage -= OnMessage;
             Debug.LogWarning("ShowFriendsClan.OnMessage : " + m.Type + ", currentLoadedClan=" + currentLoadedClan);
             DynamicPanelsController.Instance.panelFriendClan.SetActive(false);
             DynamicPanelsController.Instance.hideLoading();
