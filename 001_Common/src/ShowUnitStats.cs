@@ -111,12 +111,13 @@ public static class ShowUnitStats
 		UnitDescription description = CoreContent.Units[unit.name].Copy();
 		UnitDescription descriptionPlus = CoreContent.Units[unit.name].Copy();
 
-		// unit.level ends at the original level minus upgradevalue plus 1, so with upgradevalue 0
-		// the caller's unit is left one level higher.
+		// unit.level is shifted while the modifiers are applied and restored to its original
+		// level afterwards.
 		unit.level = unit.level - upgradevalue;
 		CoreContent.ContentParser.ApplyLevelModifiers(unit, description);
 		unit.level = unit.level + 1;
 		CoreContent.ContentParser.ApplyLevelModifiers(unit, descriptionPlus);
+		unit.level = unit.level - 1 + upgradevalue;
       
 
 		// add stats
