@@ -107,7 +107,8 @@ public class SimulationEventMsgManager : MonoBehaviour
 										}
 										// A true result from Setup marks the kill as a player
 										// death, which suppresses the skull particle below.
-										playerDied = active.obj.Setup(e, endKillPoints);
+										if(active.obj)
+											playerDied = active.obj.Setup(e, endKillPoints);
 									}
 									++streak;
 									break;
