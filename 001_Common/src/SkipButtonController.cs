@@ -233,6 +233,7 @@ public class SkipButtonController : MonoBehaviour
 		// GetPersistentEventCount.
 		var partiallyEnabled = Affordable || onNotAffordable.GetPersistentEventCount() > 0;
 
+		if (button)
 		switch (behaviorOnClaimable)
 		{
 			case BehaviorOnClaimable.DisableIfClaim:
