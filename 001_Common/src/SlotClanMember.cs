@@ -86,9 +86,9 @@ public class SlotClanMember : MonoBehaviour
         this.profile = profile;
         playerName.text = profile.username.ToUpper();
         // Shows the key of the first xp level whose threshold is above the player's xp. With
-        // thresholds 100, 250, 500 and xp 250, the 500 entry is chosen. First throws if xp reaches
-        // or passes the last threshold.
-        xp.text = Lanes.Content.Parser.xp.ToList().SkipWhile(p => p.Value.xp <= profile.xp).First().Key;
+        // thresholds 100, 250, 500 and xp 250, the 500 entry is chosen. If xp reaches or passes
+        // the last threshold, the last entry is chosen.
+        xp.text = Lanes.Content.Parser.xp.ToList().SkipWhile(p => p.Value.xp <= profile.xp).DefaultIfEmpty(Lanes.Content.Parser.xp.Last()).First().Key;
         AvatarManager.Instance.Show(playerAvatar, profile.avatar, AvatarManager.Type.sprite);
         AvatarBorderSetter.Set(avatarBorder, profile.avatar_border);
         // "noflag" is rewritten on the shared profile to the "NO_FLAG" key before the CountryFlags
