@@ -210,7 +210,7 @@ public class PanelSearchFriendsManager : MonoBehaviour {
 	}
 
 	private void OnFacebookGetFriends(object response) {
-		List<object> friends = response as List<object>;
+		List<object> friends = response as List<object> ?? new List<object>();
 		List<string> list = new List<string>();
 		foreach(object e in friends) {
 			Dictionary<string, object> friend = e as Dictionary<string, object>;

@@ -328,9 +328,9 @@ public class SocialManager : MonoBehaviour
         var rawResult = result.RawResult;
         Debug.Log("SocialManager.FacebookGetFriends : result.RawResult=" + rawResult);
         var returnedFriends = Facebook.MiniJSON.Json.Deserialize(rawResult) as Dictionary<string, object>;
-        // The handler receives the "data" list of friend objects, or null when "data" is not a
-        // list.
-        var friends = returnedFriends["data"] as List<object>;
+        // The handler receives the "data" list of friend objects, or null when the response has
+        // no "data" list.
+        var friends = returnedFriends != null && returnedFriends.ContainsKey("data") ? returnedFriends["data"] as List<object> : null;
 
         getFriendsHandler(friends);
         TrackingClient.trackSocial("facebook", "scanFriends");
