@@ -215,7 +215,7 @@ public class TopRanking : MonoBehaviour
             return rankB < 0 ? 1 : rankA.CompareTo(rankB);
         }
 
-        return rankB < 0 ? -1 : rankB.CompareTo(rankA);
+        return rankB < 0 ? rankB.CompareTo(rankA) : -1;
     }
 
     /// <summary>
@@ -232,7 +232,7 @@ public class TopRanking : MonoBehaviour
             return rankB < 0 ? -1 : rankA.CompareTo(rankB);
         }
 
-        return rankB < 0 ? 1 : rankB.CompareTo(rankA);
+        return rankB < 0 ? rankB.CompareTo(rankA) : 1;
     }
 
     private void OnPlayerRanking(ServiceMessages.Message m)
