@@ -872,9 +872,9 @@ public class TrackingClient : MonoBehaviour
 
         trackEvent("levelUp", Tracking.Params("reward", Tracking.RewardFromBundle("player_level_up", bundle),
                                                                         "currencyGems", profile.gems,
-                                                                        "currencyTokens", profile.gachas.Count,
-                                                                        "currencyMaterials", profile.materials.Count,
-                                                                        "currencyCoinEpic", profile.clanCoins.Count,
+                                                                        "currencyTokens", Enumerable.Sum(profile.tokens, o => o.quantity),
+                                                                        "currencyMaterials", Enumerable.Sum(profile.materials, o => o.quantity),
+                                                                        "currencyCoinEpic", Enumerable.Sum(profile.clanCoins, o => o.value),
                                                                         "timeSinceLastLevel", 0,
                                                                         "friendsCount", FriendsManager.Instance.Friends.Count,
                                                                         "levelUpName", Model.Profile.GetLevel(profile, Lanes.Content.Parser).ToString()), true);
