@@ -106,9 +106,6 @@ public class TriggerOnGameEvent : MonoBehaviour
         switch (args.type)
         {
             case "InvokerFractionDamaged":
-                // Clearing listening makes the next Update subscribe again and reseed the tower
-                // counts.
-                listening = false;
                 bool allyInvokerDamaged = args.target.team == GameManager.Instance.GetPlayerTeam();
                 // Each side's damage animation plays at most once for this component's lifetime.
                 if (allyInvokerDamaged && reportAllyInvokerDamaged)
