@@ -216,7 +216,7 @@ public class Tutorial : MonoBehaviour
 		// Completed tutorials are left out, which also keeps GoTo from jumping into them.
 		foreach (var kvp in tutorialData)
 		{
-			if (!string.IsNullOrEmpty(kvp.Value.tutorial_id) && !completed.Contains(kvp.Value.tutorial_id))
+			if (!string.IsNullOrEmpty(kvp.Value.tutorial_id) && !completed.Contains(kvp.Value.tutorial_id) && !tutorialStart.ContainsKey(kvp.Value.tutorial_id))
 			{
 				tutorialStart[kvp.Value.tutorial_id] = kvp.Value;
 			}
@@ -786,7 +786,7 @@ public class Tutorial : MonoBehaviour
 				var objName = result.name;
 				result.SetActive(false);
 				hiddenObjects.Add(result.name, result);
-				yield return new WaitForSeconds(delay);
+				yield return new UnityUtils.WaitForRealSeconds(delay);
 				if (hiddenObjects.ContainsKey(objName))
 				{
 					hiddenObjects.Remove(objName);
@@ -820,12 +820,12 @@ public class Tutorial : MonoBehaviour
 		var target = FindObjectByParamName("target");
 		if (target != null)
 		{
-			target.name += " (Destroy)";
 			float delay = Parameter.ParseFloat(parameters, "delay", 0f);
 			if (hiddenObjects.ContainsValue(target))
 			{
 				hiddenObjects.Remove(target.name);
 			}
+			target.name += " (Destroy)";
 			bool tween = Parameter.ParseBool(parameters, "tween", false);
 			if (tween)
 			{
@@ -1158,7 +1158,7 @@ public class Tutorial : MonoBehaviour
 			var objName = result.name;
 			result.SetActive(false);
 			hiddenObjects.Add(result.name, result);
-			yield return new WaitForSeconds(delay);
+			yield return new UnityUtils.WaitForRealSeconds(delay);
 			if (hiddenObjects.ContainsKey(objName))
 			{
 				hiddenObjects.Remove(objName);
@@ -1222,11 +1222,11 @@ public class Tutorial : MonoBehaviour
 	IEnumerator OnWaitTapScreen()
 	{
 		var waitStepId = stepId;
-		while (!Input.GetMouseButtonDown(0) && Input.touchCount == 0 && stepId == waitStepId)
+		while (!Input.GetMouseButtonDown(0) && !Input.touches.Any(t => t.phase == TouchPhase.Began) && stepId == waitStepId)
 		{
 			yield return null;
 		}
-		while (Input.GetMouseButtonDown(0) && Input.touchCount > 0 && stepId == waitStepId)
+		while ((Input.GetMouseButton(0) || Input.touchCount > 0) && stepId == waitStepId)
 		{
 			yield return null;
 		}

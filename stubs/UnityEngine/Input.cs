@@ -3,11 +3,20 @@ namespace UnityEngine
 {
     public enum KeyCode { None = 0, Escape = 27, Space = 32, C = 99 }
 
+    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+    public struct Touch
+    {
+        public TouchPhase phase { get; set; }
+    }
+
     public static class Input
     {
         public static Vector3 mousePosition { get { return Vector3.zero; } }
 
         public static int touchCount { get { return 0; } }
+
+        public static Touch[] touches { get { return new Touch[0]; } }
 
         public static float GetAxis(string axisName) { return 0f; }
 
