@@ -35,6 +35,7 @@ public class TutorialMoveTo : MonoBehaviour
             // Step stays 0 during startDelay and 1 during endDelay, so the marker rests at each
             // end; time must be above zero.
             float step  = Mathf.Clamp01((timer - startDelay) / time);
+            Vector3 fromPos = startPos;
             if (targetTransforms != null && targetTransforms.Count > 0)
             {
                 int transformsCount = targetTransforms.Count;
@@ -45,13 +46,13 @@ public class TutorialMoveTo : MonoBehaviour
                 // target.
                 if (transformIndex > 0)
                 {
-                    startPos = targetTransforms[transformIndex - 1].position;
+                    fromPos = targetTransforms[transformIndex - 1].position;
                 }
                 targetTransform = targetTransforms[transformIndex];
                 step            = transformsCount * step - transformIndex;
             }
             targetPos       = targetTransform.position;
-            transform.position = Vector3.Lerp(startPos, targetPos, step);
+            transform.position = Vector3.Lerp(fromPos, targetPos, step);
             // Looping restarts only after both delays, and only once some target exists.
             if (timer > totalTime && loop)
             {
