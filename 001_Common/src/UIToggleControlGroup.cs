@@ -6,9 +6,13 @@ public class UIToggleControlGroup : MonoBehaviour {
 	public int group = 1;
 	
 	void Start () {
-		// The handler is added in Start and never removed, so it keeps firing after this object is
+		// The handler is added in Start and removed in OnDestroy, so it stops firing once this object is
 		// destroyed.
 		UICamera.onClick += CheckToggleGroup;
+	}
+
+	void OnDestroy () {
+		UICamera.onClick -= CheckToggleGroup;
 	}
 	
 	void Update () {
