@@ -116,7 +116,7 @@ public class ViewEffect
             if (hitQueue[i].timeLeft <= 0)
             {
                 var fx = hitQueue[i].fx;
-                SpawnHitEffect(fx);
+                SpawnHitEffectImpl(fx);
                 hitQueue.RemoveAt(i);
             }
         }
@@ -317,8 +317,8 @@ public class ViewEffect
         if (isPermanent)
         {
             // A permanent MeshEffect is kept between calls and only rebuilt when the overlay and
-            // mesh kinds differ, since overlays need their own duplicated renderers.
-            if (permanent == null || permanent.isOverlay != fx.isOverlay)
+            // mesh kinds differ or it has no meshes, since overlays need their own duplicated renderers.
+            if (permanent == null || permanent.isOverlay != fx.isOverlay || !permanent.HasMeshes)
             {
                 if (permanent != null)
                     permanent.Dispose();
@@ -895,9 +895,10 @@ public class ViewEffect
                     newMat.name = originalName;  // clean up name.
 
                     // The clone takes the renderer's current material properties, then the listed
-                    // fields are overwritten from the effect material. This throws if the slot is
-                    // null.
-                    newMat.CopyPropertiesFromMaterial(rMats[matIndex]);
+                    // fields are overwritten from the effect material. An empty slot is not
+                    // copied from.
+                    if (rMats[matIndex] != null)
+                        newMat.CopyPropertiesFromMaterial(rMats[matIndex]);
 
                     foreach (var o in floatProperties)
                         newMat.SetFloat(o, material.GetFloat(o));
