@@ -10,6 +10,7 @@ public class WarLobbyNotifications : MonoBehaviour {
     {
         value.text = string.Empty;
         value.gameObject.SetActive(false);
+        StartCoroutine(CheckNewMissions());
     }
 
     /// <summary>
