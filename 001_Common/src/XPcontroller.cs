@@ -43,9 +43,9 @@ public class XPcontroller : MonoBehaviour
 			xp_points.text = current_points.ToString();
 		}
 
-		// The first level whose threshold is above the current xp is the target level. First()
-		// throws when the xp is at or past the last threshold.
-		var current_level = Content.Parser.xp.ToList().SkipWhile(p => p.Value.xp <= current_points).First().Key;
+		// The first level whose threshold is above the current xp is the target level. When the
+		// xp is at or past the last threshold, the last level is used.
+		var current_level = Content.Parser.xp.ToList().SkipWhile(p => p.Value.xp <= current_points).DefaultIfEmpty(Content.Parser.xp.Last()).First().Key;
 		int actual_level = int.Parse(current_level);
 		int previous_level = actual_level - 1;
 		int xp_level_max = Content.Parser.xp[actual_level.ToString()].xp;
