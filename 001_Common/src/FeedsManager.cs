@@ -49,7 +49,7 @@ public class FeedsManager : MonoBehaviour
 	{
 		// Only the server date is kept, so last_feed is midnight of today and the server gets the
 		// same day string.
-		string today = CurrentServerTime.Instance.now().ToString("yyyy-MM-dd");
+		string today = CurrentServerTime.Instance.now().ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 		ClientSession.instance.Send("MarkAsRead", new object[] {today});
 		PlayerProfile.Instance.data.last_feed = DateTime.Parse (today, CultureInfo.InvariantCulture);
 		Messenger.Broadcast(MessengerEventsEnum.FEEDS_NOTIFICATION);
