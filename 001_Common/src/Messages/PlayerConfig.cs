@@ -316,7 +316,7 @@ namespace Messages {
 
         /// <summary>
         /// Lists are compared element by element in order using each element's Equals. A null
-        /// optional field on this side is not compared against the other side.
+        /// optional field on this side matches only a null one on the other side.
         /// </summary>
         public override bool Equals(object other) {
             // Enforce Type
@@ -325,14 +325,14 @@ namespace Messages {
 
             // Checks
             if (!(
-                        (connection == null || connection.Equals(slice.connection))
-                        && (profile == null || profile.Equals(slice.profile))
+                        object.Equals(connection, slice.connection)
+                        && object.Equals(profile, slice.profile)
                         && units.SequenceEqual(slice.units)
-                        && (leader == null || leader.Equals(slice.leader))
-                        && (tower == null || tower.Equals(slice.tower))
+                        && object.Equals(leader, slice.leader)
+                        && object.Equals(tower, slice.tower)
                         && tiers.SequenceEqual(slice.tiers)
-                        && (minion == null || minion.Equals(slice.minion))
-                        && (minionSpawnInit == null || minionSpawnInit.Equals(slice.minionSpawnInit))
+                        && object.Equals(minion, slice.minion)
+                        && object.Equals(minionSpawnInit, slice.minionSpawnInit)
                         && parameters.Equals(slice.parameters)
             )){
                 return false;
@@ -344,10 +344,10 @@ namespace Messages {
             int hash = 13;
             hash = (hash * 7) + ((connection == null) ? 0 : connection.GetHashCode());
             hash = (hash * 7) + ((profile == null) ? 0 : profile.GetHashCode());
-            hash = (hash * 7) + units.GetHashCode();
+            hash = (hash * 7) + units.Aggregate(0, (h, u) => h * 31 + (u == null ? 0 : u.GetHashCode()));
             hash = (hash * 7) + ((leader == null) ? 0 : leader.GetHashCode());
             hash = (hash * 7) + ((tower == null) ? 0 : tower.GetHashCode());
-            hash = (hash * 7) + tiers.GetHashCode();
+            hash = (hash * 7) + tiers.Aggregate(0, (h, t) => h * 31 + (t == null ? 0 : t.GetHashCode()));
             hash = (hash * 7) + ((minion == null) ? 0 : minion.GetHashCode());
             hash = (hash * 7) + ((minionSpawnInit == null) ? 0 : minionSpawnInit.GetHashCode());
             hash = (hash * 7) + parameters.GetHashCode();
