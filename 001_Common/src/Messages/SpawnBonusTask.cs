@@ -185,7 +185,7 @@ namespace Messages
             {
                 return false;
             }
-            return (description == null || description.Equals(o.description))
+            return object.Equals(description, o.description)
                 && originalTime.Equals(o.originalTime)
                 && timeLeft.Equals(o.timeLeft)
                 && normalDist.Equals(o.normalDist)
