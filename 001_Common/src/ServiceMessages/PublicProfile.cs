@@ -315,8 +315,7 @@ namespace ServiceMessages
 		}
 
 		/// <summary>
-		/// Lists add their reference hash, not their contents, so two profiles that are Equal can
-		/// still hash differently.
+		/// Lists add a hash of their items in order, so two profiles that are Equal hash the same.
 		/// </summary>
 		public override int GetHashCode ()
 		{
@@ -329,14 +328,14 @@ namespace ServiceMessages
 				hc = hc * 7 + flag.GetHashCode();
 				hc = hc * 7 + rank.GetHashCode();
 				hc = hc * 7 + wish.GetHashCode();
-				hc = hc * 7 + last_wins.GetHashCode();
+				hc = hc * 7 + last_wins.Aggregate(0, (h, e) => unchecked(h * 7 + e.GetHashCode()));
 				hc = hc * 7 + is_online.GetHashCode();
 				hc = hc * 7 + xp.GetHashCode();
 				hc = hc * 7 + elo.GetHashCode();
 				hc = hc * 7 + (clan == null ? 0 : clan.GetHashCode());
-				hc = hc * 7 + unlocked_heroes.GetHashCode();
+				hc = hc * 7 + unlocked_heroes.Aggregate(0, (h, e) => unchecked(h * 7 + (e == null ? 0 : e.GetHashCode())));
 				hc = hc * 7 + season.GetHashCode();
-				hc = hc * 7 + collectibles.GetHashCode();
+				hc = hc * 7 + collectibles.Aggregate(0, (h, e) => unchecked(h * 7 + (e == null ? 0 : e.GetHashCode())));
 				hc = hc * 7 + avatar_border.GetHashCode();
 				return hc;
 			}
