@@ -157,7 +157,7 @@ namespace Model
 				// level 0.
 				ServiceMessages.Unit unit = Unit.FindUnit(GetHero(profile, offer_id), profile, false);
 				// It's already an unlocked hero: give tokens
-				if (bundle.tokens.Count != 0 && unit.level > 0)
+				if (bundle.tokens.Exists(u => u.id == "hero") && unit.level > 0)
 				{
 					Token hero_tokens = new Token();
 					hero_tokens.id = GetHero(profile, offer_id);
