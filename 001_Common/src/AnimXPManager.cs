@@ -43,8 +43,8 @@ public class AnimXPManager : MonoBehaviour
         // The bar starts at the XP held before the gain, so the gain can then be animated on top.
         current_points = PlayerProfile.Instance.data.pub.xp - XPController.Instance.delta_xp;
 		// The level is the first XP table entry whose threshold is above the current points; this
-		// assumes the table is in ascending order and that a higher entry exists.
-		string s_current_level = Content.Parser.xp.ToList().SkipWhile(p => p.Value.xp <= current_points).First().Key;
+		// assumes the table is in ascending order. At or past the last threshold the last entry is used.
+		string s_current_level = Content.Parser.xp.ToList().SkipWhile(p => p.Value.xp <= current_points).DefaultIfEmpty(Content.Parser.xp.Last()).First().Key;
 		xp_level.text = s_current_level;
 		current_level = int.Parse(s_current_level);
 		int prev_level = current_level - 1;
