@@ -126,5 +126,17 @@ namespace Game.Tests
                 Assert.Equal(manager.GetEnemyTeam(), manager.GameResult.winner);
             }
         }
+
+        // A goto in the tutorial's steps enters the named tutorial at its first step.
+        [Fact]
+        public void GoToEntersATutorialAtItsFirstStep()
+        {
+            using (var session = StartFirstBattle())
+            {
+                Tutorial.Instance.GoTo("SecondBattle", true);
+                EngineLoop.Frame();
+                Assert.Equal("event:GAME_ON_GAME_START", Tutorial.Instance.debugParams);
+            }
+        }
     }
 }

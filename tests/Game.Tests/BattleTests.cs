@@ -175,6 +175,68 @@ namespace Game.Tests
             Assert.Equal(before - stats.attack_rate * stats.dps * 0.5f, minion.health, 3);
         }
 
+        [Fact]
+        public void AnAreaAttackThatKillsItsNearestTargetStillHitsEveryOther()
+        {
+            GameStartInfo info;
+            var simulation = NewBattle(out info);
+            Press(simulation, 1, GameButton.SpawnUnit, UnitType.Unit1);
+            simulation.Step();
+            var unit = simulation.GetObjectsByType(GameObjectType.Unit, PlayerTeam.Red).Single();
+            var blue = info.playersConfig.Single(c => c.connection.team == PlayerTeam.Blue);
+            var factory = Invoker(simulation, PlayerTeam.Blue).SummonerComponent.factory;
+            var minions = new[] { 1f, 1.5f, 2f }.Select(d => simulation.SpawnUnit(blue.minion, factory, unit.lane, GameButton.ServerCreateMinion, 2, 0, 0, -1, unit.posx + d)[0]).ToList();
+            unit.Stats.areaAttack = new AreaAttack { radius = 5, first = 100, others = 50 };
+            minions[0].LivingComponent.health = 1;
+            float second = minions[1].health, third = minions[2].health;
+
+            unit.AttackComponent.AreaAttack(unit.posx + 1.5f);
+
+            Assert.True(minions[0].health <= 0);
+            Assert.True(minions[1].health < second);
+            Assert.True(minions[2].health < third);
+        }
+
+        [Fact]
+        public void EvasionTakesAnEnemysSlowButLetsABuffThrough()
+        {
+            GameStartInfo info;
+            var simulation = NewBattle(out info);
+            Press(simulation, 1, GameButton.SpawnUnit, UnitType.Unit1);
+            simulation.Step();
+            var unit = simulation.GetObjectsByType(GameObjectType.Unit, PlayerTeam.Red).Single();
+            Hit(simulation, Invoker(simulation, PlayerTeam.Blue), unit, "evade:5");
+
+            Assert.True(unit.AddModifiers(StatsComponent.ParseModifiers(Parameter.Split("dps:20%,time:3")), "p_buff"));
+            Assert.False(unit.AddModifiers(StatsComponent.ParseModifiers(Parameter.Split("mvt_speed:-50%,time:3")), "p_slow"));
+        }
+
+        /// <summary>A follower rewinds to a kept snapshot; stepping on from it must leave the snapshot as it was.</summary>
+        [Fact]
+        public void ARewindToTheSameFrameTwiceRestoresTheSameTimedModifier()
+        {
+            GameStartInfo info;
+            var simulation = NewBattle(out info);
+            simulation.IsAuthority = false;
+            var target = Invoker(simulation, PlayerTeam.Red);
+            target.AddModifiers(StatsComponent.ParseModifiers(Parameter.Split("mvt_speed:-50%,time:3")), "p_test");
+            for (int i = 0; i < 5; i++)
+                simulation.Step();
+            int frame = simulation.GetFrame();
+            for (int i = 0; i < 5; i++)
+                simulation.Step();
+
+            var times = new List<float>();
+            for (int rewind = 0; rewind < 2; rewind++)
+            {
+                simulation.Rewind(frame);
+                times.Add(simulation.GetGameState().units.Single(u => u.id == target.gameObjectId).statsState.modifiers.Single().time);
+                for (int i = 0; i < 5; i++)
+                    simulation.Step();
+            }
+            Assert.Equal(times[0], times[1], 4);
+        }
+
         // ---- A powerup's cost and cooldown ----
 
         [Fact]

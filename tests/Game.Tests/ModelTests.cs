@@ -165,6 +165,23 @@ namespace Game.Tests
             Assert.Equal(100 + 10 + 50, profile.gems);
         }
 
+        // Two level-ups gained before a claim stay pending, and each claim pays its own level's reward.
+        [Fact]
+        public void TwoLevelUpsBeforeAClaimPayEachLevelsReward()
+        {
+            profile.pub.xp = 90;
+
+            Profile.AddXP(20, profile, content);
+            Profile.AddXP(200, profile, content);
+            Assert.Equal(3, Profile.GetLevel(profile, content));
+            Assert.Equal(2, profile.xp_level_up_nlevels);
+
+            Profile.ClaimLevelUpReward(profile, content);
+            Assert.Equal(100 + 50, profile.gems);
+            Profile.ClaimLevelUpReward(profile, content);
+            Assert.False(profile.xp_level_up);
+        }
+
         // Job 26: a victory chest counts down; paying the rest in gems queues its box and frees the slot.
         [Fact]
         public void VictoryChestPaidOpenQueuesItsBoxAndFreesTheSlot()

@@ -44,6 +44,32 @@ namespace Game.Tests
             }
         }
 
+        // A hero that joins while the team screen is closed gets its own card when it opens again.
+        [Fact]
+        public void ReopeningTheTeamScreenAfterAHeroJoinsGivesItACard()
+        {
+            using (var session = new LobbySession())
+            {
+                var data = session.Profile;
+                var archer = Owned(data, "Archer");
+                data.units.Remove(archer);
+                Blank<AdsController>("Ads");
+                var panel = Place<PanelEditTeam>("PanelEditTeam", p =>
+                    p.HeroCardPrefab = Prefab("HeroCard", typeof(HeroCardManager), typeof(HeroCardDragDrop), typeof(SpringPosition)));
+                LobbySession.RunUntil(() => false, 3);
+                panel.gameObject.SetActive(false);
+
+                archer.level = 1;
+                data.units.Add(archer);
+                panel.gameObject.SetActive(true);
+                LobbySession.RunUntil(() => false, 3);
+
+                Assert.Equal(data.units.Count, panel.cardsPool.Select(c => c.name).Distinct().Count());
+                Assert.NotNull(panel.grid_heroes.transform.Find("Archer"));
+                Assert.Equal(data.armies[data.currentArmy].heroes.Count(h => h != null), panel.grid_team.transform.childCount);
+            }
+        }
+
         // Job 21: the level-up button of the hero screen pays the upgrade's tokens, raises the
         // hero's level and tells the lobby.
         [Fact]
@@ -240,6 +266,30 @@ namespace Game.Tests
             }
         }
 
+        // Two level-ups at the top of the xp table: the popup shows the first and pays its reward.
+        [Fact]
+        public void TwoPendingLevelUpsAtTheTopOfTheTableShowAndPayTheFirst()
+        {
+            using (var session = new LobbySession())
+            {
+                var data = session.Profile;
+                data.pub.xp = 90;
+                Model.Profile.AddXP(Content.Parser.xp.Last().Value.xp - 90, data, Content.Parser);
+                Blank<FriendsManager>("Friends");
+                var popup = Place<LevelUpXP>("LevelUpXP", l =>
+                {
+                    var panel = Place("panel_level_up", l.transform, 1, null, typeof(GachaNotificationPanelLevelUp));
+                    panel.SetActive(false);
+                    l.panel_level_up = panel;
+                });
+                Assert.True(LobbySession.RunUntil(() => popup.panel_level_up.activeSelf, 20));
+
+                Assert.Equal("2", popup.value_new.text);
+                Assert.Equal(50, data.gems);
+                Assert.NotNull(session.Request("ProfileClaimLevelUpReward"));
+            }
+        }
+
         // Job 4: the debug panel's "add a box" cheat gives the profile one box and saves it.
         [Fact]
         public void DebugPanelAddBoxCheatGivesOneBoxAndSavesTheProfile()
@@ -358,6 +408,26 @@ namespace Game.Tests
             }
         }
 
+        // A clan member whose free boss battles are used up, with the given gems, and the clan
+        // screen's boss widget once the lobby has sent the clan and its running boss quest.
+        static ClanChallengeWidget ClanBossWidget(LobbySession session, int gems, out DynamicPanelsController panels)
+        {
+            var data = session.Profile;
+            data.clanQuestBattles = 3;
+            data.gems = gems;
+            data.clanJoinDate = DateTime.UtcNow.AddDays(-2);
+            data.pub.clan = new PlayerClan { id = "clan1" };
+            var clans = Blank<ClanManager>("Clans");
+            panels = Place<DynamicPanelsController>("DynamicPanels", p => { p.panelNoGems.AddComponent<PanelChangeDepth>(); p.panelNoGems.SetActive(false); });
+            Assert.Equal("clan1", session.Request(Model.Clans.LOAD_PLAYER_CLAN).GetString(0));
+            var clan = new Clan { info = new ClanInfo { id = "clan1" } };
+            clan.members.Add(data.pub);
+            clan.clanQuest = new ClanQuestProgress { id = "boss1", bossHealthMax = 1000, started = DateTime.UtcNow.AddDays(-1), finished = DateTime.UtcNow.AddDays(1) };
+            Answer(Message.Build(Model.Clans.LOAD_PLAYER_CLAN, clan));
+            Assert.NotNull(clans.clan);
+            return Place<ClanChallengeWidget>("ClanChallenge", w => w.gameObject.AddComponent<PanelStack>());
+        }
+
         // Job 17: with its free battles used up and too few gems, the boss fight is refused: the
         // fight button gives way to pay-to-fight, which asks the lobby for nothing.
         [Fact]
@@ -365,21 +435,8 @@ namespace Game.Tests
         {
             using (var session = new LobbySession())
             {
-                var data = session.Profile;
-                data.clanQuestBattles = 3;
-                data.gems = 0;
-                data.clanJoinDate = DateTime.UtcNow.AddDays(-2);
-                data.pub.clan = new PlayerClan { id = "clan1" };
-                var clans = Blank<ClanManager>("Clans");
-                var panels = Place<DynamicPanelsController>("DynamicPanels", p => { p.panelNoGems.AddComponent<PanelChangeDepth>(); p.panelNoGems.SetActive(false); });
-                Assert.Equal("clan1", session.Request(Model.Clans.LOAD_PLAYER_CLAN).GetString(0));
-                var clan = new Clan { info = new ClanInfo { id = "clan1" } };
-                clan.members.Add(data.pub);
-                clan.clanQuest = new ClanQuestProgress { id = "boss1", bossHealthMax = 1000, started = DateTime.UtcNow.AddDays(-1), finished = DateTime.UtcNow.AddDays(1) };
-                Answer(Message.Build(Model.Clans.LOAD_PLAYER_CLAN, clan));
-                Assert.NotNull(clans.clan);
-
-                var widget = Place<ClanChallengeWidget>("ClanChallenge", w => w.gameObject.AddComponent<PanelStack>());
+                DynamicPanelsController panels;
+                var widget = ClanBossWidget(session, 0, out panels);
                 Assert.False(widget.fightButton.gameObject.activeSelf);
                 Assert.True(widget.payToFightButton.gameObject.activeSelf);
 
@@ -389,6 +446,26 @@ namespace Game.Tests
                 LobbySession.RunUntil(() => false, 5);
                 Assert.DoesNotContain(session.Lobby.Received, m => m.Type == "ClanQuestStart");
                 Assert.NotEqual(Common.EGameMode.ClanBoss, GameManager.NextGameMode);
+            }
+        }
+
+        // A paid boss fight that the lobby refuses leaves pay-to-fight usable.
+        [Fact]
+        public void APaidBossFightTheLobbyRefusesLeavesPayToFightUsable()
+        {
+            using (var session = new LobbySession())
+            {
+                DynamicPanelsController panels;
+                var widget = ClanBossWidget(session, 1000, out panels);
+                LobbySession.RunUntil(() => false, 30);
+                Assert.True(widget.payToFightButton.isEnabled);
+
+                widget.PayToFight();
+                Assert.NotNull(session.Request("ClanQuestStart"));
+                Answer(Message.Create("ClanQuestStart", (int)Model.Clans.QuestRequestResult.InternalError));
+                LobbySession.RunUntil(() => false, 60);
+
+                Assert.True(widget.payToFightButton.isEnabled);
             }
         }
 

@@ -131,6 +131,27 @@ namespace Game.Tests
             }
         }
 
+        // A friend's profile change that arrives while the friends panel lists no friends is taken
+        // without an error.
+        [Fact]
+        public void AFriendsProfileChangeWithNoFriendsListedIsTaken()
+        {
+            using (var session = new LobbySession())
+            {
+                Place<FriendsManager>(depth: -1);
+                Assert.NotNull(session.Request("FriendsList"));
+                EmptyFriendLists();
+                FriendsPanel();
+                Assert.NotNull(session.Request("GiftsStatus"));
+
+                var changed = Message.Create("FriendsProfileChanged");
+                new PublicProfile { id = "player-42", username = "Ann" }.Serialize(changed);
+                Answer(changed);
+
+                Assert.Equal("player-42", FriendsManager.Instance.UpdatedProfile.id);
+            }
+        }
+
         // Friend requests listed from one row prefab: each copied row's accept button accepts its own player.
         [Fact]
         public void EachFriendRequestRowCopiedFromThePrefabAcceptsItsOwnPlayer()

@@ -375,6 +375,29 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// The bundle popup left open past the bundle's end asks the lobby for the next bundle once,
+        /// not on every frame.
+        /// </summary>
+        [Fact]
+        public void AnOpenBundlePopupAsksForTheNextBundleOnceWhenTheBundleEnds()
+        {
+            using (var session = new LobbySession())
+            {
+                var shop = ShopScreen(out ShopOffersManager offers);
+                Assert.True(LobbySession.RunUntil(() => offers.grid.transform.childCount == 2, 400));
+                var bundle = Message.Create("ShopNextBundle");
+                new ShopBundle { sku = "sku_bundle_1", bundle_id = "offer_hero_bundle", finished = DateTime.UtcNow.AddSeconds(2), unlock_hero = "Shaman", tokens = 10, is_available = true }.Serialize(bundle);
+                Answer(bundle);
+                UICamera.Notify(shop.panelBundle.gameObject, "OnClick", null);
+                Assert.True(shop.bundleConfirmation.gameObject.activeSelf);
+                int asked = session.Lobby.Received.Count(m => m.Type == "ShopNextBundle");
+                Assert.True(LobbySession.RunUntil(() => !shop.bundleConfirmation.countDown.gameObject.activeSelf, 1000));
+                LobbySession.RunUntil(() => false, 200);
+                Assert.InRange(session.Lobby.Received.Count(m => m.Type == "ShopNextBundle") - asked, 1, 3);
+            }
+        }
+
+        /// <summary>
         /// The shop screen: its boxes, its bundle button and the bundle popup, the offers list from
         /// the downloaded table and the offer popup.
         /// </summary>
