@@ -205,10 +205,10 @@ namespace Common
 
 		private bool IsHarmful(StatModifier mod)
 		{
-			// For attack_speed a negative sum or factor counts as harmful; for every other field
-			// the test is inverted and a non-negative modifier counts as harmful.
+			// For every field but attack_speed a negative sum or factor counts as harmful; for
+			// attack_speed the test is inverted and a non-negative modifier counts as harmful.
 			bool baddy = mod.sum < 0 || mod.factor < 0;
-			return mod.field == "attack_speed" ? baddy : !baddy;
+			return mod.field == "attack_speed" ? !baddy : baddy;
 		}
 
 		private bool IsHarmful(AttackContext context)
@@ -770,7 +770,7 @@ namespace Common
 			// The shove is rounded to whole 1/25 s steps, at least one, and speed is rescaled to
 			// keep the same distance, e.g. 0.1s at speed 10 becomes 0.12s at about 8.33.
 			int timestepsNeeded = Math.Max (1, (int)Math.Round(Math.Abs(time) / TIMESTEP));
-			shoveState.shover = shover.gameObjectId;
+			shoveState.shover = shover != null ? shover.gameObjectId : -1;
 			shoveState.time = TIMESTEP * timestepsNeeded;
 			shoveState.speed = speed * (time / shoveState.time);
 			state = State.Shoved;
@@ -795,7 +795,7 @@ namespace Common
 			shoveState.time -= deltaTime;
 			if (shoveState.time < 0)
 			{
-				deltaTime = -shoveState.time;
+				deltaTime += shoveState.time;
 			}
 			float posx = gameObject.posx + shoveState.speed * deltaTime;
 			GameUtils.ClampToBounds(simulation.globals, ref posx, gameObject.Stats, colFactor);
