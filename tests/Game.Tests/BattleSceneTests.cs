@@ -22,7 +22,7 @@ namespace Game.Tests
             return session;
         }
 
-        // Jobs 8, 10, 11, 19: the hand plays the battle through the HUD's buttons and lane taps. At
+        // The hand plays the battle through the HUD's buttons and lane taps. At
         // its end the result screen compares the profile the battle started from with the battle's
         // result, which holds the win's reward; the lobby receives the updated profile, the client
         // loads it back, and the tutorial goes on to its next step, the lobby still holding the result.
@@ -58,7 +58,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 10: a tap on a hero's button and then on a lane deploys the hero on that lane; a tap
+        // A tap on a hero's button and then on a lane deploys the hero on that lane; a tap
         // on the other lane while it lives deploys nothing more.
         [Fact]
         public void AHeroTappedOnTheHudAndThenALaneSpawnsOnThatLaneOnceWhileItLives()
@@ -84,7 +84,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 10: a deployed hero's view walks with its model along the lane; the surrender
+        // A deployed hero's view walks with its model along the lane; the surrender
         // button's popup, filled from the scene's prefab, gives the battle up on accept and leaves
         // it going on cancel.
         [Fact]

@@ -5,10 +5,10 @@ using GameObject = UnityEngine.GameObject;
 
 namespace Game.Tests
 {
-    /// <summary>The campaign map (job 18): a level's fight played to a win and the map after the lobby's answer.</summary>
+    /// <summary>The campaign map: a level's fight played to a win and the map after the lobby's answer.</summary>
     public class CampaignTests
     {
-        // Job 18: the current level's fight, won (the debug panel's Win kills the enemy invoker in
+        // The current level's fight, won (the debug panel's Win kills the enemy invoker in
         // the local battle), counts the battle in the saved profile and tells the lobby
         // "Campaign.Fight" with the level; the profile the lobby answers with, the fight applied,
         // makes the next level the current one.

@@ -13,8 +13,8 @@ using GameObject = UnityEngine.GameObject;
 namespace Game.Tests
 {
     /// <summary>
-    /// The battle result screen (job 11), the clan box and quest rewards (34), analytics and error reporting (3),
-    /// sharing (39), arena training (9) and the co-op lobby (42), run against the lobby stand-in.
+    /// The battle result screen, the clan box and quest rewards, analytics and error reporting,
+    /// sharing, arena training and the co-op lobby, run against the lobby stand-in.
     /// </summary>
     public class JobsTests : IDisposable
     {
@@ -28,7 +28,7 @@ namespace Game.Tests
             EngineLoop.Reset();
         }
 
-        // ---- job 11: battle result screen ----
+        // ---- battle result screen ----
 
         // A campaign fight won (the debug panel's Win kills the enemy invoker): the result screen
         // the battle scene then shows names the player as the winner, adds the campaign's reward
@@ -63,7 +63,7 @@ namespace Game.Tests
             }
         }
 
-        // ---- job 34: clan box and quest rewards ----
+        // ---- clan box and quest rewards ----
 
         // The clan's last box, finished with the player's skulls in it, is claimed from the clan
         // screen: the claim goes to the lobby once, and the reward the lobby answers with is added
@@ -142,7 +142,7 @@ namespace Game.Tests
             }
         }
 
-        // ---- job 3: analytics and error reporting ----
+        // ---- analytics and error reporting ----
 
         // A loaded profile starts the crash reporter under the player's id and a tracking session:
         // the analytics SDKs the content turns on start under the player's id and each receives the
@@ -184,7 +184,7 @@ namespace Game.Tests
             }
         }
 
-        // ---- job 39: share, invite, rate ----
+        // ---- share, invite, rate ----
 
         // A tap on the share button opens the platform's share sheet with the button's text,
         // localised; on Android closing it leaves the player where they were.
@@ -225,7 +225,7 @@ namespace Game.Tests
             }
         }
 
-        // ---- job 9: arena training ----
+        // ---- arena training ----
 
         // A tap on an arena's card launches a training fight on that arena, against the server's
         // bot in a private room of the player's own, once the lobby has the profile flushed.
@@ -250,7 +250,7 @@ namespace Game.Tests
             }
         }
 
-        // ---- job 42: co-op lobby ----
+        // ---- co-op lobby ----
 
         // The partner search itself (TeamMateFinderClient.Connect/Cancel) has no body in this code;
         // what the lobby screen does: a partner joining shows their name and ready text, and the

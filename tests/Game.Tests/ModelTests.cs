@@ -63,7 +63,7 @@ namespace Game.Tests
 
         int Tokens(string id) => profile.tokens.Where(t => t.id == id).Sum(t => t.quantity);
 
-        // Job 20: the team the edit screen sends is the team the profile holds.
+        // The team the edit screen sends is the team the profile holds.
         [Fact]
         public void ArmyUpdateSetsTheEditedTeam()
         {
@@ -83,7 +83,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "Leader", "Swordsman", "Guardian", "Shaman", null }, profile.armies[0].heroes);
         }
 
-        // Job 21: an upgrade paid with the hero's tokens raises its level and grants the cost's xp.
+        // An upgrade paid with the hero's tokens raises its level and grants the cost's xp.
         [Fact]
         public void InstantUpgradePaysTokensAndRaisesTheHero()
         {
@@ -108,7 +108,7 @@ namespace Game.Tests
             Assert.Equal(0, profile.pub.xp);
         }
 
-        // Job 23: two wins complete the mission's stage; the claim pays its reward once.
+        // Two wins complete the mission's stage; the claim pays its reward once.
         [Fact]
         public void QuestProgressCompletesTheStageAndTheClaimPaysOnce()
         {
@@ -129,7 +129,7 @@ namespace Game.Tests
             Assert.True(profile.quests[0].locked);
         }
 
-        // Job 24: the achievement fills up to its goal and pays once when claimed.
+        // The achievement fills up to its goal and pays once when claimed.
         [Fact]
         public void AchievementCompletesAtItsGoalAndPaysOnce()
         {
@@ -148,7 +148,7 @@ namespace Game.Tests
             Assert.Equal(140, profile.gems);
         }
 
-        // Job 25: a reward's xp crosses a level; claiming pays that level's reward and clears the flag.
+        // A reward's xp crosses a level; claiming pays that level's reward and clears the flag.
         [Fact]
         public void XpRewardLevelsUpAndTheClaimPaysTheLevelReward()
         {
@@ -182,7 +182,7 @@ namespace Game.Tests
             Assert.False(profile.xp_level_up);
         }
 
-        // Job 26: a victory chest counts down; paying the rest in gems queues its box and frees the slot.
+        // A victory chest counts down; paying the rest in gems queues its box and frees the slot.
         [Fact]
         public void VictoryChestPaidOpenQueuesItsBoxAndFreesTheSlot()
         {
@@ -212,7 +212,7 @@ namespace Game.Tests
             Assert.Equal(id, box.id);
         }
 
-        // Job 26: a full skull box pays its reward, at most SKULL_BOXES_PER_DAY times a day.
+        // A full skull box pays its reward, at most SKULL_BOXES_PER_DAY times a day.
         [Fact]
         public void SkullBoxPaysWhenFullUpToTheDailyLimit()
         {
@@ -227,7 +227,7 @@ namespace Game.Tests
             Assert.Equal(2, profile.skull_box.box_collected);
         }
 
-        // Job 27: the box leaves the queue and its rewards reach the profile.
+        // The box leaves the queue and its rewards reach the profile.
         [Fact]
         public void GachaThrowOpensTheQueuedBoxIntoTheProfile()
         {
@@ -240,7 +240,7 @@ namespace Game.Tests
             Assert.Equal(110, profile.gems);
         }
 
-        // Job 28: a box bought in the shop costs its gems and joins the queue.
+        // A box bought in the shop costs its gems and joins the queue.
         [Fact]
         public void ShopBoxPurchaseSpendsGemsAndQueuesTheBox()
         {
@@ -262,7 +262,7 @@ namespace Game.Tests
             Assert.Empty(profile.gachas);
         }
 
-        // Job 29: an offer bought with gems gives an unlocked hero its tokens and leaves a delivery to show.
+        // An offer bought with gems gives an unlocked hero its tokens and leaves a delivery to show.
         [Fact]
         public void ShopOfferBoughtByGemsDeliversTheHeroTokens()
         {
@@ -279,7 +279,7 @@ namespace Game.Tests
             Assert.Null(profile.shop_delivery);
         }
 
-        // Job 30: a subscription pays its SKU's gems once per delivery interval and can't be bought twice.
+        // A subscription pays its SKU's gems once per delivery interval and can't be bought twice.
         [Fact]
         public void GemSubscriptionDeliversOncePerInterval()
         {
@@ -295,7 +295,7 @@ namespace Game.Tests
             Assert.Equal(1, profile.gems_subscription.subscribed_times);
         }
 
-        // Job 32: a gift leaves the sender's tokens; a gift larger than what is held is not sent.
+        // A gift leaves the sender's tokens; a gift larger than what is held is not sent.
         [Fact]
         public void FriendGiftTakesTheTokensOnlyWhenHeld()
         {
@@ -307,7 +307,7 @@ namespace Game.Tests
             Assert.Equal(6, Tokens("Shaman"));
         }
 
-        // Job 35: clan coins buy an owned hero's tokens, and the next price doubles.
+        // Clan coins buy an owned hero's tokens, and the next price doubles.
         [Fact]
         public void ClanShopBuysTokensWithClanCoins()
         {
@@ -333,7 +333,7 @@ namespace Game.Tests
             Assert.Equal(0, Tokens("Swordsman"));
         }
 
-        // Job 36: the elo a season ends with sets the rank, and that rank's season reward is paid.
+        // The elo a season ends with sets the rank, and that rank's season reward is paid.
         [Fact]
         public void RankFollowsEloAndTheSeasonPaysTheRankReward()
         {
@@ -347,7 +347,7 @@ namespace Game.Tests
             Assert.Equal(300, profile.gems);
         }
 
-        // Job 16: both semi-finals decided make the final and the third-place battle ready.
+        // Both semi-finals decided make the final and the third-place battle ready.
         [Fact]
         public void TournamentResultsOpenTheFinalAndThirdPlace()
         {
@@ -365,7 +365,7 @@ namespace Game.Tests
             Assert.Equal(Model.Tournament.BattleState.READY, tournament.battles[Model.Tournament.GetBattleIndexForThirdPlace()].state);
         }
 
-        // Job 18: a won campaign fight completes, unlocks its hero, earns a chest and opens the next fight.
+        // A won campaign fight completes, unlocks its hero, earns a chest and opens the next fight.
         [Fact]
         public void CampaignFightWonUnlocksItsHeroAndEarnsAChest()
         {
@@ -379,7 +379,7 @@ namespace Game.Tests
             Assert.Equal(1, SlotBoxes.NumUsedSlots(profile.slot_boxes));
         }
 
-        // Job 12: a battle left within RECONNECTION_WINDOW is rejoined when GameFlow comes back;
+        // A battle left within RECONNECTION_WINDOW is rejoined when GameFlow comes back;
         // an older one is dropped and the menu loads.
         [Theory]
         [InlineData(5, true)]

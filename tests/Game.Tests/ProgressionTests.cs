@@ -11,12 +11,12 @@ using Token = ServiceMessages.Token;
 namespace Game.Tests
 {
     /// <summary>
-    /// The progression screens of the main menu (jobs 4, 16–18, 20, 21, 23–25, 36, 40, 41), each
+    /// The progression screens of the main menu, each
     /// through its own handler, on a new player's profile from the lobby stand-in.
     /// </summary>
     public class ProgressionTests
     {
-        // Job 20: a deck card dropped on a team card of its tier swaps them; closing the screen
+        // A deck card dropped on a team card of its tier swaps them; closing the screen
         // saves the team and tells the lobby.
         [Fact]
         public void TeamEditSwapsADeckHeroIntoTheTeamAndSendsArmyUpdate()
@@ -70,7 +70,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 21: the level-up button of the hero screen pays the upgrade's tokens, raises the
+        // The level-up button of the hero screen pays the upgrade's tokens, raises the
         // hero's level and tells the lobby.
         [Fact]
         public void HeroLevelUpPaysItsTokensAndSendsUnitInstantUpgrade()
@@ -98,7 +98,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 24: two won battles, ended as the game mode ends them, complete the new player's
+        // Two won battles, ended as the game mode ends them, complete the new player's
         // first achievement; its claim button pays its reward once and tells the lobby.
         [Fact]
         public void AchievementClaimPaysItsRewardAndSendsAchievementsClaim()
@@ -132,7 +132,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 40: a beep the listener decodes asks the lobby for the beep's reward.
+        // A beep the listener decodes asks the lobby for the beep's reward.
         [Fact]
         public void BeepHeardAsksTheLobbyForItsReward()
         {
@@ -150,7 +150,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 41: choosing a language relabels the screen and tells the lobby.
+        // Choosing a language relabels the screen and tells the lobby.
         [Fact]
         public void LanguageChoiceRelabelsAndSendsProfileSetLanguage()
         {
@@ -175,7 +175,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 41: the settings panel shows the user code the lobby gave the new player's profile;
+        // The settings panel shows the user code the lobby gave the new player's profile;
         // a second new player has a code of their own.
         [Fact]
         public void TheSettingsPanelShowsTheUserCodeTheLobbyGaveEachNewPlayer()
@@ -196,7 +196,7 @@ namespace Game.Tests
             Assert.NotEqual(codes[0], codes[1]);
         }
 
-        // Job 25: the flag picker lists the content's flags; tapping one makes it the player's flag,
+        // The flag picker lists the content's flags; tapping one makes it the player's flag,
         // marks its card and saves the profile to the lobby.
         [Fact]
         public void TheFlagPickerListsTheFlagsAndTheOneTappedIsSaved()
@@ -222,7 +222,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 41: the settings' FAQ button opens the help desk's FAQ; while it is open, a pause
+        // The settings' FAQ button opens the help desk's FAQ; while it is open, a pause
         // leaves the session as it is.
         [Fact]
         public void TheFAQButtonOpensTheHelpDesksFAQ()
@@ -240,7 +240,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 25: the level-up popup pays the new level's reward and tells the lobby.
+        // The level-up popup pays the new level's reward and tells the lobby.
         [Fact]
         public void LevelUpPopupPaysTheLevelRewardAndSendsTheClaim()
         {
@@ -290,7 +290,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 4: the debug panel's "add a box" cheat gives the profile one box and saves it.
+        // The debug panel's "add a box" cheat gives the profile one box and saves it.
         [Fact]
         public void DebugPanelAddBoxCheatGivesOneBoxAndSavesTheProfile()
         {
@@ -305,7 +305,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 23: two won battles, ended as the game mode ends them, complete the new player's
+        // Two won battles, ended as the game mode ends them, complete the new player's
         // mission on the missions screen; its claim pays the stage's reward and tells the lobby.
         [Fact]
         public void AWonBattleCompletesTheMissionWhoseClaimPaysItsRewardAndSendsQuestsClaim()
@@ -337,7 +337,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 36: the ranking screen asks the lobby for the player's place and the top page, and
+        // The ranking screen asks the lobby for the player's place and the top page, and
         // lists the answer's entries in rank order, the player's row marked.
         [Fact]
         public void RankingScreenListsTheLobbysAnswerInRankOrder()
@@ -375,7 +375,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 16: a tournament update whose battles have begun shows the bracket, the player's
+        // A tournament update whose battles have begun shows the bracket, the player's
         // first match in its slot, and starts the countdown to it.
         [Fact]
         public void TournamentBracketShowsThePlayersNextMatchAndCountsDownToIt()
@@ -428,7 +428,7 @@ namespace Game.Tests
             return Place<ClanChallengeWidget>("ClanChallenge", w => w.gameObject.AddComponent<PanelStack>());
         }
 
-        // Job 17: with its free battles used up and too few gems, the boss fight is refused: the
+        // With its free battles used up and too few gems, the boss fight is refused: the
         // fight button gives way to pay-to-fight, which asks the lobby for nothing.
         [Fact]
         public void ClanBossFightIsRefusedWithoutTicketsOrGems()
@@ -469,7 +469,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 18: the fight button of the map's current level, once the lobby has flushed the
+        // The fight button of the map's current level, once the lobby has flushed the
         // profile, starts a local battle in CampaignMode for that level.
         [Fact]
         public void CampaignFightButtonStartsALocalCampaignBattleForItsLevel()

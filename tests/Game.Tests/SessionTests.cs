@@ -140,7 +140,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 2: a skin's SetActive operation, read from the JSON a skin row of the content holds,
+        // A skin's SetActive operation, read from the JSON a skin row of the content holds,
         // switches off the object it names on the unit, and back on when the skin is reverted.
         [Fact]
         public void ASkinsSetActiveOperationSwitchesTheObjectItNames()

@@ -391,7 +391,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 33: the no-clan panel's create button opens the new clan's editor with the name typed
+        // The no-clan panel's create button opens the new clan's editor with the name typed
         // in the panel, and accepting it sends ClanCreate; a blank name opens nothing.
         [Fact]
         public void TheNoClanPanelsCreateButtonOpensTheEditorWithTheNameAndABlankNameNothing()
@@ -432,7 +432,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 37: a player the platform's game services sign in is linked through them: the
+        // A player the platform's game services sign in is linked through them: the
         // sign-in's id is kept in the profile and sent to the lobby as a game-service account.
         [Fact]
         public void AGameServicesSignInLinksTheAccountWithItsId()

@@ -10,7 +10,7 @@ using static Game.Tests.SceneObjects;
 namespace Game.Tests
 {
     /// <summary>
-    /// The store and the rewards screens (jobs 22, 26–30), run against the lobby stand-in. The
+    /// The store and the rewards screens, run against the lobby stand-in. The
     /// Main_Menu scene is empty in the host, so each test places the screen's objects as the scene
     /// would hold them.
     /// </summary>
@@ -26,7 +26,7 @@ namespace Game.Tests
             EngineLoop.Reset();
         }
 
-        // ---- job 28: shop boxes ----
+        // ---- shop boxes ----
 
         [Fact]
         public void BuyingABoxWithEnoughGemsTakesTheGemsQueuesTheBoxAndSendsGachaPurchase()
@@ -97,7 +97,7 @@ namespace Game.Tests
             return Place<DynamicPanelsController>("Dynamic panels", c => c.panelNoGems = Place<PanelChangeDepth>("Panel no gems", active: false).gameObject);
         }
 
-        // ---- job 26: victory chests ----
+        // ---- victory chests ----
 
         /// <summary>
         /// A chest started from its popup and left to count down past its time (the lobby's clock
@@ -190,7 +190,7 @@ namespace Game.Tests
             return slot;
         }
 
-        // ---- job 30: gem subscription ----
+        // ---- gem subscription ----
 
         /// <summary>
         /// The gem shop lists the subscription at the day's price (a new player's promotion);
@@ -241,7 +241,7 @@ namespace Game.Tests
             }
         }
 
-        // ---- job 27: gacha opening ----
+        // ---- gacha opening ----
 
         [Fact]
         public void OpeningABoxSendsGachaThrowAndShowsTheServersAnswerAsRewards()
@@ -284,7 +284,7 @@ namespace Game.Tests
             });
         }
 
-        // ---- job 29: in-app purchases ----
+        // ---- in-app purchases ----
 
         [Fact]
         public void AnInAppPurchaseStaysUnpaidAtTheStoreAndGrantsNothing()
@@ -434,7 +434,7 @@ namespace Game.Tests
             return Place(name, parent, 2, null, typeof(T), typeof(ShopConfirmationPopupBuyButton), typeof(ClanRewardPopup)).GetComponent<T>();
         }
 
-        // ---- job 22: sponsored hero ----
+        // ---- sponsored hero ----
 
         [Fact]
         public void ASponsoredHeroIsGrantedOnlyAfterAFinishedAd()
