@@ -16,9 +16,9 @@ namespace Game.Tests
     /// The battle result screen, the clan box and quest rewards, analytics and error reporting,
     /// sharing, arena training and the co-op lobby, run against the lobby stand-in.
     /// </summary>
-    public class JobsTests : IDisposable
+    public class MenuServicesTests : IDisposable
     {
-        public JobsTests()
+        public MenuServicesTests()
         {
             EngineLoop.Reset();
         }
