@@ -165,19 +165,19 @@ public class AvatarManager : MonoBehaviour
         }
 
         // Pic is not in the cache
-        Texture2D returPic = new Texture2D(FACEBOOK_TEXTURE_SIZE, FACEBOOK_TEXTURE_SIZE);
-        returPic.name = facebookID;
-        this.GetFBAvatar(returPic, facebookID);
+        Texture2D avatar = new Texture2D(FACEBOOK_TEXTURE_SIZE, FACEBOOK_TEXTURE_SIZE);
+        avatar.name = facebookID;
+        this.GetFBAvatar(avatar, facebookID);
 
         // When the cache is full, the entry at the last index is dropped before the new one is
         // added, so the count stays at MaxAvatarsFB.
         if(avatarsFB.Count >= MaxAvatarsFB) {
         	avatarsFB.RemoveAt(MaxAvatarsFB - 1);
         }
-        avatarsFB.Add(returPic);
+        avatarsFB.Add(avatar);
         
         
-        return returPic;
+        return avatar;
     }
 
     void GetFBAvatar(Texture2D texture, string facebookID)

@@ -568,8 +568,8 @@ public class ClanTopRanking : MonoBehaviour
 			var clipBorderTolerance = new Vector3(offset.y + fakePlayerRanking.widget.width * -2, offset.y, 0);
 			// Constrains the overlay to the panel edges so it stays pinned at the top or bottom
 			// while the player's row is scrolled out.
-			bool levarInvisible = scroll.panel.ConstrainTargetToBounds(fakePlayerRanking.transform, true, -clipBorderTolerance, clipBorderTolerance);
-			fakePlayerRanking.gameObject.SetActive(levarInvisible);
+			bool constrained = scroll.panel.ConstrainTargetToBounds(fakePlayerRanking.transform, true, -clipBorderTolerance, clipBorderTolerance);
+			fakePlayerRanking.gameObject.SetActive(constrained);
 		}
 	}
 	

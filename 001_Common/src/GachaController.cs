@@ -302,10 +302,10 @@ public class GachaController : MonoBehaviour
                 if (instantiated == null)
                     continue;
 
-                Transform dump = rewardAnchors [anchorOrder [numReward]];
-                instantiated.transform.SetParent (dump, false);
+                Transform anchor = rewardAnchors [anchorOrder [numReward]];
+                instantiated.transform.SetParent (anchor, false);
 
-                var copy = dump.GetComponent<CopyComponents> ();
+                var copy = anchor.GetComponent<CopyComponents> ();
                 if (copy != null)
                     copy.CopyTo (instantiated);
 
@@ -1014,8 +1014,8 @@ public class GachaController : MonoBehaviour
             // With waitForEpicFxParticles set, the effect is handed to a component that removes it
             // later, so particles can finish instead of vanishing.
             if (waitForEpicFxParticles) {
-                var aix = epicFx.AddMissingComponent<InGame.View.AutoDestroyOnProjectileImpact> ();
-                aix.OnImpact ();
+                var autoDestroy = epicFx.AddMissingComponent<InGame.View.AutoDestroyOnProjectileImpact> ();
+                autoDestroy.OnImpact ();
             } else {
                 Destroy (epicFx);
             }

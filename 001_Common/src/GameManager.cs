@@ -819,14 +819,14 @@ public class GameManager : MonoBehaviour {
 
         GameObject go = null;
         
-        string perfCharName = UnitPrefab( unitDescription.name );
+        string prefabName = UnitPrefab( unitDescription.name );
         string directory = (gameObject.type == Common.GameObjectType.Tower) ? "Towers/" : "Characters/";
 
         // The UnitsAreCubes debug option replaces every model with one lightweight character
         // prefab.
         if ( SROptions.Current.UnitsAreCubes )
         {
-            perfCharName = "PerformantCharacter";
+            prefabName = "PerformantCharacter";
             directory = "Characters/";
         }
 
@@ -838,37 +838,37 @@ public class GameManager : MonoBehaviour {
         default:
             // A missing prefab is logged and falls back to a default model, so the view is still
             // bound to the model.
-            go = characterPool.GetResource(directory + perfCharName);
+            go = characterPool.GetResource(directory + prefabName);
             if (go == null) {
-                Debug.LogError(string.Format("Prefab {0} not found", directory + perfCharName));
+                Debug.LogError(string.Format("Prefab {0} not found", directory + prefabName));
                 go = characterPool.GetResource(DEFAULT_UNIT);
             }
             ModelConnection modelConnection = go.GetComponent<ModelConnection>();
             modelConnection.SetModel(gameObject);
-            go.name = perfCharName + gameObject.team;
+            go.name = prefabName + gameObject.team;
             break;
         case Common.GameObjectType.Tower:
-            go = characterPool.GetResource(directory + perfCharName);
+            go = characterPool.GetResource(directory + prefabName);
             if (go == null) {
-                Debug.LogError(string.Format("Prefab {0} not found", directory + perfCharName));
+                Debug.LogError(string.Format("Prefab {0} not found", directory + prefabName));
                 go = characterPool.GetResource(DEFAULT_TOWER);
             }
             ModelConnection towerConnection = go.GetComponent<ModelConnection>();
             towerConnection.SetModel(gameObject);
-            go.name = perfCharName + gameObject.lane + gameObject.team;
+            go.name = prefabName + gameObject.lane + gameObject.team;
             
             go.transform.position = CoreGame.GameUtils.SnapTower(CoreGame.GameUtils.GetPosition (simulation.globals, gameObject.posx, gameObject.lane));
 
             break;
         case Common.GameObjectType.Invoker:
-            go = characterPool.GetResource(directory + perfCharName);
+            go = characterPool.GetResource(directory + prefabName);
             if (go == null) {
-                Debug.LogError(string.Format("Prefab {0} not found", directory + perfCharName));
+                Debug.LogError(string.Format("Prefab {0} not found", directory + prefabName));
                 go = characterPool.GetResource(DEFAULT_INVOKER);
             }
             ModelConnection invokerConnection = go.GetComponent<ModelConnection>();
             invokerConnection.SetModel(gameObject);
-            go.name = perfCharName + gameObject.team;
+            go.name = prefabName + gameObject.team;
 
             PlayerTeam team = GetPlayerTeam();
             // With no team assigned, blue units go to the red leader spot; otherwise the player's
@@ -882,7 +882,7 @@ public class GameManager : MonoBehaviour {
         case Common.GameObjectType.Pickup:
         case Common.GameObjectType.ControlBonus:
         case Common.GameObjectType.BreakBonus:
-            go = characterPool.GetResource("Bonuses/" + perfCharName);
+            go = characterPool.GetResource("Bonuses/" + prefabName);
             if ( go == null ) {
                 // Fallback bonus prefabs are chosen from the description's type, defaulting to the
                 // pickup bonus.
@@ -902,7 +902,7 @@ public class GameManager : MonoBehaviour {
             }
             ModelConnection bonusConnection = go.GetComponent<ModelConnection>();
             bonusConnection.SetModel(gameObject);
-            go.name = perfCharName;
+            go.name = prefabName;
             break;
         }
 

@@ -58,8 +58,8 @@ public class GemsSubscriptionBox : MonoBehaviour {
 
 		int gems = GemsSubscribe.GetGems(PlayerProfile.Instance.data, Content.Parser, CurrentServerTime.Instance.now());
 		// Total shown is daily gems times subscription days, e.g. 50 × 30 = 1500.
-		int gemsso = gems * Content.Parser.Globals.GetInt("GEMS_SUBSCRIPTION_EXPIRATION");
-		if(amount != null) amount.text = gemsso.ToString();
+		int totalGems = gems * Content.Parser.Globals.GetInt("GEMS_SUBSCRIPTION_EXPIRATION");
+		if(amount != null) amount.text = totalGems.ToString();
 		if(limitedOffer != null) limitedOffer.gameObject.SetActive(promotion);
 		if(bestValue) bestValue.SetActive(promotion);
 
@@ -72,7 +72,7 @@ public class GemsSubscriptionBox : MonoBehaviour {
 		string gems_days = Content.Parser.Globals.GetInt("GEMS_SUBSCRIPTION_EXPIRATION").ToString();
 		if(amountDaily != null) amountDaily.text = gems_daily;
 		if(amountDays != null) amountDays.text = gems_days;
-		if(description != null) description.text = LocUtils.Localize("TID_DAILY_GEMS_SKU_DESCRIPTION", gems_daily, gems_days, gemsso.ToString());
+		if(description != null) description.text = LocUtils.Localize("TID_DAILY_GEMS_SKU_DESCRIPTION", gems_daily, gems_days, totalGems.ToString());
 		
 	}
 

@@ -893,10 +893,10 @@ public class HintViewer : MonoBehaviour {
 				
 				var deltaPos = Common.GameUtils.SpeedFactor(model);
 				
-				var artk = (influence.flags & InfluenceFlags.RegularAttackRange) != 0;
+				var usesAttackRange = (influence.flags & InfluenceFlags.RegularAttackRange) != 0;
 
-				var s = !artk ? influence.radius : model.Stats.range * 0.5f;
-				var d = !artk ? influence.distance : model.Stats.range * 0.5f;
+				var s = !usesAttackRange ? influence.radius : model.Stats.range * 0.5f;
+				var d = !usesAttackRange ? influence.distance : model.Stats.range * 0.5f;
 				
 				var p = model.posx + deltaPos * (d - s);
 				

@@ -214,10 +214,10 @@ public class HitUIManager : MonoBehaviour
 
             // The anchor position is copied at spawn, so the popup stays where the unit was and
             // does not follow it.
-            var typer = NGUITools.AddMissingComponent<StayOnWorldPosition>(inst.gameObject);
-            typer.position = anchor.position;
-            typer.camera3D = mGameCamera;
-            typer.cameraUI = mUICamera;
+            var stayOnPosition = NGUITools.AddMissingComponent<StayOnWorldPosition>(inst.gameObject);
+            stayOnPosition.position = anchor.position;
+            stayOnPosition.camera3D = mGameCamera;
+            stayOnPosition.cameraUI = mUICamera;
 
             var uiWidget = inst.GetComponentInChildren<UIWidget>();
             if (uiWidget)
@@ -229,10 +229,10 @@ public class HitUIManager : MonoBehaviour
 
             if (xNoise > 0)
             {
-                typer.delta2DPosition = Vector3.right * Mathf.Clamp(-xNoise, InGame.Utils.UnityUtils.RandomNormal(xNoise * 0.5f), xNoise);
+                stayOnPosition.delta2DPosition = Vector3.right * Mathf.Clamp(-xNoise, InGame.Utils.UnityUtils.RandomNormal(xNoise * 0.5f), xNoise);
             }
 
-            typer.UpdatePosition();
+            stayOnPosition.UpdatePosition();
 
             return inst;
         }

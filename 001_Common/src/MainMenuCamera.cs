@@ -264,8 +264,8 @@ public class MainMenuCamera : MonoBehaviour {
         foreach (GameObject obj in warLobbyObjs) {
             Destroy(obj);
         }
-        foreach (Transform adfasdf in warLobbyHeroPositions) {
-            adfasdf.FindChild("neon_char_profile").gameObject.SetActive(false);
+        foreach (Transform heroPosition in warLobbyHeroPositions) {
+            heroPosition.FindChild("neon_char_profile").gameObject.SetActive(false);
         }
 
         // Clearing the names makes the next lobby load respawn every slot.
@@ -294,8 +294,8 @@ public class MainMenuCamera : MonoBehaviour {
 
                 warLobbyObjs[i] = warLobbyHero;
 
-                foreach (Transform adfasdf in warLobbyHeroPositions) {
-                    adfasdf.FindChild("neon_char_profile").gameObject.SetActive(true);
+                foreach (Transform heroPosition in warLobbyHeroPositions) {
+                    heroPosition.FindChild("neon_char_profile").gameObject.SetActive(true);
                 }
             }
             i++;

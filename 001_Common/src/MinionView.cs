@@ -2052,12 +2052,12 @@ public class MinionView : MonoBehaviour, ViewInterface, HintTargetView
 
         const float WALL_SEPARATION = 0.25f;
 
-        bool cruces;
+        bool parallel;
         // The shove line from this unit through the target is extended to the vertical line
-        // through the arrival point. When cruces is set, the arrival point itself is used instead.
-        Vector2 beyond = MathUtils.LineIntersectionPoint(shoveSrc, shoveDst, targetArrivalPos, targetArrivalPos + Vector2.down, out cruces);
+        // through the arrival point. When parallel is set, the arrival point itself is used instead.
+        Vector2 beyond = MathUtils.LineIntersectionPoint(shoveSrc, shoveDst, targetArrivalPos, targetArrivalPos + Vector2.down, out parallel);
         
-        if (cruces)
+        if (parallel)
         {
             beyond = targetArrivalPos;
         }

@@ -107,9 +107,9 @@ public class ProfileHero : MonoBehaviour {
 		{
 			var upgrade = Model.Unit.FindUpgrade(PlayerProfile.Instance.data.unit_upgrade.unit, PlayerProfile.Instance.data, Content.Parser);
 			// upgrade.time is taken as a whole number of seconds.
-			var espanTime = new TimeSpan (0, 0, upgrade.time);
+			var upgradeDuration = new TimeSpan (0, 0, upgrade.time);
 
-			var endTime = PlayerProfile.Instance.data.unit_upgrade.started + espanTime;
+			var endTime = PlayerProfile.Instance.data.unit_upgrade.started + upgradeDuration;
 			//Add a second to correct the fact that crafts are stored with milliseconds also
 			var timeRemaining = endTime - CurrentServerTime.Instance.now()+TimeSpan.FromSeconds(1);
 

@@ -54,11 +54,11 @@ public class TurretView : TowerView
         if (args.parameters.ContainsKey("spawner"))
         {
             UnityEngine.GameObject spawner = GameUtils.FindUnityGameObject((int)args.parameters["spawner"]);
-            ModelConnection switcher = (spawner == null) ? null : spawner.GetComponent<ModelConnection>();
+            ModelConnection spawnerConnection = (spawner == null) ? null : spawner.GetComponent<ModelConnection>();
 
-            if(switcher && switcher.model != null && switcher.model.PowerupComponent != null)
+            if(spawnerConnection && spawnerConnection.model != null && spawnerConnection.model.PowerupComponent != null)
             {
-                Messages.UnitPower unitPower = switcher.model.PowerupComponent.GetPowerup(args.powerType);
+                Messages.UnitPower unitPower = spawnerConnection.model.PowerupComponent.GetPowerup(args.powerType);
 
                 if (unitPower != null && Parameter.ParseBool(unitPower.parameters, "keepZ", false))
                 {

@@ -560,22 +560,22 @@ public class ViewEffect
                             tag.transform.SetParent(null);
                         {
                             // duplicate renderer
-                            var newrenegropengamin = GameObject.Instantiate(origRenderer.gameObject);
-                            newrenegropengamin.name = newrenegropengamin.name.Replace("(Clone)", OVERLAY_SUFFIX);
+                            var overlay = GameObject.Instantiate(origRenderer.gameObject);
+                            overlay.name = overlay.name.Replace("(Clone)", OVERLAY_SUFFIX);
                             // Parenting the clone to the original with zeroed local transform
                             // keeps the overlay on top of the source mesh as it moves.
-                            newrenegropengamin.transform.SetParent(origRenderer.transform, false);
+                            overlay.transform.SetParent(origRenderer.transform, false);
 
                             // .. positioned at it's parent.
-                            newrenegropengamin.transform.localPosition = Vector3.zero;
-                            newrenegropengamin.transform.localRotation = Quaternion.identity; //Currently overlays don't rotate!?
-                            newrenegropengamin.transform.localScale = Vector3.one;
+                            overlay.transform.localPosition = Vector3.zero;
+                            overlay.transform.localRotation = Quaternion.identity; //Currently overlays don't rotate!?
+                            overlay.transform.localScale = Vector3.one;
 
                             // tag it as overlay
-                            newrenegropengamin.AddMissingComponent<Tags>().tags.Add(OVERLAY_TAG);
+                            overlay.AddMissingComponent<Tags>().tags.Add(OVERLAY_TAG);
 
                             // set renderer and material.
-                            renderers[i] = newrenegropengamin.GetComponent<Renderer>();
+                            renderers[i] = overlay.GetComponent<Renderer>();
                             renderers[i].enabled = false;
                             // The materials array is cloned so the overlay's material writes do
                             // not touch the source renderer.

@@ -131,15 +131,15 @@ namespace Common {
       // Throws on null; an empty string gives an empty list.
       if (s.Length<=0) return new List<string>();
       
-      int nAnfu = 0;
+      int quoteCount = 0;
       
       var result = new List<string> ();
       for (int i=s.Length-1;i>=0;i--) {
-        if (s[i]=='"') nAnfu++;
-        else if (s[i]==' ' && nAnfu%2==0) {
+        if (s[i]=='"') quoteCount++;
+        else if (s[i]==' ' && quoteCount%2==0) {
           s = s.Remove (i, 1);
         }
-        else if (s[i]==',' && nAnfu%2==0) {
+        else if (s[i]==',' && quoteCount%2==0) {
           s = s.Remove (i,1);
           result.Add (s.Substring (i, s.Length-i).Replace("\"",String.Empty));
           s = s.Remove (i);

@@ -502,19 +502,19 @@ namespace Common
                 // must exist for every index in the army.
                 unit.unitType = (UnitType)Enum.Parse(typeof(UnitType), "Unit" + i.ToString());
 
-                var lulu = profile.AllAvailableUnits(false, true).Where(u => u.name == army.heroes[i]).LastInOrder(u => u.level);
-                if (lulu == null)
-                    lulu = new Unit { name = army.heroes[i], level = 1, power_level = 1 };
+                var heroUnit = profile.AllAvailableUnits(false, true).Where(u => u.name == army.heroes[i]).LastInOrder(u => u.level);
+                if (heroUnit == null)
+                    heroUnit = new Unit { name = army.heroes[i], level = 1, power_level = 1 };
 
                 if (isBattleFair)
                 {
-					lulu = lulu.Copy();
-                    lulu.level = 10;
-                    lulu.power_level = 10;
+					heroUnit = heroUnit.Copy();
+                    heroUnit.level = 10;
+                    heroUnit.power_level = 10;
                 }
 
-                unit.skin = lulu.skin;
-                content.ApplyLevelModifiers(lulu, unit);
+                unit.skin = heroUnit.skin;
+                content.ApplyLevelModifiers(heroUnit, unit);
 
                 result.units.Add(unit);
             }

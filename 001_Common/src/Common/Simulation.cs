@@ -872,9 +872,9 @@ namespace Common
         /// Only the authority kills through this overload. The command overload below applies a
         /// kill whatever the role.
         /// </summary>
-        internal void KillUnit (GameObject killer, GameObject kilee) {
+        internal void KillUnit (GameObject killer, GameObject killee) {
             if (IsAuthority) {
-                InternalKillUnit (killer, kilee);
+                InternalKillUnit (killer, killee);
             }
         }
 

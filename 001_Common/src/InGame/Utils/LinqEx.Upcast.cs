@@ -5,7 +5,7 @@ namespace InGame.Utils
 		/// <summary>
 		/// The upcast that Cast selects each element through.
 		/// </summary>
-		private static TReturn bum<TSource, TReturn>(TSource source) where TSource : TReturn
+		private static TReturn Upcast<TSource, TReturn>(TSource source) where TSource : TReturn
 		{
 			return source;
 		}

@@ -145,7 +145,7 @@ namespace InGame.Utils
 		{
 			// Upcast through the TSource : TReturn constraint. Nothing runs until the result is
 			// enumerated.
-			return source.Select<TSource, TReturn>(bum<TSource, TReturn>);
+			return source.Select<TSource, TReturn>(Upcast<TSource, TReturn>);
 		}
 
 		/// <summary>
