@@ -35,18 +35,16 @@ namespace Common
 			this.frame = 0;
 			// The decision delay shrinks as skill rises: skill 0 waits 150 to 249 frames, skill 9
 			// waits 15 to 24.
-			int num = (10 - this.skill) * 15;
-			int num2 = (10 - this.skill) * 25;
-			int min = num;
-			int max = num2;
-			this.nextDecisionFrame = this.random.Next(min, max);
+			int minDelay = (10 - this.skill) * 15;
+			int maxDelay = (10 - this.skill) * 25;
+			this.nextDecisionFrame = this.random.Next(minDelay, maxDelay);
 			command = null;
-			int num3 = 2;
-			int num4 = 30;
-			int num5 = 50;
+			int laneCount = 2;
+			int idleChancePercent = 30;
+			int maxAllyObjects = 50;
 			// Even when a decision is due, 30% of decisions do nothing, and the new delay has
 			// already been set.
-			if (this.random.Next(100) < num4)
+			if (this.random.Next(100) < idleChancePercent)
 			{
 				return null;
 			}
@@ -59,44 +57,43 @@ namespace Common
 			PlayerTeam team = bot.GetTeam();
 			IEnumerable<GameObject> allyUnits = simulation.GetObjectsOfTeam(team);
 			// Stops spawning at 50 objects on the bot's team.
-			if (allyUnits.Count() >= num5)
+			if (allyUnits.Count() >= maxAllyObjects)
 			{
 				return null;
 			}
 			IEnumerable<GameObject> enemyObjects = simulation.GetObjectsOfDifferentTeam(bot.GetTeam());
 			IEnumerable<GameObject> neutralObjects = simulation.GetObjects().Where(o => o.team == PlayerTeam.None && o.BonusComponent != null);
-			int[] array = new int[num3];
-			for (int laneId = 0; laneId < num3; laneId++)
+			int[] lanePressure = new int[laneCount];
+			for (int laneId = 0; laneId < laneCount; laneId++)
 			{
 				// Objects in the common zone count toward every lane.
-				IEnumerable<GameObject> source = from o in enemyObjects
+				IEnumerable<GameObject> enemiesInLane = from o in enemyObjects
 					where o.lane == laneId || o.commonZone
 					select o;
-				IEnumerable<GameObject> source2 = from o in allyUnits
+				IEnumerable<GameObject> alliesInLane = from o in allyUnits
 					where o.lane == laneId || o.commonZone
 					select o;
-				IEnumerable<GameObject> source3 = from o in neutralObjects
+				IEnumerable<GameObject> neutralsInLane = from o in neutralObjects
 					where o.lane == laneId || o.commonZone
 					select o;
-				int num6 = source.Sum((GameObject o) => o.Stats.dps);
-				int num7 = source2.Sum((GameObject o) => o.Stats.dps);
-				float num8 = source.Sum((GameObject o) => o.health);
-				float num9 = source2.Sum((GameObject o) => o.health);
+				int enemyDps = enemiesInLane.Sum((GameObject o) => o.Stats.dps);
+				int allyDps = alliesInLane.Sum((GameObject o) => o.Stats.dps);
+				float enemyHealth = enemiesInLane.Sum((GameObject o) => o.health);
+				float allyHealth = alliesInLane.Sum((GameObject o) => o.health);
 				// Lane pressure is enemy minus ally dps and health, plus 10 per unit of count
 				// difference, with each neutral bonus object worth 20. The highest score is the
 				// lane most in need.
-				array[laneId] = 1 * (num6 - num7) + 1 * (int)(num8 - num9) + (source.Count() - source2.Count() + source3.Count() * 2) * 10;
+				lanePressure[laneId] = (enemyDps - allyDps) + (int)(enemyHealth - allyHealth) + (enemiesInLane.Count() - alliesInLane.Count() + neutralsInLane.Count() * 2) * 10;
 			}
 			this.command = new PlayerCommand();
 			this.command.frame = simulation.GetFrame();
 			this.command.playerId = this.bot.GetId();
-			int laneIndex = array.Max();
+			int maxPressure = lanePressure.Max();
 			// On a tie, IndexOf picks the lowest lane id.
-			this.command.laneId = array.ToList().IndexOf(laneIndex);
+			this.command.laneId = lanePressure.ToList().IndexOf(maxPressure);
 			this.command.buttonId = GameButton.SpawnUnit;
-			int num10 = 0;
 			// Key is a random value from 0 to 3.
-			this.command.key = num10 + this.random.Next(0, 4);
+			this.command.key = this.random.Next(0, 4);
 			IEnumerable<GameObject> objectsByType = simulation.GetObjectsByType(GameObjectType.Unit, bot.GetTeam());
 			foreach (GameObject gameObject in objectsByType)
 			{
@@ -123,15 +120,15 @@ namespace Common
 			{
 				return false;
 			}
-			int num = 0;
+			int chainIndex = 0;
 			// Tries each power in the chain and stops at the first chain index that has targets.
-			while (num < power.GetChain(new Func<UnitPower, UnitPower>(p => p.chainPower)).Count<UnitPower>())
+			while (chainIndex < power.GetChain(new Func<UnitPower, UnitPower>(p => p.chainPower)).Count<UnitPower>())
 			{
-				if (powerComponent.HasTargets(num))
+				if (powerComponent.HasTargets(chainIndex))
 				{
 					return true;
 				}
-				num++;
+				chainIndex++;
 			}
 			return false;
 		}
