@@ -193,35 +193,35 @@ public class CharacterUI : MonoBehaviour
 	{
 		// Bar size follows max hp from 800 to 2500, clamped at both ends. For example, hp 1650
 		// gives t = 0.5, so the health bar is 96 by 9.
-		float num = 800f;
-		float num2 = 2500f;
-		float num3 = 64f;
-		float num4 = 128f;
-		float num5 = 6f;
-		float num6 = 12f;
-		float num7 = 64f;
-		float num8 = 128f;
-		float num9 = 4f;
-		float num10 = 9f;
-		float num11 = 64f;
-		float num12 = 128f;
-		float num13 = 4f;
-		float num14 = 9f;
-		float t = Mathf.InverseLerp(num, num2, model.Stats.hp);
+		float minHp = 800f;
+		float maxHp = 2500f;
+		float healthMinWidth = 64f;
+		float healthMaxWidth = 128f;
+		float healthMinHeight = 6f;
+		float healthMaxHeight = 12f;
+		float shieldMinWidth = 64f;
+		float shieldMaxWidth = 128f;
+		float shieldMinHeight = 4f;
+		float shieldMaxHeight = 9f;
+		float powerMinWidth = 64f;
+		float powerMaxWidth = 128f;
+		float powerMinHeight = 4f;
+		float powerMaxHeight = 9f;
+		float t = Mathf.InverseLerp(minHp, maxHp, model.Stats.hp);
 		UISprite component = healthBarObj.GetComponent<UISprite>();
-		component.width = (int)Mathf.Min(Mathf.Lerp(num3, num4, t), num4);
-		component.height = (int)Mathf.Min(Mathf.Lerp(num5, num6, t), num6);
+		component.width = (int)Mathf.Min(Mathf.Lerp(healthMinWidth, healthMaxWidth, t), healthMaxWidth);
+		component.height = (int)Mathf.Min(Mathf.Lerp(healthMinHeight, healthMaxHeight, t), healthMaxHeight);
 		if ((bool)shieldBarObj)
 		{
 			component = shieldBarObj.GetComponent<UISprite>();
-			component.width = (int)Mathf.Min(Mathf.Lerp(num7, num8, t), num8);
-			component.height = (int)Mathf.Min(Mathf.Lerp(num9, num10, t), num10);
+			component.width = (int)Mathf.Min(Mathf.Lerp(shieldMinWidth, shieldMaxWidth, t), shieldMaxWidth);
+			component.height = (int)Mathf.Min(Mathf.Lerp(shieldMinHeight, shieldMaxHeight, t), shieldMaxHeight);
 		}
 		if ((bool)powerBarObj)
 		{
 			component = powerBarObj.GetComponent<UISprite>();
-			component.width = (int)Mathf.Min(Mathf.Lerp(num11, num12, t), num12);
-			component.height = (int)Mathf.Min(Mathf.Lerp(num13, num14, t), num14);
+			component.width = (int)Mathf.Min(Mathf.Lerp(powerMinWidth, powerMaxWidth, t), powerMaxWidth);
+			component.height = (int)Mathf.Min(Mathf.Lerp(powerMinHeight, powerMaxHeight, t), powerMaxHeight);
 		}
 	}
 
@@ -266,55 +266,55 @@ public class CharacterUI : MonoBehaviour
 	{
 		// Viewport x and y must both lie strictly inside 0 to 1, and z must be positive, so a
 		// fighter behind the camera or off screen hides its bars.
-		Vector3 vector = mGameCamera.WorldToViewportPoint(anchorPoint.position);
-		bool flag = vector.z > 0f && vector.x > 0f && vector.x < 1f && vector.y > 0f && vector.y < 1f;
-		if (flag && baseObj != null)
+		Vector3 viewportPos = mGameCamera.WorldToViewportPoint(anchorPoint.position);
+		bool onScreen = viewportPos.z > 0f && viewportPos.x > 0f && viewportPos.x < 1f && viewportPos.y > 0f && viewportPos.y < 1f;
+		if (onScreen && baseObj != null)
 		{
 			// Setting z to minus the UI camera's z puts the holder at world z near zero when the
 			// UI camera looks along +z.
-			vector.z = 0f - mUICamera.transform.position.z;
-			baseObj.transform.position = mUICamera.ViewportToWorldPoint(vector);
+			viewportPos.z = 0f - mUICamera.transform.position.z;
+			baseObj.transform.position = mUICamera.ViewportToWorldPoint(viewportPos);
 		}
-		bool flag2 = model != null && model.health > 0f && moveComponent != null && moveComponent.Retreating;
+		bool retreating = model != null && model.health > 0f && moveComponent != null && moveComponent.Retreating;
 		if ((bool)retreatIcon)
 		{
-			retreatIcon.SetActive(flag2);
+			retreatIcon.SetActive(retreating);
 		}
 		if ((bool)hintViewer)
 		{
-			hintViewer.ShowTargets = !flag2;
+			hintViewer.ShowTargets = !retreating;
 		}
-		if (flag && baseObj != null && model != null && model.health > 0f)
+		if (onScreen && baseObj != null && model != null && model.health > 0f)
 		{
 			if ((bool)baseObj)
 			{
 				baseObj.SetActive(true);
 			}
 			Common.ShieldComponent shieldComponent = model.ShieldComponent;
-			float num = (shieldComponent != null) ? shieldComponent.shield : 0f;
+			float shield = (shieldComponent != null) ? shieldComponent.shield : 0f;
 			// The shield bar shows only while some shield remains and the shield has changed from
 			// its starting value.
-			bool flag3 = num > 0f && num != initialShield;
+			bool showShield = shield > 0f && shield != initialShield;
 			Messages.UnitStats stats = model.Stats;
 			// The health bar stays hidden until something differs from the starting stats or the
 			// fighter has a limited lifetime.
-			bool flag4 = stats.lifeTime > 0f || stats.hp != initialHealth || model.health != initialHealth || stats.shield != initialShield || num < initialShield || flag3;
-			bool flag5 = powerBarObj != null && powerBarObj.GetComponent<PowerBar>().MustShow();
+			bool showHealth = stats.lifeTime > 0f || stats.hp != initialHealth || model.health != initialHealth || stats.shield != initialShield || shield < initialShield || showShield;
+			bool showPower = powerBarObj != null && powerBarObj.GetComponent<PowerBar>().MustShow();
 			if (healthBarObj != null)
 			{
-				healthBarObj.SetActive(flag4);
+				healthBarObj.SetActive(showHealth);
 			}
 			if (shieldBarObj != null)
 			{
-				shieldBarObj.SetActive(flag3);
+				shieldBarObj.SetActive(showShield);
 			}
 			if (powerBarObj != null)
 			{
-				powerBarObj.SetActive(flag5);
+				powerBarObj.SetActive(showPower);
 			}
 			// With no visible bars, the bars leave their shared lists, though the holder itself
 			// stays active.
-			if (!flag4 && !flag5)
+			if (!showHealth && !showPower)
 			{
 				RemoveBarsFromList();
 			}
@@ -351,9 +351,9 @@ public class CharacterUI : MonoBehaviour
 		if ((bool)HitUIManager.Instance && !GameManager.Instance.GetSimulation().fastForwarding)
 		{
 			// A missing "hpDelta" or "spDelta" key counts as zero.
-			float num = (args.parameters == null || !args.parameters.ContainsKey("hpDelta")) ? 0f : args.parameters["hpDelta"];
-			float num2 = (args.parameters == null || !args.parameters.ContainsKey("spDelta")) ? 0f : args.parameters["spDelta"];
-			HitUIManager.Instance.AddDisplayHealthDelta(anchorPoint, num, num2);
+			float hpDelta = (args.parameters == null || !args.parameters.ContainsKey("hpDelta")) ? 0f : args.parameters["hpDelta"];
+			float spDelta = (args.parameters == null || !args.parameters.ContainsKey("spDelta")) ? 0f : args.parameters["spDelta"];
+			HitUIManager.Instance.AddDisplayHealthDelta(anchorPoint, hpDelta, spDelta);
 		}
 	}
 
