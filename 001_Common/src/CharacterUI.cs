@@ -211,13 +211,13 @@ public class CharacterUI : MonoBehaviour
 		UISprite component = healthBarObj.GetComponent<UISprite>();
 		component.width = (int)Mathf.Min(Mathf.Lerp(healthMinWidth, healthMaxWidth, t), healthMaxWidth);
 		component.height = (int)Mathf.Min(Mathf.Lerp(healthMinHeight, healthMaxHeight, t), healthMaxHeight);
-		if ((bool)shieldBarObj)
+		if (shieldBarObj)
 		{
 			component = shieldBarObj.GetComponent<UISprite>();
 			component.width = (int)Mathf.Min(Mathf.Lerp(shieldMinWidth, shieldMaxWidth, t), shieldMaxWidth);
 			component.height = (int)Mathf.Min(Mathf.Lerp(shieldMinHeight, shieldMaxHeight, t), shieldMaxHeight);
 		}
-		if ((bool)powerBarObj)
+		if (powerBarObj)
 		{
 			component = powerBarObj.GetComponent<UISprite>();
 			component.width = (int)Mathf.Min(Mathf.Lerp(powerMinWidth, powerMaxWidth, t), powerMaxWidth);
@@ -276,17 +276,17 @@ public class CharacterUI : MonoBehaviour
 			baseObj.transform.position = mUICamera.ViewportToWorldPoint(viewportPos);
 		}
 		bool retreating = model != null && model.health > 0f && moveComponent != null && moveComponent.Retreating;
-		if ((bool)retreatIcon)
+		if (retreatIcon)
 		{
 			retreatIcon.SetActive(retreating);
 		}
-		if ((bool)hintViewer)
+		if (hintViewer)
 		{
 			hintViewer.ShowTargets = !retreating;
 		}
 		if (onScreen && baseObj != null && model != null && model.health > 0f)
 		{
-			if ((bool)baseObj)
+			if (baseObj)
 			{
 				baseObj.SetActive(true);
 			}
@@ -328,7 +328,7 @@ public class CharacterUI : MonoBehaviour
 	public void Hide()
 	{
 		RemoveBarsFromList();
-		if ((bool)baseObj)
+		if (baseObj)
 		{
 			baseObj.SetActive(false);
 		}
@@ -336,10 +336,10 @@ public class CharacterUI : MonoBehaviour
 
 	public void CheckCriticals()
 	{
-		if ((bool)healthBarObj && (bool)HitUIManager.Instance)
+		if (healthBarObj && HitUIManager.Instance)
 		{
 			HealthBar component = healthBarObj.GetComponent<HealthBar>();
-			if ((bool)component && HitUIManager.Instance.CheckCriticals(model, component.ValueMemory))
+			if (component && HitUIManager.Instance.CheckCriticals(model, component.ValueMemory))
 			{
 				HitUIManager.Instance.SpawnCritical(anchorPoint);
 			}
@@ -348,7 +348,7 @@ public class CharacterUI : MonoBehaviour
 
 	internal void OnViewDamaged(Common.ViewEventArgs args)
 	{
-		if ((bool)HitUIManager.Instance && !GameManager.Instance.GetSimulation().fastForwarding)
+		if (HitUIManager.Instance && !GameManager.Instance.GetSimulation().fastForwarding)
 		{
 			// A missing "hpDelta" or "spDelta" key counts as zero.
 			float hpDelta = (args.parameters == null || !args.parameters.ContainsKey("hpDelta")) ? 0f : args.parameters["hpDelta"];
