@@ -341,18 +341,18 @@ public class HeroCardManager : MonoBehaviour {
 		if (upgrade == null) {
 			return string.Empty;
 		}
-		int num2 = UnitExtensions.GetNumTokens(PlayerProfile.Instance.data, Content.Parser, unitName);
+		int ownedTokens = UnitExtensions.GetNumTokens(PlayerProfile.Instance.data, Content.Parser, unitName);
 		// Only the last token with a non-zero quantity ends up in the text. For example, owning 12
 		// of 20 gives a red "12/20".
 		foreach (Token token in upgrade.cost.tokens) {
 			if (token.quantity != 0) {
-				int num = token.quantity;
-				string color = (num2 >= num) ? "[B5FF49FF]" : "[D51D1DFF]";
+				int neededTokens = token.quantity;
+				string color = (ownedTokens >= neededTokens) ? "[B5FF49FF]" : "[D51D1DFF]";
 				output = string.Concat(new string[] {
 					color,
-					num2.ToString(),
+					ownedTokens.ToString(),
 					"[FFFFFFFF]/",
-					num.ToString()
+					neededTokens.ToString()
 				});
 			}
 		}
