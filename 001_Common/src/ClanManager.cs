@@ -102,7 +102,7 @@ public class ClanManager : MonoBehaviour
 	/// player id) was sent less than recentActivitySeconds ago. A join request the profile still
 	/// holds counts too.
 	/// </summary>
-	public bool recentActiviy(string key)
+	public bool recentActivity(string key)
 	{
 		DateTime sent;
 		if (activity.TryGetValue(key, out sent) && (DateTime.UtcNow - sent).TotalSeconds < recentActivitySeconds)

@@ -15,7 +15,7 @@ public class PanelCollectibleManager : MonoBehaviour {
 
 	/// Returns 0 if it is not found
 	/// Returns number of collectibles of a type if it is found
-	int GetNumCollectiblesPossesed(string collectibleId)
+	int GetNumCollectiblesPossessed(string collectibleId)
 	{
 		foreach( var collectible in data )
 		{
@@ -43,7 +43,7 @@ public class PanelCollectibleManager : MonoBehaviour {
 			// Skip disabled collectibles
 			if( !col.Value.isActive ){ continue; }
 
-			int numPossesed = GetNumCollectiblesPossesed( col.Key );
+			int numPossesed = GetNumCollectiblesPossessed( col.Key );
 			CollectibleView prefab = GameObject.Instantiate(PrefabCollectible).GetComponent<CollectibleView>();
 			prefab.transform.SetParent( grid.transform, false );
 			prefab.Set(col.Value.image, col.Value.desc, numPossesed );
@@ -66,25 +66,25 @@ public class PanelCollectibleManager : MonoBehaviour {
 
 	/// recursive function to change depth all panels and the widgets, whose depth will be above the default layer and so on
 	private void AddDepthToAllHierarchy( Transform currentParent, int deltaDepth){
-		bool bHasWigetOrPanel = false;
+		bool bHasWidgetOrPanel = false;
 		
 		UIPanel panel = (currentParent.GetComponent<UIPanel>());
 		if( panel != null )
 		{
 			panel.depth += deltaDepth;
-			bHasWigetOrPanel = true;
+			bHasWidgetOrPanel = true;
 		}
 		
 		UIWidget widget = (currentParent.GetComponent<UIWidget>());
 		if( widget != null )
 		{
 			widget.depth += deltaDepth;
-			bHasWigetOrPanel = true;
+			bHasWidgetOrPanel = true;
 		}
 
 		// Recursion stops at objects with neither panel nor widget, so their children keep their
 		// depth.
-		if( bHasWigetOrPanel )
+		if( bHasWidgetOrPanel )
 		{
 		    foreach (Transform child in currentParent)
 		    {

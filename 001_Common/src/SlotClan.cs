@@ -35,7 +35,7 @@ public class SlotClan : MonoBehaviour
 		request.gameObject.SetActive(clanInfo.access == Model.Clans.Access.PRIVATE && capacityLeft && !myClan);
 		// A request for this clan sent recently keeps the button greyed even after the slot is
 		// rebuilt, since the check is keyed by clan id.
-		request.isEnabled = !ClanManager.Instance.recentActiviy("joinrequest" + clanInfo.id);
+		request.isEnabled = !ClanManager.Instance.recentActivity("joinrequest" + clanInfo.id);
 	}
 
 	public void clickJoin()
@@ -61,7 +61,7 @@ public class SlotClan : MonoBehaviour
 	{
 		// Same recent-activity key as in init, so the click is ignored while the button would show
 		// greyed.
-		if (!ClanManager.Instance.recentActiviy("joinrequest" + clanInfo.id))
+		if (!ClanManager.Instance.recentActivity("joinrequest" + clanInfo.id))
 		{
 			if (ClanManager.Instance.clan != null)
 			{

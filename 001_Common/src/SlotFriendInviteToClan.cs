@@ -19,7 +19,7 @@ public class SlotFriendInviteToClan : MonoBehaviour
     public void init(ServiceMessages.PublicProfile profile)
     {
         profileID = profile.id;
-        buttonInvite.isEnabled = !ClanManager.Instance.recentActiviy("invite" + profileID);
+        buttonInvite.isEnabled = !ClanManager.Instance.recentActivity("invite" + profileID);
         GetComponent<FillProfileFields>().UpdateProfile(profile);
 
         // The local player counts as online. Busy is set on its own, so the online and busy icons

@@ -75,10 +75,10 @@ public class SlotHeaderClanInfo : MonoBehaviour
         join.gameObject.SetActive( showJoin );
         join.isEnabled = showJoin;
         joinRequest.gameObject.SetActive( showJoinRequest );
-        joinRequest.isEnabled = showJoinRequest && !ClanManager.Instance.recentActiviy("joinrequest" + clan.info.id);
+        joinRequest.isEnabled = showJoinRequest && !ClanManager.Instance.recentActivity("joinrequest" + clan.info.id);
         // The "request sent" label follows the same recent-activity key that disables the request
         // button.
-        if (label_requestsent != null) label_requestsent.SetActive(ClanManager.Instance.recentActiviy("joinrequest" + clan.info.id));
+        if (label_requestsent != null) label_requestsent.SetActive(ClanManager.Instance.recentActivity("joinrequest" + clan.info.id));
     }
 
     void activateTypeOfClan(Model.Clans.Access type)
@@ -115,7 +115,7 @@ public class SlotHeaderClanInfo : MonoBehaviour
 
     public void JoinRequest()
     {
-        if(!ClanManager.Instance.recentActiviy("joinrequest" + clan.info.id))
+        if(!ClanManager.Instance.recentActivity("joinrequest" + clan.info.id))
         {
             if (ClanManager.Instance.clan != null)
             {

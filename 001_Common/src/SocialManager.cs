@@ -170,8 +170,8 @@ public class SocialManager : MonoBehaviour
 		}
 		else if (!string.IsNullOrEmpty(result.RawResult))
 		{
-			Dictionary<string, object> resultDictoionary = Facebook.MiniJSON.Json.Deserialize(result.RawResult) as Dictionary<string, object>;
-			Dictionary<string, object> data = resultDictoionary["data"] as Dictionary<string, object>;
+			Dictionary<string, object> resultDictionary = Facebook.MiniJSON.Json.Deserialize(result.RawResult) as Dictionary<string, object>;
+			Dictionary<string, object> data = resultDictionary["data"] as Dictionary<string, object>;
             if (data != null)
             {
                 string picture = data["url"].ToString();
@@ -229,9 +229,9 @@ public class SocialManager : MonoBehaviour
 		}
 		else if (!string.IsNullOrEmpty(result.RawResult))
 		{
-			Dictionary<string, object> resultDictoionary = Facebook.MiniJSON.Json.Deserialize(result.RawResult) as Dictionary<string, object>;
-			FacebookName = resultDictoionary["name"].ToString();
-			FacebookId = resultDictoionary["id"].ToString();
+			Dictionary<string, object> resultDictionary = Facebook.MiniJSON.Json.Deserialize(result.RawResult) as Dictionary<string, object>;
+			FacebookName = resultDictionary["name"].ToString();
+			FacebookId = resultDictionary["id"].ToString();
 
             Messenger.Broadcast(MessengerEventsEnum.FACEBOOK_STATUS_CHANGED);
             TrackingClient.trackSocial("facebook", "connect");

@@ -672,7 +672,7 @@ namespace Common
 			if ( levelDescription != null )
 			{
 				var modifier = StatsComponent.ParseModifiers( Parameter.Split( levelDescription.modifier ), false );
-				StatsComponent.Mofidy( modifier, ref description.stats, description.stats );
+				StatsComponent.Modify( modifier, ref description.stats, description.stats );
 			}
 
 			var powerLevels = new List<PowerLevel>();

@@ -918,7 +918,7 @@ namespace Common
         /// <summary>
         /// Returns true when an odd number of commands has been recorded.
         /// </summary>
-        public bool CreateDeteministicRandom ()
+        public bool CreateDeterministicRandom ()
         {
             return commands.Count % 2 == 1;
         }

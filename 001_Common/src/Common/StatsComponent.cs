@@ -212,7 +212,7 @@ namespace Common
 		/// Each modifier adds to the running stats but scales from the original value, so
 		/// percentages do not compound: two +10% on 100 give 120, not 121.
 		/// </summary>
-		public static void Mofidy(List<StatModifier> modifiers, ref UnitStats stats, UnitStats original, GameObject gameObject = null)
+		public static void Modify(List<StatModifier> modifiers, ref UnitStats stats, UnitStats original, GameObject gameObject = null)
 		{
 			var prefix = gameObject != null ? string.Format("{0}({1}) : ", gameObject.Stats.name, gameObject.gameObjectId) : string.Empty;
 			foreach(StatModifier m in modifiers)
@@ -401,7 +401,7 @@ namespace Common
 				}
 			}
 
-			Mofidy(filtered, ref stats, originalStats, gameObject);
+			Modify(filtered, ref stats, originalStats, gameObject);
 		}
 
 		public static void Modify(ref float field, float originalField, StatModifier m, bool clampToZero = true, bool invert = false)

@@ -68,7 +68,7 @@ namespace Common
                 return PlayerTeam.Blue;
 
             // random if exactly the same
-            return (PlayerTeam)(sim.CreateDeteministicRandom() ? (int)PlayerTeam.Red : (int)PlayerTeam.Blue);
+            return (PlayerTeam)(sim.CreateDeterministicRandom() ? (int)PlayerTeam.Red : (int)PlayerTeam.Blue);
         }
 
         /// <summary>

@@ -214,8 +214,8 @@ namespace Common
                         // Units, the tower and the minion share one modifier list; the leader gets
                         // its own list below.
                         foreach (var u in playerConfig.units.Union(new UnitDescription[] { playerConfig.tower, playerConfig.minion }))
-                            StatsComponent.Mofidy(playerModifiers, ref u.stats, u.stats, null);
-                        StatsComponent.Mofidy(invokerModifiers, ref playerConfig.leader.stats, playerConfig.leader.stats, null);
+                            StatsComponent.Modify(playerModifiers, ref u.stats, u.stats, null);
+                        StatsComponent.Modify(invokerModifiers, ref playerConfig.leader.stats, playerConfig.leader.stats, null);
 
                         // Runs after the modifiers so the cooldown floor applies to the final
                         // config.
