@@ -65,7 +65,7 @@ namespace Messages {
                         float optValue = default(float);
 
                         foreach (float opt_loopVar in globalValues) {
-                            optValue = ((float)(opt_loopVar));
+                            optValue = opt_loopVar;
                             message.Add(optValue);
                         }
                     }
@@ -269,7 +269,7 @@ namespace Messages {
             var globalParamsDatabaseArray = dbObject.GetArray("globalParams");
             if ((globalParamsDatabaseArray != null)) {
                 for (int globalParamsIdx = 0; (globalParamsIdx < globalParamsDatabaseArray.Count()); globalParamsIdx++) {
-                    var globalParamsValue = ((string)(globalParamsDatabaseArray.GetString(globalParamsIdx)));
+                    var globalParamsValue = globalParamsDatabaseArray.GetString(globalParamsIdx);
                     globalParams.Add(globalParamsValue);
                 }
             }
@@ -277,7 +277,7 @@ namespace Messages {
             var globalValuesDatabaseArray = dbObject.GetArray("globalValues");
             if ((globalValuesDatabaseArray != null)) {
                 for (int globalValuesIdx = 0; (globalValuesIdx < globalValuesDatabaseArray.Count()); globalValuesIdx++) {
-                    var globalValuesValue = ((float)(globalValuesDatabaseArray.GetFloat(globalValuesIdx)));
+                    var globalValuesValue = globalValuesDatabaseArray.GetFloat(globalValuesIdx);
                     globalValues.Add(globalValuesValue);
                 }
             }
@@ -342,7 +342,7 @@ namespace Messages {
             // Floats are joined with ';' using round-trip format and invariant culture, so parsing
             // gives back the same float whatever the locale. For example, [1.5, 2] becomes "1.5;2"
             // and an empty list becomes "".
-            _dict.Add((_prefix + "globalValues"), InGame.Utils.TextUtils.FormatConvert(globalValues, (v => (((float)(v)).ToString("R", CultureInfo.InvariantCulture))), string.Empty, string.Empty, ";", null));
+            _dict.Add((_prefix + "globalValues"), InGame.Utils.TextUtils.FormatConvert(globalValues, (v => (v.ToString("R", CultureInfo.InvariantCulture))), string.Empty, string.Empty, ";", null));
             _dict.Add((_prefix + "spawnBonusTasks@n"), spawnBonusTasks.Count.ToString());
             for (int i = 0; (i < spawnBonusTasks.Count); i++) {
                 var v = spawnBonusTasks[i];

@@ -148,16 +148,16 @@ public class PowerupComponentState  : IMessage {
     }
 
     public void FromDatabaseObject(DatabaseObject dbObject) {
-		state = (PowerupComponent.State)dbObject.GetInt("state", (int)0);
-		playerId = dbObject.GetInt("playerId", (int)0);
-		nextStateFrame = dbObject.GetInt("nextStateFrame", (int)0);
-		nextCooldownFrame = dbObject.GetInt("nextCooldownFrame", (int)0);
-		noReturnFrame = dbObject.GetInt("noReturnFrame", (int)0);
-		depth = dbObject.GetInt("depth", (int)0);
-		repeatCount = dbObject.GetInt("repeatCount", (int)0);
-		currentPowerup = (PowerType)dbObject.GetInt("currentPowerup", (int)0);
-		mustDieAfterPowerup = dbObject.GetBool("mustDieAfterPowerup", (bool)false);
-		waitForShoveEnd = dbObject.GetBool("waitForShoveEnd", (bool)false);
+		state = (PowerupComponent.State)dbObject.GetInt("state", 0);
+		playerId = dbObject.GetInt("playerId", 0);
+		nextStateFrame = dbObject.GetInt("nextStateFrame", 0);
+		nextCooldownFrame = dbObject.GetInt("nextCooldownFrame", 0);
+		noReturnFrame = dbObject.GetInt("noReturnFrame", 0);
+		depth = dbObject.GetInt("depth", 0);
+		repeatCount = dbObject.GetInt("repeatCount", 0);
+		currentPowerup = (PowerType)dbObject.GetInt("currentPowerup", 0);
+		mustDieAfterPowerup = dbObject.GetBool("mustDieAfterPowerup", false);
+		waitForShoveEnd = dbObject.GetBool("waitForShoveEnd", false);
 		{
 			DatabaseArray array = dbObject.GetArray("targets");
 			if(array != null) {
@@ -347,9 +347,9 @@ public class ManaComponentState  : IMessage {
     }
 
     public void FromDatabaseObject(DatabaseObject dbObject) {
-		mana = dbObject.GetFloat("mana", (float)0f);
-		superCharge = dbObject.GetFloat("superCharge", (float)0f);
-		manaReloadMultiplier = dbObject.GetFloat("manaReloadMultiplier", (float)0f);
+		mana = dbObject.GetFloat("mana", 0f);
+		superCharge = dbObject.GetFloat("superCharge", 0f);
+		manaReloadMultiplier = dbObject.GetFloat("manaReloadMultiplier", 0f);
     }
     #endregion
 
@@ -470,11 +470,11 @@ public class MinionSpawnerState  : IMessage {
     }
 
     public void FromDatabaseObject(DatabaseObject dbObject) {
-		tierNum = dbObject.GetInt("tierNum", (int)0);
-		lane = dbObject.GetInt("lane", (int)0);
-		autoCooldown = dbObject.GetFloat("autoCooldown", (float)0f);
-		poolCooldown = dbObject.GetFloat("poolCooldown", (float)0f);
-		poolAmount = dbObject.GetInt("poolAmount", (int)0);
+		tierNum = dbObject.GetInt("tierNum", 0);
+		lane = dbObject.GetInt("lane", 0);
+		autoCooldown = dbObject.GetFloat("autoCooldown", 0f);
+		poolCooldown = dbObject.GetFloat("poolCooldown", 0f);
+		poolAmount = dbObject.GetInt("poolAmount", 0);
     }
     #endregion
 
@@ -598,11 +598,11 @@ public class LivingComponentState  : IMessage {
     }
 
     public void FromDatabaseObject(DatabaseObject dbObject) {
-		health = dbObject.GetFloat("health", (float)0f);
-		evasionTime = dbObject.GetFloat("evasionTime", (float)0f);
-		stunCooldown = dbObject.GetFloat("stunCooldown", (float)0f);
-		unstoppableTime = dbObject.GetFloat("unstoppableTime", (float)0f);
-		lifeTime = dbObject.GetFloat("lifeTime", (float)0f);
+		health = dbObject.GetFloat("health", 0f);
+		evasionTime = dbObject.GetFloat("evasionTime", 0f);
+		stunCooldown = dbObject.GetFloat("stunCooldown", 0f);
+		unstoppableTime = dbObject.GetFloat("unstoppableTime", 0f);
+		lifeTime = dbObject.GetFloat("lifeTime", 0f);
     }
     #endregion
 
@@ -726,10 +726,10 @@ public class BonusComponentState  : IMessage {
     }
 
     public void FromDatabaseObject(DatabaseObject dbObject) {
-		claimed = dbObject.GetBool("claimed", (bool)false);
-		claimerId = dbObject.GetInt("claimerId", (int)0);
-		value1 = dbObject.GetFloat("value1", (float)0f);
-		value2 = dbObject.GetFloat("value2", (float)0f);
+		claimed = dbObject.GetBool("claimed", false);
+		claimerId = dbObject.GetInt("claimerId", 0);
+		value1 = dbObject.GetFloat("value1", 0f);
+		value2 = dbObject.GetFloat("value2", 0f);
     }
     #endregion
 

@@ -67,7 +67,7 @@ namespace ServiceMessages
 				if (component == null)
 				{
 					component = new BattleLogTeam();
-					teams.Add( (BattleLogTeam)component );
+					teams.Add( component );
 				}
 
 				component.ParseFromMessage( message, ref offset );

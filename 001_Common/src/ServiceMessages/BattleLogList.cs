@@ -51,7 +51,7 @@ namespace ServiceMessages
 				if (component == null)
 				{
 					component = new BattleLog();
-					battles.Add( (BattleLog)component );
+					battles.Add( component );
 				}
 
 				component.ParseFromMessage( message, ref offset );

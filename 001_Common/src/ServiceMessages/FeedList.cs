@@ -48,7 +48,7 @@ namespace ServiceMessages
       for (var i1 = 0; i1 < count; i1++) {
         Feed v1 = null;
         if (this.feeds.Count > i1) {
-          v1 = this.feeds[(int)i1];
+          v1 = this.feeds[i1];
         } else {
           v1 = new Feed();
           this.feeds.Add(v1);

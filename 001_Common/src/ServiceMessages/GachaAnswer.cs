@@ -51,7 +51,7 @@ namespace ServiceMessages
       for (var i1 = 0; i1 < count; i1++) {
         Bundle v1 = null;
         if (this.rewards.Count > i1) {
-          v1 = this.rewards[(int)i1];
+          v1 = this.rewards[i1];
         } else {
           v1 = new Bundle();
           this.rewards.Add(v1);

@@ -70,7 +70,7 @@ namespace ServiceMessages
 				if (component == null)
 				{
 					component = new Army();
-					previous_army.Add( (Army)component );
+					previous_army.Add( component );
 				}
 
 				component.ParseFromMessage( message, ref offset );
@@ -86,7 +86,7 @@ namespace ServiceMessages
 				if (component == null)
 				{
 					component = new SponsoredUnit();
-					units.Add( (SponsoredUnit)component );
+					units.Add( component );
 				}
 
 				component.ParseFromMessage( message, ref offset );

@@ -161,33 +161,33 @@ namespace ServiceMessages
 		{	
 			this.id = dbObject.GetString("id", string.Empty);
 			this.num_rounds = dbObject.GetInt("num_rounds", 0);
-			DatabaseArray scenesArray = (DatabaseArray) dbObject.GetArray("scenes");
+			DatabaseArray scenesArray = dbObject.GetArray("scenes");
 			if (scenesArray != null)
 			{
 				for (int i = 0; i < scenesArray.Count(); i++)
 				{
 					TournamentScene val = new TournamentScene();
-					val.FromDatabaseObject((DatabaseObject) scenesArray.GetObject(i));
+					val.FromDatabaseObject(scenesArray.GetObject(i));
 					this.scenes.Add(val);
 				}
 			}
-			DatabaseArray playersArray = (DatabaseArray) dbObject.GetArray("players");
+			DatabaseArray playersArray = dbObject.GetArray("players");
 			if (playersArray != null)
 			{
 				for (int i = 0; i < playersArray.Count(); i++)
 				{
 					TournamentPlayer val = new TournamentPlayer();
-					val.FromDatabaseObject((DatabaseObject) playersArray.GetObject(i));
+					val.FromDatabaseObject(playersArray.GetObject(i));
 					this.players.Add(val);
 				}
 			}
-			DatabaseArray battlesArray = (DatabaseArray) dbObject.GetArray("battles");
+			DatabaseArray battlesArray = dbObject.GetArray("battles");
 			if (battlesArray != null)
 			{
 				for (int i = 0; i < battlesArray.Count(); i++)
 				{
 					TournamentBattle val = new TournamentBattle();
-					val.FromDatabaseObject((DatabaseObject) battlesArray.GetObject(i));
+					val.FromDatabaseObject(battlesArray.GetObject(i));
 					this.battles.Add(val);
 				}
 			}
