@@ -1241,7 +1241,7 @@ public class GameManager : MonoBehaviour {
                 { "hero_3", Common.GameUtils.GetTeamUnitAt(profile, 3)},
                 { "titan_1", Common.GameUtils.GetTeamUnitAt(profile, 4)},
 				{ "elo", profile.pub.elo.ToString()},
-                { "sponsored_hero", profile.armies[(int)profile.currentArmy].heroes.Join( profile.sponsored.units.Where(s => s.isEquipped ), u => u, s => s.name, (u,s) => u ).Any() ? bool.TrueString : bool.FalseString}
+                { "sponsored_hero", profile.armies[profile.currentArmy].heroes.Join( profile.sponsored.units.Where(s => s.isEquipped ), u => u, s => s.name, (u,s) => u ).Any() ? bool.TrueString : bool.FalseString}
 		};
 
         if ( NextGameMode == Common.EGameMode.ClanBoss )

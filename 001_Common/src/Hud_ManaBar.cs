@@ -125,7 +125,7 @@ public class Hud_ManaBar : MonoBehaviour
 		// Rising mana jumps up at once, while falling mana eases down.
 		manaEnergy = manaEnergy < newMana ? newMana : NGUIMath.SpringLerp(manaEnergy, newMana, 3f, Time.deltaTime);
         
-	    currentTier = (int)GameManager.Instance.GetPlayerTier();
+	    currentTier = GameManager.Instance.GetPlayerTier();
     }
 
 	#endregion

@@ -420,8 +420,8 @@ namespace Common
 			// Later decisions come every 25–49 frames, roughly 1–2 s; skill delays can add to
 			// this.
 			frame = 0;
-			int min = (int)(25);
-			int max = (int)(50);
+			int min = 25;
+			int max = 50;
 			nextDecisionFrame = random.Next (min, max);
 
 			return true;

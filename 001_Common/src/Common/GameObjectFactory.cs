@@ -34,7 +34,7 @@ namespace Common
         /// playerConfig.
         /// </summary>
         Messages.UnitDescription minion => playerConfig?.minion ?? null;
-        PlayerTeam team => playerConfig != null ? (PlayerTeam)playerConfig.connection.team : default(PlayerTeam);
+        PlayerTeam team => playerConfig != null ? playerConfig.connection.team : default(PlayerTeam);
         int id => playerConfig?.connection.id ?? -1;
         string profileId => playerConfig != null ? playerConfig.profile.id : string.Empty;
         List<Messages.Tier> tiers => playerConfig != null ? playerConfig.tiers : new List<Messages.Tier>();

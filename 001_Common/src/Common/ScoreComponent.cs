@@ -40,7 +40,7 @@ namespace Common
 			if (context.enemy.type == GameObjectType.Invoker && livingComp != null)
 			{
 
-				int maxHP = (int)context.enemy.Stats.hp;
+				int maxHP = context.enemy.Stats.hp;
 				// Only hits that start between zero and full health count, so a full-health
 				// invoker's first hit and hits on an already dead one award nothing.
 				if (prevHP > 0 && prevHP < maxHP)
@@ -64,7 +64,7 @@ namespace Common
 						int fractionsDecrease = prevFractionsLeft - currFractionsLeft;
 
 						int score =
-							(int)this.score
+							this.score
 							+ fractionsDecrease * (int)context.simulation.globals.Get("SCORE_ON_INVOKER_FRACTION_DESTROY");
 						this.score = score;
 

@@ -67,7 +67,7 @@ namespace Model
 
         public static void OnArmySelect(ServiceMessages.Message m, PlayerProfileData playerProfile)
         {
-            int index = (int)m.GetInt(0);
+            int index = m.GetInt(0);
             if (index < 0 || index >= Army.MAX_ARMIES)
             {
                 return;
