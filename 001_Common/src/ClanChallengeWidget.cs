@@ -209,7 +209,7 @@ public class ClanChallengeWidget : MonoBehaviour
                     // bar to 1.0.
                     var currHealth = quest.bossHealth < 0 ? currHealthMax : quest.bossHealth;
                     
-                    hpBar.fillAmount = (float)currHealth / currHealthMax;
+                    hpBar.fillAmount = currHealth / currHealthMax;
                 }
             }
 

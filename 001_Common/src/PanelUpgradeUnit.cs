@@ -98,7 +98,7 @@ public class PanelUpgradeUnit : MonoBehaviour{
 		// level.
 		unit_range_mod_next.text = HeroStatsTexts.rangeStatsText(predRange);
 
-		float speedUpgrade = (float)stat_next.stats.speed;
+		float speedUpgrade = stat_next.stats.speed;
 		unit_speed_mod_next.text = HeroStatsTexts.speedStatsText(speedUpgrade);
 
 		bool totem = (Content.UnitsData[hero_name].category == UnitCategory.Invoker);

@@ -150,7 +150,7 @@ public class RankChanged : MonoBehaviour
     private void FillBars(float current, float max)
     {
         bar_fill.fillDirection = UIBasicSprite.FillDirection.Horizontal;
-        bar_fill.fillAmount = (float)(current / max);
+        bar_fill.fillAmount = current / max;
     }
 
     private void DrawCurrentElo(float current, float max)

@@ -91,7 +91,7 @@ public class RankPrefab : MonoBehaviour
     private void FillBars(float current, float max)
     {
         bar_fill.fillDirection = UIBasicSprite.FillDirection.Horizontal;
-        bar_fill.fillAmount = (float)(current / max);
+        bar_fill.fillAmount = current / max;
     }
 
     private void InitRankParticles()

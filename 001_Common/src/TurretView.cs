@@ -24,7 +24,7 @@ public class TurretView : TowerView
         if(!spawnCentered)
         {
             // The normal sample has spread 1.5 and is clamped to plus or minus 3.
-            var z = (float)UnityUtils.RandomNormal(SPAWN_Z_RANGE / 2.0f);
+            var z = UnityUtils.RandomNormal(SPAWN_Z_RANGE / 2.0f);
             if (Mathf.Abs(z) > SPAWN_Z_RANGE)
                 z = SPAWN_Z_RANGE * Mathf.Sign(z);
             pos.z += z;
@@ -65,7 +65,7 @@ public class TurretView : TowerView
                     // With keepZ the turret takes the spawner's lane offset plus a small jitter
                     // clamped to plus or minus 1, or the spawner's exact offset when
                     // spawnCentered.
-                    var z = !spawnCentered ? (float)UnityUtils.RandomNormal(SPAWNED_FROM_Z_RANGE * 0.5f) : 0.0f;
+                    var z = !spawnCentered ? UnityUtils.RandomNormal(SPAWNED_FROM_Z_RANGE * 0.5f) : 0.0f;
                     if (Mathf.Abs(z) > SPAWNED_FROM_Z_RANGE)
                         z = SPAWNED_FROM_Z_RANGE * Mathf.Sign(z);
 

@@ -386,7 +386,7 @@ namespace Common
             var viewEvent = new ViewEventArgs();
             viewEvent.type = "OnViewAttack";
             viewEvent.powerType = deploy.powerType;
-            viewEvent.position = (float)deploy.attacker.posx;
+            viewEvent.position = deploy.attacker.posx;
             viewEvent.target = other;
             viewEvent.lane = other.lane;
             viewEvent.powerId = deploy.id;
@@ -402,7 +402,7 @@ namespace Common
         var viewEvent = new ViewEventArgs();
         viewEvent.type = "OnViewDeploy";
         viewEvent.powerType = deploy.powerType;
-        viewEvent.position = (float)deploy.attacker.posx;
+        viewEvent.position = deploy.attacker.posx;
         viewEvent.target = deploy.attacker;
         viewEvent.lane = deploy.lane;
         viewEvent.powerId = deploy.id;
@@ -833,16 +833,16 @@ namespace Common
       viewEvent.target = attacker;
       viewEvent.parameters = new Dictionary<string, float>
       {
-        { "hpDelta",  (float)hpDelta  },
-        { "spDelta",  (float)spDelta  },
+        { "hpDelta",  hpDelta  },
+        { "spDelta",  spDelta  },
       };
       enemy.DispatchEvent(viewEvent);
     }
 
     public static void GetCurrentLife(GameObject enemy, out float health, out float shield)
     {
-      health = (float)enemy.health;
-      shield = enemy.ShieldComponent == null ? 0 : (float)enemy.ShieldComponent.shield;
+      health = enemy.health;
+      shield = enemy.ShieldComponent == null ? 0 : enemy.ShieldComponent.shield;
     }
 
   }

@@ -123,7 +123,7 @@ namespace InGame.Utils
 		/// </summary>
 		public static float ClampAbs(float val, float max)
 		{
-			return (float)(System.Math.Sign(val) * System.Math.Min(System.Math.Abs(val), max));
+			return System.Math.Sign(val) * System.Math.Min(System.Math.Abs(val), max);
 		}
 
 		/// <summary>
