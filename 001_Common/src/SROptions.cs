@@ -1903,17 +1903,17 @@ public sealed class SROptions
             PlayerProfile profile = PlayerProfile.Instance;
             // When the unit is not found, Find returns null. The resulting exception is logged,
             // and the getter returns -1.
-            try { return profile.data.units.Find(unit => unit.name == ((Unit)UnitSelect).ToString()).level; }
+            try { return profile.data.units.Find(unit => unit.name == UnitSelect.ToString()).level; }
             catch (Exception e) {
-                Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", ((Unit)UnitSelect).ToString(), e.Message));
+                Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", UnitSelect.ToString(), e.Message));
                 return -1;
             }
         }
 
         set {
             PlayerProfile profile = PlayerProfile.Instance;
-            try { profile.data.units.Find(unit => unit.name == ((Unit)UnitSelect).ToString()).level = value; }
-            catch (Exception e) { Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", ((Unit)UnitSelect).ToString(), e.Message)); }
+            try { profile.data.units.Find(unit => unit.name == UnitSelect.ToString()).level = value; }
+            catch (Exception e) { Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", UnitSelect.ToString(), e.Message)); }
         }
     }
 
@@ -1926,10 +1926,10 @@ public sealed class SROptions
         get
         {
             PlayerProfile profile = PlayerProfile.Instance;
-            try { return profile.data.units.Find(unit => unit.name == ((Unit)UnitSelect).ToString()).power_level; }
+            try { return profile.data.units.Find(unit => unit.name == UnitSelect.ToString()).power_level; }
             catch (Exception e)
             {
-                Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", ((Unit)UnitSelect).ToString(), e.Message));
+                Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", UnitSelect.ToString(), e.Message));
                 return -1;
             }
         }
@@ -1937,8 +1937,8 @@ public sealed class SROptions
         set
         {
             PlayerProfile profile = PlayerProfile.Instance;
-            try { profile.data.units.Find(unit => unit.name == ((Unit)UnitSelect).ToString()).power_level = value; }
-            catch (Exception e) { Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", ((Unit)UnitSelect).ToString(), e.Message)); }
+            try { profile.data.units.Find(unit => unit.name == UnitSelect.ToString()).power_level = value; }
+            catch (Exception e) { Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", UnitSelect.ToString(), e.Message)); }
         }
     }
 
@@ -1952,17 +1952,17 @@ public sealed class SROptions
     public bool UnitIsNew {
         get {
             PlayerProfile profile = PlayerProfile.Instance;
-            try { return profile.data.units.Find(unit => unit.name == ((Unit)UnitSelect).ToString()).isNew; }
+            try { return profile.data.units.Find(unit => unit.name == UnitSelect.ToString()).isNew; }
             catch (Exception e) {
-                Debug.LogError(string.Format("SrOptions.get_UnitIsNew ({0}) : {1}", ((Unit)UnitSelect).ToString(), e.Message));
+                Debug.LogError(string.Format("SrOptions.get_UnitIsNew ({0}) : {1}", UnitSelect.ToString(), e.Message));
                 return false;
             }
         }
 
         set {
             PlayerProfile profile = PlayerProfile.Instance;
-            try { profile.data.units.Find(unit => unit.name == ((Unit)UnitSelect).ToString()).isNew = value; }
-            catch (Exception e) { Debug.LogError(string.Format("SrOptions.set_UnitIsNew ({0}) : {1}", ((Unit)UnitSelect).ToString(), e.Message)); }
+            try { profile.data.units.Find(unit => unit.name == UnitSelect.ToString()).isNew = value; }
+            catch (Exception e) { Debug.LogError(string.Format("SrOptions.set_UnitIsNew ({0}) : {1}", UnitSelect.ToString(), e.Message)); }
         }
     }
 
@@ -1974,10 +1974,10 @@ public sealed class SROptions
         get
         {
             PlayerProfile profile = PlayerProfile.Instance;
-            try { return profile.data.units.Find(unit => unit.name == ((Unit)UnitSelect).ToString()).skin; }
+            try { return profile.data.units.Find(unit => unit.name == UnitSelect.ToString()).skin; }
             catch (Exception e)
             {
-                Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", ((Unit)UnitSelect).ToString(), e.Message));
+                Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", UnitSelect.ToString(), e.Message));
                 return string.Empty;
             }
         }
@@ -1985,8 +1985,8 @@ public sealed class SROptions
         set
         {
             PlayerProfile profile = PlayerProfile.Instance;
-            try { profile.data.units.Find(unit => unit.name == ((Unit)UnitSelect).ToString()).skin = value; }
-            catch (Exception e) { Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", ((Unit)UnitSelect).ToString(), e.Message)); }
+            try { profile.data.units.Find(unit => unit.name == UnitSelect.ToString()).skin = value; }
+            catch (Exception e) { Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", UnitSelect.ToString(), e.Message)); }
         }
     }
 
@@ -2042,10 +2042,10 @@ public sealed class SROptions
         get
         {
             PlayerProfile profile = PlayerProfile.Instance;
-            try { return profile.data.totem_units.Find(unit => unit.name == ((TotemUnit)TotemUnitSelect).ToString()).level; }
+            try { return profile.data.totem_units.Find(unit => unit.name == TotemUnitSelect.ToString()).level; }
             catch (Exception e)
             {
-                Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", ((TotemUnit)TotemUnitSelect).ToString(), e.Message));
+                Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", TotemUnitSelect.ToString(), e.Message));
                 return -1;
             }
         }
@@ -2053,8 +2053,8 @@ public sealed class SROptions
         set
         {
             PlayerProfile profile = PlayerProfile.Instance;
-            try { profile.data.totem_units.Find(unit => unit.name == ((TotemUnit)TotemUnitSelect).ToString()).level = value; }
-            catch (Exception e) { Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", ((TotemUnit)TotemUnitSelect).ToString(), e.Message)); }
+            try { profile.data.totem_units.Find(unit => unit.name == TotemUnitSelect.ToString()).level = value; }
+            catch (Exception e) { Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", TotemUnitSelect.ToString(), e.Message)); }
         }
     }
 
@@ -2067,10 +2067,10 @@ public sealed class SROptions
         get
         {
             PlayerProfile profile = PlayerProfile.Instance;
-            try { return profile.data.totem_units.Find(unit => unit.name == ((TotemUnit)TotemUnitSelect).ToString()).power_level; }
+            try { return profile.data.totem_units.Find(unit => unit.name == TotemUnitSelect.ToString()).power_level; }
             catch (Exception e)
             {
-                Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", ((TotemUnit)TotemUnitSelect).ToString(), e.Message));
+                Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", TotemUnitSelect.ToString(), e.Message));
                 return -1;
             }
         }
@@ -2078,8 +2078,8 @@ public sealed class SROptions
         set
         {
             PlayerProfile profile = PlayerProfile.Instance;
-            try { profile.data.totem_units.Find(unit => unit.name == ((TotemUnit)TotemUnitSelect).ToString()).power_level = value; }
-            catch (Exception e) { Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", ((TotemUnit)TotemUnitSelect).ToString(), e.Message)); }
+            try { profile.data.totem_units.Find(unit => unit.name == TotemUnitSelect.ToString()).power_level = value; }
+            catch (Exception e) { Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", TotemUnitSelect.ToString(), e.Message)); }
         }
     }
 
@@ -2091,10 +2091,10 @@ public sealed class SROptions
         get
         {
             PlayerProfile profile = PlayerProfile.Instance;
-            try { return profile.data.totem_units.Find(unit => unit.name == ((TotemUnit)TotemUnitSelect).ToString()).skin; }
+            try { return profile.data.totem_units.Find(unit => unit.name == TotemUnitSelect.ToString()).skin; }
             catch (Exception e)
             {
-                Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", ((TotemUnit)TotemUnitSelect).ToString(), e.Message));
+                Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", TotemUnitSelect.ToString(), e.Message));
                 return string.Empty;
             }
         }
@@ -2102,8 +2102,8 @@ public sealed class SROptions
         set
         {
             PlayerProfile profile = PlayerProfile.Instance;
-            try { profile.data.totem_units.Find(unit => unit.name == ((TotemUnit)TotemUnitSelect).ToString()).skin = value; }
-            catch (Exception e) { Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", ((TotemUnit)TotemUnitSelect).ToString(), e.Message)); }
+            try { profile.data.totem_units.Find(unit => unit.name == TotemUnitSelect.ToString()).skin = value; }
+            catch (Exception e) { Debug.LogError(string.Format("SrOptions.get_UnitLevel ({0}) : {1}", TotemUnitSelect.ToString(), e.Message)); }
         }
     }
 
@@ -2653,7 +2653,7 @@ public sealed class SROptions
             var blue = GetDevOption("blue.tier3.time");
             var paramred = red != null && red.Item1 && red.Item2 == "0";
             var paramblue = blue != null && blue.Item1 && blue.Item2 == "0";
-            return (Team)(paramred ? (paramblue ? Team.BothTeams : Team.YourTeam) : (paramblue ? Team.EnemyTeam : Team.None));
+            return paramred ? (paramblue ? Team.BothTeams : Team.YourTeam) : (paramblue ? Team.EnemyTeam : Team.None);
         }
         set
         {
@@ -2692,7 +2692,7 @@ public sealed class SROptions
             var blue = GetDevOption("blue.fullMana", true);
             var paramred = red != null && red.Item1;
             var paramblue = blue != null && blue.Item1;
-            return (Team)(paramred ? (paramblue ? Team.BothTeams : Team.YourTeam) : (paramblue ? Team.EnemyTeam : Team.None));
+            return paramred ? (paramblue ? Team.BothTeams : Team.YourTeam) : (paramblue ? Team.EnemyTeam : Team.None);
         }
         set
         {
