@@ -10,7 +10,7 @@ public class AnimateProjectorMaterial : AnimateShaderParametersImpl
 	void Awake()
 	{
 		if (projector) {
-			projector.material = (Material)Instantiate(projector.material);
+			projector.material = Instantiate(projector.material);
 			_material = projector.material;
 		}
 		base.Awake();

@@ -607,7 +607,7 @@ public class GameManager : MonoBehaviour {
     }
     
     void AnticipateBonus(PlayerCommand serverCommand ) {
-        GameObject g = (GameObject)Instantiate( pickupAnticipation );
+        GameObject g = Instantiate( pickupAnticipation );
         g.GetComponent<PickupAnticipation>().Init( serverCommand, Globals );
     }    
 

@@ -269,7 +269,7 @@ public class HintViewer : MonoBehaviour {
 		) {
 			hint.runtime.materials = Enumerable.Range(0, meshesToProcessCount).Select(
 				n => {
-					var nm = (Material) Material.Instantiate(hint.material);
+					var nm = Material.Instantiate(hint.material);
 					return nm;
 				}
 			).ToArray();
@@ -1105,7 +1105,7 @@ public class HintViewer : MonoBehaviour {
 		if (instantiate)
 			layers = layers.Select(
 				g => {
-					var go = (GameObject) GameObject.Instantiate(g);
+					var go = GameObject.Instantiate(g);
 					go.transform.parent = g.transform.parent;
 					go.transform.position = g.transform.position;
 					go.transform.rotation = g.transform.rotation;
@@ -1151,7 +1151,7 @@ public class HintViewer : MonoBehaviour {
 	private static MeshData NewQuad(GameManager gameManager, string name = null) {
 		var gameObject = ViewEffectsData.Instance.hintQuadPrefab;
 		if (gameObject) {
-			var newQuad = (GameObject) GameObject.Instantiate(gameObject);
+			var newQuad = GameObject.Instantiate(gameObject);
 			if (newQuad) {
 				if (name != null) newQuad.name = gameObject.name + " (" + name + ")";
 				newQuad.transform.parent = LevelData.Instance.gameObject.transform;

@@ -1112,7 +1112,7 @@ public class Tutorial : MonoBehaviour
 		var result = LoadPrefabInstance(prefab);
 		if (result)
 		{
-			var root = (UIRoot)((Object)GameObject.FindObjectOfType(typeof(UIRoot)));
+			var root = (UIRoot)GameObject.FindObjectOfType(typeof(UIRoot));
 			result.transform.SetParent(root.transform, true);
 			result.transform.position = Vector3.zero;
 			result.transform.localScale = Vector3.one;
@@ -1255,7 +1255,7 @@ public class Tutorial : MonoBehaviour
 	
 	void lockInput(GameObject lockedObject, bool lockedAll = false)
 	{
-		UIRoot root = (UIRoot)((Object)GameObject.FindObjectOfType(typeof(UIRoot)));
+		UIRoot root = (UIRoot)GameObject.FindObjectOfType(typeof(UIRoot));
 		TutorialLockInput tutorialLockInput = root.gameObject.AddMissingComponent<TutorialLockInput>();
 		tutorialLockInput.SetLockedObject(lockedObject);
 		tutorialLockInput.LockedAll = lockedAll;

@@ -35,7 +35,7 @@ namespace InGame.Utils
 			}
 			else
 			{
-				go = (GameObject)Instantiate(prefab, transform);
+				go = Instantiate(prefab, transform);
 			}
 			go.name = name;
 			used.Add(go);
