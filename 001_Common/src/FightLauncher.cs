@@ -280,7 +280,7 @@ public class FightLauncher : MonoBehaviour
     static void LaunchFight(string roomId, string teamId, BattleConfig config, bool againstBot = false)
     {
         // The bool cast uses Unity's object check, so a destroyed manager counts as absent.
-        if ((bool)FriendsManager.Instance)
+        if (FriendsManager.Instance)
         {
             FriendsManager.Instance.SetBusy();
         }

@@ -252,7 +252,7 @@ public class PanelTournamentManager : MonoBehaviour
 	private void UpdateRefreshRequestLogic()
 	{
 		// Refresh requests stop while a countdown is showing, because a battle is about to launch.
-		if (!isDataFresh || data == null || (bool)countdownView)
+		if (!isDataFresh || data == null || countdownView)
 		{
 			return;
 		}
@@ -369,7 +369,7 @@ public class PanelTournamentManager : MonoBehaviour
 			// Seats without a player get null so the slot shows as empty.
 			lobbySlots[i].Set((i >= data.players.Count) ? null : data.players[i]);
 		}
-		if ((bool)labelPlayersCount)
+		if (labelPlayersCount)
 		{
 			labelPlayersCount.text = string.Format("{0}/{1}", data.players.Count, numPlayers);
 		}
@@ -433,7 +433,7 @@ public class PanelTournamentManager : MonoBehaviour
 				// to slot 3.
 				PanelTournamentBattlePair pair = bracketSlots[round][k / 2];
 				pair.Set(player0, player1, statePlayer, battle.in_current_state_since);
-				if ((bool)pair.buttonSpectateOrReplay)
+				if (pair.buttonSpectateOrReplay)
 				{
 					UIButton buttonSpectateOrReplay = pair.buttonSpectateOrReplay;
 					buttonSpectateOrReplay.onClick.Clear();
@@ -517,7 +517,7 @@ public class PanelTournamentManager : MonoBehaviour
 			thirdPlaceState = PanelTournamentBattlePair.State.IN_PROGRESS;
 		}
 		thirdPlacePair.Set(thirdPlacePlayer0, thirdPlacePlayer1, thirdPlaceState, data.battles[0].in_current_state_since);
-		if ((bool)thirdPlacePair.buttonSpectateOrReplay)
+		if (thirdPlacePair.buttonSpectateOrReplay)
 		{
 			UIButton thirdPlaceButton = thirdPlacePair.buttonSpectateOrReplay;
 			thirdPlaceButton.onClick.Clear();
@@ -635,7 +635,7 @@ public class PanelTournamentManager : MonoBehaviour
 		// The flag is set before any early return, so the popup is tried at most once per panel
 		// instance.
 		hasShownCollectiblesPopup = true;
-		if ((bool)collectiblePopup)
+		if (collectiblePopup)
 		{
 			return;
 		}
@@ -866,7 +866,7 @@ public class PanelTournamentManager : MonoBehaviour
 	private void Leave()
 	{
 		ClientSession.instance.Send("Tournament.Leave");
-		if ((bool)countdownView)
+		if (countdownView)
 		{
 			Object.Destroy(countdownView.gameObject);
 		}
