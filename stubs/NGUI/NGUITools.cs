@@ -28,7 +28,7 @@ public static class NGUITools
 	/// <summary>An instance of the prefab as a child of parent, reset to the parent's origin and on its layer.</summary>
 	public static GameObject AddChild(GameObject parent, GameObject prefab)
 	{
-		var go = (GameObject)Object.Instantiate(prefab);
+		var go = Object.Instantiate(prefab);
 		if (go != null && parent != null)
 		{
 			Transform t = go.transform;

@@ -111,7 +111,7 @@ public class UIDragDropItem : MonoBehaviour
 		if (cloneOnClick)
 		{
 			mPressed = false;
-			GameObject clone = (GameObject)Object.Instantiate(gameObject);
+			GameObject clone = Object.Instantiate(gameObject);
 			clone.transform.SetParent(transform.parent, false);
 			clone.transform.localPosition = transform.localPosition;
 			clone.transform.localRotation = transform.localRotation;
