@@ -163,8 +163,7 @@ namespace ServiceMessages {
             }
             // SequenceEqual compares element by element in order, using each element's Equals, so
             // two lists holding the same gifts in a different order are not equal.
-            bool ret = (giftStatus.SequenceEqual(o.giftStatus));
-            return ret;
+            return giftStatus.SequenceEqual(o.giftStatus);
         }
 
         /// <summary>
@@ -345,8 +344,7 @@ namespace ServiceMessages {
             }
             // user_id must not be null, or Equals throws. The field starts as string.Empty, and
             // FromDatabaseObject defaults it to empty.
-            bool ret = (user_id.Equals(o.user_id) && (token == null ? o.token == null : token.Equals(o.token)));
-            return ret;
+            return user_id.Equals(o.user_id) && (token == null ? o.token == null : token.Equals(o.token));
         }
 
         /// <summary>
@@ -552,8 +550,7 @@ namespace ServiceMessages {
             {
                 return false;
             }
-            bool ret = ((profile == null ? o.profile == null : profile.Equals(o.profile)) && (token == null ? o.token == null : token.Equals(o.token)));
-            return ret;
+            return (profile == null ? o.profile == null : profile.Equals(o.profile)) && (token == null ? o.token == null : token.Equals(o.token));
         }
 
         /// <summary>
@@ -739,8 +736,7 @@ namespace ServiceMessages {
                 return false;
             }
             // Elements are compared pairwise in order using GiftReceived.Equals.
-            bool ret = (gifts.SequenceEqual(o.gifts));
-            return ret;
+            return gifts.SequenceEqual(o.gifts);
         }
 
         /// <summary>
@@ -926,8 +922,7 @@ namespace ServiceMessages {
             {
                 return false;
             }
-            bool ret = ((pub == null ? o.pub == null : pub.Equals(o.pub)) && gems.Equals(o.gems) && timestamp.Equals(o.timestamp));
-            return ret;
+            return (pub == null ? o.pub == null : pub.Equals(o.pub)) && gems.Equals(o.gems) && timestamp.Equals(o.timestamp);
         }
 
         /// <summary>
@@ -1082,8 +1077,7 @@ namespace ServiceMessages {
             {
                 return false;
             }
-            bool ret = (score.Equals(o.score) && started.Equals(o.started) && last_box.Equals(o.last_box));
-            return ret;
+            return score.Equals(o.score) && started.Equals(o.started) && last_box.Equals(o.last_box);
         }
 
         /// <summary>
@@ -1236,8 +1230,7 @@ namespace ServiceMessages {
             {
                 return false;
             }
-            bool ret = (skulls.Equals(o.skulls) && expiration.Equals(o.expiration) && box_collected.Equals(o.box_collected));
-            return ret;
+            return skulls.Equals(o.skulls) && expiration.Equals(o.expiration) && box_collected.Equals(o.box_collected);
         }
 
         /// <summary>
@@ -1417,8 +1410,7 @@ namespace ServiceMessages {
             }
             // Every string field must be non-null for this comparison. Each one starts as
             // string.Empty, and FromDatabaseObject defaults missing values to empty.
-            bool ret = (timestamp.Equals(o.timestamp) && userId.Equals(o.userId) && username.Equals(o.username) && text.Equals(o.text) && type.Equals(o.type));
-            return ret;
+            return timestamp.Equals(o.timestamp) && userId.Equals(o.userId) && username.Equals(o.username) && text.Equals(o.text) && type.Equals(o.type);
         }
 
         /// <summary>
