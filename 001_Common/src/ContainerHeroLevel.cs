@@ -152,8 +152,6 @@ public class ContainerHeroLevel : MonoBehaviour
 
 	private string SetUpgradeTime(int value){
 		TimeSpan dateTime = TimeSpan.FromSeconds(value);
-		string str = DateTimeTools.previewCountDown(dateTime);
-
-		return str;
+		return DateTimeTools.previewCountDown(dateTime);
 	}
 }

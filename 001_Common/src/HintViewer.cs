@@ -269,8 +269,7 @@ public class HintViewer : MonoBehaviour {
 		) {
 			hint.runtime.materials = Enumerable.Range(0, meshesToProcessCount).Select(
 				n => {
-					var nm = Material.Instantiate(hint.material);
-					return nm;
+					return Material.Instantiate(hint.material);
 				}
 			).ToArray();
 		}

@@ -307,9 +307,7 @@ public class MainMenuCamera : MonoBehaviour {
 
         var original = Resources.Load("Characters/" + prefabName) as GameObject;
 
-        var result = SetupPrefab(original, prefabName, context, transform, resetScale, customSetup, allowSkin, forceSkin);
-
-        return result;
+        return SetupPrefab(original, prefabName, context, transform, resetScale, customSetup, allowSkin, forceSkin);
         
     }
 

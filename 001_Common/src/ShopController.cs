@@ -340,8 +340,7 @@ public class ShopController : MonoBehaviour
     private double getBoxTimeSpan(GameObject item, DateTime currentServerTime, DateTime startingTime)
     {
         int _timer = getBoxTimer(item);
-        double _result = _timer - (currentServerTime - startingTime).TotalSeconds;
-        return _result;
+        return _timer - (currentServerTime - startingTime).TotalSeconds;
     }
 
     /// <summary>

@@ -25,7 +25,6 @@ public class UnityCrashReport : MonoBehaviour {
 
     string Version()
     {
-        string version = VersionLabel.ClientVersion();
-        return version;
+        return VersionLabel.ClientVersion();
     }
 }

@@ -203,8 +203,7 @@ namespace Common
 				if ( depth >= 16 )
 					break;
 			}
-			var str = System.IO.File.ReadAllText( basePath + path );
-			return str;
+			return System.IO.File.ReadAllText( basePath + path );
 		}
 
 		private void ParseUnits( Dictionary<string, object> dict )

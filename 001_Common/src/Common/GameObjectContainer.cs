@@ -403,8 +403,7 @@ namespace Common
         /// <param name="id">Current instance id</param>
         public GameObject GetObjectById(int id)
         {
-            GameObject result = objects.Find(o => o.gameObjectId == id);
-            return result;
+            return objects.Find(o => o.gameObjectId == id);
         }
 
         /// <summary>

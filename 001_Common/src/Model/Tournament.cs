@@ -72,8 +72,7 @@ public static class Tournament
 
     public static int GetNumPlayers(int numRounds)
     {
-        var num = 1 << numRounds; //2 ^ numRounds
-        return num;
+        return 1 << numRounds; //2 ^ numRounds
     }
 
     public static int GetNumBattles(Lanes.MetaContentParser metaContent)

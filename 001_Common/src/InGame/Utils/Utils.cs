@@ -164,8 +164,7 @@ namespace InGame.Utils
 			// A negative result means the period already ended before now. Fractional hours are
 			// allowed, so 1.5 gives 90 minutes.
 			DateTime end = then.AddHours (duration);
-			var diff = end.Subtract (now);
-			return diff;
+			return end.Subtract (now);
 		}
 
 		#endregion
