@@ -375,8 +375,8 @@ namespace Common
             Messages.HitParams hitParams = stats.hitParams.Copy();
             // Continuous damage deals a fixed 0.04 of dps on every update, regardless of
             // deltaTime.
-            hitParams.damage = stats.dps * 0.04f;
-            hitParams.magic_damage = stats.magic_dps * 0.04f;
+            hitParams.damage = stats.dps * Simulation.FIXED_DELTA;
+            hitParams.magic_damage = stats.magic_dps * Simulation.FIXED_DELTA;
 
             AttackContext ctx = new AttackContext(gameObject, enemy, simulation, hitParams, null);
             GameUtils.AttackUnit(ctx, true);
