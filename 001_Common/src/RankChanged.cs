@@ -78,7 +78,7 @@ public class RankChanged : MonoBehaviour
         // Rank 14 always shows 15 as its next rank, even when the range check above would hide it.
         if (RankController.Instance.rank == 14)
         {
-            rank_plus_1.init(15, false, "0", false);
+            rank_plus_1.init(Model.Rank.MAX_RANK, false, "0", false);
         }
 
         rank_minus_1.gameObject.SetActive(RankController.Instance.rank - 1 > 0);

@@ -11,7 +11,7 @@ public class RankVisual : MonoBehaviour
 
 		// Rank is clamped to 0..15; rank 0 is shown without a numeral, and with
 		// ShowScoreOnlyElite true the score is shown only for rank 0.
-		rank = Mathf.Clamp(rank, 0, 15);
+		rank = Mathf.Clamp(rank, 0, Model.Rank.MAX_RANK);
 		rank_value.text = rank == 0 ? string.Empty : Model.Rank.ConvertRankToRomanNumbers(rank);
 		if (elo_value)
 		{

@@ -213,7 +213,7 @@ namespace Common{
 			profile.pub = new PublicProfile();
 			// Elo is drawn from an unseeded Random, so it is not reproducible from rseed.
 			profile.pub.elo = (int)InGame.Utils.Utils.RandomNormal(new System.Random(), 50f, 1200f);
-			profile.pub.rank = 15;
+			profile.pub.rank = Model.Rank.MAX_RANK;
 			
 			var playerFlag = BotNames.GetPlayerFlag(new System.Random(rseed).Next());
 			profile.pub.username = playerFlag.name;
