@@ -71,6 +71,17 @@ namespace Game.Tests
             simulation.InjectInput(new PlayerCommand { playerId = playerId, buttonId = button, key = (int)key, laneId = lane, frame = simulation.GetFrame(), agentUnitId = -1, targetUnitId = -1 });
         }
 
+        /// <summary>A new battle with Red's first hero deployed, and Blue's player config for its minions.</summary>
+        private static GameObject RedUnit(out Simulation simulation, out PlayerConfig blue)
+        {
+            GameStartInfo info;
+            simulation = NewBattle(out info);
+            Press(simulation, 1, GameButton.SpawnUnit, UnitType.Unit1);
+            simulation.Step();
+            blue = info.playersConfig.Single(c => c.connection.team == PlayerTeam.Blue);
+            return simulation.GetObjectsByType(GameObjectType.Unit, PlayerTeam.Red).Single();
+        }
+
         private static GameObject Invoker(Simulation simulation, PlayerTeam team)
         {
             return simulation.GetObjectsByType(GameObjectType.Invoker, team).FirstOrDefault();
@@ -158,12 +169,9 @@ namespace Game.Tests
         [Fact]
         public void AUnitsOwnAttackHitsForAttackRateTimesDpsLessResistance()
         {
-            GameStartInfo info;
-            var simulation = NewBattle(out info);
-            Press(simulation, 1, GameButton.SpawnUnit, UnitType.Unit1);
-            simulation.Step();
-            var unit = simulation.GetObjectsByType(GameObjectType.Unit, PlayerTeam.Red).Single();
-            var blue = info.playersConfig.Single(c => c.connection.team == PlayerTeam.Blue);
+            Simulation simulation;
+            PlayerConfig blue;
+            var unit = RedUnit(out simulation, out blue);
             var minion = simulation.SpawnUnit(blue.minion, Invoker(simulation, PlayerTeam.Blue).SummonerComponent.factory, unit.lane, GameButton.ServerCreateMinion, 2, 0, 0, -1, unit.posx + 2)[0];
             minion.AddModifiers(StatsComponent.ParseModifiers(Parameter.Split("resistance:0.5")), "p_test");
 
@@ -178,12 +186,9 @@ namespace Game.Tests
         [Fact]
         public void AnAreaAttackThatKillsItsNearestTargetStillHitsEveryOther()
         {
-            GameStartInfo info;
-            var simulation = NewBattle(out info);
-            Press(simulation, 1, GameButton.SpawnUnit, UnitType.Unit1);
-            simulation.Step();
-            var unit = simulation.GetObjectsByType(GameObjectType.Unit, PlayerTeam.Red).Single();
-            var blue = info.playersConfig.Single(c => c.connection.team == PlayerTeam.Blue);
+            Simulation simulation;
+            PlayerConfig blue;
+            var unit = RedUnit(out simulation, out blue);
             var factory = Invoker(simulation, PlayerTeam.Blue).SummonerComponent.factory;
             var minions = new[] { 1f, 1.5f, 2f }.Select(d => simulation.SpawnUnit(blue.minion, factory, unit.lane, GameButton.ServerCreateMinion, 2, 0, 0, -1, unit.posx + d)[0]).ToList();
             unit.Stats.areaAttack = new AreaAttack { radius = 5, first = 100, others = 50 };
@@ -200,11 +205,9 @@ namespace Game.Tests
         [Fact]
         public void EvasionTakesAnEnemysSlowButLetsABuffThrough()
         {
-            GameStartInfo info;
-            var simulation = NewBattle(out info);
-            Press(simulation, 1, GameButton.SpawnUnit, UnitType.Unit1);
-            simulation.Step();
-            var unit = simulation.GetObjectsByType(GameObjectType.Unit, PlayerTeam.Red).Single();
+            Simulation simulation;
+            PlayerConfig blue;
+            var unit = RedUnit(out simulation, out blue);
             Hit(simulation, Invoker(simulation, PlayerTeam.Blue), unit, "evade:5");
 
             Assert.True(unit.AddModifiers(StatsComponent.ParseModifiers(Parameter.Split("dps:20%,time:3")), "p_buff"));

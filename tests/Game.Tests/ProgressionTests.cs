@@ -240,6 +240,20 @@ namespace Game.Tests
             }
         }
 
+        // The level-up popup as its scene holds it, run until it shows.
+        static LevelUpXP ShownLevelUpPopup()
+        {
+            Blank<FriendsManager>("Friends");
+            var popup = Place<LevelUpXP>("LevelUpXP", l =>
+            {
+                var panel = Place("panel_level_up", l.transform, 1, null, typeof(GachaNotificationPanelLevelUp));
+                panel.SetActive(false);
+                l.panel_level_up = panel;
+            });
+            Assert.True(LobbySession.RunUntil(() => popup.panel_level_up.activeSelf, 20));
+            return popup;
+        }
+
         // The level-up popup pays the new level's reward and tells the lobby.
         [Fact]
         public void LevelUpPopupPaysTheLevelRewardAndSendsTheClaim()
@@ -250,14 +264,7 @@ namespace Game.Tests
                 data.pub.xp = 150;
                 data.xp_level_up = true;
                 data.xp_level_up_nlevels = 1;
-                Blank<FriendsManager>("Friends");
-                var popup = Place<LevelUpXP>("LevelUpXP", l =>
-                {
-                    var panel = Place("panel_level_up", l.transform, 1, null, typeof(GachaNotificationPanelLevelUp));
-                    panel.SetActive(false);
-                    l.panel_level_up = panel;
-                });
-                Assert.True(LobbySession.RunUntil(() => popup.panel_level_up.activeSelf, 20));
+                var popup = ShownLevelUpPopup();
 
                 Assert.Equal(50, data.gems);
                 Assert.False(data.xp_level_up);
@@ -275,14 +282,7 @@ namespace Game.Tests
                 var data = session.Profile;
                 data.pub.xp = 90;
                 Model.Profile.AddXP(Content.Parser.xp.Last().Value.xp - 90, data, Content.Parser);
-                Blank<FriendsManager>("Friends");
-                var popup = Place<LevelUpXP>("LevelUpXP", l =>
-                {
-                    var panel = Place("panel_level_up", l.transform, 1, null, typeof(GachaNotificationPanelLevelUp));
-                    panel.SetActive(false);
-                    l.panel_level_up = panel;
-                });
-                Assert.True(LobbySession.RunUntil(() => popup.panel_level_up.activeSelf, 20));
+                var popup = ShownLevelUpPopup();
 
                 Assert.Equal("2", popup.value_new.text);
                 Assert.Equal(50, data.gems);
