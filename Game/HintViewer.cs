@@ -256,28 +256,24 @@ public class HintViewer : MonoBehaviour {
 	/// copies are not destroyed here.
 	/// </summary>
 	static void ActivateMaterials(HintData hint) {
-		int i = 0;
-
 		var meshesToProcess = hint.runtime.meshes == null
 			? Enumerable.Empty<MeshData>()
 			: hint.runtime.meshes.Where(o => o.renderer);
-		int meshesToProcessCount = hint.runtime.meshes == null ? 0 : hint.runtime.meshes.Length;
+		int meshCount = hint.runtime.meshes == null ? 0 : hint.runtime.meshes.Length;
 		
 		if (
 			hint.runtime.materials == null ||
-			hint.runtime.materials.Length <= meshesToProcessCount
+			hint.runtime.materials.Length <= meshCount
 		) {
-			hint.runtime.materials = Enumerable.Range(0, meshesToProcessCount).Select(
-				n => {
-					return Material.Instantiate(hint.material);
-				}
+			hint.runtime.materials = Enumerable.Range(0, meshCount).Select(
+				n => Material.Instantiate(hint.material)
 			).ToArray();
 		}
 		
 		foreach (var o in meshesToProcess) {
 			// Index i is the mesh's own position, so materials[i] and meshes[i] refer to the same
 			// mesh even when some meshes lack a renderer. Update indexes both arrays by the same i.
-			i = Array.IndexOf(hint.runtime.meshes, o);
+			int i = Array.IndexOf(hint.runtime.meshes, o);
 			o.renderer.sharedMaterial = hint.runtime.materials[i];
 			o.renderer.sharedMaterial.color = hint.runtime.originalColor;
 		}
