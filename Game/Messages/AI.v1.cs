@@ -424,24 +424,14 @@ namespace Messages {
             int result = 13;
             unchecked { // Overflow is fine, just wrap around
                 result = ((result * 7) + rseed.GetHashCode());
-                result = ((result * 7) + ListHash(playersConfig));
+                result = ((result * 7) + playersConfig.ItemsHash());
                 result = ((result * 7) + ((levelData == null) ? 0 : levelData.GetHashCode()));
-                result = ((result * 7) + ListHash(globalParams));
-                result = ((result * 7) + ListHash(globalValues));
-                result = ((result * 7) + ListHash(spawnBonusTasks));
+                result = ((result * 7) + globalParams.ItemsHash());
+                result = ((result * 7) + globalValues.ItemsHash());
+                result = ((result * 7) + spawnBonusTasks.ItemsHash());
                 result = ((result * 7) + ((clanBossSetup == null) ? 0 : clanBossSetup.GetHashCode()));
             }
             return result;
-        }
-
-        private static int ListHash<T>(List<T> list) {
-            int h = 0;
-            unchecked {
-                foreach (T item in list) {
-                    h = ((h * 31) + ((item == null) ? 0 : item.GetHashCode()));
-                }
-            }
-            return h;
         }
 
         /// <summary>

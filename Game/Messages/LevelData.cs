@@ -332,18 +332,11 @@ namespace Messages {
 			hash = hash * 7 + laneLength.GetHashCode();
 			hash = hash * 7 + commonZone.GetHashCode();
 			hash = hash * 7 + invokerOffset.GetHashCode();
-			hash = hash * 7 + ListHash(towers);
-			hash = hash * 7 + ListHash(spawn);
-			hash = hash * 7 + ListHash(bonusPool);
-			hash = hash * 7 + ListHash(bonusSpawnTimes);
-			hash = hash * 7 + ListHash(bonusParameters);
-			return hash;
-		}
-
-		private static int ListHash<T>(List<T> list) {
-			int hash = 17;
-			foreach (T item in list)
-				hash = hash * 31 + (item == null ? 0 : item.GetHashCode());
+			hash = hash * 7 + towers.ItemsHash();
+			hash = hash * 7 + spawn.ItemsHash();
+			hash = hash * 7 + bonusPool.ItemsHash();
+			hash = hash * 7 + bonusSpawnTimes.ItemsHash();
+			hash = hash * 7 + bonusParameters.ItemsHash();
 			return hash;
 		}
 

@@ -5,6 +5,7 @@ using System.Text;
 using ServiceMessages;
 using Common;
 using Persistence;
+using InGame.Utils;
 
 namespace Messages{
 	public class TrapState : ServiceMessages.IMessage {
@@ -308,7 +309,7 @@ namespace Messages{
 				hash = hash * 7 + this.attackerId.GetHashCode();
 				hash = hash * 7 + (this.hitParams==null?0:this.hitParams.GetHashCode());
 				hash = hash * 7 + (this.influence==null?0:this.influence.GetHashCode());
-				hash = hash * 7 + this.statModifiers.Aggregate(0, (h, s) => h * 31 + (s == null ? 0 : s.GetHashCode()));
+				hash = hash * 7 + this.statModifiers.ItemsHash();
 				hash = hash * 7 + this.hits_left.GetHashCode();
 				hash = hash * 7 + this.hit_cooldown.GetHashCode();
 				hash = hash * 7 + this.cooldown.GetHashCode();

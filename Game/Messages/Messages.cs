@@ -276,7 +276,7 @@ public class PowerupComponentState  : IMessage {
 		hash = (hash * 7) + currentPowerup.GetHashCode();
 		hash = (hash * 7) + mustDieAfterPowerup.GetHashCode();
 		hash = (hash * 7) + waitForShoveEnd.GetHashCode();
-		hash = (hash * 7) + targets.Aggregate(0, (h, v) => (h * 7) + v.GetHashCode());
+		hash = (hash * 7) + targets.ItemsHash();
 		hash = (hash * 7) + (savedDestination == null ? 0 : savedDestination.GetHashCode());
         return hash;
     }

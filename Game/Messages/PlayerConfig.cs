@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ServiceMessages;
 using Persistence;
+using InGame.Utils;
 namespace Messages {
     /// <summary>
     /// One player's battle setup. Single references are optional and may be null; units and tiers
@@ -344,10 +345,10 @@ namespace Messages {
             int hash = 13;
             hash = (hash * 7) + ((connection == null) ? 0 : connection.GetHashCode());
             hash = (hash * 7) + ((profile == null) ? 0 : profile.GetHashCode());
-            hash = (hash * 7) + units.Aggregate(0, (h, u) => h * 31 + (u == null ? 0 : u.GetHashCode()));
+            hash = (hash * 7) + units.ItemsHash();
             hash = (hash * 7) + ((leader == null) ? 0 : leader.GetHashCode());
             hash = (hash * 7) + ((tower == null) ? 0 : tower.GetHashCode());
-            hash = (hash * 7) + tiers.Aggregate(0, (h, t) => h * 31 + (t == null ? 0 : t.GetHashCode()));
+            hash = (hash * 7) + tiers.ItemsHash();
             hash = (hash * 7) + ((minion == null) ? 0 : minion.GetHashCode());
             hash = (hash * 7) + ((minionSpawnInit == null) ? 0 : minionSpawnInit.GetHashCode());
             hash = (hash * 7) + parameters.GetHashCode();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using InGame.Utils;
 
 
 namespace ServiceMessages
@@ -189,7 +190,7 @@ namespace ServiceMessages
 		{
 			int hashCode = 13;
 			// The list hashes by its contents, in order, to match Equals.
-			hashCode = hashCode * 7 + teams.Aggregate(0, (h, o) => h * 7 + (o == null ? 0 : o.GetHashCode()));
+			hashCode = hashCode * 7 + teams.ItemsHash();
 			hashCode = hashCode * 7 + started.GetHashCode();
 			hashCode = hashCode * 7 + finished.GetHashCode();
 			hashCode = hashCode * 7 + replay_id.GetHashCode();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using InGame.Utils;
 
 
 namespace ServiceMessages
@@ -147,7 +148,7 @@ namespace ServiceMessages
 		{
 			int hashCode = 13;
 			// Hashes each battle in order, matching the comparison in Equals.
-			foreach( BattleLog o in battles ) { hashCode = unchecked( hashCode * 7 + ( o == null ? 0 : o.GetHashCode( ) ) ); }
+			hashCode = unchecked( hashCode * 7 + battles.ItemsHash( ) );
 			return hashCode;
 		} // GetHashCode()
 

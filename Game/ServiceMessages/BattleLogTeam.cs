@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Persistence;
+using InGame.Utils;
 
 namespace ServiceMessages
 {
@@ -162,10 +163,7 @@ namespace ServiceMessages
     {
       var hash = 13;
       // Combines each player's hash in order, matching the content comparison in Equals.
-      foreach (var p in players)
-      {
-        hash = hash * 7 + (p == null ? 0 : p.GetHashCode());
-      }
+      hash = hash * 7 + players.ItemsHash();
       hash = hash * 7 + stars.GetHashCode();
       hash = hash * 7 + invokerDestroyed.GetHashCode();
       hash = hash * 7 + hasRetreated.GetHashCode();

@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Text;
 using System.Linq;
+using InGame.Utils;
 
 namespace ServiceMessages
 {
@@ -552,29 +553,18 @@ namespace ServiceMessages
 		{
 			var h = 13;
 			h = (h * 7) + id.GetHashCode();
-			h = (h * 7) + ListHash(tokens);
+			h = (h * 7) + tokens.ItemsHash();
 			h = (h * 7) + gems.GetHashCode();
-			h = (h * 7) + ListHash(materials);
-			h = (h * 7) + ListHash(gachas);
+			h = (h * 7) + materials.ItemsHash();
+			h = (h * 7) + gachas.ItemsHash();
 			h = (h * 7) + xp.GetHashCode();
-			h = (h * 7) + ListHash(avatars);
-			h = (h * 7) + ListHash(heroUnlocks);
+			h = (h * 7) + avatars.ItemsHash();
+			h = (h * 7) + heroUnlocks.ItemsHash();
 			h = (h * 7) + panel_group.GetHashCode();
-			h = (h * 7) + ListHash(clanCoins);
-			h = (h * 7) + ListHash(bundleUnlocks);
+			h = (h * 7) + clanCoins.ItemsHash();
+			h = (h * 7) + bundleUnlocks.ItemsHash();
 			h = (h * 7) + collectibleId.GetHashCode();
 			return h;
-		}
-		
-		private static int ListHash<T>(List<T> list)
-		{
-			unchecked
-			{
-				var h = 17;
-				foreach (var e in list)
-					h = (h * 31) + (e == null ? 0 : e.GetHashCode());
-				return h;
-			}
 		}
 		
 		/// <summary>

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Persistence;
+using InGame.Utils;
 
 
 namespace ServiceMessages {
@@ -103,7 +104,7 @@ public class ChatLog : IMessage {
 
 	public override int GetHashCode () {
 		int hash = 13;
-		foreach (ChatMessage m in msgs) hash = (hash * 7) + ((m == null) ? 0 : m.GetHashCode ());
+		hash = (hash * 7) + msgs.ItemsHash ();
 		return hash;
 	}
 

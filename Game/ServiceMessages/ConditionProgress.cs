@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Diagnostics;
 using Persistence;
+using InGame.Utils;
 
 namespace ServiceMessages
 {
@@ -154,9 +155,7 @@ namespace ServiceMessages
 			unchecked {
 				hash = (hash * 7) + this.id.GetHashCode();
 				// Results are hashed element by element in order, matching Equals.
-				foreach (int result in this.results) {
-					hash = (hash * 7) + result.GetHashCode();
-				}
+				hash = (hash * 7) + this.results.ItemsHash();
 				hash = (hash * 7) + this.value.GetHashCode();
 			}
 			return hash;

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using InGame.Utils;
 
 namespace ServiceMessages {
     /// <summary>
@@ -175,7 +176,7 @@ namespace ServiceMessages {
             // The hash starts at 13 and multiplies by 7 for each field. With one field the result
             // is 13*7 + the hash of the list's items, which is 91 + h.
             int hash = 13;
-            hash = (hash * 7) + giftStatus.Aggregate(0, (h, e) => unchecked(h * 7 + (e == null ? 0 : e.GetHashCode())));
+            hash = (hash * 7) + giftStatus.ItemsHash();
             return hash;
         }
 
@@ -746,7 +747,7 @@ namespace ServiceMessages {
         public override int GetHashCode()
         {
             int hash = 13;
-            hash = (hash * 7) + gifts.Aggregate(0, (h, e) => unchecked(h * 7 + (e == null ? 0 : e.GetHashCode())));
+            hash = (hash * 7) + gifts.ItemsHash();
             return hash;
         }
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ServiceMessages;
+using InGame.Utils;
 
 namespace ServiceMessages
 {
@@ -328,14 +329,14 @@ namespace ServiceMessages
 				hc = hc * 7 + flag.GetHashCode();
 				hc = hc * 7 + rank.GetHashCode();
 				hc = hc * 7 + wish.GetHashCode();
-				hc = hc * 7 + last_wins.Aggregate(0, (h, e) => unchecked(h * 7 + e.GetHashCode()));
+				hc = hc * 7 + last_wins.ItemsHash();
 				hc = hc * 7 + is_online.GetHashCode();
 				hc = hc * 7 + xp.GetHashCode();
 				hc = hc * 7 + elo.GetHashCode();
 				hc = hc * 7 + (clan == null ? 0 : clan.GetHashCode());
-				hc = hc * 7 + unlocked_heroes.Aggregate(0, (h, e) => unchecked(h * 7 + (e == null ? 0 : e.GetHashCode())));
+				hc = hc * 7 + unlocked_heroes.ItemsHash();
 				hc = hc * 7 + season.GetHashCode();
-				hc = hc * 7 + collectibles.Aggregate(0, (h, e) => unchecked(h * 7 + (e == null ? 0 : e.GetHashCode())));
+				hc = hc * 7 + collectibles.ItemsHash();
 				hc = hc * 7 + avatar_border.GetHashCode();
 				return hc;
 			}

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Persistence;
+using InGame.Utils;
 
 namespace ServiceMessages
 {
@@ -133,8 +134,7 @@ namespace ServiceMessages
 			int hash = 13;
 			unchecked {
 				// Hashes each condition in order, matching the element-wise comparison in Equals.
-				foreach (ConditionProgress condition in this.conditions)
-					hash = (hash * 7) + (condition == null ? 0 : condition.GetHashCode());
+				hash = (hash * 7) + this.conditions.ItemsHash();
 				hash = (hash * 7) + this.completed.GetHashCode();
 			}
 			return hash;

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 using System.Linq;
+using InGame.Utils;
 
 
 namespace ServiceMessages
@@ -264,11 +265,11 @@ namespace ServiceMessages
             __h = __h * 7 + (this.info == null ? 0 : this.info.GetHashCode());
             // The lists contribute a hash built from their items, so equal contents give equal
             // hashes.
-            __h = __h * 7 + ListHash(this.members);
+            __h = __h * 7 + this.members.ItemsHash();
             __h = __h * 7 + this.admin.GetHashCode();
-            __h = __h * 7 + ListHash(this.co_admins);
+            __h = __h * 7 + this.co_admins.ItemsHash();
             __h = __h * 7 + this.created_timestamp.GetHashCode();
-            __h = __h * 7 + ListHash(this.elders);
+            __h = __h * 7 + this.elders.ItemsHash();
             __h = __h * 7 + (this.shop == null ? 0 : this.shop.GetHashCode());
             __h = __h * 7 + (this.clanQuest == null ? 0 : this.clanQuest.GetHashCode());
             __h = __h * 7 + (this.prevClanQuest == null ? 0 : this.prevClanQuest.GetHashCode());
@@ -278,16 +279,6 @@ namespace ServiceMessages
             __h = __h * 7 + (this.prevClanBox == null ? 0 : this.prevClanBox.GetHashCode());
             }
             return __h;
-        }
-
-        private static int ListHash<T>(List<T> list)
-        {
-            int h = 0;
-            unchecked
-            {
-            foreach (var x in list) { h = h * 7 + (x == null ? 0 : x.GetHashCode()); }
-            }
-            return h;
         }
 
         /// <summary>

@@ -783,6 +783,21 @@ namespace InGame.Utils
 			return result;
 		}
 
+		/// <summary>
+		/// A hash of the items in order, a null item counting 0, so two sequences that are
+		/// SequenceEqual hash alike. Message classes fold it into their GetHashCode for list fields.
+		/// </summary>
+		public static int ItemsHash<T>(this IEnumerable<T> items)
+		{
+			int hash = 0;
+			unchecked
+			{
+				foreach (T item in items)
+					hash = hash * 31 + (item == null ? 0 : item.GetHashCode());
+			}
+			return hash;
+		}
+
 		#region Linq Helpers
 		
 		static TSource CloneElement<TSource> (TSource i)
