@@ -406,11 +406,11 @@ namespace Messages {
             // objects are compared with their own Equals.
             if ((rseed.Equals(o.rseed)
                 && System.Linq.Enumerable.SequenceEqual(playersConfig, o.playersConfig)
-                && ((levelData == null) ? (o.levelData == null) : levelData.Equals(o.levelData))
+                && object.Equals(levelData, o.levelData)
                 && System.Linq.Enumerable.SequenceEqual(globalParams, o.globalParams)
                 && System.Linq.Enumerable.SequenceEqual(globalValues, o.globalValues)
                 && System.Linq.Enumerable.SequenceEqual(spawnBonusTasks, o.spawnBonusTasks)
-                && ((clanBossSetup == null) ? (o.clanBossSetup == null) : clanBossSetup.Equals(o.clanBossSetup)))) {
+                && object.Equals(clanBossSetup, o.clanBossSetup))) {
                 return true;
             }
             else {

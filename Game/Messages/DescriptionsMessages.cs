@@ -546,9 +546,9 @@ namespace Messages
             return name.Equals(otherObj.name) &&
                 type.Equals(otherObj.type) &&
                 unitType.Equals(otherObj.unitType) &&
-                (stats == null ? otherObj.stats == null : stats.Equals(otherObj.stats)) &&
-                (active == null ? otherObj.active == null : active.Equals(otherObj.active)) &&
-                (automatic == null ? otherObj.automatic == null : automatic.Equals(otherObj.automatic)) &&
+                object.Equals(stats, otherObj.stats) &&
+                object.Equals(active, otherObj.active) &&
+                object.Equals(automatic, otherObj.automatic) &&
                 level.Equals(otherObj.level) &&
                 spawnModifier.Equals(otherObj.spawnModifier) && 
                 skin.Equals(otherObj.skin) && 

@@ -437,7 +437,7 @@ namespace Messages
             }
             // A null projectileState or waveState matches only a null state on the other side.
             // Lists are compared element by element with each type's Equals.
-            if (frame.Equals(otherObj.frame) && (factoryState.Equals(otherObj.factoryState) && ((units.SequenceEqual(otherObj.units) && fractionedAttacks.SequenceEqual(otherObj.fractionedAttacks)) && (traps.SequenceEqual(otherObj.traps) && spawnBonusTasks.SequenceEqual(otherObj.spawnBonusTasks) && (projectileState == null ? otherObj.projectileState == null : projectileState.Equals(otherObj.projectileState)) && (waveState == null ? otherObj.waveState == null : waveState.Equals(otherObj.waveState))))))
+            if (frame.Equals(otherObj.frame) && (factoryState.Equals(otherObj.factoryState) && ((units.SequenceEqual(otherObj.units) && fractionedAttacks.SequenceEqual(otherObj.fractionedAttacks)) && (traps.SequenceEqual(otherObj.traps) && spawnBonusTasks.SequenceEqual(otherObj.spawnBonusTasks) && object.Equals(projectileState, otherObj.projectileState) && object.Equals(waveState, otherObj.waveState)))))
             {
                 return true;
             }

@@ -108,7 +108,7 @@ namespace Messages {
             if (!(
                         roomId.Equals(BC.roomId)
                         && teamId.Equals(BC.teamId)
-                        && (config == null ? BC.config == null : config.Equals(BC.config))
+                        && object.Equals(config, BC.config)
             )){
                 return false;
             }

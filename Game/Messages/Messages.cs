@@ -258,7 +258,7 @@ public class PowerupComponentState  : IMessage {
 && mustDieAfterPowerup.Equals(obj.mustDieAfterPowerup) 
 && waitForShoveEnd.Equals(obj.waitForShoveEnd) 
 && targets.SequenceEqual(obj.targets) 
-&& (savedDestination == null ? obj.savedDestination == null : savedDestination.Equals(obj.savedDestination));
+&& object.Equals(savedDestination, obj.savedDestination);
     }
 
     public override int GetHashCode() {

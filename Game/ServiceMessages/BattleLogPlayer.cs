@@ -182,7 +182,7 @@ namespace ServiceMessages
         rank.Equals(o.rank) &&
         flag.Equals(o.flag) &&
         clan_banner.Equals(o.clan_banner) &&
-        (army == null ? o.army == null : army.Equals(o.army)) &&
+        object.Equals(army, o.army) &&
         gameMode.Equals(o.gameMode);
     }
 

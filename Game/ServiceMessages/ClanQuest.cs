@@ -786,8 +786,8 @@ namespace ServiceMessages
 				this.id.Equals(o.id) &&
 				this.bossHealth.Equals(o.bossHealth) &&
 				this.lastUpdated.Equals(o.lastUpdated) &&
-				(this.contribution == null ? o.contribution == null : this.contribution.Equals(o.contribution)) &&
-				(this.rewardEvent == null ? o.rewardEvent == null : this.rewardEvent.Equals(o.rewardEvent)) &&
+				object.Equals(this.contribution, o.contribution) &&
+				object.Equals(this.rewardEvent, o.rewardEvent) &&
 			true;
 		}
 		

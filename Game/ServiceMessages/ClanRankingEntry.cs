@@ -131,7 +131,7 @@ namespace ServiceMessages
       return
         last_season_ranking.Equals(o.last_season_ranking) &&
         ranking.Equals(o.ranking) &&
-        (clan == null ? o.clan == null : clan.Equals(o.clan));
+        object.Equals(clan, o.clan);
     }
 
     public override int GetHashCode()

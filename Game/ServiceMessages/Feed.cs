@@ -215,7 +215,7 @@ namespace ServiceMessages
         return false;
       }
       // A null reward here matches only a null reward on the other object.
-      return this.id.Equals(obj.id) && this.icon.Equals(obj.icon) && this.title.Equals(obj.title) && this.body.Equals(obj.body) && this.order.Equals(obj.order) && this.type.Equals(obj.type) && this.once.Equals(obj.once) && (this.reward == null ? obj.reward == null : this.reward.Equals(obj.reward)) && this.image_url.Equals(obj.image_url) && this.link.Equals(obj.link) && this.start_date.Equals(obj.start_date) && this.end_date.Equals(obj.end_date) && this.link_alt.Equals(obj.link_alt) && true;
+      return this.id.Equals(obj.id) && this.icon.Equals(obj.icon) && this.title.Equals(obj.title) && this.body.Equals(obj.body) && this.order.Equals(obj.order) && this.type.Equals(obj.type) && this.once.Equals(obj.once) && object.Equals(this.reward, obj.reward) && this.image_url.Equals(obj.image_url) && this.link.Equals(obj.link) && this.start_date.Equals(obj.start_date) && this.end_date.Equals(obj.end_date) && this.link_alt.Equals(obj.link_alt) && true;
     }
 
     #endregion

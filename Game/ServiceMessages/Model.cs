@@ -345,7 +345,7 @@ namespace ServiceMessages {
             }
             // user_id must not be null, or Equals throws. The field starts as string.Empty, and
             // FromDatabaseObject defaults it to empty.
-            return user_id.Equals(o.user_id) && (token == null ? o.token == null : token.Equals(o.token));
+            return user_id.Equals(o.user_id) && object.Equals(token, o.token);
         }
 
         /// <summary>
@@ -551,7 +551,7 @@ namespace ServiceMessages {
             {
                 return false;
             }
-            return (profile == null ? o.profile == null : profile.Equals(o.profile)) && (token == null ? o.token == null : token.Equals(o.token));
+            return object.Equals(profile, o.profile) && object.Equals(token, o.token);
         }
 
         /// <summary>
@@ -923,7 +923,7 @@ namespace ServiceMessages {
             {
                 return false;
             }
-            return (pub == null ? o.pub == null : pub.Equals(o.pub)) && gems.Equals(o.gems) && timestamp.Equals(o.timestamp);
+            return object.Equals(pub, o.pub) && gems.Equals(o.gems) && timestamp.Equals(o.timestamp);
         }
 
         /// <summary>

@@ -308,7 +308,7 @@ namespace ServiceMessages
 			&& is_online.Equals(v.is_online)
 			&& xp.Equals(v.xp)
 			&& elo.Equals(v.elo)
-			&& (clan == null ? v.clan == null : clan.Equals(v.clan))
+			&& object.Equals(clan, v.clan)
 			&& unlocked_heroes.SequenceEqual(v.unlocked_heroes)
 			&& season.Equals(v.season)
 			&& collectibles.SequenceEqual(v.collectibles)

@@ -237,19 +237,19 @@ namespace ServiceMessages
         {
             Clan value = other as Clan;
             if(value == null) { return false; }
-            return (this.info == null ? value.info == null : this.info.Equals(value.info))
+            return object.Equals(this.info, value.info)
                 && (this.members.SequenceEqual(value.members))
                 && (this.admin.Equals(value.admin))
                 && (this.co_admins.SequenceEqual(value.co_admins))
                 && (this.created_timestamp.Equals(value.created_timestamp))
                 && (this.elders.SequenceEqual(value.elders))
-                && (this.shop == null ? value.shop == null : this.shop.Equals(value.shop))
-                && (this.clanQuest == null ? value.clanQuest == null : this.clanQuest.Equals(value.clanQuest))
-                && (this.prevClanQuest == null ? value.prevClanQuest == null : this.prevClanQuest.Equals(value.prevClanQuest))
+                && object.Equals(this.shop, value.shop)
+                && object.Equals(this.clanQuest, value.clanQuest)
+                && object.Equals(this.prevClanQuest, value.prevClanQuest)
                 && (this.clanQuestLock.Equals(value.clanQuestLock))
                 && (this.clanQuestCurrentUser.Equals(value.clanQuestCurrentUser))
-                && (this.clanBox == null ? value.clanBox == null : this.clanBox.Equals(value.clanBox))
-                && (this.prevClanBox == null ? value.prevClanBox == null : this.prevClanBox.Equals(value.prevClanBox)) 
+                && object.Equals(this.clanBox, value.clanBox)
+                && object.Equals(this.prevClanBox, value.prevClanBox) 
                 ? true : false;
         }
 

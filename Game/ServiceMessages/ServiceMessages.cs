@@ -746,7 +746,7 @@ namespace ServiceMessages
 		public override bool Equals(object other)
 		{
 			CurrentBattle currentBattle = other as CurrentBattle;
-			return currentBattle != null && this.battleStart.Equals(currentBattle.battleStart) && ((this.matchmakingResponse == null) ? (currentBattle.matchmakingResponse == null) : this.matchmakingResponse.Equals(currentBattle.matchmakingResponse));
+			return currentBattle != null && this.battleStart.Equals(currentBattle.battleStart) && object.Equals(this.matchmakingResponse, currentBattle.matchmakingResponse);
 		}
 
 		public override int GetHashCode()
