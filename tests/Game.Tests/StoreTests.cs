@@ -365,12 +365,7 @@ namespace Game.Tests
                 Assert.True(popup.gameObject.activeSelf);
                 Assert.Equal("50", popup.gems_cost.text);
 
-                // The lobby's answer to the shop's "ShopNextBundle": this week's bundle.
-                var bundle = Message.Create("ShopNextBundle");
-                new ShopBundle { sku = "sku_bundle_1", bundle_id = "offer_hero_bundle", finished = DateTime.UtcNow.AddDays(1), unlock_hero = "Shaman", tokens = 10, is_available = true }.Serialize(bundle);
-                Answer(bundle);
-                UICamera.Notify(shop.panelBundle.gameObject, "OnClick", null);
-                Assert.True(shop.bundleConfirmation.gameObject.activeSelf);
+                OpenBundlePopup(shop, DateTime.UtcNow.AddDays(1));
             }
         }
 
@@ -385,16 +380,25 @@ namespace Game.Tests
             {
                 var shop = ShopScreen(out ShopOffersManager offers);
                 Assert.True(LobbySession.RunUntil(() => offers.grid.transform.childCount == 2, 400));
-                var bundle = Message.Create("ShopNextBundle");
-                new ShopBundle { sku = "sku_bundle_1", bundle_id = "offer_hero_bundle", finished = DateTime.UtcNow.AddSeconds(2), unlock_hero = "Shaman", tokens = 10, is_available = true }.Serialize(bundle);
-                Answer(bundle);
-                UICamera.Notify(shop.panelBundle.gameObject, "OnClick", null);
-                Assert.True(shop.bundleConfirmation.gameObject.activeSelf);
+                OpenBundlePopup(shop, DateTime.UtcNow.AddSeconds(2));
                 int asked = session.Lobby.Received.Count(m => m.Type == "ShopNextBundle");
                 Assert.True(LobbySession.RunUntil(() => !shop.bundleConfirmation.countDown.gameObject.activeSelf, 1000));
                 LobbySession.RunUntil(() => false, 200);
                 Assert.InRange(session.Lobby.Received.Count(m => m.Type == "ShopNextBundle") - asked, 1, 3);
             }
+        }
+
+        /// <summary>
+        /// Hands the shop the lobby's answer to its "ShopNextBundle", this week's bundle ending at
+        /// finished, and taps the bundle button, which opens the bundle popup.
+        /// </summary>
+        static void OpenBundlePopup(ShopController shop, DateTime finished)
+        {
+            var bundle = Message.Create("ShopNextBundle");
+            new ShopBundle { sku = "sku_bundle_1", bundle_id = "offer_hero_bundle", finished = finished, unlock_hero = "Shaman", tokens = 10, is_available = true }.Serialize(bundle);
+            Answer(bundle);
+            UICamera.Notify(shop.panelBundle.gameObject, "OnClick", null);
+            Assert.True(shop.bundleConfirmation.gameObject.activeSelf);
         }
 
         /// <summary>
