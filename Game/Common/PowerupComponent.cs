@@ -791,9 +791,9 @@ namespace Common
                     // A waiting projectile power that gets shoved or stunned loses its in-flight
                     // projectiles. A root active power's cost goes back to the invoker.
                     AbortProjectiles(currentPower);
-                    if (currentPowerup == PowerType.Active && depth == 0)
+                    if (currentPowerup == PowerType.Active && depth == 0 && invoker != null)
                     {
-                        if (invoker != null) invoker.ManaComponent.IncreaseMana(currentPower.cost);
+                        invoker.ManaComponent.IncreaseMana(currentPower.cost);
                     }
                 }
             }
