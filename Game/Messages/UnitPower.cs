@@ -113,19 +113,20 @@ namespace Messages
 		/// <summary>
 		/// Reads from offset and leaves it just past this object, so a caller can parse several
 		/// objects from one message in sequence. Existing nested objects and list items are reused
-		/// and overwritten.
+		/// and overwritten, and a nested object the message lacks becomes null.
 		/// </summary>
 		public void ParseFromMessage(Message message, ref uint offset)
 		{
 			this.id = message.GetString(offset++);
-			// When the flag is false the current influence is kept as it is, not set to null, so
-			// parsing into a reused object can keep an influence from earlier data.
 			if (message.GetBoolean(offset++))
 			{
 				if (this.influence == null) {
 					this.influence = new Influence();
 				}
 				this.influence.ParseFromMessage(message, ref offset);
+			}
+			else {
+				this.influence = null;
 			}
 			this.action = (Common.ActionType)message.GetInt(offset++);
 			if (message.GetBoolean(offset++))
@@ -134,6 +135,9 @@ namespace Messages
 					this.projectile_influence = new Influence();
 				}
 				this.projectile_influence.ParseFromMessage(message, ref offset);
+			}
+			else {
+				this.projectile_influence = null;
 			}
 			this.charge = message.GetFloat(offset++);
 			this.recover = message.GetFloat(offset++);
@@ -182,14 +186,15 @@ namespace Messages
 				}
 				_unitParameter_item.ParseFromMessage(message, ref offset);
 			}
-			// As with influence, a false flag keeps any earlier chainPower rather than clearing
-			// it.
 			if (message.GetBoolean(offset++))
 			{
 				if (this.chainPower == null) {
 					this.chainPower = new UnitPower();
 				}
 				this.chainPower.ParseFromMessage(message, ref offset);
+			}
+			else {
+				this.chainPower = null;
 			}
 			int _levels_length = message.GetInt(offset++);
 			if (this.levels == null)
@@ -310,16 +315,17 @@ namespace Messages
 			this.noReturn = dbObject.GetFloat("noReturn", 0);
 			this.trigger = dbObject.GetString("trigger", string.Empty);
 			this.cost = dbObject.GetInt("cost", 0);
-			// Lists are appended to without clearing first, so loading into an object that already
-			// has items keeps the old items ahead of the loaded ones.
+			// A stored list replaces the object's list.
 			DatabaseArray _parameters_arr = dbObject.GetArray("parameters");
 			if (_parameters_arr != null) {
+				this.parameters.Clear();
 				for (int i = 0; i < _parameters_arr.Count(); i++) {
 					this.parameters.Add(_parameters_arr.GetString(i));
 				}
 			}
 			DatabaseArray _unitParameter_arr = dbObject.GetArray("unitParameter");
 			if (_unitParameter_arr != null) {
+				this.unitParameter.Clear();
 				for (int i = 0; i < _unitParameter_arr.Count(); i++) {
 					var _unitParameter_item = new UnitDescription();
 					_unitParameter_item.FromDatabaseObject(_unitParameter_arr.GetObject(i));
@@ -339,12 +345,14 @@ namespace Messages
 			}
 			DatabaseArray _levels_arr = dbObject.GetArray("levels");
 			if (_levels_arr != null) {
+				this.levels.Clear();
 				for (int i = 0; i < _levels_arr.Count(); i++) {
 					this.levels.Add(_levels_arr.GetFloat(i));
 				}
 			}
 			DatabaseArray _visualStats_arr = dbObject.GetArray("visualStats");
 			if (_visualStats_arr != null) {
+				this.visualStats.Clear();
 				for (int i = 0; i < _visualStats_arr.Count(); i++) {
 					var _visualStats_item = new UnitPowerVisualStat();
 					_visualStats_item.FromDatabaseObject(_visualStats_arr.GetObject(i));
@@ -488,11 +496,6 @@ namespace Messages
 				(this.visualStats.SequenceEqual(that.visualStats));
 		}
 
-		/// <summary>
-		/// The lists add their reference hash, not a hash of their contents. Two objects that
-		/// Equals calls equal but whose lists are separate instances usually get different hashes,
-		/// so dictionaries and hash sets keyed on UnitPower will not find them as equal.
-		/// </summary>
 		public override int GetHashCode()
 		{
 			int hash = 13;
@@ -507,11 +510,11 @@ namespace Messages
 			hash = (hash * 7) + this.noReturn.GetHashCode();
 			hash = (hash * 7) + this.trigger.GetHashCode();
 			hash = (hash * 7) + this.cost.GetHashCode();
-			hash = (hash * 7) + this.parameters.GetHashCode();
-			hash = (hash * 7) + this.unitParameter.GetHashCode();
+			hash = (hash * 7) + this.parameters.ItemsHash();
+			hash = (hash * 7) + this.unitParameter.ItemsHash();
 			hash = (hash * 7) + (this.chainPower == null ? 0 : this.chainPower.GetHashCode());
-			hash = (hash * 7) + this.levels.GetHashCode();
-			hash = (hash * 7) + this.visualStats.GetHashCode();
+			hash = (hash * 7) + this.levels.ItemsHash();
+			hash = (hash * 7) + this.visualStats.ItemsHash();
 			return hash;
 		}
 

@@ -48,6 +48,39 @@ namespace Game.Tests
             Assert.Equal("Ana", fromDict.pub.username);
         }
 
+        private static Messages.UnitPower Power()
+        {
+            var power = new Messages.UnitPower { id = "p_fire", influence = new Messages.Influence { id = "area" }, chainPower = new Messages.UnitPower { id = "p_burn" } };
+            power.parameters.Add("damage:{L}");
+            power.levels.AddRange(new[] { 10f, 20f });
+            return power;
+        }
+
+        // A power and its copy are one key in a hash set.
+        [Fact]
+        public void APowersCopyIsTheSameHashKey()
+        {
+            var power = Power();
+            Assert.Contains(power.Copy(), new HashSet<Messages.UnitPower> { power });
+        }
+
+        // A power read into an object that held another one takes the read power's state
+        // whole: no influence or chain of the old one, no list items kept beside the read ones.
+        [Fact]
+        public void APowerReadIntoAUsedObjectHoldsOnlyWhatWasRead()
+        {
+            var plain = new Messages.UnitPower { id = "p_plain" };
+            var message = Message.Create("UnitPower");
+            plain.Serialize(message);
+            var fromMessage = Power();
+            fromMessage.ParseFromMessage(message);
+            Assert.Equal(plain, fromMessage);
+
+            var fromDatabase = Power();
+            fromDatabase.FromDatabaseObject(Power().ToDatabaseObject());
+            Assert.Equal(Power(), fromDatabase);
+        }
+
         [Fact]
         public void MessageCrossesTheWireWithItsTypeValuesAndKinds()
         {
