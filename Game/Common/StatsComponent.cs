@@ -203,8 +203,14 @@ namespace Common
 
 		internal bool Interrupt()
 		{
+			var was_attack_speed = modifiers.Any(o => ((o.flags & StatModifierFlags.Interruptible) > 0) && o.field == "attack_speed");
 			int removed = modifiers.RemoveAll(o => ((o.flags & StatModifierFlags.Interruptible) > 0));
 			ApplyModifiers();
+
+			if (was_attack_speed && gameObject.AttackComponent != null)
+			{
+				gameObject.AttackComponent.OnChangedAttackSpeed();
+			}
 			return removed > 0;
 		}
 

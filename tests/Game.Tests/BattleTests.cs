@@ -214,6 +214,21 @@ namespace Game.Tests
             Assert.False(unit.AddModifiers(StatsComponent.ParseModifiers(Parameter.Split("mvt_speed:-50%,time:3")), "p_slow"));
         }
 
+        [Fact]
+        public void AStunThatEndsAnInterruptibleAttackSpeedBuffGivesTheAttackItsOwnRateBack()
+        {
+            Simulation simulation;
+            PlayerConfig blue;
+            var unit = RedUnit(out simulation, out blue);
+            Func<float> attackRate = () => simulation.GetGameState().units.Single(u => u.id == unit.gameObjectId).attackState.attackRate;
+            unit.AddModifiers(StatsComponent.ParseModifiers(Parameter.Split("attack_speed:50%,interruptible")), "p_haste");
+            Assert.NotEqual(unit.StatsComponent.Original.attack_rate, attackRate());
+
+            Hit(simulation, Invoker(simulation, PlayerTeam.Blue), unit, "stun_time:1");
+
+            Assert.Equal(unit.StatsComponent.Original.attack_rate, attackRate());
+        }
+
         /// <summary>A follower rewinds to a kept snapshot; stepping on from it must leave the snapshot as it was.</summary>
         [Fact]
         public void ARewindToTheSameFrameTwiceRestoresTheSameTimedModifier()
