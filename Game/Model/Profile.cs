@@ -489,12 +489,12 @@ namespace Model
                 }
                 case Type.UnitWeightedByUsage:
                 {
-                    // Integer division, so the weight is 1 while times_used is below numBattles.
-                    // At or above it the weight is 0 or negative. For example, 3 uses in 10
-                    // battles gives 1 - 0 = 1. Max(1, ...) keeps a profile with no battles from
-                    // dividing by zero.
+                    // The weight is the number of battles the unit sat out, in proportion to
+                    // 1 - times_used / numBattles: 3 uses in 10 battles gives 7, and a unit used in
+                    // every battle gives 0. Max(1, ...) gives every unit weight 1 on a profile
+                    // with no battles.
                     var unit = UnlockedUnits(metaContent, profile)
-                        .DrawRandomWeighted(u => 1 - u.times_used / Math.Max(1, profile.numBattles), random);
+                        .DrawRandomWeighted(u => Math.Max(1, profile.numBattles) - u.times_used, random);
                     if (unit != null)
                     {
                         value = unit.name;

@@ -280,9 +280,11 @@ namespace Model {
 			}
 			if (!questRemoved) {
 				FillQuestSlot(profile, content, new System.Random(), index, false, _q.id.AsSingleElement<string>());
-				// A random refill resets the timestamp, which assumes FillQuestSlot found a quest;
-				// with none available the slot is null here.
-				profile.quests[index].timestamp = Now();
+				// A random refill resets the timestamp. With no quest available the slot is left
+				// empty (null), as ValidateProfileQuest expects.
+				if (profile.quests[index] != null) {
+					profile.quests[index].timestamp = Now();
+				}
 			}
 		}
 

@@ -129,6 +129,32 @@ namespace Game.Tests
             Assert.True(profile.quests[0].locked);
         }
 
+        // Passing a mission when the content has no other for its slot leaves the slot empty.
+        [Fact]
+        public void PassingWithNoOtherMissionLeftEmptiesTheSlot()
+        {
+            foreach (var id in new[] { "q_win", "q_win_again" })
+                profile.quests.Add(Quests.CreateQuest(content, id, profile, new System.Random(1)));
+
+            Quests.Pass(profile, content, 0, Quests.Now());
+
+            Assert.Null(profile.quests[0]);
+        }
+
+        // A mission's usage-weighted hero is mostly the one the player has left out of battles.
+        [Fact]
+        public void AUsageWeightedMissionHeroIsMostlyTheLeastUsedOne()
+        {
+            profile.numBattles = 10;
+            foreach (var unit in profile.units.Concat(profile.totem_units))
+                unit.times_used = unit.name == "Shaman" ? 0 : 9;
+            var random = new System.Random(1);
+
+            int shaman = Enumerable.Range(0, 200).Count(i => QuestParameters.Create(QuestParameters.Type.UnitWeightedByUsage, content, profile, random).value == "Shaman");
+
+            Assert.True(shaman > 100, shaman + " of 200");
+        }
+
         // The achievement fills up to its goal and pays once when claimed.
         [Fact]
         public void AchievementCompletesAtItsGoalAndPaysOnce()
