@@ -97,12 +97,13 @@ public class ContainerMissionController : MonoBehaviour {
         currentMission_stage = currentMission.stages[0];
         new_notification.SetActive(false);
 
+        bUpdate = true;
+
         // MissionState must run before MissionInfo, because MissionInfo reads isProgressCompleted,
-        // which MissionState sets.
+        // which MissionState sets. Polling is enabled first, so a ProceedSkip from MissionState
+        // keeps it off.
         MissionState();
         MissionInfo();
-
-        bUpdate = true;
     }
 
     void MissionInfo() {

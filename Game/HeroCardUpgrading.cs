@@ -84,6 +84,8 @@ public class HeroCardUpgrading : MonoBehaviour {
 		Messenger<string>.Broadcast(MessengerEventsEnum.PAY_GEMS_TO_UPGRADE, time.TotalMilliseconds.ToString());
 
 
+		// Removed first, so a press after a cancelled popup does not subscribe twice.
+		ClientSession.instance.OnMessage -= UpgradeConfirmation;
 		ClientSession.instance.OnMessage += UpgradeConfirmation;
 	}
 

@@ -334,6 +334,37 @@ namespace Game.Tests
                 Assert.Equal(gems + 25, data.gems);
                 Assert.True(quest.locked);
                 Assert.Equal(0, session.Request("QuestsClaim").GetInt(0));
+
+                // Reopened at once, the card of the claimed mission asks for the next one once, as
+                // the claim did, and not on every frame.
+                panel.gameObject.SetActive(false);
+                panel.gameObject.SetActive(true);
+                LobbySession.RunUntil(() => false, 20);
+                Assert.Equal(2, session.Lobby.Received.Count(m => m.Type == "QuestsGetNext"));
+            }
+        }
+
+        // Speed-up pressed again after its gem popup was closed: the lobby's answer that the
+        // upgrade is ready reloads the profile once.
+        [Fact]
+        public void ASpeedUpPressedAgainAfterItsPopupWasClosedReloadsTheProfileOnce()
+        {
+            using (var session = new LobbySession())
+            {
+                var data = session.Profile;
+                Model.Profile.Add(new Token { id = "Swordsman", quantity = 12 }, data);
+                Model.Unit.Upgrade("Swordsman", data, Content.Parser, CurrentServerTime.Instance.now());
+                Assert.NotNull(data.unit_upgrade);
+                Place<PanelHeaderManager>("PanelHeader", depth: -1);
+                var card = Place<HeroCardUpgrading>("HeroCardUpgrading", u => u.time_value.gameObject.AddComponent<TimerHeroUpgrade>());
+
+                card.OnButtonSpeedUpPressed();
+                card.OnButtonSpeedUpPressed();
+                int asked = session.Lobby.Received.Count(m => m.Type == "ProfileRequest");
+                Answer(Message.Create("UnitIsUpgradeReady", true));
+                LobbySession.RunUntil(() => false, 20);
+
+                Assert.Equal(asked + 1, session.Lobby.Received.Count(m => m.Type == "ProfileRequest"));
             }
         }
 
