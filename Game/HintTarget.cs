@@ -27,6 +27,12 @@ public class HintTarget
 
     public void SetHintState(TargetState state, Color? color)
     {
+        // The arrow is rebuilt if it was destroyed, for example together with its former parent.
+        if(!hintTarget)
+        {
+            CreateArrow();
+        }
+
         // Parenting is deferred to the first call, and CreateArrow clears isInit so a recreated
         // arrow is parented again.
         if (!isInit)
@@ -34,12 +40,6 @@ public class HintTarget
             hintTarget.transform.SetParent(parent);
             hintTarget.transform.localPosition = Vector3.zero;
             isInit = true;
-        }
-
-        // The arrow is rebuilt if it was destroyed, for example together with its former parent.
-        if(!hintTarget)
-        {
-            CreateArrow();
         }
 
         hintTarget.gameObject.SetActive(!(state == TargetState.Disabled));

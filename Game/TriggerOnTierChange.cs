@@ -41,12 +41,11 @@ public class TriggerOnTierChange : MonoBehaviour
                 if (script)
                 {
                     script.gameObject.SetActive(true);
+                    script.Init(tier);
                 }
-
-                script.Init(tier);
-
-                lastTier = tier;
             }
+
+            lastTier = tier;
         }
     }
 }

@@ -127,6 +127,45 @@ namespace Game.Tests
             }
         }
 
+        // When the player's tier rises in a campaign fight (the first tutorial gives every tier
+        // at once), its message shows; where the tier's slot is empty, nothing shows and nothing fails.
+        [Fact]
+        public void ThePlayersTierRisingInTheBattleShowsItsMessage()
+        {
+            using (var session = new LobbySession())
+            {
+                CampaignTests.StartFirstLevelsFight(session);
+                Assert.Equal(0, GameManager.Instance.GetPlayerTier());
+                var errors = new System.Collections.Generic.List<string>();
+                Application.LogCallback log = (text, trace, type) => { if (type == LogType.Exception) errors.Add(text); };
+                Application.logMessageReceived += log;
+                var shown = SceneObjects.Place<TriggerOnTierChange>("TierMessages").tierMsgs[0];
+                SceneObjects.Place<TriggerOnTierChange>("EmptyTierMessages", t => t.tierMsgs[0] = null);
+
+                Assert.True(EngineLoop.RunUntil(() => GameManager.Instance.GetPlayerTier() >= 1, 60 * 60));
+                EngineLoop.Frame();
+                Application.logMessageReceived -= log;
+
+                Assert.True(shown.gameObject.activeSelf);
+                Assert.Empty(errors);
+            }
+        }
+
+        // A hint arrow destroyed after it was placed is rebuilt on its target.
+        [Fact]
+        public void ADestroyedHintArrowIsRebuiltOnItsTarget()
+        {
+            EngineLoop.Reset();
+            var tower = new UnityEngine.GameObject("Tower");
+            var hint = new HintTarget(tower);
+            hint.SetHintState(HintTarget.TargetState.Single, null);
+            Object.DestroyImmediate(tower.transform.GetChild(0).gameObject);
+
+            hint.SetHintState(HintTarget.TargetState.Single, null);
+
+            Assert.Equal(tower.transform, UnityEngine.GameObject.Find("ArrowTarget (Tower)").transform.parent);
+        }
+
         // A goto in the tutorial's steps enters the named tutorial at its first step.
         [Fact]
         public void GoToEntersATutorialAtItsFirstStep()

@@ -19,14 +19,7 @@ namespace Game.Tests
             {
                 var data = session.Profile;
                 int battles = data.numBattles;
-                var holder = new GameObject("PVEmission1");
-                var slot = SceneObjects.Place("CampaignSlot", holder.transform, 2, go => SceneObjects.Place("buttonFight", go.GetComponent<CampaignSlotTeam>().status[1].transform, 0, null, typeof(UIButton)), typeof(CampaignSlotTeam)).GetComponent<CampaignSlotTeam>();
-                slot.num = 1;
-
-                slot.FightButton();
-                Assert.NotNull(session.Request("ProfileFlush"));
-                SceneObjects.Answer(Message.Create("ProfileFlush"));
-                Assert.True(LobbySession.RunUntil(() => GameManager.Instance && GameManager.Instance.GetSimulation() != null && GameManager.Instance.GetSimulation().GetFrame() > 0, 400));
+                StartFirstLevelsFight(session);
                 SROptions.Current.WinMatch();
                 Assert.True(LobbySession.RunUntil(() => GameManager.Instance.IsFinished, 400));
 
@@ -43,6 +36,19 @@ namespace Game.Tests
                 SceneObjects.Answer(answer);
                 Assert.Equal(2, Model.Campaign.getCurrentMission(PlayerProfile.Instance.data));
             }
+        }
+
+        /// <summary>Taps the first level's fight button on the map and runs the battle it opens until it has begun.</summary>
+        internal static void StartFirstLevelsFight(LobbySession session)
+        {
+            var holder = new GameObject("PVEmission1");
+            var slot = SceneObjects.Place("CampaignSlot", holder.transform, 2, go => SceneObjects.Place("buttonFight", go.GetComponent<CampaignSlotTeam>().status[1].transform, 0, null, typeof(UIButton)), typeof(CampaignSlotTeam)).GetComponent<CampaignSlotTeam>();
+            slot.num = 1;
+
+            slot.FightButton();
+            Assert.NotNull(session.Request("ProfileFlush"));
+            SceneObjects.Answer(Message.Create("ProfileFlush"));
+            Assert.True(LobbySession.RunUntil(() => GameManager.Instance && GameManager.Instance.GetSimulation() != null && GameManager.Instance.GetSimulation().GetFrame() > 0, 400));
         }
     }
 }
