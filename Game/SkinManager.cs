@@ -121,7 +121,8 @@ public class SkinManager : MonoBehaviour
 			}
 			else
 			{
-				path = obj.ToString();
+				// Numbers are written in the invariant culture that GetFromJSONValue reads them in.
+				path = Convert.ToString(obj, CultureInfo.InvariantCulture);
 			}
 
 			// Every value is written as a quoted string, even numbers, because FromDict casts each
@@ -415,11 +416,10 @@ public class SkinManager : MonoBehaviour
 				// The particle list is refreshed after the child is added, so particle systems in
 				// the new instance are included.
 				skinManager.AnimBridge.RefreshParticles();
-				instance.transform.localPosition = offset;
 				if (localCoords)
 				{
-					// In local mode, localPosition is set to the offset first and then the
-					// converted offset is added again in world space.
+					// In local mode the offset is converted with InverseTransformVector and added
+					// to the world position, as ApplyTransform does.
 					var v = parent.transform.InverseTransformVector(offset);
 					instance.transform.position += v;
 					instance.transform.localScale = scale.Divide(parent.transform.lossyScale);

@@ -157,5 +157,20 @@ namespace Game.Tests
             skins.Revert();
             Assert.True(helmet.activeSelf);
         }
+
+        // A skin's prefab placed in the unit's local coordinates lands at its offset from the unit.
+        [Fact]
+        public void ASkinsPrefabInLocalCoordinatesLandsAtItsOffsetFromTheUnit()
+        {
+            var unit = new GameObject("Swordsman");
+            unit.transform.position = new Vector3(10, 0, 0);
+            unit.AddComponent<AnimBridge>();
+            var skins = unit.AddComponent<SkinManager>();
+            skins.AddSkinFromJSON("\"caped\": [ { \"InstantiatePrefab\": { \"prefab\": \"Skins/Cape\", \"offset\": \"(0, 2, 0)\" } } ]");
+
+            skins.Apply("caped");
+
+            Assert.Equal(new Vector3(10, 2, 0), unit.transform.Find("Cape").position);
+        }
     }
 }
