@@ -562,9 +562,8 @@ namespace Lanes
         void ParseAchievement(List<object> row)
         {
             string available = row[1].ToString();
-            // A row whose column 1 reads "yes" in any letter case is skipped entirely and never
-            // reaches achievements.
-            if (!string.IsNullOrEmpty(available) && available.ToLower() == "yes") return;
+            // Only a row whose column 1 reads "yes" in any letter case reaches achievements.
+            if (string.IsNullOrEmpty(available) || available.ToLower() != "yes") return;
             
             Model.Achievement achievement = new Model.Achievement();
             achievement.id = row[0].ToString();
